@@ -1,0 +1,16 @@
+using System;
+using DORVILIN.Core.Components;
+using Unity.Entities;
+using Unity.Mathematics;
+using Random = Unity.Mathematics.Random;
+
+
+namespace DORVILIN.Mechanics.Components
+{
+    [DORVILINSerializableStruct(StateOnly =true)]
+    public struct WaypointIndex : IComponentData
+    {
+        public int CurrentWaypointIndex;
+        public float3 CurrentPos;
+    }
+}

@@ -1,0 +1,14 @@
+using DORVILIN.Editor.Attributes.Components;
+using Unity.Entities;
+using Unity.Mathematics;
+using Unity.NetCode;
+
+namespace DORVILIN.Mechanics.Components
+{
+    [DORVILINSerializableStruct]
+    public struct PhysicsWaypointElement : IBufferElementData, IPhysicsMotionComponent
+    {
+        [GhostField]
+        public float3 Position;
+    }
+}

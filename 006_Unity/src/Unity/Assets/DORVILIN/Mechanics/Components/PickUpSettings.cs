@@ -1,0 +1,14 @@
+using Unity.Entities;
+using Unity.Mathematics;
+using DORVILIN.Editor.Attributes.Components;
+
+namespace DORVILIN.Mechanics.Components
+{
+    [DORVILINSerializableStruct]
+    public struct PickUpSettings : IComponentData, ITransformMotionComponent
+    {
+        public float3 BoundsCenter;
+        public float3 BoundsExtents;
+        public float  SurfaceOffset;
+    }
+}

@@ -1,0 +1,14 @@
+using DORVILIN.Editor.Attributes.Components;
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Mathematics;
+
+namespace DORVILIN.Mechanics.Components
+{
+    [DORVILINSerializableStruct(World = DORVILINComponentWorld.ClientWorld)]
+    public struct PointerHintState : IComponentData, IEnableableComponent
+    {
+        public FixedString128Bytes Text;
+        public float2              Offset;
+    }
+}

@@ -1,0 +1,15 @@
+using Unity.Entities;
+using Unity.Mathematics;
+using DORVILIN.Editor.Attributes.Components;
+
+namespace DORVILIN.Mechanics.Components
+{
+    [DORVILINSerializableStruct]
+    public struct RotateToPosition : IComponentData, IEnableableComponent, ITransformMotionComponent
+    {
+        public float3 TargetPos;
+        public float RotationSpeed;
+        public bool SmoothRotation;
+        public bool ShoodStopOnRotationComplete;
+    }
+}

@@ -1,0 +1,18 @@
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Mathematics;
+using DORVILIN.Editor.Attributes.Components;
+using UnityEngine.Serialization;
+
+namespace DORVILIN.Mechanics.Components
+{
+    [DORVILINSerializableStruct(World = DORVILINComponentWorld.ClientWorld)]
+    public struct UiPanelState : IComponentData, IEnableableComponent
+    {
+        public FixedString128Bytes Text;
+        public float3              WorldOffset;
+
+        [FormerlySerializedAs("Offset")]
+        public float2              ScreenOffset;
+    }
+}

@@ -1,0 +1,29 @@
+namespace TriLibCore.Dae.Schema {
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true, Namespace = "http://www.collada.org/2005/11/COLLADASchema")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.4084.0")]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Serializable()]
+    public class effectFx_profile_abstractProfile_GLSLTechniquePassScissor {
+        private long[] valueField;
+        private string paramField;
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public long[] value {
+            get {
+                return this.valueField;
+            }
+            set {
+                this.valueField = value;
+            }
+        }
+        [System.Xml.Serialization.XmlAttributeAttribute(DataType="NCName")]
+        public string param {
+            get {
+                return this.paramField;
+            }
+            set {
+                this.paramField = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,33 @@
+namespace TriLibCore.Dae.Schema {
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true, Namespace = "http://www.collada.org/2005/11/COLLADASchema")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.4084.0")]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Serializable()]
+    public class effectFx_profile_abstractProfile_GLSLTechniquePassStencil_funcMask {
+        private byte valueField;
+        private string paramField;
+        public effectFx_profile_abstractProfile_GLSLTechniquePassStencil_funcMask() {
+            this.valueField = ((byte)(255));
+        }
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        [System.ComponentModel.DefaultValueAttribute(typeof(byte), "255")]
+        public byte value {
+            get {
+                return this.valueField;
+            }
+            set {
+                this.valueField = value;
+            }
+        }
+        [System.Xml.Serialization.XmlAttributeAttribute(DataType="NCName")]
+        public string param {
+            get {
+                return this.paramField;
+            }
+            set {
+                this.paramField = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class TestModelGalleryItem
+{
+    public string Id;
+    public string RemoteUrl;
+}

@@ -1,0 +1,5 @@
+using System;
+using Unity.Entities;
+
+[AttributeUsage(AttributeTargets.Struct)]
+public class CyclesComponentAttribute : Attribute { }

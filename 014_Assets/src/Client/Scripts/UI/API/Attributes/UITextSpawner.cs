@@ -1,0 +1,7 @@
+namespace DORVILIN.UI.Mono
+{
+    public sealed class UITextSpawner : UIObjectSpawner<TMPro.TextMeshProUGUI>
+    {
+        
+    }
+}

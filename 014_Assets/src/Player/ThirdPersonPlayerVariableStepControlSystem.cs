@@ -1,0 +1,23 @@
+using Unity.Burst;
+using Unity.CharacterController;
+using Unity.Entities;
+using Unity.NetCode;
+using Unity.Collections;
+
+[BurstCompile]
+[UpdateInGroup(typeof(PredictedSimulationSystemGroup))]
+[UpdateBefore(typeof(ThirdPersonCharacterVariableUpdateSystem))]
+public partial struct ThirdPersonPlayerVariableStepControlSystem : ISystem
+{
+    [BurstCompile]
+    public void OnCreate(ref SystemState state)
+    {
+        state.RequireForUpdate<NetworkTime>();
+        state.RequireForUpdate(SystemAPI.QueryBuilder().WithAll<ThirdPersonPlayer, ThirdPersonPlayerInputs>().Build());
+    }
+
+    [BurstCompile]
+    public void OnUpdate(ref SystemState state)
+    {
+    }
+}

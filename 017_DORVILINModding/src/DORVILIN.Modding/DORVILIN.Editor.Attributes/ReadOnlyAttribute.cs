@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace DORVILIN.Editor.Attributes
+{
+    public sealed class ReadOnlyAttribute : PropertyAttribute { }
+}

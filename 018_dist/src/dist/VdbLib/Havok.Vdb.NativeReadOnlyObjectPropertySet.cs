@@ -1,0 +1,179 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace Havok.Vdb.Convert.Object
+{
+    internal partial class NativeReadOnlyObjectPropertySet : PooledPropertySet, IReadOnlyDictionary<string, IProperty>
+    {
+        internal unsafe hkVdbReflect.Var* m_hkobject;
+
+        internal bool m_raw;
+
+        public unsafe virtual IEnumerator<KeyValuePair<string, IProperty>> GetEnumerator()
+        {
+            NativeReadOnlyObjectPropertySet.NativePropertyEnumerator nativePropertyEnumerator = new NativeReadOnlyObjectPropertySet.NativePropertyEnumerator(this.m_hkobject, this.m_raw);
+            return Module1.ToEnumerator(nativePropertyEnumerator);
+        }
+
+        public unsafe virtual IEnumerator GetEnumeratorNonGeneric()
+        {
+            NativeReadOnlyObjectPropertySet.NativePropertyEnumerator nativePropertyEnumerator = new NativeReadOnlyObjectPropertySet.NativePropertyEnumerator(this.m_hkobject, this.m_raw);
+            return Module1.ToEnumerator(nativePropertyEnumerator);
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return this.GetEnumeratorNonGeneric();
+        }
+
+        public unsafe virtual IEnumerable<string> Keys
+        {
+            get
+            {
+                NativeReadOnlyObjectPropertySet.NativePropertyEnumerator nativePropertyEnumerator = new NativeReadOnlyObjectPropertySet.NativePropertyEnumerator(this.m_hkobject, this.m_raw);
+                return Module1.ToDictionary(nativePropertyEnumerator).Keys;
+            }
+        }
+
+        public unsafe virtual IEnumerable<IProperty> Values
+        {
+            get
+            {
+                NativeReadOnlyObjectPropertySet.NativePropertyEnumerator nativePropertyEnumerator = new NativeReadOnlyObjectPropertySet.NativePropertyEnumerator(this.m_hkobject, this.m_raw);
+                return Module1.ToDictionary(nativePropertyEnumerator).Values;
+            }
+        }
+
+        public unsafe virtual int Count
+        {
+            get
+            {
+                int num = hkVdbReflect.Var.countMemberVars(this.m_hkobject);
+                return num;
+            }
+        }
+
+        public unsafe virtual IProperty this[string key]
+        {
+            get
+            {
+                IProperty property = NativeReadOnlyObjectPropertySet.FindPropertyByName(this.m_hkobject, key, this.m_raw);
+                return property;
+            }
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe virtual bool TryGetValue(string key, out IProperty value)
+        {
+            IProperty property = NativeReadOnlyObjectPropertySet.FindPropertyByName(this.m_hkobject, key, this.m_raw);
+            value = property;
+            int num = ((property == null) ? 0 : 1);
+            return (byte)num != 0;
+        }
+
+        private unsafe static IReadOnlyProperty CreateProperty(char* name, object obj)
+        {
+            ReadOnlyProperty readOnlyProperty = new ReadOnlyProperty(new string(name), obj);
+            return readOnlyProperty;
+        }
+
+        private unsafe static KeyValuePair<string, IProperty> CreateKeyValuePair(char* name, object obj)
+        {
+            KeyValuePair<string, IProperty> keyValuePair2;
+            string text = new string(name);
+            ReadOnlyProperty readOnlyProperty = new ReadOnlyProperty(text, obj);
+            KeyValuePair<string, IProperty> keyValuePair = new KeyValuePair<string, IProperty>(text, (IProperty)readOnlyProperty);
+            keyValuePair2 = keyValuePair;
+            return keyValuePair2;
+        }
+
+        private unsafe static KeyValuePair<string, IProperty> CreateKeyValuePairFromNative(sbyte* name, hkReflect.Var* var, [MarshalAs(UnmanagedType.U1)] bool raw)
+        {
+            IReadOnlyProperty readOnlyProperty = CreatePropertyFromNative(name, var, raw);
+            KeyValuePair<string, IProperty> keyValuePair = new KeyValuePair<string, IProperty>(readOnlyProperty.Name, (IProperty)readOnlyProperty);
+            return keyValuePair;
+        }
+
+        private partial class NativePropertyEnumerator : IEnumerator<KeyValuePair<string, IProperty>>
+        {
+            private unsafe hkVdbReflect.Var* m_hkobject;
+
+            private bool m_raw;
+
+            private unsafe hkVdbReflect.Var._Iterator* m_iterator;
+
+            public unsafe NativePropertyEnumerator(hkVdbReflect.Var* hkobject, [MarshalAs(UnmanagedType.U1)] bool raw)
+            {
+                this.m_hkobject = hkobject;
+                this.m_raw = raw;
+                this.m_iterator = null;
+                this.Reset();
+            }
+
+            ~NativePropertyEnumerator()
+            {
+                this.Dispose(false);
+            }
+
+            [HandleProcessCorruptedStateExceptions]
+            protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+            {
+                if (disposing)
+                {
+                    this.Release();
+                    return;
+                }
+
+                this.Release();
+            }
+
+            public void Dispose()
+            {
+                this.Dispose(true);
+                GC.SuppressFinalize(this);
+            }
+
+            public virtual KeyValuePair<string, IProperty> Current
+            {
+                get
+                {
+                    return this.GetCurrentKeyValuePair();
+                }
+            }
+
+            object IEnumerator.Current
+            {
+                get
+                {
+                    return this.GetCurrentKeyValuePair();
+                }
+            }
+
+            public unsafe virtual void Reset()
+            {
+                hkVdbReflect.Var._Iterator* iterator = this.m_iterator;
+                if (iterator != null)
+                {
+                    hkVdbReflect.Var._Iterator.__dtor(iterator);
+                    Module1.delete((void*)iterator, 56uL);
+                }
+
+                this.m_iterator = null;
+            }
+
+            private unsafe void Release()
+            {
+                hkUntracked.markThreadAsNotLeakingUntrackedMemory();
+                hkVdbReflect.Var._Iterator* iterator = this.m_iterator;
+                if (iterator != null)
+                {
+                    hkVdbReflect.Var._Iterator.__dtor(iterator);
+                    Module1.delete((void*)iterator, 56uL);
+                }
+            }
+        }
+    }
+}

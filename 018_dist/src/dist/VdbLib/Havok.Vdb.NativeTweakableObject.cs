@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace Havok.Vdb.Convert.Object
+{
+    internal partial class NativeTweakableObject : TweakableObject, IDisposable
+    {
+        internal ulong m_rootId;
+
+        internal NativeTweakableObject m_root;
+
+        internal unsafe hkVdbTweaker* m_nativeTweaker;
+
+        internal uint m_cacheFrame;
+
+        internal Havok.Vdb.Object m_nativeObjectRO;
+
+        internal unsafe hkVdbReflect.Tweaker* m_nativeObjectRW;
+
+        internal unsafe hkStringPtr* m_pathFromRoot;
+
+        ~NativeTweakableObject()
+        {
+            Dispose(false);
+        }
+
+        internal unsafe NativeTweakableObject(NativeTweakableObject owner, sbyte* pathFromRoot)
+        {
+            m_rootId = ulong.MaxValue;
+            m_root = owner.m_root;
+            m_nativeTweaker = null;
+            m_cacheFrame = uint.MaxValue - 1;
+            hkStringPtr* ptr = (hkStringPtr*)Module1.AllocateContainerHeap(8ul);
+            bool calledDispose = false;
+            hkStringPtr* ptr2;
+            try
+            {
+                if (ptr != null)
+                {
+                    ptr2 = hkStringPtr.__ctor(ptr, pathFromRoot, -1);
+                }
+                else
+                {
+                    ptr2 = null;
+                }
+
+                calledDispose = true;
+            }
+            finally
+            {
+                if (!calledDispose)
+                {
+                    Module1.DeallocateContainerHeap((void*)ptr, 8ul);
+                }
+            }
+
+            m_pathFromRoot = ptr2;
+            MakeLive();
+        }
+
+        public unsafe NativeTweakableObject(ulong rootId, hkVdbTweaker* nativeTweaker)
+        {
+            m_rootId = rootId;
+            m_root = this;
+            m_nativeTweaker = nativeTweaker;
+            m_cacheFrame = uint.MaxValue;
+            hkStringPtr* ptr = (hkStringPtr*)Module1.AllocateContainerHeap(8ul);
+            bool calledDispose = false;
+            hkStringPtr* ptr2;
+            try
+            {
+                if (ptr != null)
+                {
+                    ptr2 = hkStringPtr.__ctor(ptr, null);
+                }
+                else
+                {
+                    ptr2 = null;
+                }
+
+                calledDispose = true;
+            }
+            finally
+            {
+                if (!calledDispose)
+                {
+                    Module1.DeallocateContainerHeap((void*)ptr, 8ul);
+                }
+            }
+
+            m_pathFromRoot = ptr2;
+        }
+
+        public override string ToString()
+        {
+            Havok.Vdb.Object liveObject;
+            if (MakeLive())
+            {
+                liveObject = this.m_nativeObjectRO;
+            }
+            else
+            {
+                liveObject = null;
+            }
+
+            Havok.Vdb.Object value = liveObject;
+            if (value != null)
+            {
+                return value.ToString();
+            }
+
+            return "";
+        }
+
+        public virtual ulong Id
+        {
+            get
+            {
+                return m_rootId;
+            }
+        }
+
+        public virtual bool IsAlive
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return MakeLive();
+            }
+        }
+
+        public virtual long Ptr
+        {
+            get
+            {
+                return (MakeLive() ? m_nativeObjectRO : null) != null ? this.m_nativeObjectRO.Ptr : 0L;
+            }
+        }
+
+        public virtual long Type
+        {
+            get
+            {
+                return (MakeLive() ? m_nativeObjectRO : null) != null ? this.m_nativeObjectRO.Type : 0L;
+            }
+        }
+
+        public virtual string TypeName
+        {
+            get
+            {
+                return (MakeLive() ? m_nativeObjectRO : null) != null ? this.m_nativeObjectRO.TypeName : "Unknown";
+            }
+        }
+
+        public virtual IReadOnlyDictionary<string, IProperty> Properties
+        {
+            get
+            {
+                if (IsAlive)
+                {
+                    NativeTweakablePropertySet nativeTweakablePropertySet = new NativeTweakablePropertySet(this, false);
+                    return nativeTweakablePropertySet;
+                }
+
+                Dictionary<string, IProperty> dictionary = new Dictionary<string, IProperty>();
+                return dictionary;
+            }
+        }
+
+        public virtual IReadOnlyDictionary<string, IProperty> RawProperties
+        {
+            get
+            {
+                if (IsAlive)
+                {
+                    NativeTweakablePropertySet nativeTweakablePropertySet = new NativeTweakablePropertySet(this, false);
+                    return nativeTweakablePropertySet;
+                }
+
+                Dictionary<string, IProperty> dictionary = new Dictionary<string, IProperty>();
+                return dictionary;
+            }
+        }
+
+        internal Havok.Vdb.Object GetRO()
+        {
+            Havok.Vdb.Object liveObject;
+            if (MakeLive())
+            {
+                liveObject = this.m_nativeObjectRO;
+            }
+            else
+            {
+                liveObject = null;
+            }
+
+            return liveObject;
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                Release();
+            }
+            else
+            {
+                Release();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        private unsafe void Release()
+        {
+            hkUntracked.markThreadAsNotLeakingUntrackedMemory();
+            hkStringPtr* pathFromRoot = this.m_pathFromRoot;
+            if (pathFromRoot != null)
+            {
+                hkStringPtr.cleanupLoadedObject(pathFromRoot, 1u);
+            }
+        }
+    }
+}
