@@ -96,7 +96,7 @@ public class FileListener : MonoBehaviour, IServiceEntry
             {
                 OnLaunchCommandReceived?.Invoke(cmd.Clone());
 
-                if (cmd.Mode == ProjectLaunchMode.QUn && !string.IsNullOrWhiteSpace(cmd.ProjectId))
+                if (cmd.Mode == ProjectLaunchMode.LegacyProjectFocus && !string.IsNullOrWhiteSpace(cmd.ProjectId))
                 {
                     OnMessageReceived?.Invoke(cmd.ProjectId);
                 }
