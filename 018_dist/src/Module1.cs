@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 
 using Havok.Vdb;
+using Havok.Vdb.d.__l6;
 
 internal partial class Module1
 {

@@ -18,6 +18,7 @@ namespace Havok.Vdb
     public interface CameraController
     {
         string Name { get; }
+        void SetEnabled(bool enabled);
     }
 
     public delegate void CameraEventHandler(DisplayHandler handler, CameraEventArgs args);
@@ -89,7 +90,7 @@ namespace Havok.Vdb
 
     [NativeCppClass]
     [StructLayout(LayoutKind.Sequential, Size = 0x48)]
-    internal unsafe struct CustomHandlerSignaler
+    internal unsafe partial struct CustomHandlerSignaler
     {
         private long field_0;
     }
@@ -98,7 +99,7 @@ namespace Havok.Vdb
 
     [NativeCppClass]
     [StructLayout(LayoutKind.Sequential, Size = 0x48)]
-    internal unsafe struct CustomPatchReportHandlerSignaler
+    internal unsafe partial struct CustomPatchReportHandlerSignaler
     {
         private long field_0;
     }
@@ -137,7 +138,7 @@ namespace Havok.Vdb
 
     [NativeCppClass]
     [StructLayout(LayoutKind.Sequential, Size = 0x48)]
-    internal unsafe struct FileHandlerSignaler
+    internal unsafe partial struct FileHandlerSignaler
     {
         private long field_0;
     }
@@ -377,7 +378,7 @@ namespace Havok.Vdb
 
     [NativeCppClass]
     [StructLayout(LayoutKind.Sequential, Size = 0x58)]
-    internal unsafe struct PlaybackHandlerSignaler
+    internal unsafe partial struct PlaybackHandlerSignaler
     {
         private long field_0;
     }
@@ -404,7 +405,7 @@ namespace Havok.Vdb
 
     [NativeCppClass]
     [StructLayout(LayoutKind.Sequential, Size = 0x58)]
-    internal unsafe struct ProcessHandlerSignaler
+    internal unsafe partial struct ProcessHandlerSignaler
     {
         private long field_0;
     }
@@ -533,7 +534,7 @@ namespace Havok.Vdb
 
     [NativeCppClass]
     [StructLayout(LayoutKind.Sequential, Size = 0x58)]
-    internal unsafe struct SetupHandlerSignaler
+    internal unsafe partial struct SetupHandlerSignaler
     {
         private long field_0;
     }
@@ -576,7 +577,7 @@ namespace Havok.Vdb
 
     [NativeCppClass]
     [StructLayout(LayoutKind.Sequential, Size = 0x100)]
-    internal unsafe struct TextHandlerSignaler
+    internal unsafe partial struct TextHandlerSignaler
     {
         private long field_0;
     }

@@ -163,7 +163,7 @@ namespace Havok.Vdb
         }
     }
 
-    internal class RenderObjectImpl : RenderObject
+    internal partial class RenderObjectImpl : RenderObject
     {
         internal unsafe hkgVdbGeometryControl* m_control;
         internal unsafe hkgVdbSelectionWidget* m_selectionWidget;

@@ -176,7 +176,7 @@ namespace Havok.Vdb.Convert.Object
             {
                 if (IsAlive)
                 {
-                    NativeTweakablePropertySet nativeTweakablePropertySet = new NativeTweakablePropertySet(this, false);
+                    NativeTweakablePropertySet nativeTweakablePropertySet = new NativeTweakablePropertySet(this, true);
                     return nativeTweakablePropertySet;
                 }
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Havok.Vdb.Convert.Object
 {
-    internal class NativeTweakablePropertySet : IReadOnlyDictionary<string, IProperty>
+    internal partial class NativeTweakablePropertySet : IReadOnlyDictionary<string, IProperty>
     {
         internal NativeTweakableObject m_owner;
 

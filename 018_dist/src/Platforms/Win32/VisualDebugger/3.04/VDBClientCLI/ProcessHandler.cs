@@ -279,7 +279,7 @@ namespace Havok.Vdb
 	/// <seealso cref="Havok.Vdb.ProcessUpdatedEvent"/>
 	/// <seealso cref="Havok.Vdb.ProcesSelectionChangedEvent"/>
 	/// <seealso cref="Havok.Vdb.CategoryRegisteredEvent"/>
-	public sealed class ProcessHandler : IDisposable
+	public sealed partial class ProcessHandler : IDisposable
 	{
 		/// <summary>
 		/// A process handler is used to enable or disable processes, as well as query settings within the Client.

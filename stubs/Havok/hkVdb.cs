@@ -1,0 +1,298 @@
+// Stand-in for the native Havok VDB client library (hkVdbClient and its handlers, connections, command
+// signals, memory stats, the tweaker, the default error filter and the deprecated stats tree with its
+// hkMonitorStreamAnalyzer nodes). Plain structs on the native heap; only what a line of 018_dist calls.
+using System;
+
+public static class hkVdbConnectionUse
+{
+    public enum Enum { APPLICATION, USE_REMOTE }
+}
+
+public static class hkVdbError
+{
+    /// <summary>VDB error types; Havok.Vdb.Error names type 23.</summary>
+    public enum Enum { NETWORK_CONNECTION_TIMED_OUT = 23 }
+}
+
+/// <summary>A connection: its kind (0 none, 1 file, 2 network), its name, and its messenger once connected.</summary>
+public unsafe struct hkVdbConnection
+{
+    public int m_type;
+    public sbyte* m_name;
+    public void* m_messenger;
+}
+
+public struct hkVdbSignalResult { public int m_result; }
+
+/// <summary>The client's command signals; plugins' signals are activated on it.</summary>
+public unsafe struct hkVdbCmdSignals
+{
+    public int m_numActive;
+    public void activate(void* signals) { if (signals != null) m_numActive++; }
+    public void deactivate(void* signals) { if (signals != null) m_numActive--; }
+}
+
+public struct hkVdbCmdBlock { public long m_data; }
+public struct hkVdbClientInfo { public long m_data; }
+
+public struct hkVdbTextHandler { public int m_referenceCount; public void addReference() { m_referenceCount++; } public void removeReference() { m_referenceCount--; } }
+public struct hkVdbFileHandler { public int m_referenceCount; public void addReference() { m_referenceCount++; } public void removeReference() { m_referenceCount--; } }
+public struct hkVdbCustomPatchReportHandler { public int m_referenceCount; public void addReference() { m_referenceCount++; } public void removeReference() { m_referenceCount--; } }
+public struct hkVdbCustomHandler { public int m_referenceCount; }
+public struct hkVdbProcessHandler { public int m_referenceCount; }
+public struct hkVdbSetupHandler { public int m_referenceCount; }
+public struct hkVdbProgressReporter { public int m_referenceCount; }
+
+public unsafe struct hkVdbDisplayHandler
+{
+    public int m_referenceCount;
+    public fixed byte m_categoryDisabled[256];
+    public bool isCategoryEnabled(int id) => id < 0 || id >= 256 || m_categoryDisabled[id] == 0;
+}
+
+public struct hkVdbPlaybackHandler
+{
+    public int m_referenceCount;
+    public long m_currentFrame;
+    public int m_frameRequests;
+    public void addReference() { m_referenceCount++; }
+    public void removeReference() { m_referenceCount--; }
+    public long getCurrentFrame() => m_currentFrame;
+    public void setCurrentFrame(long frame) { m_currentFrame = frame; m_frameRequests++; }
+}
+
+/// <summary>A received frame; m_missingData != 0 while part of it is still to come.</summary>
+public struct hkVdbFrame
+{
+    public long m_frameNumber;
+    public int m_missingData;
+}
+
+public unsafe struct hkVdbFrameHandler
+{
+    public hkVdbCustomPatchReportHandler* m_customPatchReportHandler;
+    public hkVdbFrame* m_frames;
+    public int m_numFrames;
+
+    public hkVdbCustomPatchReportHandler* getCustomPatchReportHandler() => m_customPatchReportHandler;
+
+    public hkVdbFrame* getFrame(long frameNumber)
+    {
+        for (int i = 0; i < m_numFrames; i++)
+            if (m_frames[i].m_frameNumber == frameNumber) return &m_frames[i];
+        return null;
+    }
+}
+
+public unsafe struct hkVdbTimelineHandler
+{
+    public hkVdbFileHandler* m_fileHandler;
+    public hkVdbTextHandler* m_textHandler;
+    public hkVdbFileHandler* getFileHandler() => m_fileHandler;
+    public hkVdbTextHandler* getTextHandler() => m_textHandler;
+}
+
+/// <summary>The native client: owns every native handler and the connections.</summary>
+public unsafe struct hkVdbClient
+{
+    public int m_referenceCount;
+    public hkVdbFrameHandler* m_frameHandler;
+    public hkVdbTimelineHandler* m_timelineHandler;
+    public hkVdbPlaybackHandler* m_playbackHandler;
+    public hkVdbProcessHandler* m_processHandler;
+    public hkVdbSetupHandler* m_setupHandler;
+    public hkVdbCustomHandler* m_customHandler;
+    public hkVdbDisplayHandler* m_displayHandler;
+    public hkVdbCmdSignals* m_signals;
+    public hkVdbConnection* m_applicationConnection;
+    public hkVdbConnection* m_remoteConnection;
+
+    public void addReference() { m_referenceCount++; }
+    public void removeReference() { m_referenceCount--; }
+
+    public hkVdbConnection* getConnection(hkVdbConnectionUse.Enum use) =>
+        use == hkVdbConnectionUse.Enum.APPLICATION ? m_applicationConnection : m_remoteConnection;
+
+    /// <summary>A client with all its handlers, not connected.</summary>
+    public static hkVdbClient* create()
+    {
+        hkVdbClient* c = hkMemHeap.New<hkVdbClient>();
+        c->m_referenceCount = 1;
+        c->m_frameHandler = hkMemHeap.New<hkVdbFrameHandler>();
+        c->m_frameHandler->m_customPatchReportHandler = hkMemHeap.New<hkVdbCustomPatchReportHandler>();
+        c->m_timelineHandler = hkMemHeap.New<hkVdbTimelineHandler>();
+        c->m_timelineHandler->m_fileHandler = hkMemHeap.New<hkVdbFileHandler>();
+        c->m_timelineHandler->m_textHandler = hkMemHeap.New<hkVdbTextHandler>();
+        c->m_playbackHandler = hkMemHeap.New<hkVdbPlaybackHandler>();
+        c->m_processHandler = hkMemHeap.New<hkVdbProcessHandler>();
+        c->m_setupHandler = hkMemHeap.New<hkVdbSetupHandler>();
+        c->m_customHandler = hkMemHeap.New<hkVdbCustomHandler>();
+        c->m_displayHandler = hkMemHeap.New<hkVdbDisplayHandler>();
+        c->m_signals = hkMemHeap.New<hkVdbCmdSignals>();
+        return c;
+    }
+}
+
+/// <summary>Memory statistics: an hkArray of allocator entries.</summary>
+public unsafe struct hkVdbMemStats
+{
+    public hkMemorySystem.MemoryStatistics.Entry* m_data;
+    public int m_size;
+    public int m_capacityAndFlags;
+
+    public static hkVdbMemStats* create(params (string name, long allocated, long inUse, long peakInUse, long available, long totalAvailable, long largestBlock)[] entries)
+    {
+        hkVdbMemStats* s = hkMemHeap.New<hkVdbMemStats>();
+        s->m_data = (hkMemorySystem.MemoryStatistics.Entry*)hkMemHeap.alloc(Math.Max(1, entries.Length) * sizeof(hkMemorySystem.MemoryStatistics.Entry));
+        s->m_size = s->m_capacityAndFlags = entries.Length;
+        for (int i = 0; i < entries.Length; i++)
+        {
+            hkMemorySystem.MemoryStatistics.Entry* e = &s->m_data[i];
+            e->m_allocatorName.m_stringAndFlag = hkMemHeap.Utf8(entries[i].name);
+            e->m_allocated = entries[i].allocated;
+            e->m_inUse = entries[i].inUse;
+            e->m_peakInUse = entries[i].peakInUse;
+            e->m_available = entries[i].available;
+            e->m_totalAvailable = entries[i].totalAvailable;
+            e->m_largestBlock = entries[i].largestBlock;
+        }
+        return s;
+    }
+}
+
+/// <summary>The default error filter: every type and id is enabled until it is disabled.</summary>
+public unsafe struct hkVdbDefaultErrorFilter
+{
+    private const int Capacity = 256;
+    private fixed int m_disabledTypes[Capacity];
+    private int m_numDisabledTypes;
+    private fixed uint m_disabledIds[Capacity];
+    private int m_numDisabledIds;
+
+    private static hkVdbDefaultErrorFilter* s_instance;
+
+    public static hkVdbDefaultErrorFilter* getInstance()
+    {
+        if (s_instance == null) s_instance = hkMemHeap.New<hkVdbDefaultErrorFilter>();
+        return s_instance;
+    }
+
+    public bool isEnabled(hkVdbError.Enum type)
+    {
+        for (int i = 0; i < m_numDisabledTypes; i++) if (m_disabledTypes[i] == (int)type) return false;
+        return true;
+    }
+
+    public void setEnabled(hkVdbError.Enum type, bool enabled)
+    {
+        for (int i = 0; i < m_numDisabledTypes; i++)
+        {
+            if (m_disabledTypes[i] != (int)type) continue;
+            if (enabled) m_disabledTypes[i] = m_disabledTypes[--m_numDisabledTypes];
+            return;
+        }
+        if (!enabled && m_numDisabledTypes < Capacity) m_disabledTypes[m_numDisabledTypes++] = (int)type;
+    }
+
+    public bool isEnabled(uint id)
+    {
+        for (int i = 0; i < m_numDisabledIds; i++) if (m_disabledIds[i] == id) return false;
+        return true;
+    }
+
+    public void setEnabled(uint id, bool enabled)
+    {
+        for (int i = 0; i < m_numDisabledIds; i++)
+        {
+            if (m_disabledIds[i] != id) continue;
+            if (enabled) m_disabledIds[i] = m_disabledIds[--m_numDisabledIds];
+            return;
+        }
+        if (!enabled && m_numDisabledIds < Capacity) m_disabledIds[m_numDisabledIds++] = id;
+    }
+}
+
+public static class hkMonitorStreamAnalyzer
+{
+    /// <summary>A timer node: name, type, parent, children, and one value/count per thread.</summary>
+    public unsafe struct Node
+    {
+        public sbyte* m_name;
+        public int m_type;
+        public Node* m_parent;
+        public Node** m_children;
+        public int m_numChildren;
+        public float* m_value;
+        public uint* m_count;
+        public int m_numThreads;
+
+        public static float getTimeSumOverAllFrames(Node* n)
+        {
+            float sum = 0.0f;
+            for (int i = 0; i < n->m_numThreads; i++) sum += n->m_value[i];
+            return sum;
+        }
+
+        public static uint getCountSumOverAllFrames(Node* n)
+        {
+            uint sum = 0u;
+            for (int i = 0; i < n->m_numThreads; i++) sum += n->m_count[i];
+            return sum;
+        }
+
+        /// <summary>A new node under <paramref name="parent"/> (null for a root) with per-thread values and counts.</summary>
+        public static Node* create(Node* parent, string name, int type, float[] values, uint[] counts)
+        {
+            Node* n = hkMemHeap.New<Node>();
+            n->m_name = hkMemHeap.Utf8(name);
+            n->m_type = type;
+            n->m_parent = parent;
+            n->m_numThreads = values.Length;
+            n->m_value = (float*)hkMemHeap.alloc(Math.Max(1, values.Length) * sizeof(float));
+            n->m_count = (uint*)hkMemHeap.alloc(Math.Max(1, values.Length) * sizeof(uint));
+            for (int i = 0; i < values.Length; i++) { n->m_value[i] = values[i]; n->m_count[i] = counts[i]; }
+            if (parent != null)
+            {
+                Node** children = (Node**)hkMemHeap.alloc((parent->m_numChildren + 1) * sizeof(Node*));
+                for (int i = 0; i < parent->m_numChildren; i++) children[i] = parent->m_children[i];
+                children[parent->m_numChildren] = n;
+                hkMemHeap.free(parent->m_children, 0);
+                parent->m_children = children;
+                parent->m_numChildren++;
+            }
+            return n;
+        }
+    }
+}
+
+/// <summary>A referenced stats tree holding its root node.</summary>
+public unsafe struct hkVdbStatsDeprecatedTree
+{
+    public int m_referenceCount;
+    public hkMonitorStreamAnalyzer.Node* m_root;
+
+    public static hkMonitorStreamAnalyzer.Node* getRootNode(hkVdbStatsDeprecatedTree* t) => t != null ? t->m_root : null;
+
+    public static hkVdbStatsDeprecatedTree* create(hkMonitorStreamAnalyzer.Node* root)
+    {
+        hkVdbStatsDeprecatedTree* t = hkMemHeap.New<hkVdbStatsDeprecatedTree>();
+        t->m_referenceCount = 1;
+        t->m_root = root;
+        return t;
+    }
+}
+
+/// <summary>The object tweaker: hands out a live reflected object for an id until that object goes away.</summary>
+public unsafe struct hkVdbTweaker
+{
+    public uint m_frame;
+    public int m_numObjects;
+    public ulong* m_ids;
+    public hkReflect.RecordVar** m_objects;
+
+    public static hkReflect.RecordVar* getObject(hkVdbTweaker* t, ulong id)
+    {
+        for (int i = 0; i < t->m_numObjects; i++) if (t->m_ids[i] == id) return t->m_objects[i];
+        return null;
+    }
+}
