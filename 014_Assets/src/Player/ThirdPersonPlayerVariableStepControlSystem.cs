@@ -3,6 +3,7 @@ using Unity.CharacterController;
 using Unity.Entities;
 using Unity.NetCode;
 using Unity.Collections;
+using DORVILIN.Components;
 
 [BurstCompile]
 [UpdateInGroup(typeof(PredictedSimulationSystemGroup))]

@@ -68,7 +68,7 @@ namespace RalroLio
         private static void PredictDeltaGenerated(ref Snapshot snapshot, ref Snapshot baseline1, ref Snapshot baseline2, ref GhostDeltaPredictor predictor)
         {
             snapshot.ControlledCharacter = predictor.PredictInt(snapshot.ControlledCharacter, baseline1.ControlledCharacter, baseline2.ControlledCharacter);
-            snapshot.ControlledCharacterSpawnTick = (uint)predictor.PredictInt((int)snapshot.ControlledCharacterSpawnTick, (int) baseline1.ControlledCharacterSpawnTick, baseline2.ControlledCharacter);
+            snapshot.ControlledCharacterSpawnTick = (uint)predictor.PredictInt((int)snapshot.ControlledCharacterSpawnTick, (int) baseline1.ControlledCharacterSpawnTick, (int)baseline2.ControlledCharacterSpawnTick);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

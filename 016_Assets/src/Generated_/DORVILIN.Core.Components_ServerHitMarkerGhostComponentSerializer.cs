@@ -85,7 +85,7 @@ namespace RalroLio
         private static void PredictDeltaGenerated(ref Snapshot snapshot, ref Snapshot baseline1, ref Snapshot baseline2, ref GhostDeltaPredictor predictor)
         {
             snapshot.Victim = predictor.PredictInt(snapshot.Victim, baseline1.Victim, baseline2.Victim);
-            snapshot.VictimSpawnTick = (uint)predictor.PredictInt((int)snapshot.VictimSpawnTick, (int)baseline1.VictimSpawnTick, baseline2.Victim);
+            snapshot.VictimSpawnTick = (uint)predictor.PredictInt((int)snapshot.VictimSpawnTick, (int)baseline1.VictimSpawnTick, (int)baseline2.VictimSpawnTick);
             snapshot.HitPoint_x = predictor.PredictInt(snapshot.HitPoint_x, baseline1.HitPoint_x, baseline2.HitPoint_x);
             snapshot.HitPoint_y = predictor.PredictInt(snapshot.HitPoint_y, baseline1.HitPoint_y, baseline2.HitPoint_y);
             snapshot.HitPoint_z = predictor.PredictInt(snapshot.HitPoint_z, baseline1.HitPoint_z, baseline2.HitPoint_z);

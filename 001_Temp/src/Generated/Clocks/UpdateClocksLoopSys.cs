@@ -99,6 +99,7 @@ namespace TweenGenDots.Clocks
                         }
                     }
                 }
+                else continue;
 
                 if (loopCount.ValueRO.Count >= 0) 
                     loopCount.ValueRW.Count = remainLoopCount;

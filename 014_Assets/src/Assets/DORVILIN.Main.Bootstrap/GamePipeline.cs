@@ -370,7 +370,7 @@ namespace DORVILIN.Relay.Bootstrap
             using var cts = new CancellationTokenSource(5000);
             try
             {
-                await RoomServiceWrapper.SendOpenRoomInfo(roomModel, cancellationToken: cts.Token);
+                await RoomServiceWrapper.SendOpenRoomInfo(roomModel, cts.Token);
             }
             catch (OperationCanceledException)
             {

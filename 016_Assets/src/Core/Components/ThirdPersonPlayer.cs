@@ -3,7 +3,7 @@ using Unity.Collections;
 using Unity.Entities;
 using Unity.NetCode;
 
-namespace Core.Components;
+namespace DORVILIN.Components;
 
 /// <summary>
 /// A component that makes an entity a ThirdPersonPlayer - the base for any character data an App needs. For instance related to movement, customization etc.

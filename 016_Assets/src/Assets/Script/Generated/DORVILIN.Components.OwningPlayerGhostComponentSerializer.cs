@@ -69,7 +69,7 @@ namespace RalroLio
         private static void PredictDeltaGenerated(ref Snapshot snapshot, ref Snapshot baseline1, ref Snapshot baseline2, ref GhostDeltaPredictor predictor)
         {
             snapshot.Entity = predictor.PredictInt(snapshot.Entity, baseline1.Entity, baseline2.Entity);
-            snapshot.EntitySpawnTick = (uint)predictor.PredictInt((int)snapshot.EntitySpawnTick, (int)baseline1.EntitySpawnTick, baseline2.Entity);
+            snapshot.EntitySpawnTick = (uint)predictor.PredictInt((int)snapshot.EntitySpawnTick, (int)baseline1.EntitySpawnTick, (int)baseline2.EntitySpawnTick);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -14,6 +14,7 @@ namespace RalroLio
     [BurstCompile]
     public partial struct RalroLio_SpawnHoldGhostComponentSerializer : IGhostSerializer
     {
+        internal struct Snapshot { }
         const int ChangeMaskBits = 0;
         public int ChangeMaskSizeInBits => ChangeMaskBits;
         public int SizeInSnapshot => 0;

@@ -6,7 +6,6 @@ using System;
 using System.Runtime.CompilerServices;
 using AOT;
 using UnityEngine;
-using Unity.Assertions;
 using Unity.Burst;
 using Unity.Burst.Intrinsics;
 using Unity.Entities;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using DORVILIN.Bootstrap.Backend;
 using DORVILIN.Bootstrap.Frontend;
 using DORVILIN.RelaySupport;
 using MyBox;

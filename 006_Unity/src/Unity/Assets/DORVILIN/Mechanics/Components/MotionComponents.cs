@@ -1,0 +1,5 @@
+namespace DORVILIN.Mechanics.Components
+{
+    public interface ITransformMotionComponent { }
+    public interface IPhysicsMotionComponent { }
+}

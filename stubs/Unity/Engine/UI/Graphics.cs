@@ -1,0 +1,57 @@
+// Stand-in for Unity's UnityEngine.UI graphics (Graphic, Image, RawImage, Text, Outline, Mask, CanvasScaler, GraphicRaycaster): they keep what is set, nothing is drawn.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : UIBehaviour
+    {
+        public virtual Color color { get; set; } = Color.white;
+        public virtual Material material { get; set; }
+        public virtual bool raycastTarget { get; set; } = true;
+        public virtual Texture mainTexture => null;
+        public RectTransform rectTransform => transform as RectTransform;
+    }
+
+    public abstract class MaskableGraphic : Graphic { }
+
+    public class Image : MaskableGraphic
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        public Sprite sprite { get; set; }
+        public Type type { get; set; }
+        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
+        public int fillOrigin { get; set; }
+        public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
+        float fill = 1f;
+        public bool preserveAspect { get; set; }
+        public override Texture mainTexture => sprite != null ? sprite.texture : null;
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture { get; set; }
+        public override Texture mainTexture => texture;
+    }
+
+    public class Text : MaskableGraphic
+    {
+        public virtual string text { get; set; } = "";
+    }
+
+    public class Shadow : UIBehaviour
+    {
+        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
+    }
+
+    public class Outline : Shadow { }
+    public class Mask : UIBehaviour { }
+    public class RectMask2D : UIBehaviour { }
+    public class GraphicRaycaster : UIBehaviour { }
+
+    public class CanvasScaler : UIBehaviour
+    {
+        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public ScaleMode uiScaleMode { get; set; }
+    }
+}

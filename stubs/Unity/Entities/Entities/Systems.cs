@@ -1,0 +1,253 @@
+// Stand-in for Unity.Entities systems: SystemState, SystemHandle, ComponentSystemBase, SystemBase, ISystem, ComponentSystemGroup, rate managers.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Unity.Collections;
+using Unity.Core;
+using Unity.Jobs;
+
+namespace Unity.Entities
+{
+    public interface ISystem
+    {
+        void OnCreate(ref SystemState state) { }
+        void OnUpdate(ref SystemState state) { }
+        void OnDestroy(ref SystemState state) { }
+    }
+    public interface ISystemStartStop { void OnStartRunning(ref SystemState state); void OnStopRunning(ref SystemState state); }
+    public interface ISystemCompilerGenerated { void OnCreateForCompiler(ref SystemState state) { } }
+
+    public struct SystemHandle : IEquatable<SystemHandle>
+    {
+        internal int m_World, m_Id;
+        public static SystemHandle Null => default;
+        internal SystemImpl Impl => World.s_BySeq.TryGetValue(m_World, out var w) && w.m_ById.TryGetValue(m_Id, out var s) ? s : null;
+        internal Entity Entity => Impl?.Entity ?? Entity.Null;
+        public bool Equals(SystemHandle o) => m_World == o.m_World && m_Id == o.m_Id;
+        public override bool Equals(object o) => o is SystemHandle s && Equals(s);
+        public override int GetHashCode() => m_World * 7919 + m_Id;
+        public static bool operator ==(SystemHandle a, SystemHandle b) => a.Equals(b);
+        public static bool operator !=(SystemHandle a, SystemHandle b) => !a.Equals(b);
+        public override string ToString() => Impl?.Type.Name ?? "SystemHandle.Null";
+    }
+
+    internal sealed class SystemImpl
+    {
+        [ThreadStatic] internal static SystemImpl Current;
+        internal World World; internal Type Type; internal object Instance; internal SystemState State; internal int Id; internal Entity Entity;
+        internal readonly List<EntityQuery> Queries = new List<EntityQuery>(), Required = new List<EntityQuery>();
+        internal bool RequireMatching, Enabled = true, Running, Created;
+        internal JobHandle Dependency; internal uint LastVersion;
+        internal SystemHandle Handle => new SystemHandle { m_World = World.SequenceNumber, m_Id = Id };
+        internal ComponentSystemBase Managed => Instance as ComponentSystemBase;
+        internal string Name => Type.Name;
+        internal T Run<T>(Func<T> f) { var prev = Current; Current = this; try { return f(); } finally { Current = prev; } }
+        internal void Run(Action f) { var prev = Current; Current = this; try { f(); } finally { Current = prev; } }
+        internal bool ShouldRun()
+        {
+            if (Required.Count > 0 && Required.Any(q => q.IsEmpty)) return false;
+            if (RequireMatching && Queries.Count > 0 && Queries.All(q => q.IsEmpty)) return false;
+            return true;
+        }
+        internal void Create()
+        {
+            Run(() => { if (Managed != null) Managed.OnCreate(); else ((ISystem)Instance).OnCreate(ref State); });
+            Created = true;
+        }
+        internal void Update()
+        {
+            if (!Created) return;
+            var prev = Current; Current = this;
+            try
+            {
+                if (Enabled && ShouldRun())
+                {
+                    if (!Running) { Running = true; if (Managed != null) Managed.OnStartRunning(); else if (Instance is ISystemStartStop ss) ss.OnStartRunning(ref State); }
+                    World.EntityManager.m_Version++;
+                    if (Managed != null) Managed.OnUpdate(); else ((ISystem)Instance).OnUpdate(ref State);
+                    LastVersion = World.EntityManager.m_Version;
+                }
+                else if (Running) { Running = false; if (Managed != null) Managed.OnStopRunning(); else if (Instance is ISystemStartStop ss) ss.OnStopRunning(ref State); }
+            }
+            catch (Exception e) { UnityEngine.Debug.LogException(e); }
+            finally { Current = prev; }
+        }
+        internal void Destroy()
+        {
+            if (!Created) return;
+            Run(() =>
+            {
+                if (Running) { Running = false; if (Managed != null) Managed.OnStopRunning(); else if (Instance is ISystemStartStop ss) ss.OnStopRunning(ref State); }
+                if (Managed != null) Managed.OnDestroy(); else ((ISystem)Instance).OnDestroy(ref State);
+            });
+            Created = false;
+        }
+        internal EntityQuery GetQuery(EntityQueryDesc[] d)
+        {
+            foreach (var q in Queries) if (Same(q.q.Descs, d)) return q;
+            var n = new EntityQuery(World.EntityManager, d); Queries.Add(n); return n;
+        }
+        static bool Same(EntityQueryDesc[] a, EntityQueryDesc[] b) => a.Length == b.Length && a.Zip(b, (x, y) => x.Options == y.Options && Eq(x.All, y.All) && Eq(x.Any, y.Any) && Eq(x.None, y.None) && Eq(x.Disabled, y.Disabled) && Eq(x.Absent, y.Absent) && Eq(x.Present, y.Present)).All(v => v);
+        static bool Eq(ComponentType[] a, ComponentType[] b) => a.Select(t => t.TypeIndex.Value).OrderBy(v => v).SequenceEqual(b.Select(t => t.TypeIndex.Value).OrderBy(v => v));
+    }
+
+    public partial struct SystemState
+    {
+        internal SystemImpl m;
+        public EntityManager EntityManager => m.World.EntityManager;
+        public World World => m.World;
+        public WorldUnmanaged WorldUnmanaged => m.World.Unmanaged;
+        public bool Enabled { get => m.Enabled; set => m.Enabled = value; }
+        public JobHandle Dependency { get => m.Dependency; set => m.Dependency = value; }
+        public SystemHandle SystemHandle => m.Handle;
+        public uint LastSystemVersion => m.LastVersion;
+        public uint GlobalSystemVersion => m.World.EntityManager.m_Version;
+        public Allocator WorldUpdateAllocator => Allocator.Temp;
+        public string DebugName => m.Name;
+        public ref readonly TimeData WorldTime => ref m.World.m_Time;
+        public void CompleteDependency() { }
+        public void RequireForUpdate<T>() => m.Required.Add(m.GetQuery(new[] { new EntityQueryDesc { All = new[] { ComponentType.ReadOnly<T>() }, Options = EntityQueryOptions.IncludeSystems } }));
+        public void RequireForUpdate(EntityQuery q) => m.Required.Add(q);
+        public void RequireAnyForUpdate(params EntityQuery[] qs) { var desc = qs.SelectMany(q => q.q.Descs).ToArray(); m.Required.Add(new EntityQuery(EntityManager, desc)); }
+        public EntityQuery GetEntityQuery(params ComponentType[] types) => m.GetQuery(new[] { new EntityQueryDesc { All = types } });
+        public EntityQuery GetEntityQuery(params EntityQueryDesc[] d) => m.GetQuery(d);
+        public EntityQuery GetEntityQuery(in EntityQueryBuilder b) => m.GetQuery(b.Descs);
+        public ComponentLookup<T> GetComponentLookup<T>(bool isReadOnly = false) where T : struct, IComponentData => EntityManager.GetComponentLookup<T>(isReadOnly);
+        public BufferLookup<T> GetBufferLookup<T>(bool isReadOnly = false) where T : struct, IBufferElementData => EntityManager.GetBufferLookup<T>(isReadOnly);
+        public EntityStorageInfoLookup GetEntityStorageInfoLookup() => EntityManager.GetEntityStorageInfoLookup();
+        public ComponentTypeHandle<T> GetComponentTypeHandle<T>(bool isReadOnly = false) where T : struct => EntityManager.GetComponentTypeHandle<T>(isReadOnly);
+        public BufferTypeHandle<T> GetBufferTypeHandle<T>(bool isReadOnly = false) where T : struct, IBufferElementData => EntityManager.GetBufferTypeHandle<T>(isReadOnly);
+        public EntityTypeHandle GetEntityTypeHandle() => EntityManager.GetEntityTypeHandle();
+        public SharedComponentTypeHandle<T> GetSharedComponentTypeHandle<T>() where T : struct, ISharedComponentData => new SharedComponentTypeHandle<T>(EntityManager);
+        public DynamicComponentTypeHandle GetDynamicComponentTypeHandle(ComponentType t) => EntityManager.GetDynamicComponentTypeHandle(t);
+    }
+
+    public abstract partial class ComponentSystemBase
+    {
+        internal SystemImpl m;
+        public World World => m?.World;
+        public EntityManager EntityManager => m.World.EntityManager;
+        public bool Enabled { get => m.Enabled; set => m.Enabled = value; }
+        public ref SystemState CheckedStateRef => ref m.State;
+        public SystemHandle SystemHandle => m.Handle;
+        public ref readonly TimeData Time => ref m.World.m_Time;
+        public uint LastSystemVersion => m.LastVersion;
+        public uint GlobalSystemVersion => m.World.EntityManager.m_Version;
+        public EntityQuery[] EntityQueries => m.Queries.ToArray();
+        protected internal virtual void OnCreate() { }
+        protected internal virtual void OnDestroy() { }
+        protected internal virtual void OnStartRunning() { }
+        protected internal virtual void OnStopRunning() { }
+        protected internal abstract void OnUpdate();
+        public void Update() => m.Update();
+        public bool ShouldRunSystem() => m.ShouldRun();
+        protected internal EntityQuery GetEntityQuery(params ComponentType[] types) => m.State.GetEntityQuery(types);
+        protected internal EntityQuery GetEntityQuery(params EntityQueryDesc[] d) => m.State.GetEntityQuery(d);
+        protected internal EntityQuery GetEntityQuery(in EntityQueryBuilder b) => m.State.GetEntityQuery(b);
+        public void RequireForUpdate<T>() => m.State.RequireForUpdate<T>();
+        public void RequireForUpdate(EntityQuery q) => m.State.RequireForUpdate(q);
+        public void RequireAnyForUpdate(params EntityQuery[] qs) => m.State.RequireAnyForUpdate(qs);
+    }
+
+    public abstract partial class SystemBase : ComponentSystemBase
+    {
+        public JobHandle Dependency { get => m.Dependency; set => m.Dependency = value; }
+        public void CompleteDependency() { }
+        protected ForEachLambdaJobDescription Entities => new ForEachLambdaJobDescription(this);
+        public T GetComponent<T>(Entity e) where T : struct, IComponentData => EntityManager.GetComponentData<T>(e);
+        public void SetComponent<T>(Entity e, T v) where T : struct, IComponentData => EntityManager.SetComponentData(e, v);
+        public bool HasComponent<T>(Entity e) => EntityManager.HasComponent<T>(e);
+        public DynamicBuffer<T> GetBuffer<T>(Entity e, bool isReadOnly = false) where T : struct, IBufferElementData => EntityManager.GetBuffer<T>(e);
+        public ComponentLookup<T> GetComponentLookup<T>(bool isReadOnly = false) where T : struct, IComponentData => EntityManager.GetComponentLookup<T>(isReadOnly);
+        public BufferLookup<T> GetBufferLookup<T>(bool isReadOnly = false) where T : struct, IBufferElementData => EntityManager.GetBufferLookup<T>(isReadOnly);
+        public ComponentTypeHandle<T> GetComponentTypeHandle<T>(bool isReadOnly = false) where T : struct => EntityManager.GetComponentTypeHandle<T>(isReadOnly);
+        public EntityTypeHandle GetEntityTypeHandle() => EntityManager.GetEntityTypeHandle();
+    }
+
+    public interface IRateManager
+    {
+        bool ShouldGroupUpdate(ComponentSystemGroup group);
+        float Timestep { get; set; }
+    }
+    public static class RateUtils
+    {
+        public const float MinFixedDeltaTime = 0.0001f;
+        public sealed class FixedRateCatchUpManager : IRateManager
+        {
+            double m_Last = -1, m_Acc; bool m_Pushed; int m_Steps;
+            public FixedRateCatchUpManager(float timeStep) { Timestep = timeStep; }
+            public float Timestep { get; set; }
+            public bool ShouldGroupUpdate(ComponentSystemGroup group)
+            {
+                var w = group.World;
+                if (m_Pushed) { w.PopTime(); m_Pushed = false; }
+                else
+                {
+                    var t = w.Time; if (m_Last < 0) m_Last = t.ElapsedTime - t.DeltaTime;
+                    m_Acc += t.ElapsedTime - m_Last; m_Last = t.ElapsedTime; m_Steps = 0;
+                }
+                if (m_Acc + 1e-6 < Timestep || m_Steps >= 4) { if (m_Steps >= 4) m_Acc = 0; return false; }
+                m_Acc -= Timestep; m_Steps++;
+                w.PushTime(new TimeData(m_Last - m_Acc, Timestep)); m_Pushed = true;
+                return true;
+            }
+        }
+    }
+
+    public abstract partial class ComponentSystemGroup : SystemBase
+    {
+        internal readonly List<SystemImpl> m_Systems = new List<SystemImpl>();
+        bool m_Dirty;
+        public bool EnableSystemSorting { get; set; } = true;
+        public IRateManager RateManager { get; set; }
+        public IReadOnlyList<ComponentSystemBase> Systems => m_Systems.Select(s => s.Managed).Where(s => s != null).ToList();
+        public NativeList<SystemHandle> GetAllSystems(Allocator a = Allocator.Temp) { var l = new NativeList<SystemHandle>(m_Systems.Count, a); foreach (var s in m_Systems) l.Add(s.Handle); return l; }
+        public void AddSystemToUpdateList(ComponentSystemBase s) => AddSystemToUpdateList(s.SystemHandle);
+        public void AddSystemToUpdateList(SystemHandle h) { var s = h.Impl; if (s != null && !m_Systems.Contains(s)) { m_Systems.Add(s); m_Dirty = true; } }
+        public void RemoveSystemFromUpdateList(ComponentSystemBase s) => RemoveSystemFromUpdateList(s.SystemHandle);
+        public void RemoveSystemFromUpdateList(SystemHandle h) { m_Systems.Remove(h.Impl); m_Dirty = true; }
+        public void SortSystems()
+        {
+            m_Dirty = false;
+            if (!EnableSystemSorting) return;
+            int Bucket(SystemImpl s) { var a = s.Type.GetCustomAttributes<UpdateInGroupAttribute>().FirstOrDefault(x => x.GroupType.IsAssignableFrom(GetType())); return a == null ? 1 : a.OrderFirst ? 0 : a.OrderLast ? 2 : 1; }
+            var sorted = new List<SystemImpl>();
+            foreach (var b in new[] { 0, 1, 2 })
+            {
+                var items = m_Systems.Where(s => Bucket(s) == b).OrderBy(s => s.Type.FullName, StringComparer.Ordinal).ToList();
+                var after = items.ToDictionary(s => s, s => new HashSet<SystemImpl>());
+                foreach (var s in items)
+                {
+                    foreach (var a in s.Type.GetCustomAttributes<UpdateAfterAttribute>()) foreach (var o in items) if (o != s && a.SystemType.IsAssignableFrom(o.Type)) after[s].Add(o);
+                    foreach (var a in s.Type.GetCustomAttributes<UpdateBeforeAttribute>()) foreach (var o in items) if (o != s && a.SystemType.IsAssignableFrom(o.Type)) after[o].Add(s);
+                }
+                var done = new HashSet<SystemImpl>();
+                while (done.Count < items.Count)
+                {
+                    var next = items.FirstOrDefault(s => !done.Contains(s) && after[s].All(done.Contains));
+                    if (next == null) { UnityEngine.Debug.LogError($"Found a ordering cycle in {GetType().Name}"); next = items.First(s => !done.Contains(s)); }
+                    done.Add(next); sorted.Add(next);
+                }
+            }
+            m_Systems.Clear(); m_Systems.AddRange(sorted);
+        }
+        protected internal override void OnUpdate()
+        {
+            if (m_Dirty) SortSystems();
+            if (RateManager == null) { UpdateAllSystems(); return; }
+            while (RateManager.ShouldGroupUpdate(this)) UpdateAllSystems();
+        }
+        protected void UpdateAllSystems() { foreach (var s in m_Systems.ToArray()) if (s.Created) s.Update(); }
+        protected internal override void OnDestroy() { m_Systems.Clear(); }
+    }
+}
+
+namespace Unity.Core
+{
+    public readonly struct TimeData
+    {
+        public readonly double ElapsedTime; public readonly float DeltaTime;
+        public TimeData(double elapsedTime, float deltaTime) { ElapsedTime = elapsedTime; DeltaTime = deltaTime; }
+    }
+}

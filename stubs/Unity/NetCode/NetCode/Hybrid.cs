@@ -1,0 +1,44 @@
+// Stand-in for Unity NetCode's Hybrid presentation (GhostPresentationGameObjectSystem, GhostAnimationController, GhostPlayableBehaviour): data kept, nothing drawn.
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Unity.Entities;
+using UnityEngine;
+using UnityEngine.Playables;
+
+namespace Unity.NetCode.Hybrid
+{
+    [WorldSystemFilter(WorldSystemFilterFlags.ClientSimulation)]
+    [UpdateInGroup(typeof(PresentationSystemGroup))]
+    public partial class GhostPresentationGameObjectSystem : SystemBase
+    {
+        readonly Dictionary<Entity, GameObject> m_Objects = new Dictionary<Entity, GameObject>();
+        protected override void OnUpdate() { }
+        public GameObject GetGameObjectForEntity(EntityManager entityManager, Entity entity)
+        {
+            if (m_Objects.TryGetValue(entity, out var go)) return go;
+            return entityManager.Exists(entity) && entityManager.HasComponent<GameObject>(entity) ? entityManager.GetComponentObject<GameObject>(entity) : null;
+        }
+    }
+
+    public class GhostAnimationController : MonoBehaviour
+    {
+        readonly Dictionary<Type, object> m_Data = new Dictionary<Type, object>();
+        internal World World; internal Entity Entity;
+        public ref T GetPlayableDataRef<T>() where T : unmanaged, IComponentData
+        {
+            if (!m_Data.TryGetValue(typeof(T), out var b)) m_Data[typeof(T)] = b = new StrongBox<T>();
+            return ref ((StrongBox<T>)b).Value;
+        }
+        public T GetPlayableData<T>() where T : unmanaged, IComponentData => GetPlayableDataRef<T>();
+        public T GetEntityComponentData<T>() where T : unmanaged, IComponentData
+            => World != null && World.EntityManager.HasComponent<T>(Entity) ? World.EntityManager.GetComponentData<T>(Entity) : default;
+        public void SetEntityComponentData<T>(T data) where T : unmanaged, IComponentData
+        { if (World != null && World.EntityManager.HasComponent<T>(Entity)) World.EntityManager.SetComponentData(Entity, data); }
+    }
+
+    public abstract class GhostPlayableBehaviour : PlayableBehaviour
+    {
+        public abstract void PreparePredictedData(NetworkTick serverTick, float deltaTime, bool isRollback);
+    }
+}

@@ -1,0 +1,106 @@
+using System;
+using TweenDotsGen;
+using TweenDotsGen.Generator;
+using TweenGenDots.Clocks;
+using Unity.Core;
+using Unity.Entities;
+using Unity.Mathematics;
+using Unity.NetCode;
+using Xunit;
+
+namespace DORVILIN.Tests.Tween
+{
+    [Collection("ECS worlds")]
+    public class TweenClockTests : IDisposable
+    {
+        const byte Identity = 2; // no easing declared at 2: TweenSingleEasing.SingleEasing returns t
+        readonly World world;
+        double time;
+        EntityManager Em => world.EntityManager;
+
+        public TweenClockTests()
+        {
+            _ = typeof(TweenClocksExtentions).Assembly; // load the game's assembly: systems are found among loaded assemblies
+            world = ClientServerBootstrap.CreateServerWorld("DORVILIN SERVER WORLD");
+        }
+
+        public void Dispose() => world.Dispose();
+
+        void Frame()
+        {
+            time += 0.25;
+            world.SetTime(new TimeData(time, 0.25f));
+            world.GetExistingSystemManaged<SimulationSystemGroup>().Update();
+        }
+
+        Entity Pivo(int index)
+        {
+            var e = Em.CreateEntity();
+            Em.AddComponentData(e, new JopaPivo());
+            Em.AddComponentData(e, new TweenForJopaPivo { Index = index, StartValue = new JopaPivo(), EndValue = new JopaPivo { Zet = 10 } });
+            return e;
+        }
+
+        float Zet(Entity e) => Em.GetComponentData<JopaPivo>(e).Zet;
+
+        Entity BaseClock(byte easing, TweenLoopType loop = TweenLoopType.Restart, int count = 0)
+        {
+            var clock = Em.TweenGenBaseClock();
+            Em.SetComponentData(clock, TweenClockTimer.CreateTimer(1));
+            Em.SetComponentData(clock, new TweenClockIndexRange { Value = new int2(0, 0) });
+            Em.SetComponentData(clock, new TweenClockBaseEasingFunc { EasingIndex = easing });
+            Em.SetComponentData(clock, new TweenClockLoopMode { LoopType = loop });
+            Em.SetComponentData(clock, new TweenClockLoopCount { Count = count });
+            return clock;
+        }
+
+        [Theory]
+        [InlineData(Identity, 5f)]
+        [InlineData(TweenSingleEasing.TweenDotsGenTweenBaseEasingDeclarationsEaseIn, 1.25f)]
+        [InlineData(TweenSingleEasing.TweenDotsGenTweenBaseEasingDeclarationsEaseOut, 8.75f)]
+        public void OneSecondClockDrivesJopaPivoToItsEndAndDisables(byte easing, float atHalf)
+        {
+            var clock = BaseClock(easing);
+            var pivo = Pivo(0);
+            Frame(); Frame();
+            Assert.Equal(atHalf, Zet(pivo), 4);
+            Frame(); Frame();
+            Assert.Equal(10f, Zet(pivo), 4);
+            Assert.True(Em.IsComponentEnabled<TweenClockComponents>(clock));
+            Frame(); Frame();
+            Assert.False(Em.IsComponentEnabled<TweenClockComponents>(clock));
+            Assert.Equal(10f, Zet(pivo), 4);
+        }
+
+        [Fact]
+        public void YoYoClockWithLoopCountTwoGoesThereBackThereAndStops()
+        {
+            var clock = BaseClock(Identity, TweenLoopType.YoYo, 2);
+            var pivo = Pivo(0);
+            var seen = new float[14];
+            for (int i = 0; i < seen.Length; i++) { Frame(); seen[i] = Zet(pivo); }
+            Assert.Equal(new[] { 2.5f, 5, 7.5f, 10, 7.5f, 5, 2.5f, 0, 2.5f, 5, 7.5f, 10, 10, 10 }, seen);
+            Assert.False(Em.IsComponentEnabled<TweenClockComponents>(clock));
+            Assert.Equal(0, Em.GetComponentData<TweenClockLoopCount>(clock).Count);
+        }
+
+        [Fact]
+        public void GroupClockAppliesItsEasingBlobPerComponentIndex()
+        {
+            var clock = Em.TweenGenGroupClock();
+            var blob = TweenClocksExtentions.CreateBlobAssetWithFloatArray(new[] { 0.1f, 0.2f });
+            Em.SetComponentData(clock, TweenClockTimer.CreateTimer(1));
+            Em.SetComponentData(clock, new TweenClockIndexRange { Value = new int2(0, 3) });
+            Em.SetComponentData(clock, new TweenClockGroupEasingFunc { GroupEasingIndex = TweenGroupEasing.TweenDotsGenTweenBaseGroupEasingClassLinear, AdditionalData = blob });
+            var first = Pivo(0);
+            var last = Pivo(3);
+            var outside = Pivo(4);
+            Frame(); Frame();
+            Assert.Equal(3f, Zet(first), 4);   // 0.5 + 0 * 0.1 - 0.2
+            Assert.Equal(6f, Zet(last), 4);    // 0.5 + 3 * 0.1 - 0.2
+            Assert.Equal(0f, Zet(outside), 4);
+            world.Dispose();
+            blob.Dispose();
+        }
+    }
+}
