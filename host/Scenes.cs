@@ -31,9 +31,9 @@ namespace DORVILIN.Host
             Set(new GameObject("Bootstrapper").AddComponent<Bootstrapper>(), "_version", Application.version);
         }
 
-        static T Service<T>(GameObject parent) where T : Component => (T)Service(parent, typeof(T));
+        static T Service<T>(GameObject parent) where T : UnityEngine.Component => (T)Service(parent, typeof(T));
 
-        static Component Service(GameObject parent, Type type)
+        static UnityEngine.Component Service(GameObject parent, Type type)
         {
             var go = new GameObject(type.Name);
             go.transform.SetParent(parent.transform, false);

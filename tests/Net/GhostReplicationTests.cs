@@ -26,7 +26,7 @@ namespace DORVILIN.Tests.Net
 
         public GhostReplicationTests()
         {
-            System.Runtime.CompilerServices.RuntimeHelpers.RunModuleConstructor(typeof(FirstPersonPlayer).Module.ModuleHandle);
+            _ = typeof(FirstPersonPlayer).Assembly; // NetCode finds serializers in loaded assemblies
             (server, client) = (ClientServerBootstrap.CreateServerWorld("GhostTestServer"), ClientServerBootstrap.CreateClientWorld("GhostTestClient"));
             var ep = NetworkEndpoint.LoopbackIpv4.WithPort(s_Port++);
             Assert.True(Driver(S).ValueRW.Listen(ep));
@@ -117,7 +117,7 @@ namespace DORVILIN.Tests.Net
             S.SetComponentData(a, new JumpAnimationData { Phase = 0.1234f });
             S.SetComponentEnabled<SpawnHold>(a, false);
             S.SetComponentEnabled<PhysicsWaypointFollower>(a, false);
-            Tick(2);
+            Tick(1);
 
             var (ca, cb) = (OnClient(a), OnClient(b));
             foreach (var check in checks) check(ca, cb);

@@ -14,15 +14,9 @@ namespace DORVILIN.Tests.Tween
     public class TweenClockTests : IDisposable
     {
         const byte Identity = 2; // no easing declared at 2: TweenSingleEasing.SingleEasing returns t
-        readonly World world;
+        readonly World world = ClientServerBootstrap.CreateServerWorld("DORVILIN SERVER WORLD");
         double time;
         EntityManager Em => world.EntityManager;
-
-        public TweenClockTests()
-        {
-            _ = typeof(TweenClocksExtentions).Assembly; // load the game's assembly: systems are found among loaded assemblies
-            world = ClientServerBootstrap.CreateServerWorld("DORVILIN SERVER WORLD");
-        }
 
         public void Dispose() => world.Dispose();
 
@@ -101,6 +95,26 @@ namespace DORVILIN.Tests.Tween
             Assert.Equal(0f, Zet(outside), 4);
             world.Dispose();
             blob.Dispose();
+        }
+
+        [Fact]
+        public void AuthBakerMakesTestClocksThatDriveItsPivos()
+        {
+            var go = new UnityEngine.GameObject("Auth");
+            go.AddComponent<Auth>();
+            Unity.Entities.BakingUtility.BakeGameObjects(world, go);
+            UnityEngine.Object.DestroyImmediate(go);
+            var pivos = Em.CreateEntityQuery(typeof(JopaPivo), typeof(TweenForJopaPivo)).ToEntityArray(Unity.Collections.Allocator.Temp).ToArray();
+            var main = Array.Find(pivos, e => Em.GetComponentData<TweenForJopaPivo>(e).Index == 3);
+            var other = Array.Find(pivos, e => Em.GetComponentData<TweenForJopaPivo>(e).Index == 5);
+            Frame(); Frame();
+            Assert.Equal(12 * 0.421875f, Zet(main), 4); // timer 1: 2 s started at half, EaseIn(0.75)
+            Frame(); Frame();
+            Assert.Equal(12f, Zet(main), 4);
+            Assert.Equal(1f, Zet(other), 4);            // timer 2: 1 s of 10 s, identity easing (4)
+            Frame();
+            var clocks = Em.CreateEntityQuery(typeof(TweenClockTimer)).ToEntityArray(Unity.Collections.Allocator.Temp).ToArray();
+            Assert.Equal(new[] { false, true }, Array.ConvertAll(clocks, c => Em.IsComponentEnabled<TweenClockComponents>(c)));
         }
     }
 }

@@ -12,18 +12,18 @@ namespace Draviro
         internal static bool IsUnity(Type t) => t.Assembly.GetName().Name.StartsWith("Unity");
         static bool IsDraviro(Type t) => t.Assembly == typeof(BootstrapTools).Assembly;
 
-        public static SystemHandle InjectSystem(SystemTypeIndex type, World world, ComponentSystemGroup defaultGroup = null)
+        public static SystemHandle InjectSystem(SystemTypeIndex type, World world)
         {
             var t = TypeManager.GetSystemType(type);
             foreach (var a in t.GetCustomAttributes<UpdateInGroupAttribute>(true))
-                if (world.GetExistingSystem(a.GroupType) == SystemHandle.Null && !a.GroupType.IsAbstract) InjectSystem(TypeManager.GetSystemTypeIndex(a.GroupType), world, defaultGroup);
+                if (world.GetExistingSystem(a.GroupType) == SystemHandle.Null && !a.GroupType.IsAbstract) InjectSystem(TypeManager.GetSystemTypeIndex(a.GroupType), world);
             var existed = world.GetExistingSystem(t);
             if (existed != SystemHandle.Null) return existed;
-            Inject(new[] { t }, world, defaultGroup);
+            Inject(new[] { t }, world, null);
             return world.GetExistingSystem(t);
         }
 
-        public static void InjectUnitySystems(IEnumerable<SystemTypeIndex> systems, World world, ComponentSystemGroup defaultGroup = null, bool silenceWarnings = true)
+        public static void InjectUnitySystems(IEnumerable<SystemTypeIndex> systems, World world, ComponentSystemGroup defaultGroup = null)
             => Inject(systems.Select(TypeManager.GetSystemType).Where(IsUnity), world, defaultGroup);
 
         public static void InjectUserSystems(IEnumerable<SystemTypeIndex> systems, World world, ComponentSystemGroup defaultGroup = null)

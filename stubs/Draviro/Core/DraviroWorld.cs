@@ -6,7 +6,6 @@ namespace Draviro
     public class DraviroWorld : World
     {
         public enum WorldRole { Single, Client, Server, ThinClient }
-        public WorldRole worldRole { get; }
         public bool useExplicitSystemOrdering;
         public InitializationSystemGroup initializationSystemGroup { get; }
         public SimulationSystemGroup simulationSystemGroup { get; }
@@ -14,7 +13,6 @@ namespace Draviro
 
         public DraviroWorld(string name, WorldFlags flags = WorldFlags.Game, WorldRole role = WorldRole.Single) : base(name, flags)
         {
-            worldRole = role;
             initializationSystemGroup = GetOrCreateSystemManaged<InitializationSystemGroup>();
             simulationSystemGroup = GetOrCreateSystemManaged<SimulationSystemGroup>();
             presentationSystemGroup = GetOrCreateSystemManaged<PresentationSystemGroup>();

@@ -27,7 +27,7 @@ namespace Draviro.Kinemation
             ref var a = ref keys[i - 1].value;
             ref var b = ref keys[i].value;
             float f = (time - keys[i - 1].time) / (keys[i].time - keys[i - 1].time);
-            return new TransformQvvs(math.lerp(a.position, b.position, f), math.slerp(a.rotation, b.rotation, f), math.lerp(a.scale, b.scale, f), math.lerp(a.stretch, b.stretch, f), a.worldIndex);
+            return new TransformQvvs(math.lerp(a.position, b.position, f), math.slerp(a.rotation, b.rotation, f), math.lerp(a.scale, b.scale, f), math.lerp(a.stretch, b.stretch, f), a.context32);
         }
     }
 

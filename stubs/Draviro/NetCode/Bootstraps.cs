@@ -15,16 +15,7 @@ namespace Draviro.Compatibility.UnityNetCode
 
     public static class DraviroClientServerBootstrap
     {
-        static void LoadReferences()
-        {
-            var seen = new HashSet<string>();
-            var todo = new Stack<Assembly>(AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic));
-            while (todo.Count > 0)
-                foreach (var r in todo.Pop().GetReferencedAssemblies())
-                    if (!r.Name.StartsWith("System") && !r.Name.StartsWith("Microsoft") && seen.Add(r.Name)) try { todo.Push(Assembly.Load(r)); } catch (Exception) { }
-        }
-
-        internal static Type Find<TI>() { LoadReferences(); return FindLoaded<TI>(); }
+        internal static Type Find<TI>() { TypeManager.Initialize(); return FindLoaded<TI>(); }
         static Type FindLoaded<TI>() => AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
             .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
             .FirstOrDefault(t => typeof(TI).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t.GetConstructor(Type.EmptyTypes) != null);

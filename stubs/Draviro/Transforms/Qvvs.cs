@@ -15,7 +15,6 @@ namespace Draviro.Transforms
         {
             this.position = position; this.rotation = rotation; this.scale = scale; this.stretch = stretch; context32 = worldIndex;
         }
-        public int worldIndex { get => context32; set => context32 = value; }
         public static TransformQvvs identity => new TransformQvvs(float3.zero, quaternion.identity, 1f, new float3(1f), 0);
     }
 
@@ -32,7 +31,7 @@ namespace Draviro.Transforms
         {
             var inv = math.conjugate(a.rotation);
             var rcp = 1f / a.scale;
-            return new TransformQvvs(math.rotate(inv, b.position - a.position) * rcp / a.stretch, math.mul(inv, b.rotation), b.scale * rcp, b.stretch, b.worldIndex);
+            return new TransformQvvs(math.rotate(inv, b.position - a.position) * rcp / a.stretch, math.mul(inv, b.rotation), b.scale * rcp, b.stretch, b.context32);
         }
     }
 }

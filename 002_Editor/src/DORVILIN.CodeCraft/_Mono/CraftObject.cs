@@ -51,7 +51,7 @@ namespace DORVILIN.CodeCraft
 			error = null;
 			if (TryGetComponent(out Rigidbody _))
 				error = "IsPhysics requires PhysicsBodyAuthoring, not a GameObject Rigidbody.";
-			if (TryGetComponent(out Collider _))
+			if (TryGetComponent(out UnityEngine.Collider _))
 				error = "IsPhysics cannot use a GameObject Collider on its root: it prevents PhysicsBodyAuthoring baking. Replace it with PhysicsShapeAuthoring.";
 
 			TryGetComponent(out PhysicsShapeAuthoring shape);

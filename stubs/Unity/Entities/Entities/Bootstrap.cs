@@ -11,7 +11,8 @@ namespace Unity.Entities
     public static class DefaultWorldInitialization
     {
         public static event Action<World> DefaultWorldInitialized;
-        static IEnumerable<Type> AllTypes() => AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } });
+        static AppDomain LoadedDomain() { TypeManager.Initialize(); return AppDomain.CurrentDomain; }
+        static IEnumerable<Type> AllTypes() => LoadedDomain().GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } });
 
         public static World Initialize(string defaultWorldName, bool editorWorld = false)
         {

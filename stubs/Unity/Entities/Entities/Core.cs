@@ -107,6 +107,17 @@ namespace Unity.Entities
 
     public static unsafe class TypeManager
     {
+        // As Unity's player, whose script assemblies are all loaded at start: loads what the loaded assemblies reference.
+        static bool s_Initialized;
+        public static void Initialize()
+        {
+            if (s_Initialized) return; s_Initialized = true;
+            var seen = new HashSet<string>(); var todo = new Stack<Assembly>(AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic));
+            while (todo.Count > 0)
+                foreach (var r in todo.Pop().GetReferencedAssemblies())
+                    if (!r.Name.StartsWith("System") && !r.Name.StartsWith("Microsoft") && seen.Add(r.Name)) try { todo.Push(Assembly.Load(r)); } catch (Exception) { }
+        }
+
         public enum TypeCategory { ComponentData, BufferData, ISharedComponentData, EntityData, UnityEngineObject }
         internal enum Kind { Unmanaged, Buffer, Managed, Shared }
         public sealed class TypeInfo
@@ -122,7 +133,6 @@ namespace Unity.Entities
         static readonly Dictionary<Type, SystemTypeIndex> s_SystemIndex = new Dictionary<Type, SystemTypeIndex>();
         static readonly object s_Lock = new object();
 
-        public static void Initialize() { }
         public static TypeIndex GetTypeIndex<T>() => GetTypeIndex(typeof(T));
         public static TypeIndex GetTypeIndex(Type t)
         {

@@ -8,12 +8,10 @@ namespace Unity.Mathematics
         public float3 pos;
         public static readonly RigidTransform identity = new RigidTransform(quaternion.identity, float3.zero);
         public RigidTransform(quaternion rotation, float3 translation) { rot = rotation; pos = translation; }
-        public RigidTransform(float4x4 m) { rot = new quaternion(m); pos = new float3(m.c3.x, m.c3.y, m.c3.z); }
     }
     public static partial class math
     {
         public static RigidTransform inverse(RigidTransform t) { var r = inverse(t.rot); return new RigidTransform(r, -rotate(r, t.pos)); }
-        public static RigidTransform mul(RigidTransform a, RigidTransform b) => new RigidTransform(mul(a.rot, b.rot), rotate(a.rot, b.pos) + a.pos);
         public static float3 transform(RigidTransform t, float3 p) => rotate(t.rot, p) + t.pos;
     }
 }

@@ -8,16 +8,6 @@ namespace Unity.Mathematics
         public bool2(bool x, bool y) { this.x = x; this.y = y; }
         public bool2(bool v) { x = v; y = v; }
         public static implicit operator bool2(bool v) => new bool2(v);
-        public static bool2 operator &(bool2 a, bool2 b) => new bool2(a.x & b.x, a.y & b.y);
-        public static bool2 operator &(bool2 a, bool b) => new bool2(a.x & b, a.y & b);
-        public static bool2 operator &(bool a, bool2 b) => new bool2(a & b.x, a & b.y);
-        public static bool2 operator |(bool2 a, bool2 b) => new bool2(a.x | b.x, a.y | b.y);
-        public static bool2 operator |(bool2 a, bool b) => new bool2(a.x | b, a.y | b);
-        public static bool2 operator |(bool a, bool2 b) => new bool2(a | b.x, a | b.y);
-        public static bool2 operator ^(bool2 a, bool2 b) => new bool2(a.x ^ b.x, a.y ^ b.y);
-        public static bool2 operator ^(bool2 a, bool b) => new bool2(a.x ^ b, a.y ^ b);
-        public static bool2 operator ^(bool a, bool2 b) => new bool2(a ^ b.x, a ^ b.y);
-        public static bool2 operator !(bool2 a) => new bool2(!a.x, !a.y);
         public static bool2 operator ==(bool2 a, bool2 b) => new bool2(a.x == b.x, a.y == b.y);
         public static bool2 operator ==(bool2 a, bool b) => new bool2(a.x == b, a.y == b);
         public static bool2 operator ==(bool a, bool2 b) => new bool2(a == b.x, a == b.y);

@@ -10,7 +10,6 @@ namespace Unity.Mathematics
         public float2(float v) { x = v; y = v; }
         public static implicit operator float2(float v) => new float2(v);
         public static implicit operator float2(int2 v) => new float2(v.x, v.y);
-        public static explicit operator float2(double v) => new float2((float)v);
         public static float2 operator +(float2 a, float2 b) => new float2(a.x + b.x, a.y + b.y);
         public static float2 operator +(float2 a, float b) => new float2(a.x + b, a.y + b);
         public static float2 operator +(float a, float2 b) => new float2(a + b.x, a + b.y);

@@ -10,7 +10,6 @@ namespace Unity.Mathematics
         public int2(int v) { x = v; y = v; }
         public static implicit operator int2(int v) => new int2(v);
         public static explicit operator int2(float2 v) => new int2((int)v.x, (int)v.y);
-        public static explicit operator int2(float v) => new int2((int)v);
         public static int2 operator +(int2 a, int2 b) => new int2(a.x + b.x, a.y + b.y);
         public static int2 operator +(int2 a, int b) => new int2(a.x + b, a.y + b);
         public static int2 operator +(int a, int2 b) => new int2(a + b.x, a + b.y);

@@ -4,34 +4,19 @@ namespace Unity.Mathematics
 {
     public static partial class math
     {
-        public const float PI = 3.14159265358979323846f, PI2 = PI * 2f, EPSILON = 1.1920928955078125e-7f, FLT_MIN_NORMAL = 1.175494351e-38f, INFINITY = float.PositiveInfinity;
-        public const float TORADIANS = PI / 180f, TODEGREES = 180f / PI;
+        public const float PI = 3.14159265358979323846f, FLT_MIN_NORMAL = 1.175494351e-38f, TORADIANS = PI / 180f, TODEGREES = 180f / PI;
         public static float3 cross(float3 a, float3 b) => new float3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static float3 up() => new float3(0f, 1f, 0f);
         public static float3 forward() => new float3(0f, 0f, 1f);
         public static float3 right() => new float3(1f, 0f, 0f);
-        public static float3 up(quaternion q) => rotate(q, up());
         public static float3 forward(quaternion q) => rotate(q, forward());
-        public static float3 right(quaternion q) => rotate(q, right());
         public static void sincos(float a, out float s, out float c) { s = MathF.Sin(a); c = MathF.Cos(a); }
-        public static int asint(float a) => BitConverter.SingleToInt32Bits(a);
-        public static uint asuint(float a) => (uint)BitConverter.SingleToInt32Bits(a);
-        public static float asfloat(int a) => BitConverter.Int32BitsToSingle(a);
-        public static float asfloat(uint a) => BitConverter.Int32BitsToSingle((int)a);
-        public static int countbits(uint a) => System.Numerics.BitOperations.PopCount(a);
-        public static int lzcount(uint a) => System.Numerics.BitOperations.LeadingZeroCount(a);
-        public static int tzcount(uint a) => a == 0 ? 32 : System.Numerics.BitOperations.TrailingZeroCount(a);
-        public static int ceilpow2(int a) { a -= 1; a |= a >> 1; a |= a >> 2; a |= a >> 4; a |= a >> 8; a |= a >> 16; return a + 1; }
 
-        // quaternion
         public static float dot(quaternion a, quaternion b) => dot(a.value, b.value);
-        public static float length(quaternion q) => length(q.value);
-        public static float lengthsq(quaternion q) => dot(q.value, q.value);
         public static quaternion conjugate(quaternion q) => new quaternion(-q.value.x, -q.value.y, -q.value.z, q.value.w);
         public static quaternion inverse(quaternion q) => new quaternion(conjugate(q).value / dot(q.value, q.value));
         public static quaternion normalize(quaternion q) => new quaternion(normalize(q.value));
-        public static quaternion normalizesafe(quaternion q) => normalizesafe(q, Mathematics.quaternion.identity);
-        public static quaternion normalizesafe(quaternion q, quaternion d) { float l = dot(q.value, q.value); return l > FLT_MIN_NORMAL ? new quaternion(q.value * (1f / MathF.Sqrt(l))) : d; }
+        public static quaternion normalizesafe(quaternion q) { float l = dot(q.value, q.value); return l > FLT_MIN_NORMAL ? new quaternion(q.value * (1f / MathF.Sqrt(l))) : Mathematics.quaternion.identity; }
         public static quaternion mul(quaternion a, quaternion b)
         {
             float4 p = a.value, q = b.value;
@@ -49,25 +34,10 @@ namespace Unity.Mathematics
             float ang = MathF.Acos(d), s = 1f / MathF.Sqrt(1f - d * d);
             return new quaternion(a.value * (MathF.Sin(ang * (1f - t)) * s) + bv * (MathF.Sin(ang * t) * s));
         }
-        public static float angle(quaternion a, quaternion b) { float d = MathF.Abs(dot(a, b)); return 2f * MathF.Acos(MathF.Min(d, 1f)); }
 
-        // matrices (column-major)
-        public static float3 mul(float3x3 m, float3 v) => m.c0 * v.x + m.c1 * v.y + m.c2 * v.z;
-        public static float3x3 mul(float3x3 a, float3x3 b) => new float3x3(mul(a, b.c0), mul(a, b.c1), mul(a, b.c2));
-        public static float3x3 transpose(float3x3 m) => new float3x3(m.c0.x, m.c0.y, m.c0.z, m.c1.x, m.c1.y, m.c1.z, m.c2.x, m.c2.y, m.c2.z);
         public static float4 mul(float4x4 m, float4 v) => m.c0 * v.x + m.c1 * v.y + m.c2 * v.z + m.c3 * v.w;
         public static float4x4 mul(float4x4 a, float4x4 b) => new float4x4(mul(a, b.c0), mul(a, b.c1), mul(a, b.c2), mul(a, b.c3));
-        public static float3 transform(float4x4 m, float3 p) { var r = mul(m, new float4(p, 1f)); return new float3(r.x, r.y, r.z); }
-        public static float3 rotate(float4x4 m, float3 d) { var r = mul(m, new float4(d, 0f)); return new float3(r.x, r.y, r.z); }
-        public static float4x4 transpose(float4x4 m) => new float4x4(
-            new float4(m.c0.x, m.c1.x, m.c2.x, m.c3.x), new float4(m.c0.y, m.c1.y, m.c2.y, m.c3.y),
-            new float4(m.c0.z, m.c1.z, m.c2.z, m.c3.z), new float4(m.c0.w, m.c1.w, m.c2.w, m.c3.w));
-        public static float4x4 fastinverse(float4x4 m)
-        {
-            var r = transpose(new float3x3(m));
-            var t = -mul(r, new float3(m.c3.x, m.c3.y, m.c3.z));
-            return new float4x4(r, t);
-        }
+        public static float3 transform(float4x4 m, float3 p) => mul(m, new float4(p, 1f)).xyz;
         public static float4x4 inverse(float4x4 m)
         {
             var a = new float[16]; var o = new float[16];

@@ -18,17 +18,11 @@ namespace Unity.Mathematics
             else { s = MathF.Sqrt(1f + c.z - a.x - b.y) * 2f; value = new float4((c.x + a.z) / s, (c.y + b.z) / s, 0.25f * s, (a.y - b.x) / s); }
             value = math.normalize(value);
         }
-        public quaternion(float4x4 m) : this(new float3x3(m)) { }
         public static quaternion AxisAngle(float3 axis, float angle) { math.sincos(0.5f * angle, out float s, out float c); return new quaternion(new float4(axis * s, c)); }
         public static quaternion RotateX(float a) { math.sincos(0.5f * a, out float s, out float c); return new quaternion(s, 0f, 0f, c); }
         public static quaternion RotateY(float a) { math.sincos(0.5f * a, out float s, out float c); return new quaternion(0f, s, 0f, c); }
         public static quaternion RotateZ(float a) { math.sincos(0.5f * a, out float s, out float c); return new quaternion(0f, 0f, s, c); }
         public static quaternion EulerXYZ(float3 r) => math.mul(RotateZ(r.z), math.mul(RotateY(r.y), RotateX(r.x)));
-        public static quaternion EulerXYZ(float x, float y, float z) => EulerXYZ(new float3(x, y, z));
-        public static quaternion EulerZXY(float3 r) => math.mul(RotateY(r.y), math.mul(RotateX(r.x), RotateZ(r.z)));
-        public static quaternion EulerZXY(float x, float y, float z) => EulerZXY(new float3(x, y, z));
-        public static quaternion Euler(float3 r) => EulerZXY(r);
-        public static quaternion Euler(float x, float y, float z) => EulerZXY(new float3(x, y, z));
         public static quaternion LookRotation(float3 forward, float3 up)
         {
             var t = math.normalize(math.cross(up, forward));

@@ -2,5 +2,4 @@
 namespace Unity.Mathematics
 {
     public partial struct float4 { public float3 xyz { get => new float3(x, y, z); set { x = value.x; y = value.y; z = value.z; } } }
-    public partial struct float3 { public float2 xy { get => new float2(x, y); set { x = value.x; y = value.y; } } public float2 xz { get => new float2(x, z); set { x = value.x; z = value.y; } } }
 }

@@ -33,6 +33,7 @@ namespace Unity.NetCode
         public bool SendDataForChildEntity { get; set; }
     }
     [AttributeUsage(AttributeTargets.Struct)] public sealed class GhostEnabledBitAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Struct)] public sealed class GhostComponentVariationAttribute : Attribute { public GhostComponentVariationAttribute(Type componentType, string displayName = null) { } }
 
     public struct NetworkTick : IEquatable<NetworkTick>
     {

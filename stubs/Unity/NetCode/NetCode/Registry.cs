@@ -35,8 +35,8 @@ namespace Unity.NetCode
         internal static readonly List<(Type input, Type helper)> Inputs = new List<(Type, Type)>();
 
         internal static ulong Hash(string s) { ulong h = 14695981039346656037; foreach (var c in s) h = (h ^ c) * 1099511628211; return h; }
-        static IEnumerable<Type> AllTypes() => AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
-            .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } });
+        static IEnumerable<Type> AllTypes() { TypeManager.Initialize(); return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+            .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } }); }
 
         internal static void Discover(ref SystemState state)
         {

@@ -1,5 +1,4 @@
 using System;
-using DORVILIN.Editor.Attributes.Components;
 using Unity.Entities;
 using Unity.Mathematics;
 

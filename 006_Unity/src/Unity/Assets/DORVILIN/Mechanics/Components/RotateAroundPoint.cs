@@ -1,4 +1,3 @@
-using DORVILIN.Editor.Attributes.Components;
 using Unity.Entities;
 using Unity.Mathematics;
 

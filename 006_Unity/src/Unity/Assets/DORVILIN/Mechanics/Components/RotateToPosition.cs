@@ -1,6 +1,5 @@
 using Unity.Entities;
 using Unity.Mathematics;
-using DORVILIN.Editor.Attributes.Components;
 
 namespace DORVILIN.Mechanics.Components
 {

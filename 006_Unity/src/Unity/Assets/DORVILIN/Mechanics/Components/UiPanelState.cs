@@ -1,7 +1,6 @@
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
-using DORVILIN.Editor.Attributes.Components;
 using UnityEngine.Serialization;
 
 namespace DORVILIN.Mechanics.Components

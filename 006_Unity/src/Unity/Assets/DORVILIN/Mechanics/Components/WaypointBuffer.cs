@@ -1,7 +1,6 @@
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.NetCode;
-using DORVILIN.Editor.Attributes.Components;
 
 namespace DORVILIN.Mechanics.Components
 {
