@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using DORVILIN.Backend.StandIn;
 using TMPro;
 using Unity.Entities;
@@ -15,16 +18,35 @@ namespace DORVILIN.Host
     {
         public static int Main(string[] args)
         {
+            UnitySynchronizationContext.InstallOnCurrentThread();
             using var backend = BackendServer.Start();
             Start(backend.BaseUrl);
-            string line;
-            while (!Application.isQuitRequested && (line = Console.ReadLine()) != null)
+            var lines = new BlockingCollection<string>();
+            new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+            // Input meets the hub: frames run (in real time) until the start is through and the hub's first answers are in.
+            var started = Stopwatch.StartNew();
+            while (!Application.isQuitRequested && !IsStarted() && started.ElapsedMilliseconds < 30000) Frame();
+            for (int i = 0; i < 60 && !Application.isQuitRequested; i++) Frame();
+            while (!Application.isQuitRequested)
             {
-                try { Console.Write(Run(line.Trim())); }
-                catch (Exception e) { Console.WriteLine("error: " + e.Message); }
+                if (lines.TryTake(out var line))
+                {
+                    try { Console.Write(Run(line.Trim())); }
+                    catch (Exception e) { Console.WriteLine("error: " + e.Message); }
+                }
+                else if (lines.IsCompleted) break;
+                else Frame();
             }
             if (!Application.isQuitRequested) Application.Quit();
             return Application.QuitExitCode;
+        }
+
+        static bool IsStarted() => ServiceLocator.TryResolve(out AppStateMachine machine) && machine.CurrentState is IdleState;
+
+        static void Frame()
+        {
+            EngineLoop.Frame();
+            Thread.Sleep((int)(EngineLoop.FixedStep * 1000));
         }
 
         // The player's launch: worlds through the project's bootstrap, then the first scene and its first frame.
@@ -33,7 +55,7 @@ namespace DORVILIN.Host
             Application.StandInPlatform = RuntimePlatform.WindowsPlayer;
             Scenes.Register(apiUrl);
             DefaultWorldInitialization.Initialize("Default World", false);
-            UnityEngine.SceneManagement.SceneManager.LoadScene(0);
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Bootstrap");
             EngineLoop.Frame();
         }
 

@@ -9,7 +9,7 @@ namespace DORVILIN.CodeCraft
     internal static class CursorTriggerCompiler
     {
         public static bool IsCursorEvent(ActionType type) =>
-            type is ActionType.CursorEnter or ActionType.CursorStay or ActionType.CursorExit;
+            type is ActionType.OnCursorEnter or ActionType.OnCursorStay or ActionType.OnCursorExit;
 
         public static bool Compile(BaseGraph graph, GraphBaker baker)
         {
@@ -42,9 +42,9 @@ namespace DORVILIN.CodeCraft
             if (!result || baker == null) return result;
             foreach (var pair in rulesBySource)
             {
-                var action = new ActionOverrideEvent(ActionType.Send, 0, pair.Key);
+                var action = new ActionOverrideEvent(ActionType.Initialization, 0, pair.Key);
                 baker.AddBuffer(baker.GetEntity(pair.Key), action, pair.Value.OrderBy(rule => rule.Event)
-                    .ThenBy(rule => rule.Mode).ToArray(), DORVILINComponentWorld.Combined);
+                    .ThenBy(rule => rule.Mode).ToArray(), DORVILINComponentWorld.Both);
             }
             return true;
         }

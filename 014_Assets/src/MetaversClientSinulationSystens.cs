@@ -25,6 +25,7 @@ public class MetaversClientSimulationSystems : Draviro.SuperSystem
     private void CreateInitializationNetworkSystems()
     {
         GetOrCreateAndAddUnmanagedSystem<DORVILIN.Core.Systems.EntryGameRequestClientSystem>();
+        GetOrCreateAndAddManagedSystem<DORVILIN.Core.Systems.CharacterInitializationTagClientSystem>();
         GetOrCreateAndAddManagedSystem<DORVILIN.Core.Systems.OwnerPlayerInitializationClientSystem>();
         GetOrCreateAndAddManagedSystem<DORVILIN.Core.Systems.NonOwnerPlayerInitializationClientSystem>();
     }

@@ -89,6 +89,9 @@ namespace DORVILIN.Tests.Net
                 typeof(InAirAnimationData), typeof(JumpAnimationData), typeof(StandAnimationData), typeof(StateAnimationData) }, t => Assert.Contains(t, registered));
 
             var (a, b) = Spawn();
+            // the game's simulation rewrites some of these each tick (look input from the commands, a stopped follower's velocity): check what the snapshot carries
+            foreach (var w in new[] { server, client }) foreach (var t in new[] { typeof(DORVILIN.Systems.FirstPersonCharacterVariableUpdateSystem), typeof(DORVILIN.Systems.PhysicsWaypointSystem) })
+                w.Unmanaged.ResolveSystemStateRef(w.GetExistingSystem(t)).Enabled = false;
             Tick(1);
             var checks = new List<Action<Entity, Entity>>();
             void Exact<T>(Func<Entity, T> value) where T : unmanaged, IComponentData

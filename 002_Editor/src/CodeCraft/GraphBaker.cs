@@ -50,7 +50,7 @@ namespace DORVILIN.CodeCraft
                 return;
             }
 
-            AppendPayload(target, in action, GraphOpcode.WriteComponent, &value, 1, world, true);
+            AppendPayload(target, in action, GraphOpcode.SetComponent, &value, 1, world, true);
         }
 
         public void RemoveComponent<T>(Entity target, in ActionOverrideEvent action,
@@ -65,7 +65,7 @@ namespace DORVILIN.CodeCraft
             T value, DORVILINComponentWorld world = DORVILINComponentWorld.None)
             where T : unmanaged, IComponentData
         {
-            AppendPayload(target, in action, GraphOpcode.WriteComponent, &value, 1, world);
+            AppendPayload(target, in action, GraphOpcode.SetComponent, &value, 1, world);
         }
 
         public void SetEnabled<T>(Entity target, in ActionOverrideEvent action,
@@ -115,7 +115,7 @@ namespace DORVILIN.CodeCraft
 
             fixed (T* payload = values)
             {
-                AppendPayload(target, in action, GraphOpcode.AlignBuffer, payload, values.Length, world);
+                AppendPayload(target, in action, GraphOpcode.ReplaceBuffer, payload, values.Length, world);
             }
         }
 
@@ -412,7 +412,7 @@ namespace DORVILIN.CodeCraft
                     .CreateBlobAssetReference<GraphProgramStorage>(Allocator.Persistent);
                 var location = 0;
                 var result = GraphProgramReader.Validate(ref reference.Value, ref data,
-                    ref location);
+                    out location);
                 if (result != CodecResult.None)
                 {
                     reference.Dispose();
@@ -464,14 +464,14 @@ namespace DORVILIN.CodeCraft
                 else
                 {
                     builder.Add(action, GraphInstruction.ForType(
-                        GraphOpcode.ObserveComponent, state.TypeId));
+                        GraphOpcode.RequireComponent, state.TypeId));
                 }
 
                 if (!componentType.IsEnableable) continue;
                 if (network || state.ActivState)
                 {
                     builder.Add(action, GraphInstruction.ForType(GraphOpcode.SetEnabled,
-                        state.TypeId, state.ActivState && (command.action.ActionType != ActionType.Exit)));
+                        state.TypeId, state.ActivState && (command.action.ActionType != ActionType.OnTriggerExit)));
                 }
             }
 
@@ -507,12 +507,12 @@ namespace DORVILIN.CodeCraft
                 }
 
                 builder.Add(action, GraphInstruction.WithPayload(
-                    component.IsBuffer ? GraphOpcode.AlignBuffer : GraphOpcode.WriteComponent,
+                    component.IsBuffer ? GraphOpcode.ReplaceBuffer : GraphOpcode.SetComponent,
                     ref key));
                 if (component.IsEnableable)
                 {
                     builder.Add(action, GraphInstruction.ForType(GraphOpcode.SetEnabled,
-                        key.TypeId, command.action.ActionType != ActionType.Exit));
+                        key.TypeId, command.action.ActionType != ActionType.OnTriggerExit));
                 }
             }
 
@@ -522,9 +522,9 @@ namespace DORVILIN.CodeCraft
         internal static ActionOverrideEvent InstanceAction(ActionOverrideEvent action,
             bool network)
         {
-            if (!network && action.ActionType == ActionType.Exit)
+            if (!network && action.ActionType == ActionType.OnTriggerExit)
             {
-                action.ActionType = ActionType.Enter;
+                action.ActionType = ActionType.OnTriggerEnter;
             }
 
             return action;

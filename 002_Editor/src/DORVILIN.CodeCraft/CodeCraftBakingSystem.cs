@@ -116,7 +116,7 @@ namespace DORVILIN.CodeCraft
                     RequireSuccess(
                         GraphWireDecoder.Validate(
                             in overrideKey.OverrideKey,
-                            in data,
+                            ref data,
                             out var runtimeType,
                             out _),
                         overrideKey.OverrideKey);
@@ -203,8 +203,8 @@ namespace DORVILIN.CodeCraft
         }
 
         private static bool IsInitial(in ActionOverrideEvent action) =>
-            action.ActionType == ActionType.Constant ||
-            action.ActionType == ActionType.OnLoad;
+            action.ActionType == ActionType.Initialization ||
+            action.ActionType == ActionType.OnStart;
 
         private static void RequireRuntimeOnly(EntityManager manager, Entity entity, ComponentType type)
         {

@@ -40,7 +40,7 @@ public static class SceneGlbImporter
         ModelAssetLoader.ModelLoadResult result;
         using (var ms = new System.IO.MemoryStream(strippedBytes))
         {
-            result = await loader.LoadFromStreamAsync(ms, displayName, "glb", registerAsset: false, modelRoot: modelRoot);
+            result = await loader.LoadFromStreamAsync(ms, displayName, "glb", false, null, displayName, modelRoot);
         }
         if (result == null || result.Wrapper == null)
         {

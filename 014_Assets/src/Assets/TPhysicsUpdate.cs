@@ -1,4 +1,3 @@
-using DORVILIN.Graph.Components;
 using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;

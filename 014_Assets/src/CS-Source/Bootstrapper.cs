@@ -19,6 +19,7 @@ public class Bootstrapper : MonoBehaviour
         ServiceLocator.Resolve<ModelEnterController>().Init();
         ServiceLocator.Resolve<ModelSourceResolver>().Init();
         GameGeneralConfig gameGeneralConfig = ServiceLocator.Resolve<GameGeneralConfig>();
+        FrameStallLogger.EnsureExists(Application.platform == RuntimePlatform.WebGLPlayer && gameGeneralConfig.webGLFrameStallLoggerEnabled);
         ServiceLocator.Resolve<TagColorsService>().Init();
         ServiceLocator.Resolve<ProjectsViewQueryController>().Init();
         RoomServiceWrapper.InitRoomInfoMongoWrapper(gameGeneralConfig.apiUrl);

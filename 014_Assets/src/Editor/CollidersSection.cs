@@ -154,7 +154,7 @@ public class CollidersSection : InspectorSection
         set.SetEditVisible(true);
         _editingHandles = true; // choosing to add one opens its adjustment gizmo
         if (m != null && _editor != null)
-            _editor.Undo.Record(new ColliderAddCommand(m.gameObject, added: true));
+            _editor.Undo.Record(new ColliderAddCommand(m.gameObject, isAdd: true));
         _sel = set.Items().Count - 1;
         RefreshUi();
         UpdateTarget();
@@ -169,7 +169,7 @@ public class CollidersSection : InspectorSection
         GameObject go = items[_sel].gameObject;
         go.SetActive(false); // soft-remove; recorded for undo/redo
         if (_editor != null)
-            _editor.Undo.Record(new ColliderAddCommand(go, added: false));
+            _editor.Undo.Record(new ColliderAddCommand(go, isAdd: false));
         _sel = Mathf.Max(0, _sel - 1);
         RefreshUi();
         UpdateTarget();

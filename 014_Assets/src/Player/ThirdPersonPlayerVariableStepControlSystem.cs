@@ -7,7 +7,6 @@ using DORVILIN.Components;
 
 [BurstCompile]
 [UpdateInGroup(typeof(PredictedSimulationSystemGroup))]
-[UpdateBefore(typeof(ThirdPersonCharacterVariableUpdateSystem))]
 public partial struct ThirdPersonPlayerVariableStepControlSystem : ISystem
 {
     [BurstCompile]

@@ -86,7 +86,7 @@ public partial class RuntimeModelIo
             GameObject root = await PrefabInstantiator.InstantiateAsync(def, pos, Quaternion.identity, Vector3.one, parent, Loader, _document.Library);
             PrefabEntry entry = _document.AddPrefab(def.name, root, assetId);
             SceneObjectController soc = EditorServices.Get<SceneObjectController>();
-            if (entry != null && root != null && soc != null) _undo.Record(new AddSceneObjectCommand(soc, entry, added: true));
+            if (entry != null && root != null && soc != null) _undo.Record(new AddSceneObjectCommand(soc, entry, isAdd: true));
             _selection.Select(root);
             SetStatus(ModelViewLocalization.Format("model_editor.project.prefab_placed", "Placed prefab '{0}'.", def.name));
         }
@@ -112,7 +112,7 @@ public partial class RuntimeModelIo
         if (recordUndo && entry != null && root != null)
         {
             SceneObjectController soc = EditorServices.Get<SceneObjectController>();
-            if (soc != null) _undo.Record(new AddSceneObjectCommand(soc, entry, added: true));
+            if (soc != null) _undo.Record(new AddSceneObjectCommand(soc, entry, isAdd: true));
         }
         return true;
     }

@@ -288,7 +288,7 @@ public partial class RuntimeModelIo
             novEntry.Overrides.Add(src.Overrides[i].Clone());
         if (novEntry.Overrides.Count > 0) OverrideApplier.ApplyAll(novEntry);
 
-        _undo.Record(new AddRemoveCommand(this, clone, novEntry, src.HasBounds, localBounds, added: true));
+        _undo.Record(new AddRemoveCommand(this, clone, novEntry, src.HasBounds, localBounds, isAdd: true));
         return clone;
     }
 
@@ -313,7 +313,7 @@ public partial class RuntimeModelIo
             ApplyPivotShift(novEntry.Root, src.PivotChildShift);
         }
 
-        _undo.Record(new AddRemoveCommand(this, novEntry.Root, novEntry, novEntry.HasBounds, novEntry.Bounds, added: true));
+        _undo.Record(new AddRemoveCommand(this, novEntry.Root, novEntry, novEntry.HasBounds, novEntry.Bounds, isAdd: true));
         return novEntry.Root;
     }
 
@@ -333,7 +333,7 @@ public partial class RuntimeModelIo
 
         clone.transform.position += DuplicateOffset;
         SceneObject obj = _document.FindObject(clone);
-        if (obj != null) _undo.Record(new AddSceneObjectCommand(soc, obj, added: true));
+        if (obj != null) _undo.Record(new AddSceneObjectCommand(soc, obj, isAdd: true));
         return clone;
     }
 
@@ -349,7 +349,7 @@ public partial class RuntimeModelIo
 
         PrefabEntry novEntry = _document.Prefabs[_document.Prefabs.Count - 1];
         SceneObjectController soc = EditorServices.Get<SceneObjectController>();
-        if (soc != null) _undo.Record(new AddSceneObjectCommand(soc, novEntry, added: true));
+        if (soc != null) _undo.Record(new AddSceneObjectCommand(soc, novEntry, isAdd: true));
         return novEntry.Root;
     }
 }

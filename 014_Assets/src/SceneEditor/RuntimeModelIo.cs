@@ -623,7 +623,7 @@ public partial class RuntimeModelIo : MonoBehaviour
             {
                 // Soft delete: kept alive so undo can bring it back.
                 SoftDetach(go, entry);
-                cmds.Add(new AddRemoveCommand(this, go, entry, entry.HasBounds, entry.Bounds, added: false));
+                cmds.Add(new AddRemoveCommand(this, go, entry, entry.HasBounds, entry.Bounds, isAdd: false));
                 continue;
             }
 
@@ -633,7 +633,7 @@ public partial class RuntimeModelIo : MonoBehaviour
                 if (obj != null)
                 {
                     soc.SoftDetach(obj);
-                    cmds.Add(new AddSceneObjectCommand(soc, obj, added: false));
+                    cmds.Add(new AddSceneObjectCommand(soc, obj, isAdd: false));
                 }
             }
         }
@@ -796,18 +796,18 @@ public partial class RuntimeModelIo : MonoBehaviour
 
             int total = hasModel ? zips.Count + models.Count : imageItems.Count;
             int done = 0;
-            DORVILIN.UI.BusyOverlay.Show(ModelViewLocalization.Get("model_editor.status.importing", "Importing…"));
+            BusyOverlay.Show(ModelViewLocalization.Get("model_editor.status.importing", "Importing…"));
             await UniTask.Yield();   // let the overlay paint before heavy work
             int placed = 0;
             for (int i = 0; i < zips.Count; i++)
             {
-                DORVILIN.UI.BusyOverlay.Progress(ModelViewLocalization.Format("model_editor.status.importing_progress", "Importing {0}/{1} — {2}", ++done, total, zips[i].Name));
+                BusyOverlay.Progress(ModelViewLocalization.Format("model_editor.status.importing_progress", "Importing {0}/{1} — {2}", ++done, total, zips[i].Name));
                 await UniTask.Yield();
                 placed += await ImportModelItemAsync(zips[i], "zip", TexturesFor(zips[i].Name, imageEntries));
             }
             for (int i = 0; i < models.Count; i++)
             {
-                DORVILIN.UI.BusyOverlay.Progress(ModelViewLocalization.Format("model_editor.status.importing_progress", "Importing {0}/{1} — {2}", ++done, total, models[i].Name));
+                BusyOverlay.Progress(ModelViewLocalization.Format("model_editor.status.importing_progress", "Importing {0}/{1} — {2}", ++done, total, models[i].Name));
                 await UniTask.Yield();
                 placed += await ImportModelItemAsync(models[i], GetExtension(models[i].Name), TexturesFor(models[i].Name, imageEntries));
             }
@@ -817,7 +817,7 @@ public partial class RuntimeModelIo : MonoBehaviour
             {
                 for (int i = 0; i < imageItems.Count; i++)
                 {
-                    DORVILIN.UI.BusyOverlay.Progress(ModelViewLocalization.Format("model_editor.status.importing_progress", "Importing {0}/{1} — {2}", ++done, total, imageItems[i].Name));
+                    BusyOverlay.Progress(ModelViewLocalization.Format("model_editor.status.importing_progress", "Importing {0}/{1} — {2}", ++done, total, imageItems[i].Name));
                     await UniTask.Yield();
                     byte[] ib = ReadAllBytes(imageItems[i].OpenStream());
                     if (ib != null && ib.Length > 0)
@@ -850,8 +850,8 @@ public partial class RuntimeModelIo : MonoBehaviour
         finally
         {
             _busy = false;
-            DORVILIN.UI.PreviewOverlay.Hide();
-            DORVILIN.UI.BusyOverlay.Hide();
+            PreviewOverlay.Hide();
+            BusyOverlay.Hide();
             if (_discardImport)
             {
                 _discardImport = false; // consume the request so a later Add isn't wiped too
@@ -908,7 +908,7 @@ public partial class RuntimeModelIo : MonoBehaviour
         {
             byte[] glb = ReadAllBytes(item.OpenStream());
             byte[] preview = SceneContainer.ReadPreview(glb);
-            if (preview != null) DORVILIN.UI.PreviewOverlay.Show(preview);
+            if (preview != null) PreviewOverlay.Show(preview);
             try
             {
                 // Project/scene containers first.
@@ -927,10 +927,10 @@ public partial class RuntimeModelIo : MonoBehaviour
                 SetStatus(ModelViewLocalization.Format("model_editor.status.loading_model", "Loading '{0}'…", displayName));
                 ModelAssetLoader.ModelLoadResult r = await Loader.LoadFromStreamAsync(
                     new MemoryStream(glb), displayName, "glb",
-                    extraTextures: tex, parent: parent, tag: "RuntimeModel");
+                    false, tex, "RuntimeModel", parent);
                 return RegisterPlacedModel(r, displayName, pickedBytes, "glb") ? 1 : 0;
             }
-            finally { DORVILIN.UI.PreviewOverlay.Hide(); }
+            finally { PreviewOverlay.Hide(); }
         }
 
         if (ext == "zip")
@@ -947,7 +947,7 @@ public partial class RuntimeModelIo : MonoBehaviour
                     SetStatus(ModelViewLocalization.Format("model_editor.status.loading_model_from_zip", "Loading '{0}' (from zip)…", m.Name));
                     ModelAssetLoader.ModelLoadResult r;
                     using (var ms = new MemoryStream(m.Bytes))
-                        r = await Loader.LoadFromStreamAsync(ms, m.Name, m.Ext, extraTextures: zipTex2, parent: parent, tag: "RuntimeModel");
+                        r = await Loader.LoadFromStreamAsync(ms, m.Name, m.Ext, false, zipTex2, "RuntimeModel", parent);
                     // Keep each FBX instance self-contained: repack the zip's bitmaps with it.
                     byte[] tagBytes = m.Ext == "fbx" && zipTex2 != null
                         ? ZipMultiModel.Repack(m.Name, m.Bytes, zipTex) : m.Bytes;
@@ -961,7 +961,7 @@ public partial class RuntimeModelIo : MonoBehaviour
                 SetStatus(ModelViewLocalization.Format("model_editor.status.loading_model", "Loading '{0}'…", displayName));
                 ModelAssetLoader.ModelLoadResult r = await Loader.LoadFromStreamAsync(
                     new MemoryStream(zip), displayName, "zip",
-                    zipHint: true, extraTextures: tex, parent: parent, tag: "RuntimeModel");
+                    true, tex, "RuntimeModel", parent);
                 return RegisterPlacedModel(r, displayName, zip, "zip") ? 1 : 0;
             }
         }
@@ -971,7 +971,7 @@ public partial class RuntimeModelIo : MonoBehaviour
         {
             ModelAssetLoader.ModelLoadResult one = await Loader.LoadFromStreamAsync(
                 new MemoryStream(rawBytes), displayName, ext,
-                extraTextures: tex, parent: parent, tag: "RuntimeModel");
+                false, tex, "RuntimeModel", parent);
             return RegisterPlacedModel(one, displayName, rawBytes, ext) ? 1 : 0;
         }
     }
@@ -996,8 +996,8 @@ public partial class RuntimeModelIo : MonoBehaviour
             placed.AssetId = _document.Library.AddModel(pickedBytes, idName, thumb, ext);
             AutosaveStore.WriteLibAsset(placed.AssetId, pickedBytes, thumb);
         }
-        _undo.Record(new AddRemoveCommand(this, result.Wrapper, placed, result.HasBounds, result.Bounds, added: true));
-        _pendingHealth.Add(DORVILIN.UI.ModelHealthReport.Analyze(result.Wrapper, displayName));
+        _undo.Record(new AddRemoveCommand(this, result.Wrapper, placed, result.HasBounds, result.Bounds, isAdd: true));
+        _pendingHealth.Add(ModelHealthReport.Analyze(result.Wrapper, displayName));
         return true;
     }
 
@@ -1067,8 +1067,8 @@ public partial class RuntimeModelIo : MonoBehaviour
         ModelAssetLoader.ModelLoadResult result;
         using (var ms = new MemoryStream(bytes))
             result = await Loader.LoadFromStreamAsync(ms, name,
-                extOverride: zipHint ? "zip" : ext, zipHint: zipHint,
-                parent: parent, tag: "RuntimeModel");
+                zipHint ? "zip" : ext, zipHint, null,
+                "RuntimeModel", parent);
         if (result == null || result.Wrapper == null) return false;
 
         GameObject go = result.Wrapper;
@@ -1133,7 +1133,7 @@ public partial class RuntimeModelIo : MonoBehaviour
             {
                 ModelEntry entry = _document.Models[_document.Models.Count - 1];
                 if (entry != null && entry.Root != null)
-                    _undo.Record(new AddRemoveCommand(this, entry.Root, entry, entry.HasBounds, entry.Bounds, added: true));
+                    _undo.Record(new AddRemoveCommand(this, entry.Root, entry, entry.HasBounds, entry.Bounds, isAdd: true));
             }
             SetStatusMessage(ok ? ModelViewLocalization.Format("model_editor.project.placed_asset", "Placed '{0}'.", asset.Name) : ModelViewLocalization.Get("model_editor.project.place_failed", "Place failed."));
         }

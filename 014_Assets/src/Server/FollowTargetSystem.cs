@@ -1,5 +1,5 @@
 using DORVILIN.Components.Transform;
-using DORVILIN.Graph.Components;
+using DORVILIN.Core.Components;
 using DORVILIN.Mechanics.Components;
 using Unity.Burst;
 using Unity.Collections;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DORVILIN.Core.Commands;
 using UnityEngine;
 
 /// <summary>Undoable reparenting (drag a row onto a folder). Pure use of the host-provided transforms lets the

@@ -4,5 +4,6 @@ namespace MyBox
     public static class MyString
     {
         public static bool IsNullOrEmpty(this string str) => string.IsNullOrEmpty(str);
+        public static bool IsNotNullOrEmpty(this string str) => !string.IsNullOrEmpty(str);
     }
 }

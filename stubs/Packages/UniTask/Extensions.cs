@@ -53,7 +53,14 @@ namespace Cysharp.Threading.Tasks
                 return asyncOperation.isDone;
             }, cancellationToken);
 
-        public static UniTask.Awaiter GetAwaiter(this AsyncOperation asyncOperation) => asyncOperation.ToUniTask().GetAwaiter();
+        // As UniTask's AsyncOperation awaiter: the continuation runs from the operation's completed callback (a loaded scene's objects are not started yet).
+        public static UniTask.Awaiter GetAwaiter(this AsyncOperation asyncOperation)
+        {
+            if (asyncOperation == null || asyncOperation.isDone) return default(UniTask).GetAwaiter();
+            var tcs = new TaskCompletionSource<bool>();
+            asyncOperation.completed += _ => tcs.TrySetResult(true);
+            return new UniTask(tcs.Task).GetAwaiter();
+        }
 
         public static UniTask<UnityWebRequest> WithCancellation(this UnityWebRequestAsyncOperation asyncOperation, CancellationToken cancellationToken)
         {

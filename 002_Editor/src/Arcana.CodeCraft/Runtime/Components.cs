@@ -44,7 +44,7 @@ namespace DORVILIN.CodeCraft
                 case GraphOpcode.AddComponent:
                 case GraphOpcode.SetComponent:
                     return !type.IsBuffer;
-                case GraphOpcode.SetComponentEnabled:
+                case GraphOpcode.SetEnabled:
                     return type.IsEnableable;
                 default:
                     return true;
@@ -84,7 +84,7 @@ namespace DORVILIN.CodeCraft
                 return Fail("Wire codec is unavailable. Install a complete SDK with its exported codec.");
             if (Target == null || Target.InstanceID == 0)
                 return Fail("Target must be connected to CraftObject.");
-            if (World < DORVILINComponentWorld.Client || World > DORVILINComponentWorld.Combined)
+            if (World < DORVILINComponentWorld.Server || World > DORVILINComponentWorld.Both)
                 return Fail("Invalid command world.");
 
             if (!HasValueConnection)
@@ -221,7 +221,7 @@ namespace DORVILIN.CodeCraft
     {
         public bool IsEnabled = true;
         public override bool Enabled => IsEnabled;
-        public override GraphOpcode Opcode => GraphOpcode.SetComponentEnabled;
+        public override GraphOpcode Opcode => GraphOpcode.SetEnabled;
         public override Color color => Color.steelBlue;
     }
 
@@ -260,7 +260,7 @@ namespace DORVILIN.CodeCraft
             GraphOpcode.AddComponent => CreateAddComponents(),
             GraphOpcode.SetComponent => CreateSetComponents(),
             GraphOpcode.RemoveComponent => CreateRemoveComponents(),
-            GraphOpcode.SetComponentEnabled => CreateEnabledComponents(),
+            GraphOpcode.SetEnabled => CreateEnabledComponents(),
             GraphOpcode.RequireComponent => CreateRequiredComponents(),
             GraphOpcode.AddBuffer => CreateAddBuffers(),
             GraphOpcode.ReplaceBuffer => CreateReplaceBuffers(),

@@ -11,7 +11,7 @@ namespace DORVILIN.CodeCraft
         [Tooltip("Largest distance (metres) from the player's view to the hovered point at which the event fires.")]
         public float Distance = 3f;
 
-        public CursorTriggerMode Mode = CursorTriggerMode.Enter;
+        public CursorTriggerMode Mode = CursorTriggerMode.Client;
 
         protected override bool Process()
         {
@@ -33,18 +33,18 @@ namespace DORVILIN.CodeCraft
     [Serializable, GraphProcessor.NodeMenuItem("Events/Cursor/OnCursorEnter")]
     public sealed class CursorEnterEventNode : CursorEventNode
     {
-        public override ActionType EventType => ActionType.CursorEnter;
+        public override ActionType EventType => ActionType.OnCursorEnter;
     }
 
     [Serializable, GraphProcessor.NodeMenuItem("Events/Cursor/OnCursorStay")]
     public sealed class CursorStayEventNode : CursorEventNode
     {
-        public override ActionType EventType => ActionType.CursorStay;
+        public override ActionType EventType => ActionType.OnCursorStay;
     }
 
     [Serializable, GraphProcessor.NodeMenuItem("Events/Cursor/OnCursorExit")]
     public sealed class CursorExitEventNode : CursorEventNode
     {
-        public override ActionType EventType => ActionType.CursorExit;
+        public override ActionType EventType => ActionType.OnCursorExit;
     }
 }

@@ -1,5 +1,3 @@
-using DORVILIN.Entities.Prefabs;
-using DORVILIN.Entities.Prefabs.Definitions;
 using Draviro.Myri;
 using Draviro.Transforms.Abstract;
 using Unity.Entities;

@@ -1,5 +1,3 @@
-using DORVILIN.Entities.Prefabs;
-using DORVILIN.NetCode.Prefabs;
 using Draviro;
 using Unity.Collections;
 using Unity.Entities;

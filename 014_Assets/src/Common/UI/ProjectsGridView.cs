@@ -439,7 +439,7 @@ public class ProjectsGridView : MonoBehaviour
         try
         {
             var query = new ProjectQuery(_currentSearch, _currentSort, _pageSize, page, _kindFilter);
-            var request = new ProjectsQueryRequest(ViewId, query, resetState: true, cacheQueryResults: true);
+            var request = new ProjectsQueryRequest(ViewId, query, ensureThumbnails: true, allowCache: true);
 
             var result = await _queryController.QueryToStore(_dataStore, request, _queryTimeoutMs);
             FrameStallLogger.Record(() => $"GridQueryReturned page={page} ids={result.ProjectIds?.Length ?? 0} total={result.TotalCount}");
@@ -575,7 +575,7 @@ public class ProjectsGridView : MonoBehaviour
 
             if (captured.NeedsThumbnail && !string.IsNullOrWhiteSpace(captured.ThumbnailUrl))
                 _thumbnailService?.EnsureThumbnail(captured.ProjectID, captured.ThumbnailUrl,
-                                                   optimistic: true, CancellationToken.None);
+                                                   useDiskCache: true, CancellationToken.None);
         }
 
         FrameStallLogger.Record(() => $"GridForceCanvasBefore count={ids.Count}");

@@ -1,6 +1,5 @@
 using DORVILIN.Bootstrap;
 using DORVILIN.Bootstrap.Frontend;
-using DORVILIN.Characters.UI;
 using DORVILIN.Components;
 using DORVILIN.Core.Components;
 using DORVILIN.Utilities.Network;
@@ -126,7 +125,7 @@ namespace DORVILIN.Systems
                 }
 
                 fpCommands.ValueRW.MoveInput = moveInput;
-                fpCommands.ValueRW.LookYawPitchDegrees.AddInputDelta(lookPitchYawDelta);
+                NetworkInputUtilities.AddInputDelta(ref fpCommands.ValueRW.LookYawPitchDegrees, lookPitchYawDelta);
                 fpCommands.ValueRW.LeftClickPressed = default;
                 fpCommands.ValueRW.LeftClickReleased = default;
                 fpCommands.ValueRW.JumpPressed = default;

@@ -57,7 +57,7 @@ namespace DORVILIN.Systems
                 if (!em.HasComponent<DORVILIN.Core.Components.Network.NetworkObjectIdentity>(prefab))
                     em.AddComponentData(prefab, new DORVILIN.Core.Components.Network.NetworkObjectIdentity
                     {
-                        GhostType = DORVILIN.Core.Components.Network.GhostType.DynamicObject
+                        GhostType = DORVILIN.Core.Components.Network.GhostType.Interpolated
                     });
 
                 if (!MovingPlatformRuntime.Prepare(em, prefab, out var platformError))

@@ -51,7 +51,7 @@ namespace DORVILIN.Systems
                 
                 GhostMode ghostMode = identity.GhostType switch
                 {
-                    GhostType.DynamicObject => GhostMode.Interpolated,
+                    GhostType.Interpolated => GhostMode.Interpolated,
                     GhostType.Predicted => GhostMode.Predicted,
                     _ => GhostMode.Interpolated
                 };

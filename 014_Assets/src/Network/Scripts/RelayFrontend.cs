@@ -1,5 +1,4 @@
 using DORVILIN.Bootstrap.Frontend;
-using DORVILIN.Cameras;
 using DORVILIN.RelaySupport;
 using DORVILIN.Utilities.Network;
 using System;

@@ -1,6 +1,5 @@
 using System.IO;
 using Cysharp.Threading.Tasks;
-using RelaySupport;
 using Unity.NetCode;
 using UnityEngine;
 using UnityEngine.Localization;

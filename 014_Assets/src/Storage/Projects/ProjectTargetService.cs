@@ -148,7 +148,7 @@ public class ProjectTargetService : IServiceEntry
 
         if (project != null && project.TryBuildDeclaredGalleryRequest(out var declaredRequest, command.GalleryLoadingMode, command.PreferLocalFallbacksForTesting))
         {
-            declaredRequest.MenuMode = command.MenuMode == ModelMenuMode.None ? declaredRequest.MenuMode : command.MenuMode;
+            declaredRequest.MenuMode = command.MenuMode == ModelSceneMenuMode.Default ? declaredRequest.MenuMode : command.MenuMode;
             modelEnter.Open(declaredRequest);
             return;
         }

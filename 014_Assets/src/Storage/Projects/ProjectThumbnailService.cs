@@ -63,6 +63,23 @@ public class ProjectThumbnailService : IServiceEntry
             Directory.CreateDirectory(_fullCachePath);
     }
 
+    // Queues a download of the project's thumbnail (disk cache first when asked); a newer request for the project supersedes older ones.
+    public void EnsureThumbnail(string projectId, string url, bool useDiskCache, CancellationToken token)
+    {
+        if (string.IsNullOrWhiteSpace(projectId) || string.IsNullOrWhiteSpace(url) || _lifetimeCts.IsCancellationRequested)
+            return;
+
+        if (_inFlightRequests.TryGetValue(projectId, out var current) && current.Url == url && !current.Token.IsCancellationRequested)
+            return;
+
+        _requestVersionByProject.TryGetValue(projectId, out var version);
+        var request = new ThumbnailRequest(projectId, url, useDiskCache, ++version, token);
+        _requestVersionByProject[projectId] = version;
+        _inFlightRequests[projectId] = request;
+        _pendingRequests.Enqueue(request);
+        PumpQueue();
+    }
+
     private void PumpQueue()
     {
         while (_activeRequestCount < _maxConcurrentRequests && _pendingRequests.Count > 0)
@@ -123,7 +140,7 @@ public class ProjectThumbnailService : IServiceEntry
                 return;
 
             FrameStallLogger.Record(() => $"ThumbApplyBefore id={projectId}");
-            _projectsRepository?.TrySetThumbnail(projectId, sprite);
+            _projectsRepository?.SetThumbnail(projectId, sprite);
             FrameStallLogger.Record(() => $"ThumbApplyAfter id={projectId}");
         }
         catch (OperationCanceledException)

@@ -17,6 +17,7 @@ namespace UnityEngine
             MonoBehaviour.RunStarts();
             MonoBehaviour.RunEach(m => m.Update);
             Coroutine.Resume(false);
+            UnitySynchronizationContext.Run();
             MonoBehaviour.RunEach(m => m.LateUpdate);
             AfterLateUpdate?.Invoke();
             Coroutine.Resume(true);

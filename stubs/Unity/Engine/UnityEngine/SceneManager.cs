@@ -135,7 +135,11 @@ namespace UnityEngine.SceneManagement
         {
             var go = new GameObject(name, t == typeof(RectTransform) || owner.transform is RectTransform, true);
             go.transform.SetParent(owner.transform, false);
-            return t == null || t == typeof(Transform) || t == typeof(RectTransform) ? go.transform : go.AddComponent(t);
+            if (t == null || t == typeof(Transform) || t == typeof(RectTransform)) return go.transform;
+            var c = go.AddComponent(t);
+            // Missing art is a blank placeholder.
+            if (c is SpriteRenderer sr) sr.sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            return c;
         }
     }
 }

@@ -59,6 +59,7 @@ namespace Unity.Collections
         byte* P => (byte*)Unsafe.AsPointer(ref this);
         public FixedString64Bytes(string s) { this = default; FixedStringMethods.Set(P, 61, s); }
         public static implicit operator FixedString64Bytes(string s) => new FixedString64Bytes(s);
+        public static implicit operator FixedString64Bytes(in FixedString32Bytes s) => new FixedString64Bytes(s.ToString());
         public int Length { get => utf8LengthInBytes; set => utf8LengthInBytes = (ushort)value; }
         public int Capacity => 61;
         public bool IsEmpty => utf8LengthInBytes == 0;

@@ -103,6 +103,7 @@ namespace Unity.Collections
         public NativeArray<TKey> GetKeyArray(Allocator a) { var r = new List<TKey>(); foreach (var kv in D) foreach (var _ in kv.Value) r.Add(kv.Key); return new NativeArray<TKey>(r.ToArray(), a); }
         public NativeArray<TValue> GetValueArray(Allocator a) { var r = new List<TValue>(); foreach (var l in D.Values) r.AddRange(l); return new NativeArray<TValue>(r.ToArray(), a); }
         public (NativeArray<TKey>, int) GetUniqueKeyArray(Allocator a) { var k = new NativeArray<TKey>(new List<TKey>(D.Keys).ToArray(), a); return (k, k.Length); }
+        public IEnumerable<TValue> GetValuesForKey(TKey k) => D.TryGetValue(k, out var l) ? l.ToArray() : Array.Empty<TValue>();
         public void Dispose() => Handles.Free(ref h);
         public JobHandle Dispose(JobHandle d) { Dispose(); return d; }
         public ParallelWriter AsParallelWriter() => new ParallelWriter { m = this };

@@ -17,6 +17,7 @@ namespace Unity.Entities
     public interface IAspect : IQueryTypeParameter { }
     public struct Prefab : IComponentData { }
     public struct Disabled : IComponentData { }
+    public struct Simulate : IComponentData, IEnableableComponent { }
     public struct SystemInstance : IComponentData { }
     public struct LinkedEntityGroup : IBufferElementData { public Entity Value; public static implicit operator LinkedEntityGroup(Entity e) => new LinkedEntityGroup { Value = e }; }
     public struct EntityGuid : IComponentData { public ulong a, b; }

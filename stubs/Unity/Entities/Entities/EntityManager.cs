@@ -44,7 +44,7 @@ namespace Unity.Entities
         // ---- archetypes ----
         internal Archetype GetArchetype(IEnumerable<TypeIndex> types)
         {
-            var arr = types.Where(t => t.Value != 0).Distinct().OrderBy(t => t.Value).ToArray();
+            var arr = types.Append(TypeManager.GetTypeIndex<Simulate>()).Where(t => t.Value != 0).Distinct().OrderBy(t => t.Value).ToArray();
             var key = string.Join(",", arr.Select(t => t.Value));
             if (!m_ArchMap.TryGetValue(key, out var a)) { a = new Archetype(arr); m_ArchMap[key] = a; m_Archetypes.Add(a); }
             return a;
@@ -254,7 +254,7 @@ namespace Unity.Entities
         public NativeArray<Entity> GetAllEntities(Allocator a = Allocator.Temp) => new NativeArray<Entity>(GetAllEntitiesList(false).ToArray(), a);
         public NativeArray<ArchetypeChunk> GetAllChunks(Allocator a = Allocator.Temp) => new NativeArray<ArchetypeChunk>(m_Archetypes.SelectMany(x => x.Chunks).Where(c => c.Count > 0).Select(c => new ArchetypeChunk(c, this)).ToArray(), a);
 
-        public EntityQuery CreateEntityQuery(params ComponentType[] types) => new EntityQuery(this, new EntityQueryDesc { All = types });
+        public EntityQuery CreateEntityQuery(params ComponentType[] types) => new EntityQuery(this, EntityQueryDesc.Of(types));
         public EntityQuery CreateEntityQuery(params EntityQueryDesc[] d) => new EntityQuery(this, d);
         public EntityQuery CreateEntityQuery(in EntityQueryBuilder b) => b.Build(this);
 

@@ -13,6 +13,7 @@ namespace Unity.Entities
     {
         public ComponentType[] All = Array.Empty<ComponentType>(), Any = Array.Empty<ComponentType>(), None = Array.Empty<ComponentType>(), Disabled = Array.Empty<ComponentType>(), Absent = Array.Empty<ComponentType>(), Present = Array.Empty<ComponentType>();
         public EntityQueryOptions Options;
+        internal static EntityQueryDesc Of(ComponentType[] t) => new EntityQueryDesc { All = t.Where(c => c.AccessModeType != ComponentType.AccessMode.Exclude).ToArray(), None = t.Where(c => c.AccessModeType == ComponentType.AccessMode.Exclude).ToArray() };
     }
 
     public struct EntityQueryBuilder

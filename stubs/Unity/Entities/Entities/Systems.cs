@@ -59,6 +59,9 @@ namespace Unity.Entities
         {
             if (!Created) return;
             var prev = Current; Current = this;
+            // Systems run on Unity's main thread, under its SynchronizationContext (async void OnUpdate continues and reports there).
+            var context = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(UnityEngine.UnitySynchronizationContext.Main);
             try
             {
                 if (Enabled && ShouldRun())
@@ -71,7 +74,7 @@ namespace Unity.Entities
                 else if (Running) { Running = false; if (Managed != null) Managed.OnStopRunning(); else if (Instance is ISystemStartStop ss) ss.OnStopRunning(ref State); }
             }
             catch (Exception e) { UnityEngine.Debug.LogException(e); }
-            finally { Current = prev; }
+            finally { Current = prev; System.Threading.SynchronizationContext.SetSynchronizationContext(context); }
         }
         internal void Destroy()
         {
@@ -110,7 +113,7 @@ namespace Unity.Entities
         public void RequireForUpdate<T>() => m.Required.Add(m.GetQuery(new[] { new EntityQueryDesc { All = new[] { ComponentType.ReadOnly<T>() }, Options = EntityQueryOptions.IncludeSystems } }));
         public void RequireForUpdate(EntityQuery q) => m.Required.Add(q);
         public void RequireAnyForUpdate(params EntityQuery[] qs) { var desc = qs.SelectMany(q => q.q.Descs).ToArray(); m.Required.Add(new EntityQuery(EntityManager, desc)); }
-        public EntityQuery GetEntityQuery(params ComponentType[] types) => m.GetQuery(new[] { new EntityQueryDesc { All = types } });
+        public EntityQuery GetEntityQuery(params ComponentType[] types) => m.GetQuery(new[] { EntityQueryDesc.Of(types) });
         public EntityQuery GetEntityQuery(params EntityQueryDesc[] d) => m.GetQuery(d);
         public EntityQuery GetEntityQuery(in EntityQueryBuilder b) => m.GetQuery(b.Descs);
         public ComponentLookup<T> GetComponentLookup<T>(bool isReadOnly = false) where T : struct, IComponentData => EntityManager.GetComponentLookup<T>(isReadOnly);

@@ -122,7 +122,7 @@ namespace Unity.NetCode
         internal static Entity CreateConnection(EntityManager em, ConnectionState.State s)
         {
             var e = em.CreateEntity(typeof(NetworkStreamConnection), typeof(ConnectionState), typeof(CommandTarget), typeof(NetworkSnapshotAck));
-            em.AddBuffer<OutgoingRpcDataStreamBuffer>(e);
+            em.AddBuffer<OutgoingRpcDataStreamBuffer>(e); em.AddBuffer<LinkedEntityGroup>(e).Add(new LinkedEntityGroup { Value = e });
             em.SetComponentData(e, new NetworkStreamConnection { CurrentState = s });
             em.SetComponentData(e, new ConnectionState { CurrentState = s });
             return e;

@@ -84,6 +84,15 @@ namespace Unity.NetCode
     [WorldSystemFilter(WorldSystemFilterFlags.ClientSimulation | WorldSystemFilterFlags.ServerSimulation, WorldSystemFilterFlags.ClientSimulation | WorldSystemFilterFlags.ServerSimulation)]
     [UpdateInGroup(typeof(SimulationSystemGroup)), UpdateAfter(typeof(PredictedSimulationSystemGroup))]
     public partial class GhostSimulationSystemGroup : ComponentSystemGroup { }
+
+    // NetCode steps its worlds at the simulation tick rate (60 Hz): here each world update is one tick.
+    [WorldSystemFilter(WorldSystemFilterFlags.ClientSimulation | WorldSystemFilterFlags.ServerSimulation | WorldSystemFilterFlags.ThinClientSimulation)]
+    [UpdateInGroup(typeof(InitializationSystemGroup), OrderFirst = true), UpdateAfter(typeof(UpdateWorldTimeSystem))]
+    public partial class NetworkTickTimeSystem : SystemBase
+    {
+        double m_Elapsed;
+        protected override void OnUpdate() { m_Elapsed += 1.0 / 60; World.SetTime(new Unity.Core.TimeData(m_Elapsed, 1f / 60)); }
+    }
 }
 
 namespace Unity.NetCode

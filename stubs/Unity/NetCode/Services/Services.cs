@@ -146,15 +146,20 @@ namespace Unity.Services.Relay
                     return Task.FromResult(code);
                 }
             }
+            // Errors come back as a faulted task, as from the web service.
             public Task<JoinAllocation> JoinAllocationAsync(string joinCode)
             {
-                CheckSignedIn();
-                lock (m_Allocations)
+                try
                 {
-                    if (joinCode == null || !m_Codes.TryGetValue(joinCode, out var a))
-                        throw new RelayServiceException(RelayExceptionReason.JoinCodeNotFound, "Join code not found.");
-                    return Task.FromResult(new JoinAllocation { AllocationId = Guid.NewGuid(), Region = a.Region, ServerEndpoints = a.ServerEndpoints });
+                    CheckSignedIn();
+                    lock (m_Allocations)
+                    {
+                        if (joinCode == null || !m_Codes.TryGetValue(joinCode, out var a))
+                            throw new RelayServiceException(RelayExceptionReason.JoinCodeNotFound, "Join code not found.");
+                        return Task.FromResult(new JoinAllocation { AllocationId = Guid.NewGuid(), Region = a.Region, ServerEndpoints = a.ServerEndpoints });
+                    }
                 }
+                catch (RelayServiceException e) { return Task.FromException<JoinAllocation>(e); }
             }
         }
         public static IRelayService Instance { get; } = new Service();

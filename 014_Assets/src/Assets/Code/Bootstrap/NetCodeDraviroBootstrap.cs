@@ -1,4 +1,3 @@
-using DORVILIN.Mechanics.Components.Systems;
 using Draviro;
 using Draviro.Compatibility.UnityNetCode;
 using UnityEngine;

@@ -69,7 +69,7 @@ public class ModelViewOptionList : MonoBehaviour
                 if (_thumbTextures != null || _thumbColors != null)
                     _buttons[i].SetThumb(
                         _thumbTextures != null ? _thumbTextures(i) : null,
-                        _thumbColors != null ? _thumbColors(i) : Color.gray);
+                        _thumbColors != null ? _thumbColors(i) : Color.gray, true);
             }
 
             // Re-apply which one is NOT interactable for the (possibly new) selection.
@@ -99,7 +99,7 @@ public class ModelViewOptionList : MonoBehaviour
             if (_thumbTextures != null || _thumbColors != null)
                 option.SetThumb(
                     _thumbTextures != null ? _thumbTextures(i) : null,
-                    _thumbColors != null ? _thumbColors(i) : Color.gray);
+                    _thumbColors != null ? _thumbColors(i) : Color.gray, true);
 
             Button button = option.Button;
             if (button != null)

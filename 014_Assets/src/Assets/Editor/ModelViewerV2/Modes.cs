@@ -78,7 +78,7 @@ public static class EditorMode
         EditorCaps.UseLabels | EditorCaps.Measure | EditorCaps.PlayMode | EditorCaps.ViewNav |
         EditorCaps.CanSwitchMode,
         // Full Ext: everything except RestrictedShell and ViewerClutterHide.
-        ~(EditorCapsExt.RestrictedShell | EditorCapsExt.ViewerClutterHide));
+        ~(EditorCapsExt.RestrictedShell | EditorCapsExt.ViewerClutterHide | EditorCapsExt.CompactShell | EditorCapsExt.SingleModel));
 
     private static readonly ModePreset CompactFallback = new ModePreset(
         // Compact: embedded viewer-style widget.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DORVILIN.Model;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,4 @@
 using Cysharp.Threading.Tasks;
-using DORVILIN.Gameplay.Enter;
-using DORVILIN.Model;
 using UnityEngine;
 
 /// <summary>
@@ -30,7 +28,7 @@ public class EditorReturnToHubButton : MonoBehaviour
         bool show = true;
         try
         {
-            var enter = DORVILIN.Gameplay.Enter.ServiceLocator.Resolve<DORVILIN.Gameplay.Enter.ModelEnterController>();
+            var enter = ServiceLocator.Resolve<ModelEnterController>();
             var req = enter != null ? enter.CurrentRequest : null;
             show = req == null || req.SessionKind == SessionKind.Hub;
         }

@@ -1,4 +1,3 @@
-using DORVILIN.Core.Commands;
 using UnityEngine;
 
 /// <summary>Undoable rename of a SceneObject (the hierarchy double-click editor).</summary>

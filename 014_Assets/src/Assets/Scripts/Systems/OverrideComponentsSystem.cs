@@ -30,7 +30,7 @@ namespace DORVILIN.Systems
             {
                 if (!overrides.ComponentsStorage.IsCreated || eventBuffer.IsEmpty) continue;
                 ref var storage = ref overrides.ComponentsStorage.Value;
-                var result = GraphRuntime.RunInstance(state.EntityManager, applier, applier, ref storage, ref codeCraftMap.Storage.Value.AllDatas, eventBuffer.AsNativeArray(), false, ref commandBuffer, DORVILINComponentWorld.Simulation);
+                var result = GraphRuntime.RunInstance(state.EntityManager, applier, applier, ref storage, ref codeCraftMap.Storage.Value.AllDatas, eventBuffer.AsNativeArray(), false, ref commandBuffer, DORVILINComponentWorld.Server);
                 if (result != CodecResult.Ok)
                     Debug.LogError($"Graph event batch on {applier} failed: {result}.");
                 eventBuffer.Clear();

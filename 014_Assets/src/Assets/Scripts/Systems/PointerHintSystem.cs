@@ -53,14 +53,14 @@ namespace DORVILIN.Systems
                     var state = EntityManager.GetComponentData<PointerHintState>(candidate.Entity);
                     float scale = candidate.Scale * (i == closest ? settings.FocusScale : 1f);
                     presenter.Show(
-                        key: candidate.Entity,
+                        entity: candidate.Entity,
                         prefab: EntityManager.GetComponentObject<PointerHintPrefab>(candidate.Entity)?.Prefab,
                         text: state.Text,
                         anchor: candidate.Anchor,
-                        screenOffset: state.Offset,
+                        offset: state.Offset,
                         visible: true,
-                        compactPerimeter: true,
-                        normalizedScale: scale);
+                        pointer: true,
+                        scale: scale);
                 }
             }
  
@@ -82,7 +82,7 @@ namespace DORVILIN.Systems
                     var worldPosition = (Vector3)localToWorldArray[i].Position;
                     float distance = Vector3.Distance(cameraPosition, worldPosition);
                     if (distance <= settings.MaxDistance &&
-                        UiPanelView.TryProjectWorld(camera, worldPosition, ref screen))
+                        UiPanelView.TryProjectWorld(camera, worldPosition, out screen))
                     {
                         Vector2 fromCenter = new Vector2((screen.x - 0.5f) * aspect, screen.y - 0.5f);
                         float centerDistance = fromCenter.magnitude;

@@ -81,18 +81,18 @@ namespace DORVILIN.Systems
                     var world = EntityManager.GetComponentData<LocalToWorld>(panelEntity).Position
                               + state.WorldOffset;
                     Vector2 screen = new Vector2();
-                    bool inFront = UiPanelView.TryProjectWorld(cam, world, ref screen);
+                    bool inFront = UiPanelView.TryProjectWorld(cam, world, out screen);
                     if (!inFront && _presenter == null) continue;
                     if (_presenter == null)
                         GetPresenter();
                     _presenter.Show(
-                        key: panelEntity,
+                        entity: panelEntity,
                         prefab: EntityManager.GetComponentObject<UiPanelPrefab>(panelEntity)?.Prefab,
                         text: state.Text,
                         anchor: screen,
-                        screenOffset: state.ScreenOffset,
+                        offset: state.ScreenOffset,
                         visible: inFront,
-                        compactPerimeter: false);
+                        pointer: false);
                 }
             }
             _presenter?.EndFrame(EntityManager);

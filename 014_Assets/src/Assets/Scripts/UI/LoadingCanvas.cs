@@ -32,8 +32,8 @@ public class LoadingCanvas : MonoBehaviour, IServiceEntry
         _spriteRotator.Init(rotateSpeed);
     }
 
-    public void StartLoadingScreen(bool isLongLoading, Sprite projectImage = null, string projectTextRu = null,
-        string projectTextEn = null, string projectId = null, string bundleUrl = null, bool allowCancel = true)
+    public void StartLoadingScreen(bool isLongLoading = false, Sprite projectImage = null, string displayNameRu = null,
+        string displayNameEn = null, string projectId = null, string bundleUrl = null, bool allowCancel = true)
     {
         _spriteRotator.SetRotatingState(true);
         _loadingCanvasGroup.alpha = 0f;
@@ -43,7 +43,7 @@ public class LoadingCanvas : MonoBehaviour, IServiceEntry
         IsLongLoadingActive = isLongLoading;
 
         SetCanvasAlphaAsync(1f, _loadingTime, true).Forget();
-        SetLoadingState(isLongLoading, projectImage, projectTextRu, projectTextEn, projectId, bundleUrl);
+        SetLoadingState(isLongLoading, projectImage, displayNameRu, displayNameEn, projectId, bundleUrl);
     }
 
     public void StopLoadingScreen()

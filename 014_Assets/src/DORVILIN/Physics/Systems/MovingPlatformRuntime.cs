@@ -14,7 +14,7 @@ namespace DORVILIN.Systems
     {
         public static bool Allows(uint typeId, GraphOpcode opcode, bool physics)
         {
-            if (opcode == GraphOpcode.Remove || opcode == GraphOpcode.Clear)
+            if (opcode == GraphOpcode.RemoveComponent || opcode == GraphOpcode.ClearBuffer)
             {
                 return true;
             }

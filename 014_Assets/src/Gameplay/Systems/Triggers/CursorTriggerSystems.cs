@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DORVILIN.Collections;
 using DORVILIN.Components;
 using DORVILIN.Core.Components;
 using DORVILIN.Mechanics.Components;
@@ -54,10 +53,10 @@ namespace DORVILIN.Systems
                          .WithEntityAccess()
                          .WithAll<RayData, HitData>())
             {
-                if (!CursorTriggerUtility.TryGetHover(EntityManager, entity, CursorTriggerMode.Local,
+                if (!CursorTriggerUtility.TryGetHover(EntityManager, entity, CursorTriggerMode.Client,
                         out var surface, out var distance)) continue;
 
-                CursorTriggerUtility.CollectActive(EntityManager, surface, CursorTriggerMode.Local, distance, _next);
+                CursorTriggerUtility.CollectActive(EntityManager, surface, CursorTriggerMode.Client, distance, _next);
             }
 
             CursorTriggerUtility.Diff(_active, _next, _fire);
@@ -121,6 +120,8 @@ namespace DORVILIN.Systems
             RequireForUpdate<PhysicsWorldSingleton>();
             RequireForUpdate<CursorTriggerRule>();
         }
+
+        protected override void OnUpdate() { }
 
         private bool Verify(in CollisionWorld collision, in RayData ray, Entity target, float distance)
         {

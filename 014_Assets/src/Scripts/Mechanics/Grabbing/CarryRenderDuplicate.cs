@@ -15,7 +15,7 @@ public partial struct CarryRenderDuplicate : ISystem
         foreach (var (playerRef, inputsRef, hitDataRef) in
                  SystemAPI.Query<RefRO<FirstPersonPlayer>, RefRO<LocalPlayerInputs>, RefRO<HitData>>())
         {
-            Entity playerEntity = playerRef.ValueRO.controlledEntity;
+            Entity playerEntity = playerRef.ValueRO.ControlledCharacter;
 
             if (!SystemAPI.HasComponent<GrabberComponent>(playerEntity))
                 continue;

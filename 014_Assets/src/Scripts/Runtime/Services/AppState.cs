@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DORVILIN.Core.Philosophy;
 using UnityEngine;
 
 public class AppState : IServiceEntry
@@ -16,6 +15,7 @@ public class AppState : IServiceEntry
     public bool isLaunchArgRead;
     public bool isCurrentProjectFocusProcessed = false;
     public bool canBeFocused = false;
+    public PlayType LastPlayType;
 
     public ProjectLaunchCommand PendingLaunchCommand;
     public string Version { get; private set; }

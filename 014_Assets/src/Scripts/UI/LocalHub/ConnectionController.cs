@@ -180,7 +180,7 @@ namespace DORVILIN.LocalHub.Connection
 
 		private void StartServer()
 		{
-			var serverWorld = ClientServerBootstrap.CreateServerWorld("DORVILIN SERVER WORLD");
+			var serverWorld = Draviro.Compatibility.UnityNetCode.DraviroClientServerBootstrap.CreateServerWorld("DORVILIN SERVER WORLD");
 
 			var endPoint = NetworkEndpoint.AnyIpv4.WithPort(_port);
 			using var networkStreamDriverQuery = serverWorld.EntityManager.CreateEntityQuery(ComponentType.ReadWrite<NetworkStreamDriver>());
@@ -189,7 +189,7 @@ namespace DORVILIN.LocalHub.Connection
 		
 		private void StartClient()
 		{
-			var clientWorld = ClientServerBootstrap.CreateClientWorld("DORVILIN CLIENT WORLD");
+			var clientWorld = Draviro.Compatibility.UnityNetCode.DraviroClientServerBootstrap.CreateClientWorld("DORVILIN CLIENT WORLD");
 			World.DefaultGameObjectInjectionWorld = clientWorld;
 
 			var endPoint = NetworkEndpoint.Parse(_address, _port);
@@ -199,7 +199,7 @@ namespace DORVILIN.LocalHub.Connection
 
 		private void StartLocalWorld()
 		{
-			var localWorld = ClientServerBootstrap.CreateLocalWorld("DORVILIN LOCAL WORLD");
+			var localWorld = Draviro.Compatibility.UnityNetCode.DraviroClientServerBootstrap.CreateLocalWorld("DORVILIN LOCAL WORLD");
 		}
 
 		private string remoteUrlRoot = "";

@@ -12,17 +12,13 @@ namespace DORVILIN.Systems
     using Unity.Scenes;
     using Unity.Transforms;
     using UnityEngine;
-    using WorldTransformComponents;
     using DORVILIN.Mechanics.Components;
     using DORVILIN.Mechanics.CodeCraft.Networking;
-    using GraphToolkit;
     using DORVILIN.Core.Components;
     using Unity.NetCode;
-    using DORVILIN.Networking;
     using DORVILIN.Serialization.Wire;
     using DORVILIN.Serialization.Wire.Entities;
     using DORVILIN.Serialization.Wire.Generated;
-    using static GraphToolkit.Utils;
 
     [UpdateInGroup(typeof(SimulationSystemGroup))]
     [UpdateAfter(typeof(GhostSimulationSystemGroup))]

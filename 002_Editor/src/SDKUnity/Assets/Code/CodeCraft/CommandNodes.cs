@@ -29,17 +29,17 @@ namespace DORVILIN.CodeCraft
     }
 
     [System.Serializable, NodeMenuItem("Events/Initialization")]
-    public sealed class InitializationEventNode : CommandEventNode { public override ActionType EventType => ActionType.Initialize; }
+    public sealed class InitializationEventNode : CommandEventNode { public override ActionType EventType => ActionType.Initialization; }
 
     [System.Serializable, NodeMenuItem("Events/OnStart")]
-    public sealed class StartEventNode : CommandEventNode { public override ActionType EventType => ActionType.StartEvent; }
+    public sealed class StartEventNode : CommandEventNode { public override ActionType EventType => ActionType.OnStart; }
 
     [System.Serializable, NodeMenuItem("Events/Raycast")]
     public sealed class RaycastEventNode : CommandEventNode, IPlusMinusButtonNode
     {
         [SerializeField, HideInInspector] uint countClick = 1;
         public uint ClickCount => countClick;
-        public override ActionType EventType => ActionType.RaycastEvent;
+        public override ActionType EventType => ActionType.Raycast;
         public void OnClickPlusButton() { if (countClick < uint.MaxValue) countClick++; }
         public void OnClickMinusButton() { if (countClick > 1) countClick--; }
 
@@ -63,7 +63,7 @@ namespace DORVILIN.CodeCraft
             {
                 string identifier = edge.outputPort.portData.identifier;
                 uint click = string.IsNullOrEmpty(identifier) ? 0 : uint.Parse(identifier);
-                edge.passThroughBuffer = new ConditionalLink { OverrideEvent = new ActionOverrideEvent(ActionType.RaycastEvent, click, Source?.InstanceID ?? 0) };
+                edge.passThroughBuffer = new ConditionalLink { OverrideEvent = new ActionOverrideEvent(ActionType.Raycast, click, Source?.InstanceID ?? 0) };
             }
         }
 
@@ -77,7 +77,7 @@ namespace DORVILIN.CodeCraft
         internal override void Prepare(GraphBaker baker)
         {
             var entity = baker.GetEntity(Source.InstanceID);
-            var setup = new ActionOverrideEvent(ActionType.StartEvent, 0, Source.InstanceID);
+            var setup = new ActionOverrideEvent(ActionType.OnStart, 0, Source.InstanceID);
             baker.AddComponent<RaycastData>(entity, setup, DORVILINComponentWorld.Server);
             baker.SetEnabled<RaycastData>(entity, setup, false, DORVILINComponentWorld.Server);
             baker.AddComponent(entity, setup, new RayInteractable { CountClick = countClick }, DORVILINComponentWorld.Server);

@@ -72,7 +72,7 @@ namespace DORVILIN.CodeCraft
             foreach (var head in heads)
             {
                 var action = head.Exec.OverrideEvent;
-                if (GraphProgramReader.ResolveEvent(action.ActionType) == ActionType.Unknown) ok &= Fail(head, "Unsupported or missing event.");
+                if (GraphProgramReader.ResolveEvent(action.ActionType) == ActionType.None) ok &= Fail(head, "Unsupported or missing event.");
                 if (head.GetPort(nameof(ComponentCommandNode.Exec), null).GetEdges()[0].outputNode is CommandEventNode eventNode) graphEvents.Add(eventNode);
                 for (var command = head; command != null; command = command.GetPort(nameof(ComponentCommandNode.Next), null).GetEdges() is { Count: > 0 } next ? next[0].inputNode as ComponentCommandNode : null)
                 {
@@ -109,7 +109,7 @@ namespace DORVILIN.CodeCraft
             bool networkComponent = ComponentCodecs.IsNetworkComponent(id);
             if (!GraphProgramReader.IsUiWorldAllowed(id, node.Opcode, node.World))
                 ok &= Fail(node, "UI AddComponent and SetComponent require Client. Use OnStart or another runtime event, not Initialization.");
-            if (action.ActionType == ActionType.Initialize)
+            if (action.ActionType == ActionType.Initialization)
             {
                 if (node.World != DORVILINComponentWorld.Both) ok &= Fail(node, "Initialization requires Both.");
             }
@@ -122,8 +122,8 @@ namespace DORVILIN.CodeCraft
                 if (action.ActionIndex == 0 && node.World == DORVILINComponentWorld.Client)
                     ok &= Fail(node, "A Server cursor event runs on the server: set World to Server or Both.");
             }
-            if (networkComponent && (node.Opcode == GraphOpcode.SetEnabled || (action.ActionType != ActionType.Initialize &&
-                (node.Opcode == GraphOpcode.AddComponent || node.Opcode == GraphOpcode.DeleteComponent))))
+            if (networkComponent && (node.Opcode == GraphOpcode.SetEnabled || (action.ActionType != ActionType.Initialization &&
+                (node.Opcode == GraphOpcode.AddComponent || node.Opcode == GraphOpcode.RemoveComponent))))
                 ok &= Fail(node, "Ghost composition cannot be changed after initialization; use Set for existing network data.");
             return ok;
         }

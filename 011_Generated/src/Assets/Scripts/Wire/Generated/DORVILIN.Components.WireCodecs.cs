@@ -3,7 +3,6 @@ using Unity.Entities;
 using DORVILIN.Core.Components;
 using DORVILIN.Core.Components.Network;
 using DORVILIN.Editor.Attributes;
-using DORVILIN.Graph.Components;
 using DORVILIN.Mechanics.Components;
 using DORVILIN.Mechanics.Components.Network;
 using DORVILIN.Serialization.Wire;
@@ -35,53 +34,53 @@ namespace DORVILIN.Serialization.Wire.Generated
             switch (id)
             {
                 case 124255568u: // RotateToPosition
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 469756040u: // CurrentEulerData
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 536175717u: // PhysicsWaypointElement
-                    return DORVILINComponentWorld.Everywhere;
+                    return DORVILINComponentWorld.Both;
                 case 630800112u: // PickUpSettings
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 791726407u: // WaypointIndex
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 794868028u: // WaypointBuffer
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 1049757317u: // RotateWaypointTag
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 1085681521u: // ObjectIdentity
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 1286434438u: // PointerHintState
                     return DORVILINComponentWorld.Client;
                 case 1428546927u: // TriggerGraphRule
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 1459842060u: // CursorTriggerRule
-                    return DORVILINComponentWorld.Everywhere;
+                    return DORVILINComponentWorld.Both;
                 case 1879717005u: // MoveAlongVectorData
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 1889181775u: // UiPanelState
                     return DORVILINComponentWorld.Client;
                 case 1896179554u: // RaycastData
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 1899374720u: // RotateAroundAxis
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 2110117815u: // NetworkObjectIdentity
-                    return DORVILINComponentWorld.Everywhere;
+                    return DORVILINComponentWorld.Both;
                 case 2206399068u: // RayInteractable
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 2441675021u: // RotateToEuler
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 2807725849u: // RotateAroundPoint
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 3306237143u: // WaypointFollower
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 3471484083u: // MovingPlatformTag
-                    return DORVILINComponentWorld.Everywhere;
+                    return DORVILINComponentWorld.Both;
                 case 3514418345u: // GrabbableTag
-                    return DORVILINComponentWorld.Simulation;
+                    return DORVILINComponentWorld.Server;
                 case 4234966632u: // PhysicsWaypointFollower
-                    return DORVILINComponentWorld.Everywhere;
+                    return DORVILINComponentWorld.Both;
                 case 4236587760u: // MaterialSwitcherCounter
-                    return DORVILINComponentWorld.Everywhere;
+                    return DORVILINComponentWorld.Both;
             }
             return DORVILINComponentWorld.None;
         }

@@ -253,7 +253,7 @@ public class UseLabelSection : InspectorSection
             var lib = ProjectLibrary.Active;
             if (lib != null)
                 foreach (var a in lib.Assets)
-                    if (a != null && a.Kind == ProjectAssetKind.Background)
+                    if (a != null && a.Kind == AssetKind.Texture)
                     { labels.Add(a.Name); _bgIds.Add(a.Id); }
             _bgDropdown.ClearOptions();
             _bgDropdown.AddOptions(labels);

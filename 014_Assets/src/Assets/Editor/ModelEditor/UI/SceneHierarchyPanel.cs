@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Localization.Utility;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -38,7 +38,7 @@ namespace DORVILIN.Systems
             foreach (var p in previous)
                 if (p.Item2.Event == ActionType.OnCursorExit && !Contains(current, p)) fire.Add(p.Item2);
             foreach (var c in current)
-                if (c.Item2.Event == ActionType.OnCursorHover || (c.Item2.Event == ActionType.OnCursorEnter && !Contains(previous, c))) fire.Add(c.Item2);
+                if (c.Item2.Event == ActionType.OnCursorStay || (c.Item2.Event == ActionType.OnCursorEnter && !Contains(previous, c))) fire.Add(c.Item2);
         }
 
         private static bool Contains(List<(Entity, CursorTriggerRule)> list, (Entity, CursorTriggerRule) item)

@@ -1,4 +1,3 @@
-using DORVILIN.App;
 using Unity.Collections;
 using Unity.Entities;
 

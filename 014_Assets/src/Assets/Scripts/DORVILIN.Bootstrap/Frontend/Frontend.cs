@@ -3,28 +3,15 @@ using Unity.Burst;
 using Unity.Collections;
 using Unity.Entities;
 using DORVILIN.Components;
-using DORVILIN.Components.ModelsComponents;
-using DORVILIN.Mechanics.Components.Authored;
 using DORVILIN.Helpers;
 using DORVILIN.Mechanics.Components;
-using DORVILIN.Metaverse.Gameplay.Mechanics.Authored;
 using DORVILIN.UI;
 using Draviro.Compatibility.UnityNetCode;
 using Unity.Networking.Transport;
 using UnityEngine;
 using Unity.NetCode;
 using Unity.Mathematics;
-using DORVILIN.VisualClickHandler;
 using System.Net.NetworkInformation;
-using CustomUI;
-using DORVILIN.Cinemachine;
-using DORVILIN.Configs;
-using DORVILIN.Configs.GraphicsRendering;
-using DORVILIN.ModelExport.Authored;
-using DORVILIN.NetCode.Prefs;
-using DORVILIN.StateMachine;
-using DORVILIN.UI.Configs;
-using DORVILIN.UI.Prefabs;
 using Draviro;
 
 
@@ -119,7 +106,7 @@ namespace DORVILIN.Bootstrap.Frontend
 
         public void ConnectToServer(string address, string userName)
         {
-            var client = ClientServerBootstrap.CreateClientWorld("ClientWorld");
+            var client = DraviroClientServerBootstrap.CreateClientWorld("ClientWorld");
             LoadGame(client);
 
             NetworkEndpoint ep = NetworkEndpoint.Parse(address, ParsePortOrDefault(""));

@@ -51,7 +51,7 @@ public class GameHubReturner
 
         appStateMachine.CurrentState.ForceExit();
         
-        ClientServerBootstrap.CreateLocalWorld(Frontend.OldFrontendWorldName);
+        Draviro.Compatibility.UnityNetCode.DraviroClientServerBootstrap.CreateLocalWorld(Frontend.OldFrontendWorldName);
 
         GameMenu.isReturningToHub = false;
     }

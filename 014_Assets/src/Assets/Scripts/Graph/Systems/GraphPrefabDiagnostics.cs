@@ -49,7 +49,7 @@ namespace DORVILIN.Systems
             var decodedSize = 0;
             for (var i = 0; i < GraphProgramReader.EntryCount(ref program); i++)
             {
-                var action = GraphProgramReader.Entry(ref program, i, ref start, ref count);
+                var action = GraphProgramReader.Entry(ref program, i, out start, out count);
                 for (var index = start; index < start + count; index++)
                 {
                     var instruction = GraphProgramReader.Instruction(ref program, index);
@@ -63,12 +63,12 @@ namespace DORVILIN.Systems
                         continue;
                     }
 
-                    if (instruction.Opcode == GraphOpcode.SetEnable && !type.IsEnableable)
+                    if (instruction.Opcode == GraphOpcode.SetEnabled && !type.IsEnableable)
                     {
                         problems.Add($"{label} - this component cannot be enabled / disabled");
                     }
 
-                    if (instruction.Opcode == GraphOpcode.Add || instruction.Opcode == GraphOpcode.Assign)
+                    if (instruction.Opcode == GraphOpcode.AddComponent || instruction.Opcode == GraphOpcode.SetComponent)
                     {
                         if (!type.IsComponent)
                         {
@@ -76,7 +76,7 @@ namespace DORVILIN.Systems
                         }
                     }
 
-                    if (instruction.Opcode == GraphOpcode.BufferSet || instruction.Opcode == GraphOpcode.BufferAdd || instruction.Opcode == GraphOpcode.BufferRemove)
+                    if (instruction.Opcode == GraphOpcode.AddBuffer || instruction.Opcode == GraphOpcode.ReplaceBuffer || instruction.Opcode == GraphOpcode.ClearBuffer)
                     {
                         if (!type.IsBuffer)
                         {
@@ -84,7 +84,7 @@ namespace DORVILIN.Systems
                         }
                     }
 
-                    if (typeId == platformId && instruction.Opcode != GraphOpcode.Remove && !physics)
+                    if (typeId == platformId && instruction.Opcode != GraphOpcode.RemoveComponent && !physics)
                     {
                         problems.Add($"{label} - a moving platform needs a physics body (Rigidbody / PhysicsBody)");
                     }
@@ -96,9 +96,9 @@ namespace DORVILIN.Systems
                             : " - physics motion on an object without a physics body"));
                     }
 
-                    if (instruction.Opcode == GraphOpcode.Assign || instruction.Opcode == GraphOpcode.BufferAdd)
+                    if (instruction.Opcode == GraphOpcode.SetComponent || instruction.Opcode == GraphOpcode.ReplaceBuffer)
                     {
-                        var outcome = GraphWireDecoder.Validate(ref instruction.Payload, ref data, ref decodedType, ref decodedSize);
+                        var outcome = GraphWireDecoder.Validate(ref instruction.Payload, ref data, out decodedType, out decodedSize);
                         if (outcome != CodecResult.Success)
                         {
                             problems.Add($"{label} - stored value: {outcome}");
@@ -133,7 +133,7 @@ namespace DORVILIN.Systems
                 foreach (var entry in keys)
                 {
                     var key = entry;
-                    var outcome = GraphWireDecoder.Validate(ref key, ref data, ref decodedType, ref decodedSize);
+                    var outcome = GraphWireDecoder.Validate(ref key, ref data, out decodedType, out decodedSize);
                     if (outcome != CodecResult.Success)
                     {
                         problems.Add($"{TypeName(ComponentCodecs.GetComponentType(key.TypeId))} - stored value: {outcome}");

@@ -450,7 +450,7 @@ public class SelectedProjectController : MonoBehaviour
         // Model-only projects have no rooms to host, so the visit/rooms row is hidden.
         if (_modelAndRoomsButtonRoot != null) _modelAndRoomsButtonRoot.SetActive(!IsModelOnly(projectInfo));
 
-        _lastModelsCount = _modelSourceResolver != null ? _modelSourceResolver.GetGalleryItemCount(projectInfo, openablesOnly: false) : 0;
+        _lastModelsCount = _modelSourceResolver != null ? _modelSourceResolver.GetGalleryItemCount(projectInfo, includeTestingFallback: true) : 0;
         bool hasModels = _lastModelsCount > 0 && _modelSourceResolver != null && _modelSourceResolver.CanOpenGallery(projectInfo);
 
         _openModelsButton.gameObject.SetActive(hasModels);

@@ -2,7 +2,6 @@ namespace DORVILIN.Systems
 {
     using DORVILIN.Core.Components;
     using DORVILIN.Mechanics.Components;
-    using DORVILIN.Networking;
     using Unity.Burst;
     using Unity.Collections;
     using Unity.Entities;
@@ -10,7 +9,6 @@ namespace DORVILIN.Systems
     using Unity.Scenes;
     using UnityEngine;
     using Components;
-    using WorldTransformComponents.Components;
 
     [DisableAutoCreation]
     [BurstCompile]

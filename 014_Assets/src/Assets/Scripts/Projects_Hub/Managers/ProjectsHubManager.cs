@@ -203,14 +203,14 @@ public class ProjectsHubManager : MonoBehaviour
                 token.ThrowIfCancellationRequested();
 
                 var query = new ProjectQuery(
-                    projectName: "",
-                    sortBy: _graphSort,
-                    pageSize: Mathf.Max(1, _graphPageSize),
-                    pageNumber: page,
+                    searchText: "",
+                    sortType: _graphSort,
+                    limit: Mathf.Max(1, _graphPageSize),
+                    page: page,
                     kind: ProjectKind.Projects
                 );
 
-                ProjectQueryResult result = await _projectsQueryService.Query(query, useCache: true, token);
+                ProjectQueryResult result = await _projectsQueryService.Query(query, allowCache: true, token);
                 token.ThrowIfCancellationRequested();
 
                 var ids = result.ProjectIds;
@@ -244,7 +244,7 @@ public class ProjectsHubManager : MonoBehaviour
             var pending = NormalizeProjectId(_appState != null ? _appState.ProjectIDToLaunch : "");
             if (!string.IsNullOrWhiteSpace(pending) && !dedupe.Contains(pending))
             {
-                await _projectsQueryService.EnsureProjectById(pending, token, useCache: false);
+                await _projectsQueryService.EnsureProjectById(pending, token, forceRefresh: true);
                 token.ThrowIfCancellationRequested();
 
                 dedupe.Add(pending);
@@ -287,7 +287,7 @@ public class ProjectsHubManager : MonoBehaviour
             if (string.IsNullOrWhiteSpace(desc.ThumbnailUrl))
                 continue;
 
-            _thumbnailService.EnsureThumbnail(id, desc.ThumbnailUrl, preferRemote: true, token);
+            _thumbnailService.EnsureThumbnail(id, desc.ThumbnailUrl, useDiskCache: true, token);
         }
     }
 
@@ -355,7 +355,7 @@ public class ProjectsHubManager : MonoBehaviour
 
         if (_projectIdToMark.TryGetValue(normalized, out var mark) && mark != null)
         {
-            mark.Select(selectGroup: false);
+            mark.Select(isDirectSelect: false);
             return true;
         }
 
@@ -411,7 +411,7 @@ public class ProjectsHubManager : MonoBehaviour
 
         try
         {
-            await _projectsQueryService.EnsureProjectById(projectId, token, useCache: false);
+            await _projectsQueryService.EnsureProjectById(projectId, token, forceRefresh: true);
             token.ThrowIfCancellationRequested();
 
             _projectsRepository.Pin(projectId);
@@ -419,14 +419,14 @@ public class ProjectsHubManager : MonoBehaviour
             if (!_pinnedGraphIds.Contains(projectId))
                 _pinnedGraphIds.Add(projectId);
 
-            bool changed = _graphDataStore.EnsureContains(projectId, notify: true);
+            bool changed = _graphDataStore.EnsureContains(projectId, preferFront: true);
             await UniTask.Yield(PlayerLoopTiming.LastPostLateUpdate);
             if (_isDestroyed)
                 return;
 
             if (_projectIdToMark.TryGetValue(projectId, out var mark) && mark != null)
             {
-                mark.Select(selectGroup: false);
+                mark.Select(isDirectSelect: false);
 
                 if (_appState != null)
                 {

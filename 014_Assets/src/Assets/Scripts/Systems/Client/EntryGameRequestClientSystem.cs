@@ -1,4 +1,3 @@
-using DORVILIN.Collections;
 using DORVILIN.Components;
 using Unity.Burst;
 using Unity.Collections;
@@ -21,6 +20,20 @@ namespace DORVILIN.Core.Systems
             state.RequireForUpdate<UserInfo>();
             state.RequireForUpdate<SceneLoaded>();
             state.RequireForUpdate<NetworkId>();
+        }
+
+        public void OnUpdate(ref SystemState state)
+        {
+            var userInfo = SystemAPI.GetSingleton<UserInfo>();
+            var ecb = new EntityCommandBuffer(Allocator.Temp);
+            foreach (var (id, connection) in SystemAPI.Query<RefRO<NetworkId>>().WithNone<NetworkStreamInGame>().WithEntityAccess())
+            {
+                ecb.AddComponent<NetworkStreamInGame>(connection);
+                var request = ecb.CreateEntity();
+                ecb.AddComponent(request, new EntryGameRequest { UserName = userInfo.userName, CustomizationColor = userInfo.userCustomizationColor });
+                ecb.AddComponent(request, new SendRpcCommandRequest { TargetConnection = connection });
+            }
+            ecb.Playback(state.EntityManager);
         }
     }
 }

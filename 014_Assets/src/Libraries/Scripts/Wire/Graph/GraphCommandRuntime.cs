@@ -14,7 +14,7 @@ namespace DORVILIN.Serialization.Wire.Entities
     {
         public static CodecResult ValidateSpawn(EntityManager manager, Entity source, ref GraphProgramStorage program, ref BlobArray<byte> data, DORVILINComponentWorld world)
         {
-            if (world != DORVILINComponentWorld.World1 && world != DORVILINComponentWorld.World2) return CodecResult.InvalidArgument;
+            if (world != DORVILINComponentWorld.Server && world != DORVILINComponentWorld.Client) return CodecResult.InvalidArgument;
             using var buffer = new NativeList<GraphInstruction>(Allocator.Temp);
             var plan = buffer;
             return Plan(manager, source, ref program, ref data, default, true, world, false, ref plan);
@@ -37,7 +37,7 @@ namespace DORVILIN.Serialization.Wire.Entities
                 for (int i = 0; i < GraphProgramReader.EntryCount(ref program); i++)
                 {
                     ActionOverrideEvent action = GraphProgramReader.Entry(ref program, i, out int first, out int count);
-                    if (GraphProgramReader.ResolveEvent(action.ActionType) == ActionType.Invalid)
+                    if (GraphProgramReader.ResolveEvent(action.ActionType) == ActionType.None)
                     {
                         Debug.LogWarning($"Graph on {entity}: unsupported event ID {(byte)action.ActionType}; entry skipped.");
                         continue;
@@ -74,7 +74,7 @@ namespace DORVILIN.Serialization.Wire.Entities
             ref EntityCommandBuffer commands,
             DORVILINComponentWorld world)
         {
-            if (world != DORVILINComponentWorld.World1 && world != DORVILINComponentWorld.World2) return CodecResult.InvalidArgument;
+            if (world != DORVILINComponentWorld.Server && world != DORVILINComponentWorld.Client) return CodecResult.InvalidArgument;
             using var buffer = new NativeList<GraphInstruction>(Allocator.Temp);
             var plan = buffer;
             CodecResult result = Plan(manager, source, ref program, ref data, events, initialize, world, false, ref plan);
@@ -132,9 +132,9 @@ namespace DORVILIN.Serialization.Wire.Entities
                 for (int i = first; i < first + count; i++)
                 {
                     GraphInstruction instruction = GraphProgramReader.Instruction(ref program, i);
-                    if (instruction.Payload.TypeId == platformId && instruction.Opcode != GraphOpcode.RequireExists)
+                    if (instruction.Payload.TypeId == platformId && instruction.Opcode != GraphOpcode.RequireComponent)
                     {
-                        if (instruction.Opcode != GraphOpcode.Add || action.ActionType != ActionType.OnspawnPre || instruction.World != DORVILINComponentWorld.Both)
+                        if (instruction.Opcode != GraphOpcode.AddComponent || action.ActionType != ActionType.Initialization || instruction.World != DORVILINComponentWorld.Both)
                             return CodecResult.InvalidOpcode;
                         if (!hasPhysicsVelocity) return CodecResult.ContractMismatch;
                     }
@@ -169,27 +169,27 @@ namespace DORVILIN.Serialization.Wire.Entities
                 bool networkLocal = ComponentCodecs.IsNetworkComponent(typeId);
                 bool defaultedWorld = instruction.World == DORVILINComponentWorld.None;
                 if (defaultedWorld) instruction.World = GraphProgramReader.DefaultWorld(typeId, action.ActionType);
-                bool lifecycleWorld1 = action.ActionType == ActionType.OnspawnPre && !defaultedWorld | networkLocal;
+                bool lifecycleWorld1 = action.ActionType == ActionType.Initialization && !defaultedWorld | networkLocal;
                 if (initial && lifecycleWorld1 != preparePrefab) continue;
                 if ((instruction.World & world) == DORVILINComponentWorld.None) continue;
                 ComponentType type = ComponentCodecs.GetComponentType(typeId);
-                if (!preparePrefab && networkLocal && !(world == DORVILINComponentWorld.World1 && manager.HasComponent(source, type))) continue;
+                if (!preparePrefab && networkLocal && !(world == DORVILINComponentWorld.Server && manager.HasComponent(source, type))) continue;
                 if (!presence.TryGetValue(typeId, out bool current))
                     current = preparePrefab && networkLocal || manager.HasComponent(source, type);
                 switch (instruction.Opcode)
                 {
-                    case GraphOpcode.Add:
-                    case GraphOpcode.EnsureExists:
+                    case GraphOpcode.AddComponent:
+                    case GraphOpcode.AddBuffer:
                         if (current) continue;
                         presence[typeId] = true;
                         break;
-                    case GraphOpcode.Remove:
+                    case GraphOpcode.RemoveComponent:
                         if (!current) continue;
                         presence[typeId] = false;
                         break;
                     default:
                         if (!current) return CodecResult.MissingComponentType;
-                        if (instruction.Opcode == GraphOpcode.RequireExists) continue;
+                        if (instruction.Opcode == GraphOpcode.RequireComponent) continue;
                         break;
                 }
                 plan.Add(in instruction);
@@ -204,26 +204,18 @@ namespace DORVILIN.Serialization.Wire.Entities
                 ComponentType type = ComponentCodecs.GetComponentType(instruction.Payload.TypeId);
                 switch (instruction.Opcode)
                 {
-                    case GraphOpcode.Add:
-                    case GraphOpcode.EnsureExists:
+                    case GraphOpcode.AddComponent:
+                    case GraphOpcode.AddBuffer:
                         commands.AddComponent(entity, type);
                         break;
-                    case GraphOpcode.Remove:
+                    case GraphOpcode.RemoveComponent:
                         commands.RemoveComponent(entity, type);
                         break;
                     case GraphOpcode.SetEnabled:
                         commands.SetComponentEnabled(entity, type, instruction.Enabled);
                         break;
-                    case GraphOpcode.SetValue:
-                        var source = new WireRecord
-                        {
-                            TypeId = instruction.Payload.TypeId,
-                            Version = ComponentCodecs.CurrentVersion(instruction.Payload.TypeId)
-                        };
-                        ComponentCodecs.Enqueue(ref source, (byte*)data.GetUnsafePtr(), data.Length, entity, ref commands);
-                        break;
-                    case GraphOpcode.SetTransientValue:
-                    case GraphOpcode.InitializeTransientValue:
+                    case GraphOpcode.SetComponent:
+                    case GraphOpcode.ReplaceBuffer:
                         var payload = instruction.Payload;
                         WireRecord record = GraphWireDecoder.GetRecord(ref payload);
                         ComponentCodecs.Enqueue(ref record, (byte*)data.GetUnsafePtr(), data.Length, entity, ref commands);

@@ -108,7 +108,7 @@ namespace DORVILIN.Serialization.Wire.Entities
         public static CodecResult Initialize(Entity entity, ref ComponentOverridesStorage graph,
             ref BlobArray<byte> data, ref EntityCommandBuffer commands, DORVILINComponentWorld world)
         {
-            if (world != DORVILINComponentWorld.World1 && world != DORVILINComponentWorld.World2) return CodecResult.InvalidArgument;
+            if (world != DORVILINComponentWorld.Server && world != DORVILINComponentWorld.Client) return CodecResult.InvalidArgument;
             CodecResult result = ValidateGraph(ref graph, ref data);
             if (result != CodecResult.Success) return result;
             return InitializeCore(entity, ref graph, ref data, ref commands, world, false);
@@ -123,7 +123,7 @@ namespace DORVILIN.Serialization.Wire.Entities
             {
                 foreach (ActionOverrideEvent key in stateKeys) all.Add(key);
                 foreach (ActionOverrideEvent key in dataKeys) all.Add(key);
-                for (int phase = (int)ActionType.OnspawnPre; phase <= (int)ActionType.OnspawnPost; phase++)
+                for (int phase = (int)ActionType.Initialization; phase <= (int)ActionType.OnStart; phase++)
                     foreach (ActionOverrideEvent key in all)
                         if ((int)key.ActionType == phase)
                         {
@@ -137,7 +137,7 @@ namespace DORVILIN.Serialization.Wire.Entities
         public static CodecResult Apply(EntityManager manager, Entity entity, in ActionOverrideEvent action,
             ref ComponentOverridesStorage graph, ref BlobArray<byte> data, ref EntityCommandBuffer commands, DORVILINComponentWorld world)
         {
-            if (world != DORVILINComponentWorld.World1 && world != DORVILINComponentWorld.World2) return CodecResult.InvalidArgument;
+            if (world != DORVILINComponentWorld.Server && world != DORVILINComponentWorld.Client) return CodecResult.InvalidArgument;
             if (manager.HasComponent<GraphProgram>(entity))
             {
                 using var buffer = new NativeArray<ActionOverrideEvent>(1, Allocator.Temp);
@@ -154,7 +154,7 @@ namespace DORVILIN.Serialization.Wire.Entities
             if (initialize) return network == networkOnly && (ComponentCodecs.GetWorld(id) & world) != 0;
             if ((ComponentCodecs.GetWorld(id) & world) == DORVILINComponentWorld.None) return false;
             if (!network) return true;
-            return world == DORVILINComponentWorld.World1 && manager.HasComponent(entity, ComponentCodecs.GetComponentType(id));
+            return world == DORVILINComponentWorld.Server && manager.HasComponent(entity, ComponentCodecs.GetComponentType(id));
         }
 
         private static unsafe CodecResult ApplyCore(
@@ -181,7 +181,7 @@ namespace DORVILIN.Serialization.Wire.Entities
                     else
                     {
                         if (!network) commands.AddComponent(entity, type);
-                        if (type.IsEnableable) commands.SetComponentEnabled(entity, type, state.ActivState && !(action.ActionType == ActionType.OnspawnPre));
+                        if (type.IsEnableable) commands.SetComponentEnabled(entity, type, state.ActivState && !(action.ActionType == ActionType.Initialization));
                     }
                 } while (graph.OverrideStates.TryGetNextValue(out state, ref stateIterator));
             if (!graph.Overrides.TryGetFirstValue(action, out OverrideKey payload, out var keyIterator)) return CodecResult.Success;
@@ -193,7 +193,7 @@ namespace DORVILIN.Serialization.Wire.Entities
                 CodecResult result = ComponentCodecs.Enqueue(ref record, (byte*)data.GetUnsafePtr(), data.Length, entity, ref commands);
                 if (result != CodecResult.Success) return result;
                 ComponentType type = ComponentCodecs.GetComponentType(payload.TypeId);
-                if (type.IsEnableable) commands.SetComponentEnabled(entity, type, !(action.ActionType == ActionType.OnspawnPre));
+                if (type.IsEnableable) commands.SetComponentEnabled(entity, type, !(action.ActionType == ActionType.Initialization));
             } while (graph.Overrides.TryGetNextValue(out payload, ref keyIterator));
             return CodecResult.Success;
         }

@@ -17,6 +17,14 @@ namespace DORVILIN.Systems.Transform
             state.RequireForUpdate<RotateToEuler>();
         }
 
+        public void OnUpdate(ref SystemState state)
+        {
+            var dt = state.WorldUnmanaged.Time.DeltaTime;
+            foreach (var (transform, current, rotate, enabled) in SystemAPI.Query<RefRW<LocalTransform>, RefRW<CurrentEulerData>, RefRO<RotateToEuler>, EnabledRefRW<RotateToEuler>>())
+                if (enabled.ValueRO && RotateToEuler(transform, current, rotate.ValueRO, dt))
+                    enabled.ValueRW = false;
+        }
+
         public static bool RotateToEuler(RefRW<LocalTransform> transform, RefRW<CurrentEulerData> currentEuler, in RotateToEuler rotateData, float deltaTime)
         {
             float3 targetInRadians = math.radians(rotateData.TargetEuler);

@@ -66,15 +66,15 @@ namespace DORVILIN.Systems.Transform
                          RefRO<WaypointIndex>,
                          EnabledRefRW<RotateWaypointTag>>().WithAll<WaypointIndex>().WithEntityAccess())
             {
-                int index = arrowTransform.Item2.ValueRO.index;
+                int index = arrowTransform.Item2.ValueRO.CurrentWaypointIndex;
                 if (index < arrowTransform.Item1.Length)
                 {
                     arrowTransform.Item3.ValueRW = false;
                     var positionToLook = arrowTransform.Item1[index];
-                    if (rotateToPositionLookup.TryGetComponent(arrowTransform.Entity, out var rotate))
+                    if (rotateToPositionLookup.TryGetComponent(arrowTransform.Item4, out var rotate))
                     {
-                        rotate.TargetPosition = positionToLook.value;
-                        rotateToPositionLookup[arrowTransform.Entity] = rotate;
+                        rotate.TargetPos = positionToLook.Position;
+                        rotateToPositionLookup[arrowTransform.Item4] = rotate;
                     }
                 }
             }

@@ -7,7 +7,7 @@ using Unity.Transforms;
 using Draviro.Kinemation;
 using Unity.Rendering;
 
-[UpdateBefore(typeof(SingleClipHumanoidPlayerSystem))]
+[UpdateBefore(typeof(DORVILIN.Player.SingleClipHumanoidPlayerSystem))]
 [UpdateBefore(typeof(SingleClipPlayerSystem))]
 [WorldSystemFilter(WorldSystemFilterFlags.Presentation)]
 public partial struct RelativeClipPoseInitSystem : ISystem

@@ -58,7 +58,7 @@ namespace DORVILIN.CodeCraft
 		protected override void Craft( GraphBaker baker )
 		{
 			var entity = baker.GetEntity( Target.InstanceID );
-			var ctx = new ActionOverrideEvent( ActionType.Add, 0, Target.InstanceID );
+			var ctx = new ActionOverrideEvent( ActionType.Initialization, 0, Target.InstanceID );
 			baker.AddComponent<MaterialSwitcherCounter>( entity, in ctx, new()
 			{
 				maxCount = SwitchByTexture ? ( uint )Textures.Length : ( uint )Materials.Length

@@ -146,7 +146,7 @@ namespace DORVILIN.CodeCraft
 		protected override void Craft( GraphBaker baker )
 		{
 			var entity = baker.GetEntity( Target.InstanceID );
-			var ctx = new Core.Components.ActionOverrideEvent( Core.Components.ActionType.Add, 0, Target.InstanceID );
+			var ctx = new Core.Components.ActionOverrideEvent( Core.Components.ActionType.Initialization, 0, Target.InstanceID );
 			baker.AddComponent< Core.Components.MovingPlatformTag >( entity, in ctx, DORVILINComponentWorld.Both );
 		}
 	}

@@ -4,7 +4,7 @@ using Unity.Mathematics;
 
 namespace DORVILIN.Mechanics.Components
 {
-    [DORVILINSerializableStruct(World = DORVILINComponentWorld.ClientWorld)]
+    [DORVILINSerializableStruct(World = DORVILINComponentWorld.Client)]
     public struct PointerHintState : IComponentData, IEnableableComponent
     {
         public FixedString128Bytes Text;

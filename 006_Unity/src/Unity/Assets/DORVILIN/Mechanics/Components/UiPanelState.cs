@@ -5,7 +5,7 @@ using UnityEngine.Serialization;
 
 namespace DORVILIN.Mechanics.Components
 {
-    [DORVILINSerializableStruct(World = DORVILINComponentWorld.ClientWorld)]
+    [DORVILINSerializableStruct(World = DORVILINComponentWorld.Client)]
     public struct UiPanelState : IComponentData, IEnableableComponent
     {
         public FixedString128Bytes Text;

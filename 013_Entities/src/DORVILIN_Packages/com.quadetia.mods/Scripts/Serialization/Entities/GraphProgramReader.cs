@@ -76,7 +76,7 @@ namespace DORVILIN.Serialization.Wire.Entities
                 return CodecResult.InvalidCommand;
             if (format >= FormatVersion && ResolveEvent(action.ActionType) != ActionType.None)
             {
-                if (action.ActionType == ActionType.ClientInitial)
+                if (action.ActionType == ActionType.Initialization)
                 {
                     if (command.World != DORVILINComponentWorld.Both)
                         return CodecResult.InvalidCommand;
@@ -84,23 +84,23 @@ namespace DORVILIN.Serialization.Wire.Entities
                 else if (network && command.World != DORVILINComponentWorld.Server)
                     return CodecResult.InvalidCommand;
             }
-            if (network && (command.Opcode == GraphOpcode.Disable
-                || action.ActionType != ActionType.ClientInitial
-                && (command.Opcode is GraphOpcode.Add or GraphOpcode.Resize)))
+            if (network && (command.Opcode == GraphOpcode.RemoveComponent
+                || action.ActionType != ActionType.Initialization
+                && (command.Opcode is GraphOpcode.AddComponent or GraphOpcode.AddBuffer)))
                 return CodecResult.InvalidCommand;
-            bool wire = command.Opcode is GraphOpcode.Assign or GraphOpcode.Append;
-            if (command.Opcode != GraphOpcode.Enable && command.Enabled)
+            bool wire = command.Opcode is GraphOpcode.SetComponent or GraphOpcode.ReplaceBuffer;
+            if (command.Opcode != GraphOpcode.SetEnabled && command.Enabled)
                 return CodecResult.InvalidCommand;
             if (!wire && (command.Payload.Version != 0
                 || command.Payload.DataOffset != 0
                 || command.Payload.DataSize != 0 || command.Payload.ElementCount != 0))
                 return CodecResult.InvalidCommand;
-            if (command.Opcode == GraphOpcode.Enable && !type.IsEnableable)
+            if (command.Opcode == GraphOpcode.SetEnabled && !type.IsEnableable)
                 return CodecResult.ComponentKindMismatch;
-            if (command.Opcode is GraphOpcode.Add or GraphOpcode.Assign
+            if (command.Opcode is GraphOpcode.AddComponent or GraphOpcode.SetComponent
                 && !type.IsComponent)
                 return CodecResult.ComponentKindMismatch;
-            if (command.Opcode is GraphOpcode.Append or GraphOpcode.Remove or GraphOpcode.Resize)
+            if (command.Opcode is GraphOpcode.ReplaceBuffer or GraphOpcode.ClearBuffer or GraphOpcode.AddBuffer)
             {
                 if (!type.IsBuffer) return CodecResult.ComponentKindMismatch;
             }
@@ -174,19 +174,19 @@ namespace DORVILIN.Serialization.Wire.Entities
             return order;
         }
         public static bool IsInitial(in ActionOverrideEvent action)
-            => action.ActionType is ActionType.Initial or ActionType.ClientInitial;
+            => action.ActionType is ActionType.OnStart or ActionType.Initialization;
 
         public static ActionType ResolveEvent(ActionType type) => type switch
         {
-            ActionType.Initial or ActionType.ClientInitial or ActionType.PreUpdate
-            or ActionType.Update or ActionType.LateUpdate or ActionType.FixedUpdate
-            or ActionType.Event or ActionType.Refresh or ActionType.Cleanup => type,
+            ActionType.Initialization or ActionType.OnStart or ActionType.Raycast
+            or ActionType.OnTriggerEnter or ActionType.OnTriggerStay or ActionType.OnTriggerExit
+            or ActionType.OnCursorEnter or ActionType.OnCursorStay or ActionType.OnCursorExit => type,
             _ => ActionType.None
         };
 
         public static bool IsUiWorldAllowed(
             uint typeId, GraphOpcode opcode, DORVILINComponentWorld world)
-            => opcode is not (GraphOpcode.Add or GraphOpcode.Assign)
+            => opcode is not (GraphOpcode.AddComponent or GraphOpcode.SetComponent)
             || typeId == 0 || (typeId != ComponentCodecs.GetTypeId<UiPanelState>()
                 && typeId != ComponentCodecs.GetTypeId<PointerHintState>())
             || world == DORVILINComponentWorld.Client;
@@ -194,7 +194,7 @@ namespace DORVILIN.Serialization.Wire.Entities
         public static DORVILINComponentWorld DefaultWorld(uint typeId, ActionType action)
             => !ComponentCodecs.IsNetworkComponent(typeId)
                 ? ComponentCodecs.GetWorld(typeId)
-            : action == ActionType.ClientInitial ? DORVILINComponentWorld.Both : DORVILINComponentWorld.Server;
+            : action == ActionType.Initialization ? DORVILINComponentWorld.Both : DORVILINComponentWorld.Server;
 
         static unsafe uint Read(ref BlobArray<byte> bytes, int offset)
             => (uint)WirePrimitives.Read((byte*)bytes.GetUnsafePtr() + offset, sizeof(uint));
@@ -217,7 +217,7 @@ namespace DORVILIN.Serialization.Wire.Entities
             if (result != CodecResult.Success) return result;
             bool buffer = false; int elementSize = 0;
             ComponentCodecs.GetLayout(key.TypeId, key.Version,
-                ref elementSize, ref nativeSize, ref buffer);
+                out elementSize, out nativeSize, out buffer);
             type = ComponentCodecs.GetComponentType(key.TypeId);
             if (type.TypeIndex == TypeIndex.Null) return CodecResult.UnsupportedType;
             if (type.IsZeroSized) return CodecResult.Success;

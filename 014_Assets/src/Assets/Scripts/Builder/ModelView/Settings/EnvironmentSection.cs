@@ -84,7 +84,7 @@ public class EnvironmentSection : InspectorSection
         var sky = _skybox;
         EditScope.Run(_editor != null ? _editor.Undo : null, settings, "tint", Snapshot,
             s => ApplyEnvState(settings, sky, s),
-            apply: () =>
+            mutate: () =>
             {
                 if (settings != null) settings.Tint = c;
                 SceneSettingsOps.ApplySkyTint(sky, c);
@@ -112,7 +112,7 @@ public class EnvironmentSection : InspectorSection
         var sky = _skybox;
         EditScope.Run(_editor != null ? _editor.Undo : null, settings, key, Snapshot,
             s => ApplyEnvState(settings, sky, s),
-            apply: ApplyToScene);
+            mutate: ApplyToScene);
     }
 
     private static void ApplyEnvState(SceneSettings settings, Material skybox, EnvState s)
@@ -194,7 +194,7 @@ public class EnvironmentSection : InspectorSection
         var sky = _skybox;
         EditScope.Run(_editor != null ? _editor.Undo : null, settings, "skyUpload", Snapshot,
             s => { ApplyEnvState(settings, sky, s); ApplyPreset(); },
-            apply: () =>
+            mutate: () =>
             {
                 if (sky != null && sky.HasProperty("_Tex")) sky.SetTexture("_Tex", cube);
                 if (settings != null) { settings.SkyboxSource = strip; settings.PresetIndex = -1; }
@@ -216,7 +216,7 @@ public class EnvironmentSection : InspectorSection
                 ApplyPreset();
                 if (_tintPicker != null) _tintPicker.SetColorWithoutNotify(s.Tint);
             },
-            apply: () =>
+            mutate: () =>
             {
                 settings.PresetIndex = Mathf.Clamp(index, 0, CubemapBuilder.PresetCount - 1);
                 settings.SkyboxSource = null;
@@ -235,7 +235,7 @@ public class EnvironmentSection : InspectorSection
         var sky = _skybox;
         EditScope.Run(_editor != null ? _editor.Undo : null, settings, "skyCycle", Snapshot,
             s => { ApplyEnvState(settings, sky, s); ApplyPreset(); },
-        apply: () => { settings.PresetIndex = (settings.PresetIndex + 1 + CubemapBuilder.PresetCount) % CubemapBuilder.PresetCount; settings.SkyboxSource = null; ApplyPreset(); DynamicGI.UpdateEnvironment(); });
+        mutate: () => { settings.PresetIndex = (settings.PresetIndex + 1 + CubemapBuilder.PresetCount) % CubemapBuilder.PresetCount; settings.SkyboxSource = null; ApplyPreset(); DynamicGI.UpdateEnvironment(); });
     }
 
     /// <summary>Builds the current <see cref="SceneSettings.PresetIndex"/> cubemap and applies it to the skybox.</summary>

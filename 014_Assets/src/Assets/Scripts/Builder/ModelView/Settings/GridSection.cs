@@ -89,7 +89,7 @@ public class GridSection : InspectorSection
             if (grid != null) grid.Build(settings.GridEnabled, settings.GridSize, settings.GridCellSize, settings.GridColor);
         };
         EditScope.Run(_editor != null ? _editor.Undo : null, settings, key, () => GridState.Capture(settings), restore,
-            apply: () => { apply(); if (grid != null) grid.Build(settings.GridEnabled, settings.GridSize, settings.GridCellSize, settings.GridColor); });
+            mutate: () => { apply(); if (grid != null) grid.Build(settings.GridEnabled, settings.GridSize, settings.GridCellSize, settings.GridColor); });
     }
 
     // ---------------- display ----------------

@@ -415,7 +415,8 @@ public class ModelEnterController : IServiceEntry
                 _preloadedFirstModel = await _preloadAssetLoader.LoadLocalAsync(
                     localPath,
                     "PreloadedFirstModel",
-                    progressCallback: ModelLoadingScreen.Preload);
+                    null,
+                    ModelLoadingScreen.Preload);
             }
             else
             {
@@ -423,8 +424,10 @@ public class ModelEnterController : IServiceEntry
                 _preloadedFirstModel = await _preloadAssetLoader.LoadRemoteAsync(
                     remoteUrl,
                     "PreloadedFirstModel",
-                    progressCallback: ModelLoadingScreen.Preload,
-                    explicitFileName: fileName);
+                    null,
+                    ModelLoadingScreen.Preload,
+                    default,
+                    fileName);
             }
 
             if (_preloadedFirstModel == null || _preloadedFirstModel.Wrapper == null)

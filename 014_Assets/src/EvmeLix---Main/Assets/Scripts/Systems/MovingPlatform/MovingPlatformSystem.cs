@@ -1,5 +1,4 @@
 using DORVILIN.Core.Components;
-using DORVILIN.Graph.Components;
 using Unity.Burst;
 using Unity.Entities;
 using Unity.Mathematics;

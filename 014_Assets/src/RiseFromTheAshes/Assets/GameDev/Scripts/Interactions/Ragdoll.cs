@@ -17,7 +17,6 @@ using DORVILIN.Serialization.Wire.Entities;
 using UnityEngine.InputSystem.XR;
 using Unity.Transforms;
 using DORVILIN.Mechanics.Components;
-using DORVILIN.Graph.Components;
 
 public class StyledMonoBehaviour : MonoBehaviour
 {

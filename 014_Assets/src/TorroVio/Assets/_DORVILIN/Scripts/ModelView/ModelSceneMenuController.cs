@@ -1306,7 +1306,7 @@ public class ModelSceneMenuController : MonoBehaviour
         {
             if (_skyboxOptions != null)
             {
-                _skyboxOptions.SetOptions(null);
+                _skyboxOptions.SetOptions(null, -1);
             }
 
             return;
@@ -1358,7 +1358,7 @@ public class ModelSceneMenuController : MonoBehaviour
         {
             if (_animationClipOptions != null)
             {
-                _animationClipOptions.SetOptions(null);
+                _animationClipOptions.SetOptions(null, -1);
             }
 
             if (_animationPlayPauseText != null)

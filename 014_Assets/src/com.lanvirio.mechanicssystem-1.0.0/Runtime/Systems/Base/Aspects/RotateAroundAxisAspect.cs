@@ -9,5 +9,7 @@ namespace DORVILIN.Aspects
         public readonly RefRW<LocalTransform> Transform;
         public readonly RefRO<RotateAroundAxis> AxisRotate;
 
+        public void Rotate(float deltaTime) => Transform.ValueRW.TwinLocalRotationAroundAxis(AxisRotate.ValueRO, deltaTime);
+
     }
 }

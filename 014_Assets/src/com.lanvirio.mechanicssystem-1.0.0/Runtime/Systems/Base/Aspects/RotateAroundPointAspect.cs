@@ -8,5 +8,11 @@ namespace DORVILIN.Aspects
     {
         public readonly RefRW<LocalTransform> Transform;
         public readonly RefRW<RotateAroundPoint> RotateAroundPoint;
+
+        public void Rotate(float deltaTime)
+        {
+            Transform.ValueRW.TwinRotationAroundPoint(RotateAroundPoint.ValueRO, deltaTime);
+            RotateAroundPoint.ValueRW.Angle += RotateAroundPoint.ValueRO.Speed * deltaTime;
+        }
     }
 }

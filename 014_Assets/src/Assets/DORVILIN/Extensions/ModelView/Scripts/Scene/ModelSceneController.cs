@@ -1299,7 +1299,7 @@ public class ModelSceneController : MonoBehaviour
         if (_turntableController != null) _turntableController.SetTargetRoot(turntableRoot != null ? turntableRoot : root);
         if (_renderModeController != null) _renderModeController.SetTargetRoot(root);
         if (_animationController != null) _animationController.SetTargetRoot(root);
-        if (_cameraController != null && hasBounds) _cameraController.FrameBounds(bounds);
+        if (_cameraController != null && hasBounds) _cameraController.FrameBounds(bounds, true);
         if (_infoController != null)
         {
             _infoController.SetModel(
@@ -1355,7 +1355,7 @@ public class ModelSceneController : MonoBehaviour
         wrapper.SetActive(true);
         if (!_runtimeModels.Contains(wrapper)) _runtimeModels.Add(wrapper);
         if (newIndex == 0 && hasBounds && _cameraController != null)
-            _cameraController.FrameBounds(bounds);
+            _cameraController.FrameBounds(bounds, true);
     }
 
     public void AddRuntimeModelPlaced(GameObject model, bool hasBounds, Bounds bounds)
@@ -1388,7 +1388,7 @@ public class ModelSceneController : MonoBehaviour
             }
         }
 
-        if (found) _cameraController.FrameBounds(total);
+        if (found) _cameraController.FrameBounds(total, true);
     }
 
     public bool RemoveRuntimeModel(GameObject wrapper)

@@ -1,13 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DORVILIN.ModelEditor;
-using DORVILIN.ModelEditor.Cinematic;
-using DORVILIN.ModelEditor.Core;
-using DORVILIN.ModelEditor.Editor;
-using DORVILIN.ModelEditor.Services;
-using DORVILIN.ModelEditor.UI;
-using DORVILIN.ModelViewer;
-using DORVILIN.Serialization.Wire.Model;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

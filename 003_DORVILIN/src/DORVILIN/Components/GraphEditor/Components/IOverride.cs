@@ -1,0 +1,5 @@
+namespace DORVILIN.Mechanics.Components
+{
+    /// <summary>Marks a graph override entry stored in <see cref="ComponentOverridesStorage"/>.</summary>
+    public interface IOverride { }
+}

@@ -1,0 +1,2 @@
+// What a primary press in the viewport does (PointerArbiter.Resolve).
+public enum PointerAction { None, BeginGizmoDrag, Select }

@@ -1,0 +1,2 @@
+// How the last room was played (AppState.LastPlayType).
+public enum PlayType { OfflineMultiplayer }

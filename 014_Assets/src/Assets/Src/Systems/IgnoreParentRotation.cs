@@ -1,0 +1,6 @@
+using Unity.Entities;
+
+namespace DORVILIN.Components
+{
+    public struct IgnoreParentRotation : IComponentData { }
+}

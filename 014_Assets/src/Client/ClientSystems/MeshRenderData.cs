@@ -1,0 +1,3 @@
+using Unity.Entities;
+
+public struct MeshRenderData : IComponentData { }

@@ -1,0 +1,6 @@
+using Unity.Entities;
+
+namespace DORVILIN.Core.Components
+{
+    public struct DestroyEntity : IComponentData { }
+}

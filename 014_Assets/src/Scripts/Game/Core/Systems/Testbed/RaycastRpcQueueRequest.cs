@@ -1,0 +1,6 @@
+using Unity.Entities;
+
+namespace DORVILIN.NetCode
+{
+    public struct RaycastRpcQueueRequest : IComponentData { }
+}

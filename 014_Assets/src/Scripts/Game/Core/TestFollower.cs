@@ -1,0 +1,6 @@
+using Unity.Entities;
+
+namespace DORVILIN.Test
+{
+	public struct TestFollower : IComponentData { }
+}

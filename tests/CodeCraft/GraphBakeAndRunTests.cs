@@ -1,0 +1,127 @@
+using System;
+using System.Linq;
+using DORVILIN.CodeCraft;
+using DORVILIN.Core.Components;
+using DORVILIN.Mechanics.Components;
+using DORVILIN.Serialization.Wire;
+using DORVILIN.Serialization.Wire.Entities;
+using DORVILIN.Serialization.Wire.Generated;
+using DORVILIN.Systems;
+using DORVILIN.Systems.Transform;
+using GraphProcessor;
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Mathematics;
+using Unity.NetCode;
+using Unity.Transforms;
+using UnityEngine;
+using Xunit;
+
+namespace DORVILIN.Tests.CodeCraft
+{
+    public class GraphBakeAndRunTests : IDisposable
+    {
+        readonly World server = ClientServerBootstrap.CreateServerWorld("CodeCraftServer");
+        public GraphBakeAndRunTests() => ServiceLocator.RegisterGlobal(new AppState()); // as the game's Bootstrapper does
+        EntityManager S => server.EntityManager;
+        public void Dispose() => server.Dispose();
+
+        static void Link(BaseGraph graph, BaseNode from, string output, BaseNode to, string input)
+            => graph.edges.Add(new SerializableEdge { outputNodeGUID = from.GUID, outputFieldName = output, inputNodeGUID = to.GUID, inputFieldName = input });
+
+        // Scenario: CraftObject node -> event node -> Add RotateAroundAxis (World Both) fed by a data node.
+        static (GameObject scenario, CraftObject craft) Scenario<TEvent>(Action<TEvent> setup = null) where TEvent : CommandEventNode, new()
+        {
+            var craft = new GameObject("Spinner").AddComponent<CraftObject>();
+            var graph = ScriptableObject.CreateInstance<BaseGraph>();
+            var target = new CodeCraftNode { Reference = craft };
+            var evt = new TEvent();
+            setup?.Invoke(evt);
+            var add = new AddComponentNode { World = DORVILINComponentWorld.Both };
+            var data = new RotateAroundAxisDataNode { Axis = Vector3.up, Speed = 90f };
+            graph.nodes.AddRange(new BaseNode[] { add, data, evt, target });
+            Link(graph, target, "Entity", evt, "Source");
+            Link(graph, target, "Entity", add, "Target");
+            Link(graph, evt, "Exec", add, "Exec");
+            Link(graph, data, "Value", add, "Value");
+            graph.Deserialize();
+            var scenario = new GameObject("Scenario");
+            var authoring = scenario.AddComponent<CodeCraftScenario>();
+            typeof(CodeCraftScenario).GetField("_graphInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(authoring, graph);
+            return (scenario, craft);
+        }
+
+        Entity[] With<T>() => S.CreateEntityQuery(typeof(T)).ToEntityArray(Allocator.Temp).ToArray();
+        Entity Instance() => Assert.Single(With<Overrides>());
+        void Tick(int n) { for (int i = 0; i < n; i++) { EngineLoop.Frame(); server.Update(); } }
+        void Run<T>() where T : struct, ISystem => server.GetExistingSystemManaged<SimulationSystemGroup>().AddSystemToUpdateList(server.GetOrCreateSystem<T>());
+
+        [Fact]
+        public unsafe void OnStartGraphBakesIntoValidProgramAndServerSpawnsItWithTheComponent()
+        {
+            var (scenario, craft) = Scenario<StartEventNode>();
+            var craftEntity = BakingUtility.BakeGameObjects(server, scenario, craft.gameObject)[1];
+
+            var program = S.GetComponentData<GraphProgram>(craftEntity).Storage;
+            var data = S.CreateEntityQuery(typeof(CodeCraftDataAsset)).GetSingleton<CodeCraftDataAsset>().Storage;
+            Assert.Equal(CodecResult.Success, GraphProgramReader.Validate(ref program.Value, ref data.Value.AllDatas, out var bad));
+            Assert.Equal(-1, bad);
+            var entry = GraphProgramReader.Entry(ref program.Value, 0, out int first, out int count);
+            Assert.Equal((ActionType.OnStart, craft.GetInstanceID(), 1), (entry.ActionType, entry.InstanceID, GraphProgramReader.EntryCount(ref program.Value)));
+            Assert.Equal(new[] { GraphOpcode.AddComponent, GraphOpcode.SetComponent },
+                Enumerable.Range(first, count).Select(i => GraphProgramReader.Instruction(ref program.Value, i).Opcode));
+            Assert.False(S.HasComponent<RotateAroundAxis>(craftEntity));
+
+            Tick(3);
+            var instance = Instance();
+            Assert.NotEqual(craftEntity, instance);
+            Assert.Equal(new RotateAroundAxis { Axis = new float3(0, 1, 0), Speed = 90f }, S.GetComponentData<RotateAroundAxis>(instance));
+
+            var before = S.GetComponentData<LocalTransform>(instance).Rotation;
+            Run<RotateAroundAxisServerSystem>();
+            Tick(1);
+            Assert.NotEqual(before, S.GetComponentData<LocalTransform>(instance).Rotation);
+        }
+
+        [Fact]
+        public void RaycastEventReachesEventedInstanceAndRunsItsCommands()
+        {
+            var (scenario, craft) = Scenario<RaycastEventNode>();
+            BakingUtility.BakeGameObjects(server, scenario, craft.gameObject);
+            Tick(3);
+            var instance = Instance();
+            Assert.True(S.HasComponent<RaycastData>(instance) && !S.IsComponentEnabled<RaycastData>(instance));
+            Assert.Equal(1u, S.GetComponentData<RayInteractable>(instance).CountClick);
+            Assert.False(S.HasComponent<RotateAroundAxis>(instance));
+
+            var input = Assert.Single(With<ActionOverrideEventForInput>());
+            S.GetBuffer<ActionOverrideEventForInput>(input).Add(new ActionOverrideEventForInput(ActionType.Raycast, 0, craft.GetInstanceID()));
+            Run<ActionKeysComponentSystem>();
+            Tick(1);
+            Assert.Equal(new ActionOverrideEvent(ActionType.Raycast, 0, craft.GetInstanceID()), Assert.Single(S.GetBuffer<ActionOverrideEvent>(instance).AsNativeArray().ToArray()));
+
+            Run<OverrideComponentsSystem>();
+            Tick(2);
+            Assert.Empty(S.GetBuffer<ActionOverrideEvent>(instance).AsNativeArray().ToArray());
+            Assert.Equal(90f, S.GetComponentData<RotateAroundAxis>(instance).Speed);
+        }
+
+        [Fact]
+        public void ProgramWithNetworkWriteOutsideServerOrBrokenHeaderIsRefused()
+        {
+            var (scenario, craft) = Scenario<StartEventNode>();
+            var craftEntity = BakingUtility.BakeGameObjects(server, scenario, craft.gameObject)[1];
+            var data = S.CreateEntityQuery(typeof(CodeCraftDataAsset)).GetSingleton<CodeCraftDataAsset>().Storage;
+            var legacy = new NativeArray<OverrideStateElement>(0, Allocator.Temp);
+            var builder = GraphProgramBuilder.FromLegacy(legacy, new NativeArray<OverrideKeyElement>(0, Allocator.Temp));
+            var counter = ComponentCodecs.GetTypeId<DORVILIN.Mechanics.Components.Network.MaterialSwitcherCounter>();
+            builder.Add(new ActionOverrideEvent(ActionType.OnStart, 0, 1), GraphInstruction.ForType(GraphOpcode.RemoveComponent, counter, world: DORVILINComponentWorld.Client));
+            Assert.Throws<InvalidOperationException>(() => builder.Build(ref data.Value.AllDatas));
+
+            var program = S.GetComponentData<GraphProgram>(craftEntity).Storage;
+            program.Value.Bytes[0] ^= 0xFF;
+            Assert.Equal(CodecResult.InvalidRecord, GraphProgramReader.Validate(ref program.Value, ref data.Value.AllDatas, out _));
+            Assert.Throws<ArgumentException>(() => new GraphProgramBuilder().Add(new ActionOverrideEvent(ActionType.None, 0, 1), default));
+        }
+    }
+}
