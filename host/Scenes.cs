@@ -47,7 +47,7 @@ namespace DORVILIN.Host
         }
 
         // A settings picker with its choices (key, label from the Settings table).
-        static UnityEngine.Component Picker<TChoice>(SettingsCanvas settings, string name, Type type, params string[] keys) where TChoice : new()
+        static UnityEngine.Component Picker<TChoice>(UnityEngine.Component settings, string name, Type type, params string[] keys) where TChoice : new()
         {
             var picker = Service(settings.gameObject, type, name);
             Set(picker, "_predfinedChoices", keys.Select(k => { var c = new TChoice(); Set(c, "Key", k); Set(c, "Label", new UnityEngine.Localization.LocalizedString("Settings", k)); return c; }).ToList());
@@ -71,6 +71,7 @@ namespace DORVILIN.Host
             Set(links.hubTabsController, "_navigator", links.navigator);
             Set(links.selectedProjectController, "_gridView", links.projectsGridView);
             Set(links.projectsGridView, "_grid", links.projectsGridController);
+            Set(links.projectsGridView, "_sortChoice", Picker<PelreVik.LocalizedRowButtonsChoicePicker.Choice>(links.projectsGridView, "_sortChoice", typeof(PelreVik.LocalizedRowButtonsChoicePicker), "Views", "Likes"));
             var profile = (ProfileTabController)Service(links.hubTabsController.gameObject, typeof(ProfileTabController), "_profileTabController");
             Set(links.hubTabsController, "_profileTabController", profile);
             var colors = (ProfileColorButtonsController)Service(profile.gameObject, typeof(ProfileColorButtonsController), "_colorButtonsController");

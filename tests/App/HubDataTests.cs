@@ -54,7 +54,7 @@ namespace DORVILIN.Tests.App
         {
             const string grid = "Hub/projectsGridController/_gridParent";
             DORVILIN.Host.Program.Run("click Hub/hubTabsController/_projectsTabToggle");
-            Assert.True(RunUntil(() => Cards(grid).Length == 3));
+            Assert.True(RunUntil(() => Cards(grid).Length == 4));
 
             DORVILIN.Host.Program.Run("type Hub/projectsGridView/_searchInput Лесной");
             DORVILIN.Host.Program.Run("click Hub/projectsGridView/_searchButton");
@@ -62,7 +62,7 @@ namespace DORVILIN.Tests.App
             Assert.Contains(Cards(grid)[0], new[] { "Лесной павильон", "Forest Pavilion" });
 
             DORVILIN.Host.Program.Run("click Hub/projectsGridView/_clearSearchButton");
-            Assert.True(RunUntil(() => Cards(grid).Length == 3));
+            Assert.True(RunUntil(() => Cards(grid).Length == 4));
         }
 
         [Fact]

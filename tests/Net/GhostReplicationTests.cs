@@ -86,7 +86,8 @@ namespace DORVILIN.Tests.Net
             Assert.All(new[] { typeof(FirstPersonPlayer), typeof(OwningPlayer), typeof(ServerHitMarker), typeof(FirstPersonCharacterComponent), typeof(FirstPersonCharacterControl),
                 typeof(FirstPersonPlayerNetworkInput), typeof(SpawnHold), typeof(OrbitCamera), typeof(ThirdPersonCharacterControl), typeof(GrabberComponent), typeof(MovingPlatformSingletone),
                 typeof(PhysicsWaypointFollower), typeof(MaterialSwitcherCounter), typeof(PhysicsVelocity), typeof(TrackedTransform), typeof(LocomotionAnimationData),
-                typeof(InAirAnimationData), typeof(JumpAnimationData), typeof(StandAnimationData), typeof(StateAnimationData) }, t => Assert.Contains(t, registered));
+                typeof(InAirAnimationData), typeof(JumpAnimationData), typeof(StandAnimationData), typeof(StateAnimationData),
+                typeof(InputBufferData<FirstPersonPlayerCommands>), typeof(InputBufferData<ThirdPersonPlayerInputs>) }, t => Assert.Contains(t, registered));
 
             var (a, b) = Spawn();
             // the game's simulation rewrites some of these each tick (look input from the commands, a stopped follower's velocity): check what the snapshot carries
@@ -157,6 +158,20 @@ namespace DORVILIN.Tests.Net
             Assert.Equal(sent.Tick, got.Tick);
             var expected = sent.InternalInput; expected.HoverTarget = b;
             Assert.Equal(expected, got.InternalInput);
+        }
+
+        [Fact]
+        public void ServerInputBufferReachesNonOwnerClient()
+        {
+            var (a, b) = Spawn();
+            Tick(2);
+            var input = new InputBufferData<FirstPersonPlayerCommands> { Tick = new NetworkTick(40), InternalInput = new FirstPersonPlayerCommands { MoveInput = new float2(1f, -0.5f), HoverTarget = a, HoverDistance = 2.5f, ShiftHold = true } };
+            input.InternalInput.JumpPressed.Set();
+            S.GetBuffer<InputBufferData<FirstPersonPlayerCommands>>(b).Add(input);
+            Tick(1);
+            var got = Assert.Single(C.GetBuffer<InputBufferData<FirstPersonPlayerCommands>>(OnClient(b)).ToNativeArray(Allocator.Temp).ToArray());
+            input.InternalInput.HoverTarget = OnClient(a);
+            Assert.Equal(input, got);
         }
     }
 }

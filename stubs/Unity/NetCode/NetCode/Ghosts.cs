@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Unity.Collections;
 using Unity.Entities;
+using Unity.Entities.LowLevel.Unsafe;
 using Unity.NetCode.LowLevel.Unsafe;
 using Unity.Mathematics;
 using Unity.Transforms;
@@ -207,6 +208,12 @@ namespace Unity.NetCode
                     var s = states[i];
                     w.WritePackedUInt((uint)i, m);
                     if (s.SerializesEnabledBit != 0) w.WriteRawBits(em.IsComponentEnabled(g, s.ComponentType) ? 1u : 0u, 1);
+                    if (s.SerializeBuffer.IsCreated)
+                    {
+                        var h = (BufferHeader*)em.GetComponentDataRawRO(g, s.ComponentType.TypeIndex); var data = (IntPtr)h->Pointer; int len = h->Length, dyn = 0; var bm = stackalloc uint[s.ChangeMaskBits / 32 + 2];
+                        s.SerializeBuffer.Ptr((IntPtr)sstate, IntPtr.Zero, 0, 0, 0, s.ChangeMaskBits, (IntPtr)(&data), (IntPtr)(&len), 1, IntPtr.Zero, ref w, ref m, (IntPtr)bm, IntPtr.Zero, ref dyn, IntPtr.Zero, 0);
+                        continue;
+                    }
                     var comp = new byte[Math.Max(s.ComponentSize, 16)]; var snap = new byte[Math.Max(s.SnapshotSize, 16)];
                     var mask = new uint[s.ChangeMaskBits / 32 + 2];
                     baselines.TryGetValue((id, i), out var baseline);
@@ -272,6 +279,20 @@ namespace Unity.NetCode
                     bool has = em.Exists(e);
                     if (has && !em.HasComponent(e, s.ComponentType)) em.AddComponent(e, s.ComponentType);
                     if (s.SerializesEnabledBit != 0) { var en = r.ReadRawBits(1) != 0; if (has && s.ComponentType.IsEnableable) em.SetComponentEnabled(e, s.ComponentType, en); }
+                    if (s.SerializeBuffer.IsCreated)
+                    {
+                        int len = (int)r.ReadPackedUInt(m); var snaps = new byte[len * s.SnapshotSize + 16]; var bm = stackalloc uint[s.ChangeMaskBits / 32 + 2];
+                        fixed (byte* sp = snaps, zp = Zero)
+                        {
+                            for (int k = 0; k < len; k++) { ReadMask(ref r, (IntPtr)bm, s.ChangeMaskBits); s.Deserialize.Ptr((IntPtr)(sp + k * s.SnapshotSize), (IntPtr)zp, ref r, ref m, (IntPtr)bm, 0); }
+                            if (!has) continue;
+                            var h = (BufferHeader*)em.GetComponentDataRawRW(e, s.ComponentType.TypeIndex);
+                            if (h->Capacity < len) { var p = (byte*)System.Runtime.InteropServices.NativeMemory.AllocZeroed((nuint)(len * s.ComponentSize)); if (h->Pointer != null) System.Runtime.InteropServices.NativeMemory.Free(h->Pointer); h->Pointer = p; h->Capacity = len; }
+                            h->Length = len;
+                            s.CopyFromSnapshot.Ptr((IntPtr)(&dstate), (IntPtr)sp, 0, s.SnapshotSize, (IntPtr)h->Pointer, s.ComponentSize, len);
+                        }
+                        continue;
+                    }
                     var comp = new byte[Math.Max(s.ComponentSize, 16)]; var snap = new byte[Math.Max(s.SnapshotSize, 16)];
                     var mask = new uint[s.ChangeMaskBits / 32 + 2];
                     gs.Baselines.TryGetValue((id, si), out var baseline);

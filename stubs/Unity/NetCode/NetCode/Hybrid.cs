@@ -13,7 +13,11 @@ namespace Unity.NetCode.Hybrid
     public partial class GhostPresentationGameObjectSystem : SystemBase
     {
         readonly Dictionary<Entity, GameObject> m_Objects = new Dictionary<Entity, GameObject>();
-        protected override void OnUpdate() { }
+        protected override void OnUpdate()
+        {
+            foreach (var e in GetEntityQuery(typeof(GameObject)).ToEntityArray(Unity.Collections.Allocator.Temp))
+                foreach (var c in EntityManager.GetComponentObject<GameObject>(e).GetComponents<GhostAnimationController>()) (c.World, c.Entity) = (World, e);
+        }
         public GameObject GetGameObjectForEntity(EntityManager entityManager, Entity entity)
         {
             if (m_Objects.TryGetValue(entity, out var go)) return go;
@@ -27,6 +31,7 @@ namespace Unity.NetCode.Hybrid
         internal World World; internal Entity Entity;
         public ref T GetPlayableDataRef<T>() where T : unmanaged, IComponentData
         {
+            if (World != null && World.EntityManager.HasComponent<T>(Entity)) return ref World.EntityManager.GetComponentDataRW<T>(Entity).ValueRW;
             if (!m_Data.TryGetValue(typeof(T), out var b)) m_Data[typeof(T)] = b = new StrongBox<T>();
             return ref ((StrongBox<T>)b).Value;
         }

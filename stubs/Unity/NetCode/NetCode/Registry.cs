@@ -18,7 +18,7 @@ namespace Unity.NetCode
         {
             lock (States)
             {
-                if (!state.Serialize.IsCreated || !state.Deserialize.IsCreated || !state.CopyFromSnapshot.IsCreated) return;
+                if (!state.Serialize.IsCreated && !state.SerializeBuffer.IsCreated || !state.Deserialize.IsCreated || !state.CopyFromSnapshot.IsCreated) return;
                 if (States.Any(s => s.ComponentType.TypeIndex == state.ComponentType.TypeIndex)) return;
                 if (state.SnapshotSize > GhostComponentSerializer.Zero.Length) throw new ArgumentException("snapshot too large");
                 States.Add(state);

@@ -98,17 +98,20 @@ namespace Unity.NetCode
             => ComponentSerializationHelper<TComponent, TSnapshot, TSerializer>.CopyComponentsFromSnapshot(stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count, serializer);
         public static void SerializeBuffers(IntPtr stateData, IntPtr snapshotData, int snapshotOffset, int snapshotStride, int maskOffsetInBits, int changeMaskBits, IntPtr componentData, IntPtr componentDataLen, int count, IntPtr baselines, ref DataStreamWriter writer, in StreamCompressionModel compressionModel, IntPtr entityStartBit, IntPtr snapshotDynamicDataPtr, ref int dynamicSnapshotDataOffset, IntPtr dynamicSizePerEntity, int dynamicSnapshotMaxOffset, TSerializer serializer)
         {
-            var len = ((int*)componentDataLen)[0];
-            writer.WritePackedUInt((uint)len, compressionModel);
             var snap = stackalloc byte[Math.Max(sizeof(TSnapshot), 4)];
             var mask = stackalloc uint[(serializer.ChangeMaskSizeInBits + 31) / 32 + 1];
             fixed (byte* zero = GhostComponentSerializer.Zero)
-                for (int i = 0; i < len; i++)
+                for (int e = 0; e < count; e++)
                 {
-                    serializer.CopyToSnapshot(Unsafe.AsRef<GhostSerializerState>((void*)stateData), (IntPtr)snap, (IntPtr)((byte*)componentData + i * sizeof(TComponent)));
-                    serializer.CalculateChangeMask((IntPtr)snap, (IntPtr)zero, (IntPtr)mask, 0);
-                    GhostComponentSerializer.WriteMask(ref writer, (IntPtr)mask, serializer.ChangeMaskSizeInBits);
-                    serializer.Serialize((IntPtr)snap, (IntPtr)zero, (IntPtr)mask, 0, ref writer, compressionModel);
+                    int len = ((int*)componentDataLen)[e]; var data = ((byte**)componentData)[e];
+                    writer.WritePackedUInt((uint)len, compressionModel);
+                    for (int i = 0; i < len; i++)
+                    {
+                        serializer.CopyToSnapshot(Unsafe.AsRef<GhostSerializerState>((void*)stateData), (IntPtr)snap, (IntPtr)(data + i * sizeof(TComponent)));
+                        serializer.CalculateChangeMask((IntPtr)snap, (IntPtr)zero, (IntPtr)mask, 0);
+                        GhostComponentSerializer.WriteMask(ref writer, (IntPtr)mask, serializer.ChangeMaskSizeInBits);
+                        serializer.Serialize((IntPtr)snap, (IntPtr)zero, (IntPtr)mask, 0, ref writer, compressionModel);
+                    }
                 }
         }
         public static void PostSerializeBuffers(IntPtr snapshotData, int snapshotOffset, int snapshotStride, int maskOffsetInBits, int changeMaskBits, int count, IntPtr baselines, ref DataStreamWriter writer, in StreamCompressionModel compressionModel, IntPtr entityStartBit, IntPtr snapshotDynamicDataPtr, IntPtr dynamicSizePerEntity, int dynamicSnapshotMaxOffset, TSerializer serializer) { }

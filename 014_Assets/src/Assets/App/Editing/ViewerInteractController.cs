@@ -9,7 +9,7 @@ public class ViewerInteractController : MonoBehaviour
 
     private void Update()
     {
-        if (!Input.GetMouseButtonDown(0) || PointerRouter.ModalActive()) return;
+        if (!Input.GetMouseButtonDown(0) || PointerRouter.OverUiOrWidget()) return;
         Camera cam = _camera != null ? _camera : Camera.main;
         if (cam != null) Click(cam.ScreenPointToRay(Input.mousePosition));
     }
