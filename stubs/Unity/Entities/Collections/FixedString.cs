@@ -145,35 +145,4 @@ namespace Unity.Collections
         public static bool operator ==(FixedString512Bytes a, FixedString512Bytes b) => a.Equals(b);
         public static bool operator !=(FixedString512Bytes a, FixedString512Bytes b) => !a.Equals(b);
     }
-    [StructLayout(LayoutKind.Sequential, Size = 4096)]
-    public unsafe struct FixedString4096Bytes : IEquatable<FixedString4096Bytes>, IComparable<FixedString4096Bytes>, IUTF8Bytes
-    {
-        ushort utf8LengthInBytes; fixed byte bytes[4094];
-        public const int UTF8MaxLengthInBytes = 4093;
-        byte* P => (byte*)Unsafe.AsPointer(ref this);
-        public FixedString4096Bytes(string s) { this = default; FixedStringMethods.Set(P, 4093, s); }
-        public static implicit operator FixedString4096Bytes(string s) => new FixedString4096Bytes(s);
-        public int Length { get => utf8LengthInBytes; set => utf8LengthInBytes = (ushort)value; }
-        public int Capacity => 4093;
-        public bool IsEmpty => utf8LengthInBytes == 0;
-        public byte* GetUnsafePtr() => P + 2;
-        public bool TryResize(int n, NativeArrayOptions o = NativeArrayOptions.ClearMemory) { if (n > 4093) return false; utf8LengthInBytes = (ushort)n; return true; }
-        public byte this[int i] { get => P[2 + i]; set => P[2 + i] = value; }
-        public string Value => ToString();
-        public override string ToString() => FixedStringMethods.Get(P);
-        public string ConvertToString() => ToString();
-        public void Clear() => utf8LengthInBytes = 0;
-        public void CopyFrom(string s) => FixedStringMethods.Set(P, 4093, s);
-        public void Append(string s) => CopyFrom(ToString() + s);
-        public void Append(char c) => Append(c.ToString());
-        public void Append(int v) => Append(v.ToString());
-        public void Append(float v) => Append(v.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        public void Append<T>(in T s) where T : struct, IUTF8Bytes => Append(s.ToString());
-        public override int GetHashCode() => FixedStringMethods.Hash(P);
-        public bool Equals(FixedString4096Bytes o) => FixedStringMethods.Eq(P, (byte*)Unsafe.AsPointer(ref o));
-        public override bool Equals(object o) => o is FixedString4096Bytes f ? Equals(f) : o is string s && s == ToString();
-        public int CompareTo(FixedString4096Bytes o) => FixedStringMethods.Cmp(P, (byte*)Unsafe.AsPointer(ref o));
-        public static bool operator ==(FixedString4096Bytes a, FixedString4096Bytes b) => a.Equals(b);
-        public static bool operator !=(FixedString4096Bytes a, FixedString4096Bytes b) => !a.Equals(b);
-    }
 }
