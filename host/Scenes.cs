@@ -79,6 +79,18 @@ namespace DORVILIN.Host
             Set(colors, "_colors", new[] { ("white", Color.white), ("red", Color.red), ("green", Color.green), ("blue", Color.blue) }
                 .Select(c => new ProfileColorButtonsController.ColorEntry { key = c.Item1, color = c.Item2 }).ToList());
             new GameObject("Graph2DMode").AddComponent<Graph2DModeController>();
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            // The scene's camera is the one tagged MainCamera; the graph's mark prefabs sit under an inactive holder as
+            // prefab assets do, and a project mark is clicked through its collider.
+            links.mainCamera.tag = "MainCamera";
+            var prefabs = new GameObject("Prefabs");
+            prefabs.transform.SetParent(links.transform, false);
+            prefabs.SetActive(false);
+            var groupMark = (GroupMark)Service(prefabs, typeof(GroupMark), "_groupMarkPrefab");
+            var projectMark = (ProjectMark)Service(prefabs, typeof(ProjectMark), "_projectMarkPrefab");
+            projectMark.gameObject.AddComponent<SphereCollider>();
+            Set(groupMark, "_projectMarkPrefab", projectMark);
+            Set(links.projectsHubManager, "_groupMarkPrefab", groupMark);
         }
 
         static T Service<T>(GameObject parent) where T : UnityEngine.Component => (T)Service(parent, typeof(T));

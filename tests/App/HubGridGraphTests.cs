@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static DORVILIN.Tests.App.AppFixture;
@@ -45,6 +46,30 @@ namespace DORVILIN.Tests.App
         }
 
         [Fact]
+        public void ScrollingToTheEndLoadsTheNextPage()
+        {
+            ShowGrid();
+            var view = ServiceLocator.Resolve<ProjectsGridView>();
+            var perPage = typeof(ProjectsGridView).GetField("_projectsPerPage", BindingFlags.Instance | BindingFlags.NonPublic);
+            var scroll = Find(View + "/_scrollRect").GetComponent<UnityEngine.UI.ScrollRect>();
+            perPage.SetValue(view, 1); // the scene's smallest page: one project and one model a page
+            try
+            {
+                Press(View + "/_sortChoice/_buttonsRoot", 1);
+                Assert.True(RunUntil(() => Ids().SequenceEqual(new[] { "p-forest", "m-triangle" })));
+                // The user scrolls to the end (again while a page is still loading): each arrival adds the next page.
+                bool ScrollToEnd() { scroll.verticalNormalizedPosition = 1f; scroll.verticalNormalizedPosition = 0f; return false; }
+                Assert.True(RunUntil(() => Ids().SequenceEqual(new[] { "p-forest", "m-triangle", "p-harbor" }) || ScrollToEnd()));
+                Assert.True(RunUntil(() => Ids().SequenceEqual(new[] { "p-forest", "m-triangle", "p-harbor", "p-studio" }) || ScrollToEnd()));
+            }
+            finally
+            {
+                perPage.SetValue(view, 10);
+                Press(View + "/_sortChoice/_buttonsRoot", 0);
+            }
+        }
+
+        [Fact]
         public void ThumbnailArrivesOnEachCard()
         {
             ShowGrid();
@@ -61,7 +86,21 @@ namespace DORVILIN.Tests.App
             Assert.Equal("game design", marks["p-harbor"].GroupMark.departmentTag);
             Assert.Same(marks["p-harbor"].GroupMark, marks["p-studio"].GroupMark);
             Assert.Equal("motion design", marks["p-forest"].GroupMark.departmentTag);
+        }
 
+        [Fact]
+        public void ClickOnAMarkFocusesIt()
+        {
+            DORVILIN.Host.Program.Run("click Hub/hubTabsController/_graphTabToggle");
+            Assert.True(RunUntil(() => ProjectMark.Registry.TryGetValue("p-forest", out var m) && m != null));
+            var mark = ProjectMark.Registry["p-forest"].transform;
+            var camera = Camera.main;
+            camera.transform.LookAt(mark.position); // the user has turned the view towards the mark
+            var point = camera.WorldToScreenPoint(mark.position);
+            Input.StandInMouse(new Vector2(point.x, point.y));
+            Input.StandInPressKey(KeyCode.Mouse0);
+            Assert.True(RunUntil(() => Find("Hub/selectedProjectController/_projectNameText").GetComponent<TMPro.TMP_Text>().text is "Лесной павильон" or "Forest Pavilion"));
+            Assert.True(Find("Hub/navigator/_backButton").activeSelf);
         }
     }
 }

@@ -166,6 +166,14 @@ namespace UnityEngine
             foreach (var m in s_Live.ToArray())
                 if (m.m_Started && m.m_OnEnableCalled && !m.m_Destroyed && pick(m.Msg) is MethodInfo mi) Messages.Call(m, mi);
         }
+        // Unity's OnMouseDown: a left press sends it to the scripts on the collider under the mouse, as Camera.main sees it.
+        internal static void SendMouseDown()
+        {
+            var cam = Camera.main;
+            if (!Input.GetMouseButtonDown(0) || cam == null || !Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out var hit)) return;
+            foreach (var m in hit.collider.GetComponents<MonoBehaviour>())
+                if (m.isActiveAndEnabled) Messages.Call(m, Messages.Find(m.GetType(), "OnMouseDown"));
+        }
         internal static void Broadcast(Func<Messages, MethodInfo> pick)
         {
             foreach (var m in s_Live.ToArray()) if (!m.m_Destroyed && pick(m.Msg) is MethodInfo mi) Messages.Call(m, mi);

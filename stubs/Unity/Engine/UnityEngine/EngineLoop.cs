@@ -14,6 +14,7 @@ namespace UnityEngine
             Time.deltaTime = FixedStep * Time.timeScale; Time.time += Time.deltaTime;
             Time.frameCount++;
             Input.BeginFrame();
+            MonoBehaviour.SendMouseDown();
             MonoBehaviour.RunStarts();
             MonoBehaviour.RunEach(m => m.Update);
             Coroutine.Resume(false);

@@ -1,4 +1,4 @@
-/// <summary>Carries the project the user left the model scene from back to the hub, which refocuses it once ready.</summary>
+/// <summary>Carries the project the user left the model scene from back to the hub, which refocuses it in the graph once the graph is built.</summary>
 public static class HubReturnContext
 {
     private static string _pendingProjectId;
@@ -10,6 +10,6 @@ public static class HubReturnContext
         string id = _pendingProjectId;
         if (id == null || !ServiceLocator.TryResolve<ProjectsHubManager>(out var manager) || manager == null) return;
         _pendingProjectId = null;
-        manager.TryFocusProjectInGraph(id);
+        manager.TryFocusProjectExternal(id);
     }
 }
