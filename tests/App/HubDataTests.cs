@@ -44,9 +44,11 @@ namespace DORVILIN.Tests.App
             Await(RoomServiceWrapper.SendOpenRoomInfo(room, CancellationToken.None));
             Assert.Contains(Await(RoomServiceWrapper.GetAllOpenRooms(CancellationToken.None)), r => r.relayCode == "ROOM42" && r.roomName == "Harbor evening");
 
-            var rooms = ServiceLocator.Resolve<RoomsService>();
-            Assert.True(Await(rooms.RefreshNow()));
-            Assert.Contains(rooms.CurrentRooms, r => r.relayCode == "ROOM42");
+            DORVILIN.Host.Program.Run("click Hub/hubTabsController/_serversTabToggle");
+            DORVILIN.Host.Program.Run("click Hub/hubTabsController/_reloadRoomsButton");
+            Assert.True(RunUntil(() => Find("Hub/serversListController/_serverProjectPanelParent").GetComponentsInChildren<ProjectServerPanelUI>().Length == 1));
+            Assert.False(Find("Hub/serversListController").transform.Find("_noRoomsLabel").gameObject.activeSelf);
+            Assert.Contains(ServiceLocator.Resolve<RoomsService>().CurrentRooms, r => r.relayCode == "ROOM42");
         }
 
         [Fact]
