@@ -35,14 +35,11 @@ namespace Havok.Vdb
                 m_delegate.Invoke(a1, a0);
             }
         }
-
-        public bool HasListeners { [return: MarshalAs(UnmanagedType.U1)] get { return m_delegate != null; } }
     }
 
     // Summary:
     //     The VDB client. It owns the native client, raises the connection events (the native client
-    //     signals them through Module1.RaiseConnecting/RaiseConnected/RaiseDisconnecting/RaiseDisconnected)
-    //     and creates each handler and the render surface when first asked for it.
+    //     signals them through Module1.RaiseConnecting/RaiseConnected/RaiseDisconnecting/RaiseDisconnected).
     public sealed class Client : IDisposable
     {
         public readonly ConnectionEventSource Connecting;
@@ -52,18 +49,6 @@ namespace Havok.Vdb
 
         internal unsafe hkVdbClient* m_client;
         internal unsafe ClientSignaler* m_signaler;
-
-        private ObjectHandler m_objectHandler;
-        private TextHandler m_textHandler;
-        private FileHandler m_fileHandler;
-        private CustomHandler m_customHandler;
-        private CustomPatchReportHandler m_customPatchReportHandler;
-        private PlaybackHandler m_playbackHandler;
-        private ProcessHandler m_processHandler;
-        private SetupHandler m_setupHandler;
-        private DisplayHandler m_displayHandler;
-        private StatsHandler m_statsHandler;
-        private RenderSurface m_renderSurface;
 
         public unsafe Client()
         {
@@ -80,18 +65,6 @@ namespace Havok.Vdb
         {
             Dispose(false);
         }
-
-        public unsafe ObjectHandler ObjectHandler { get { return m_objectHandler ?? (m_objectHandler = new ObjectHandler(m_client)); } }
-        public unsafe TextHandler TextHandler { get { return m_textHandler ?? (m_textHandler = new TextHandler(m_client)); } }
-        public unsafe FileHandler FileHandler { get { return m_fileHandler ?? (m_fileHandler = new FileHandler(m_client)); } }
-        public unsafe CustomHandler CustomHandler { get { return m_customHandler ?? (m_customHandler = new CustomHandler(m_client)); } }
-        public unsafe CustomPatchReportHandler CustomPatchReportHandler { get { return m_customPatchReportHandler ?? (m_customPatchReportHandler = new CustomPatchReportHandler(m_client)); } }
-        public unsafe PlaybackHandler PlaybackHandler { get { return m_playbackHandler ?? (m_playbackHandler = new PlaybackHandler(m_client)); } }
-        public unsafe ProcessHandler ProcessHandler { get { return m_processHandler ?? (m_processHandler = new ProcessHandler(m_client, ObjectHandler)); } }
-        public unsafe SetupHandler SetupHandler { get { return m_setupHandler ?? (m_setupHandler = new SetupHandler(m_client, ObjectHandler)); } }
-        public unsafe DisplayHandler DisplayHandler { get { return m_displayHandler ?? (m_displayHandler = new DisplayHandler(m_client)); } }
-        public unsafe StatsHandler StatsHandler { get { return m_statsHandler ?? (m_statsHandler = new StatsHandler(m_client)); } }
-        public unsafe RenderSurface RenderSurface { get { return m_renderSurface ?? (m_renderSurface = new RenderSurface(m_client)); } }
 
         private unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
@@ -116,38 +89,17 @@ namespace Havok.Vdb
     public sealed class ObjectHandler
     {
         public event CanTweakObjectsChangedEventHandler OnCanTweakObjectsChanged;
-
-        private unsafe hkVdbClient* m_client;
-
-        internal unsafe ObjectHandler(hkVdbClient* client)
-        {
-            m_client = client;
-        }
     }
 
     public sealed class DisplayHandler
     {
-        private unsafe hkVdbClient* m_client;
-
-        internal unsafe DisplayHandler(hkVdbClient* client)
-        {
-            m_client = client;
-        }
     }
 
     // Summary:
     //     Dispatches statistics events. Timer node state changes come back from TimerNodeStateStorage.
     public sealed class StatsHandler
     {
-        public readonly PerfStatsUpdatedEventSource PerfStatsUpdated;
-
-        private unsafe hkVdbClient* m_client;
-
-        internal unsafe StatsHandler(hkVdbClient* client)
-        {
-            PerfStatsUpdated = new PerfStatsUpdatedEventSource();
-            m_client = client;
-        }
+        public readonly PerfStatsUpdatedEventSource PerfStatsUpdated = new PerfStatsUpdatedEventSource();
 
         internal void OnTimerNodesCleared(PerfStatsType type)
         {
@@ -183,15 +135,12 @@ namespace Havok.Vdb
                 m_delegate.Invoke(a1, a0);
             }
         }
-
-        public bool HasListeners { [return: MarshalAs(UnmanagedType.U1)] get { return m_delegate != null; } }
     }
 
     // Summary:
     //     One allocator's memory statistics, copied from the native entry when the stats arrive.
     internal class MemoryNode : IMemoryNode
     {
-        private StatsHandler m_handler;
         private string _Name;
         private long _MemAllocated;
         private long _MemAvailable;
@@ -202,7 +151,6 @@ namespace Havok.Vdb
 
         internal unsafe MemoryNode(StatsHandler handler, hkMemorySystem.MemoryStatistics.Entry* entry)
         {
-            m_handler = handler;
             _Name = entry->m_allocatorName.cString();
             _MemAllocated = entry->m_allocated;
             _MemAvailable = entry->m_available;

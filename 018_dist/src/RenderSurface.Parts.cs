@@ -7,18 +7,6 @@ namespace Havok.Vdb
 {
     public sealed partial class RenderSurface
     {
-        // Summary:
-        //     Connects the render surface to the native graphics plugin made for it (the plugin's window
-        //     renders into the host's panel) and to the plugin's command signals.
-        internal unsafe void InitializeHkgRenderSurface(hkgVdbPlugin* plugin, hkVdbCmdSignals* pluginSignals)
-        {
-            m_plugin = plugin;
-            m_pluginSignals = pluginSignals;
-            m_renderCameraName = DefaultCameraName;
-            m_renderCameraProperties = new CameraProperties();
-            m_cameraNameToCameraProperties[DefaultCameraName] = m_renderCameraProperties;
-        }
-
         private unsafe void CleanupHkgRenderSurface()
         {
             if (m_rendering)
@@ -203,8 +191,6 @@ namespace Havok.Vdb
                 m_delegate.Invoke(a1, a0);
             }
         }
-
-        public bool HasListeners { [return: MarshalAs(UnmanagedType.U1)] get { return m_delegate != null; } }
     }
 
     public class SelectionChangedEventSource
@@ -225,8 +211,6 @@ namespace Havok.Vdb
                 m_delegate.Invoke(a1, a0);
             }
         }
-
-        public bool HasListeners { [return: MarshalAs(UnmanagedType.U1)] get { return m_delegate != null; } }
     }
 
     public class CameraInputDragThresholdCrossedEventSource
@@ -247,8 +231,6 @@ namespace Havok.Vdb
                 m_delegate.Invoke(a1);
             }
         }
-
-        public bool HasListeners { [return: MarshalAs(UnmanagedType.U1)] get { return m_delegate != null; } }
     }
 
     public sealed partial class CustomHandler
@@ -266,16 +248,6 @@ namespace Havok.Vdb
 
     public sealed partial class ProgressReporter
     {
-        internal unsafe ProgressReporter(hkVdbProgressReporter* progressReporter)
-        {
-            WorkEstimateUpdated = new WorkEstimateUpdatedEventSource();
-            StartNotifyDelay = 2.0f;
-            StartNotifyCooldown = 5.0f;
-            NotifyFrequency = 10.0f;
-            m_progressReporter = progressReporter;
-            hkReferencedObject.referenceNoCheck((hkReferencedObject*)m_progressReporter);
-        }
-
         private unsafe void DisposeCleanup()
         {
             if (m_progressReporter != null)

@@ -67,13 +67,23 @@ namespace Havok.Vdb
         }
     }
 
-    internal static class ObjectPool
+    // Summary:
+    //     What a resurrection pool needs of the objects it keeps.
+    internal interface IPooled
     {
-        private static Stack<NativeReadOnlyObject> s_resurrectionPool = new Stack<NativeReadOnlyObject>();
+        bool IsDormant { get; set; }
+    }
 
-        internal unsafe static NativeReadOnlyObject Create(hkReflect.RecordVar* hkobject)
+    // Summary:
+    //     The resurrection pool of NativeDisposableObjectPool (helpers.cs) over any pooled class. Create wakes a
+    //     dormant object, or makes a new one when there is none or it won't wake; Return puts an object to sleep.
+    internal abstract class ResurrectionPool<T> where T : class, IPooled
+    {
+        private static Stack<T> s_resurrectionPool = new Stack<T>();
+
+        protected static T Create(Func<T, bool> resurrect, Func<T> create)
         {
-            NativeReadOnlyObject dedicatedObject = null;
+            T dedicatedObject = null;
             Monitor.Enter(s_resurrectionPool);
             if (s_resurrectionPool.Count > 0)
             {
@@ -86,7 +96,7 @@ namespace Havok.Vdb
                 dedicatedObject.IsDormant = false;
                 try
                 {
-                    if (dedicatedObject.Resurrect(hkobject))
+                    if (resurrect(dedicatedObject))
                     {
                         return dedicatedObject;
                     }
@@ -96,10 +106,10 @@ namespace Havok.Vdb
                 }
             }
 
-            return new NativeReadOnlyObject(hkobject);
+            return create();
         }
 
-        internal static void Return(NativeReadOnlyObject obj, [MarshalAs(UnmanagedType.U1)] Boolean reregisterForFinalization)
+        internal static void Return(T obj, [MarshalAs(UnmanagedType.U1)] Boolean reregisterForFinalization)
         {
             if (!obj.IsDormant)
             {
@@ -116,52 +126,19 @@ namespace Havok.Vdb
         }
     }
 
-    internal static class PropertySetPool
+    internal abstract class ObjectPool : ResurrectionPool<NativeReadOnlyObject>
     {
-        private static Stack<NativeReadOnlyObjectPropertySet> s_resurrectionPool = new Stack<NativeReadOnlyObjectPropertySet>();
+        internal unsafe static NativeReadOnlyObject Create(hkReflect.RecordVar* hkobject)
+        {
+            return Create(obj => obj.Resurrect(hkobject), () => new NativeReadOnlyObject(hkobject));
+        }
+    }
 
+    internal abstract class PropertySetPool : ResurrectionPool<NativeReadOnlyObjectPropertySet>
+    {
         internal unsafe static NativeReadOnlyObjectPropertySet Create(hkReflect.RecordVar* hkobject, [MarshalAs(UnmanagedType.U1)] bool raw)
         {
-            NativeReadOnlyObjectPropertySet dedicatedObject = null;
-            Monitor.Enter(s_resurrectionPool);
-            if (s_resurrectionPool.Count > 0)
-            {
-                dedicatedObject = s_resurrectionPool.Pop();
-            }
-            Monitor.Exit(s_resurrectionPool);
-
-            if (dedicatedObject != null)
-            {
-                dedicatedObject.IsDormant = false;
-                try
-                {
-                    if (dedicatedObject.Resurrect(hkobject, raw))
-                    {
-                        return dedicatedObject;
-                    }
-                }
-                catch (Exception)
-                {
-                }
-            }
-
-            return new NativeReadOnlyObjectPropertySet(hkobject, raw);
-        }
-
-        internal static void Return(NativeReadOnlyObjectPropertySet obj, [MarshalAs(UnmanagedType.U1)] Boolean reregisterForFinalization)
-        {
-            if (!obj.IsDormant)
-            {
-                obj.IsDormant = true;
-                Monitor.Enter(s_resurrectionPool);
-                s_resurrectionPool.Push(obj);
-                Monitor.Exit(s_resurrectionPool);
-
-                if (reregisterForFinalization)
-                {
-                    GC.ReRegisterForFinalize(obj);
-                }
-            }
+            return Create(set => set.Resurrect(hkobject, raw), () => new NativeReadOnlyObjectPropertySet(hkobject, raw));
         }
     }
 }

@@ -198,7 +198,6 @@ namespace Havok.Vdb
         internal unsafe hkgVdbWidgetManager* m_manager;
         internal unsafe hkgVdbWidget* m_widget;
         internal string _Name;
-        internal int m_handle;
         internal bool _Installed;
         internal bool _Enabled;
 
@@ -212,7 +211,6 @@ namespace Havok.Vdb
             m_manager = manager;
             m_widget = null;
             _Name = name;
-            m_handle = handle;
             _Enabled = true;
         }
 

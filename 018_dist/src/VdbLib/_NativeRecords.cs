@@ -99,7 +99,6 @@ internal static class SlotSetAo
 internal static class SlotSetAp
 {
     [NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 8)] internal struct Slot { private long field_0; }
-    [NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 8)] internal struct SlotSetApEntry { private long field_0; }
     [NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 8)] internal struct SlotSetApEntryKy { private long field_0; }
     [NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 8)] internal struct SlotSetApEntryKz { private long field_0; }
     [NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 8)] internal struct SlotSetApEntryLa { private long field_0; }

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace Havok.Vdb.Convert.Object
 {
-    internal partial class NativeReadOnlyObject
+    internal partial class NativeReadOnlyObject : IPooled
     {
         internal unsafe NativeReadOnlyObject(hkReflect.RecordVar* hkobject)
         {
@@ -16,7 +16,7 @@ namespace Havok.Vdb.Convert.Object
         public virtual unsafe string TypeName { get { return hkMemHeap.FromUtf8(m_nativePropSet.m_hkobject->m_type->m_name); } }
     }
 
-    internal partial class NativeReadOnlyObjectPropertySet
+    internal partial class NativeReadOnlyObjectPropertySet : IPooled
     {
         internal unsafe NativeReadOnlyObjectPropertySet(hkReflect.RecordVar* hkobject, [MarshalAs(UnmanagedType.U1)] bool raw)
         {

@@ -64,50 +64,32 @@ namespace Havok.Vdb
 
         public virtual unsafe IReadOnlyList<float> ThreadData
         {
-            get
-            {
-                if (_ThreadData == null)
-                {
-                    _ThreadData = new List<float>();
-                    for (int i = 0; m_node != null && i < m_node->m_numThreads; i++)
-                    {
-                        _ThreadData.Add(m_node->m_value[i]);
-                    }
-                }
-                return new ReadOnlyCollection<float>(_ThreadData);
-            }
+            get { return CachedList(ref _ThreadData, m_node != null ? m_node->m_numThreads : 0, i => m_node->m_value[i]); }
         }
 
         public virtual unsafe IReadOnlyList<uint> ThreadDataCount
         {
-            get
-            {
-                if (_ThreadDataCount == null)
-                {
-                    _ThreadDataCount = new List<uint>();
-                    for (int i = 0; m_node != null && i < m_node->m_numThreads; i++)
-                    {
-                        _ThreadDataCount.Add(m_node->m_count[i]);
-                    }
-                }
-                return new ReadOnlyCollection<uint>(_ThreadDataCount);
-            }
+            get { return CachedList(ref _ThreadDataCount, m_node != null ? m_node->m_numThreads : 0, i => m_node->m_count[i]); }
         }
 
         public virtual unsafe IReadOnlyList<ITimerNode> Children
         {
-            get
+            get { return CachedList(ref _Children, m_node != null ? m_node->m_numChildren : 0, i => new TimerNode(m_stateStorage, m_tree, m_node->m_children[i])); }
+        }
+
+        // Summary:
+        //     The cached list, made of the node's first count items on first use.
+        private static ReadOnlyCollection<T> CachedList<T>(ref IList<T> cache, int count, Func<int, T> item)
+        {
+            if (cache == null)
             {
-                if (_Children == null)
+                cache = new List<T>();
+                for (int i = 0; i < count; i++)
                 {
-                    _Children = new List<ITimerNode>();
-                    for (int i = 0; m_node != null && i < m_node->m_numChildren; i++)
-                    {
-                        _Children.Add(new TimerNode(m_stateStorage, m_tree, m_node->m_children[i]));
-                    }
+                    cache.Add(item(i));
                 }
-                return new ReadOnlyCollection<ITimerNode>(_Children);
             }
+            return new ReadOnlyCollection<T>(cache);
         }
 
         // Summary:
