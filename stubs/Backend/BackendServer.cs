@@ -50,12 +50,11 @@ namespace DORVILIN.Backend.StandIn
                 _models = Resolve(s["models"]) as JsonArray ?? new JsonArray();
                 _clients = Resolve(s["clientInfo"]) as JsonArray ?? new JsonArray();
             }
-            catch { Stop(); throw; }
+            catch { Dispose(); throw; }
             _ = Task.Run(Loop);
         }
 
-        public void Stop() { try { _http.Stop(); _http.Close(); } catch (ObjectDisposedException) { } }
-        public void Dispose() => Stop();
+        public void Dispose() { try { _http.Stop(); _http.Close(); } catch (ObjectDisposedException) { } }
 
         // Seed file names in url fields become this server's file urls; their fileSize is the file's length.
         JsonNode Resolve(JsonNode n)
@@ -64,7 +63,7 @@ namespace DORVILIN.Backend.StandIn
             if (n is not JsonObject o) return n;
             foreach (var k in o.Select(p => p.Key).ToList())
             {
-                string u = k is "imgUrl" or "downloadURL" or "downloadUrl" && o[k] is JsonValue v && v.TryGetValue(out string w) ? w : "";
+                string u = k is "imgUrl" or "downloadURL" && o[k] is JsonValue v && v.TryGetValue(out string w) ? w : "";
                 if (u.Length > 0 && !u.Contains("://") && File.Exists(Path.Combine(_dir, u)))
                 {
                     o[k] = RootUrl + "files/" + Uri.EscapeDataString(u);
@@ -124,9 +123,7 @@ namespace DORVILIN.Backend.StandIn
             var range = rq.Headers["Range"];
             if (range != null && range.StartsWith("bytes="))
             {
-                var p = range[6..].Split('-');
-                if (p[0].Length == 0) from = Math.Max(0, b.Length - long.Parse(p[1]));
-                else { from = long.Parse(p[0]); if (p[1].Length > 0) to = Math.Min(to, long.Parse(p[1])); }
+                from = long.Parse(range[6..].Split('-')[0]); // the client resumes a download with "bytes=N-"
                 if (from > to)
                 {
                     rs.AddHeader("Content-Range", $"bytes */{b.Length}");
@@ -139,7 +136,7 @@ namespace DORVILIN.Backend.StandIn
             rs.AddHeader("Accept-Ranges", "bytes");
             rs.ContentType = Path.GetExtension(f) switch { ".png" => "image/png", ".zip" => "application/zip", ".glb" => "model/gltf-binary", _ => "application/octet-stream" };
             rs.ContentLength64 = to - from + 1;
-            if (rq.HttpMethod != "HEAD") rs.OutputStream.Write(b, (int)from, (int)(to - from + 1));
+            rs.OutputStream.Write(b, (int)from, (int)(to - from + 1));
             rs.Close();
         }
 
@@ -153,7 +150,7 @@ namespace DORVILIN.Backend.StandIn
                         return Catalog(a == "Model" ? _models : _projects, op, arg, q);
                     case ("GET", "Version", "GetClientInfo"):
                         int pid = Int(q["platformId"]);
-                        return (200, Arr(_clients.Where(c => pid <= 0 || (int)c["platformId"] == pid)));
+                        return (200, Arr(_clients.Where(c => (int)c["platformId"] == pid)));
                     case ("GET", "Room", "GetNotPrivateRooms"):
                         return (200, new JsonArray(_rooms.Values.Where(r => !(bool)r["isPrivate"]).Select(Public).ToArray()));
                     case ("GET", "Room", "GetRooms"):
@@ -196,8 +193,6 @@ namespace DORVILIN.Backend.StandIn
                 case "GetProject":
                     var p = list.FirstOrDefault(x => (string)x["projectId"] == arg);
                     return p == null ? (404, Err("project not found: " + arg)) : (200, p.DeepClone());
-                case "GetProjects":
-                    return (200, Data(arg == "true" ? live : list, true));
                 case "GetProjectsCount":
                     return (200, new JsonObject { ["count"] = live.Count() });
                 case "GetAvailableProjectsPaged":

@@ -5,7 +5,7 @@ using System;
 
 namespace hkReflect
 {
-    public enum Kind { Void, Bool, Int, Float, String, Record }
+    public enum Kind { Bool = 1, Int, Float, String, Record }
 
     /// <summary>A field of a record type. Fields flagged INTERNAL are shown only in the raw view.</summary>
     public unsafe struct Field
@@ -101,7 +101,7 @@ namespace hkVdbReflect
             return false;
         }
 
-        /// <summary>Iterates a record's member variables (56 bytes).</summary>
+        /// <summary>Iterates a record's member variables (fits the 56 bytes 018_dist allocates for it).</summary>
         public struct _Iterator
         {
             public Var* m_var;
@@ -109,8 +109,6 @@ namespace hkVdbReflect
             public int m_raw;
             public hkReflect.Var m_current;
             public sbyte* m_currentName;
-            public long m_reserved0;
-            public long m_reserved1;
 
             public static _Iterator* __ctor(_Iterator* it, Var* v, bool raw)
             {
@@ -143,8 +141,6 @@ namespace hkVdbReflect
         }
     }
 
-    public unsafe struct Tweaker
-    {
-        public hkReflect.RecordVar m_record;
-    }
+    /// <summary>A record seen through the tweaker: 018_dist only casts record pointers to it.</summary>
+    public struct Tweaker { }
 }

@@ -10,8 +10,8 @@ public static class hkVdbConnectionUse
 
 public static class hkVdbError
 {
-    /// <summary>VDB error types; Havok.Vdb.Error names type 23.</summary>
-    public enum Enum { NETWORK_CONNECTION_TIMED_OUT = 23 }
+    /// <summary>VDB error types; 018_dist passes the numbers through.</summary>
+    public enum Enum { }
 }
 
 /// <summary>A connection: its kind (0 none, 1 file, 2 network), its name, and its messenger once connected.</summary>
@@ -43,22 +43,21 @@ public struct hkVdbProcessHandler { public int m_referenceCount; }
 public struct hkVdbSetupHandler { public int m_referenceCount; }
 public struct hkVdbProgressReporter { public int m_referenceCount; }
 
-public unsafe struct hkVdbDisplayHandler
+/// <summary>Every display category is enabled.</summary>
+public struct hkVdbDisplayHandler
 {
     public int m_referenceCount;
-    public fixed byte m_categoryDisabled[256];
-    public bool isCategoryEnabled(int id) => id < 0 || id >= 256 || m_categoryDisabled[id] == 0;
+    public bool isCategoryEnabled(int id) => true;
 }
 
 public struct hkVdbPlaybackHandler
 {
     public int m_referenceCount;
     public long m_currentFrame;
-    public int m_frameRequests;
     public void addReference() { m_referenceCount++; }
     public void removeReference() { m_referenceCount--; }
     public long getCurrentFrame() => m_currentFrame;
-    public void setCurrentFrame(long frame) { m_currentFrame = frame; m_frameRequests++; }
+    public void setCurrentFrame(long frame) { m_currentFrame = frame; }
 }
 
 /// <summary>A received frame; m_missingData != 0 while part of it is still to come.</summary>
@@ -92,26 +91,21 @@ public unsafe struct hkVdbTimelineHandler
     public hkVdbTextHandler* getTextHandler() => m_textHandler;
 }
 
-/// <summary>The native client: owns every native handler and the connections.</summary>
+/// <summary>The native client: owns every native handler; never connected here.</summary>
 public unsafe struct hkVdbClient
 {
     public int m_referenceCount;
     public hkVdbFrameHandler* m_frameHandler;
     public hkVdbTimelineHandler* m_timelineHandler;
     public hkVdbPlaybackHandler* m_playbackHandler;
-    public hkVdbProcessHandler* m_processHandler;
-    public hkVdbSetupHandler* m_setupHandler;
     public hkVdbCustomHandler* m_customHandler;
     public hkVdbDisplayHandler* m_displayHandler;
     public hkVdbCmdSignals* m_signals;
-    public hkVdbConnection* m_applicationConnection;
-    public hkVdbConnection* m_remoteConnection;
 
     public void addReference() { m_referenceCount++; }
     public void removeReference() { m_referenceCount--; }
 
-    public hkVdbConnection* getConnection(hkVdbConnectionUse.Enum use) =>
-        use == hkVdbConnectionUse.Enum.APPLICATION ? m_applicationConnection : m_remoteConnection;
+    public hkVdbConnection* getConnection(hkVdbConnectionUse.Enum use) => null;
 
     /// <summary>A client with all its handlers, not connected.</summary>
     public static hkVdbClient* create()
@@ -124,8 +118,6 @@ public unsafe struct hkVdbClient
         c->m_timelineHandler->m_fileHandler = hkMemHeap.New<hkVdbFileHandler>();
         c->m_timelineHandler->m_textHandler = hkMemHeap.New<hkVdbTextHandler>();
         c->m_playbackHandler = hkMemHeap.New<hkVdbPlaybackHandler>();
-        c->m_processHandler = hkMemHeap.New<hkVdbProcessHandler>();
-        c->m_setupHandler = hkMemHeap.New<hkVdbSetupHandler>();
         c->m_customHandler = hkMemHeap.New<hkVdbCustomHandler>();
         c->m_displayHandler = hkMemHeap.New<hkVdbDisplayHandler>();
         c->m_signals = hkMemHeap.New<hkVdbCmdSignals>();
@@ -239,29 +231,6 @@ public static class hkMonitorStreamAnalyzer
             for (int i = 0; i < n->m_numThreads; i++) sum += n->m_count[i];
             return sum;
         }
-
-        /// <summary>A new node under <paramref name="parent"/> (null for a root) with per-thread values and counts.</summary>
-        public static Node* create(Node* parent, string name, int type, float[] values, uint[] counts)
-        {
-            Node* n = hkMemHeap.New<Node>();
-            n->m_name = hkMemHeap.Utf8(name);
-            n->m_type = type;
-            n->m_parent = parent;
-            n->m_numThreads = values.Length;
-            n->m_value = (float*)hkMemHeap.alloc(Math.Max(1, values.Length) * sizeof(float));
-            n->m_count = (uint*)hkMemHeap.alloc(Math.Max(1, values.Length) * sizeof(uint));
-            for (int i = 0; i < values.Length; i++) { n->m_value[i] = values[i]; n->m_count[i] = counts[i]; }
-            if (parent != null)
-            {
-                Node** children = (Node**)hkMemHeap.alloc((parent->m_numChildren + 1) * sizeof(Node*));
-                for (int i = 0; i < parent->m_numChildren; i++) children[i] = parent->m_children[i];
-                children[parent->m_numChildren] = n;
-                hkMemHeap.free(parent->m_children, 0);
-                parent->m_children = children;
-                parent->m_numChildren++;
-            }
-            return n;
-        }
     }
 }
 
@@ -272,14 +241,6 @@ public unsafe struct hkVdbStatsDeprecatedTree
     public hkMonitorStreamAnalyzer.Node* m_root;
 
     public static hkMonitorStreamAnalyzer.Node* getRootNode(hkVdbStatsDeprecatedTree* t) => t != null ? t->m_root : null;
-
-    public static hkVdbStatsDeprecatedTree* create(hkMonitorStreamAnalyzer.Node* root)
-    {
-        hkVdbStatsDeprecatedTree* t = hkMemHeap.New<hkVdbStatsDeprecatedTree>();
-        t->m_referenceCount = 1;
-        t->m_root = root;
-        return t;
-    }
 }
 
 /// <summary>The object tweaker: hands out a live reflected object for an id until that object goes away.</summary>

@@ -1,32 +1,18 @@
 // Stand-in for Havok's native graphics (hkg) and the VDB graphics plugin types (hkgVdb*) that
 // 018_dist names: flags and key enums, display objects, the geometry control with per-geometry display
 // options, id sets and camera info. Draws nothing; only what a line of 018_dist calls.
-using System;
 
 namespace hkg.flags
 {
-    [Flags]
-    public enum HKG_WINDOW_CREATE_FLAG : uint
-    {
-        HKG_WINDOW_WINDOWED = 1 << 0,
-        HKG_WINDOW_FULLSCREEN = 1 << 1,
-        HKG_WINDOW_HIDDEN = 1 << 2,
-        HKG_WINDOW_MSAA = 1 << 7
-    }
-
-    [Flags]
-    public enum HKG_WINDOW_BUFFERS : uint
-    {
-        HKG_WINDOW_BUF_COLOR = 1 << 0,
-        HKG_WINDOW_BUF_DEPTH16 = 1 << 1,
-        HKG_WINDOW_BUF_DEPTH32 = 1 << 2,
-        HKG_WINDOW_BUF_STENCIL = 1 << 3
-    }
+    // Window creation flags and buffer bits: 018_dist combines and passes them on without naming a value.
+    public enum HKG_WINDOW_CREATE_FLAG : uint { }
+    public enum HKG_WINDOW_BUFFERS : uint { }
 }
 
-public enum HKG_WINDOW_MSG_STATUS { HKG_WINDOW_MSG_UNHANDLED, HKG_WINDOW_MSG_HANDLED }
+public enum HKG_WINDOW_MSG_STATUS { HKG_WINDOW_MSG_HANDLED = 1 }
 
-public enum HKG_KEY_NAVIGATION_DIRECTION { STRAFE_LEFT, STRAFE_RIGHT, MOVE_FORWARD, MOVE_BACKWARD, MOVE_UP, MOVE_DOWN }
+/// <summary>A viewport keeps one movement key per direction; 018_dist indexes by the number.</summary>
+public enum HKG_KEY_NAVIGATION_DIRECTION { }
 
 /// <summary>Windows virtual-key codes.</summary>
 public enum HKG_KEYBOARD_VKEY
@@ -51,7 +37,7 @@ public enum HKG_KEYBOARD_VKEY
 
 public static class hkgVdbProtocol
 {
-    public enum Enum { CI_ORTHO, CI_PERSP }
+    public enum Enum { CI_PERSP = 1 }
 }
 
 public struct hkgVdbCameraInfo
@@ -125,30 +111,11 @@ public struct hkgVdbRenderObjectContainer
     public int m_count;
 }
 
-/// <summary>The geometry control: the render objects, and per id a display object and display options.</summary>
+/// <summary>The geometry control: the render objects; it holds no geometry (no server sends any here).</summary>
 public unsafe struct hkgVdbGeometryControl
 {
     public hkgVdbRenderObjectContainer m_container;
-    public int m_numGeometries;
-    public ulong* m_ids;
-    public hkgDisplayObject** m_displayObjects;
-    public hkgVdbGeometryDisplayOptions** m_options;
 
-    private int indexOf(ulong id)
-    {
-        for (int i = 0; i < m_numGeometries; i++) if (m_ids[i] == id) return i;
-        return -1;
-    }
-
-    public static hkgVdbGeometryDisplayOptions* getDisplayOptions(hkgVdbGeometryControl* c, ulong id)
-    {
-        int i = c != null ? c->indexOf(id) : -1;
-        return i >= 0 ? c->m_options[i] : null;
-    }
-
-    public static hkgDisplayObject* getDisplayObject(hkgVdbGeometryControl* c, ulong id)
-    {
-        int i = c != null ? c->indexOf(id) : -1;
-        return i >= 0 ? c->m_displayObjects[i] : null;
-    }
+    public static hkgVdbGeometryDisplayOptions* getDisplayOptions(hkgVdbGeometryControl* c, ulong id) => null;
+    public static hkgDisplayObject* getDisplayObject(hkgVdbGeometryControl* c, ulong id) => null;
 }

@@ -6,6 +6,7 @@ namespace Byn.Unity.Examples
 {
     public class ConferenceApp : MonoBehaviour
     {
+#pragma warning disable CS0067 // raised by the video chat, which isn't here; the project only subscribes
         public event Action<string, bool> VideoStateChanged;
         public event Action<string, int> MicStateChanged;
         public event Action ExitedChat;

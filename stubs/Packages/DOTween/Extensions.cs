@@ -20,7 +20,6 @@ namespace DG.Tweening
 
         public static Sequence Append(this Sequence s, Tween t) => s.Add(s.duration, t, null);
         public static Sequence Join(this Sequence s, Tween t) => s.Add(s.LastInsert, t, null);
-        public static Sequence Insert(this Sequence s, float atPosition, Tween t) => s.Add(atPosition, t, null);
         public static Sequence AppendCallback(this Sequence s, TweenCallback callback) => s.Add(s.duration, null, callback);
         public static Sequence AppendInterval(this Sequence s, float interval) { s.Interval(interval); return s; }
     }
@@ -30,7 +29,6 @@ namespace DG.Tweening
         public static T Play<T>(this T t) where T : Tween { if (t != null && t.active && !t.inSequence) t.playing = true; return t; }
         public static T Pause<T>(this T t) where T : Tween { if (t != null) t.playing = false; return t; }
         public static bool IsActive(this Tween t) => t != null && t.active;
-        public static bool IsPlaying(this Tween t) => t != null && t.active && t.playing;
         public static void Kill(this Tween t, bool complete = false)
         {
             if (t == null || !t.active) return;
@@ -42,7 +40,8 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        static Tweener Make<T>(Object target, float duration, System.Func<T> get, System.Action<T> set, System.Func<T, float, T> value)
+        // A tween that reads its start value when it first runs, then sets value(start, eased time) each step.
+        internal static Tweener Make<T>(Object target, float duration, System.Func<T> get, System.Action<T> set, System.Func<T, float, T> value)
         {
             T from = default;
             return new Tweener(target, duration, () => from = get(), f => set(value(from, f)));

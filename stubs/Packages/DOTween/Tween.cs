@@ -17,7 +17,7 @@ namespace DG.Tweening.Plugins.Options
 
 namespace DG.Tweening
 {
-    public enum Ease { Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InBack, OutBack }
+    public enum Ease { Linear, InOutSine, InQuad, OutQuad, InCubic, OutCubic, InOutCubic, InBack, OutBack }
     public enum LoopType { Restart }
     public enum LinkBehaviour { KillOnDestroy }
     public delegate void TweenCallback();
@@ -92,7 +92,6 @@ namespace DG.Tweening
     {
         sealed class Item { public float at; public Tween tween; public TweenCallback callback; public bool done; }
         readonly List<Item> items = new List<Item>();
-        float lastInsert;
 
         internal Sequence() { ease = Ease.Linear; DOTween.Add(this); }
 
@@ -101,7 +100,7 @@ namespace DG.Tweening
             if (t != null) { t.inSequence = true; t.playing = false; }
             else if (cb == null) return this;
             items.Add(new Item { at = at, tween = t, callback = cb });
-            lastInsert = at;
+            LastInsert = at;
             duration = Math.Max(duration, at + (t?.Full ?? 0f));
             return this;
         }
@@ -132,7 +131,7 @@ namespace DG.Tweening
             }
         }
 
-        internal float LastInsert => lastInsert;
+        internal float LastInsert { get; private set; }
         internal void KillChildren() { foreach (var it in items) if (it.tween != null) it.tween.active = false; }
     }
 
@@ -146,16 +145,10 @@ namespace DG.Tweening
         public static Sequence Sequence() => new Sequence();
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
-        {
-            float from = 0;
-            return new Tweener(null, duration, () => from = getter(), f => setter(Mathf.LerpUnclamped(from, endValue, f)));
-        }
+            => ShortcutExtensions.Make(null, duration, getter.Invoke, setter.Invoke, (a, f) => Mathf.LerpUnclamped(a, endValue, f));
 
         public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
-        {
-            Vector3 from = default;
-            return new Tweener(null, duration, () => from = getter(), f => setter(Vector3.LerpUnclamped(from, endValue, f)));
-        }
+            => ShortcutExtensions.Make(null, duration, getter.Invoke, setter.Invoke, (a, f) => Vector3.LerpUnclamped(a, endValue, f));
 
         internal static int Kill(object target, bool complete)
         {
@@ -193,12 +186,9 @@ namespace DG.Tweening
             if (t <= 0f) return 0f;
             switch (e)
             {
-                case Ease.InSine: return 1f - MathF.Cos(t * MathF.PI / 2f);
-                case Ease.OutSine: return MathF.Sin(t * MathF.PI / 2f);
                 case Ease.InOutSine: return -(MathF.Cos(MathF.PI * t) - 1f) / 2f;
                 case Ease.InQuad: return t * t;
                 case Ease.OutQuad: return 1f - (1f - t) * (1f - t);
-                case Ease.InOutQuad: return t < 0.5f ? 2f * t * t : 1f - MathF.Pow(-2f * t + 2f, 2f) / 2f;
                 case Ease.InCubic: return t * t * t;
                 case Ease.OutCubic: return 1f - MathF.Pow(1f - t, 3f);
                 case Ease.InOutCubic: return t < 0.5f ? 4f * t * t * t : 1f - MathF.Pow(-2f * t + 2f, 3f) / 2f;

@@ -12,22 +12,23 @@ using NVec3 = System.Numerics.Vector3;
 
 namespace GLTFast
 {
-    public enum GltfFormat { Json, Binary }
+    public enum GltfFormat { Binary }
 }
 
 namespace GLTFast.Export
 {
-    public enum ImageDestination { Automatic, MainBuffer, SeparateFile }
-    [Flags] public enum Compression { Uncompressed = 0, Draco = 1 }
-    [Flags] public enum ComponentType { None = 0, Mesh = 1, Camera = 2, Light = 4, All = ~0 }
+    // Always written as GLB with images in its buffer; Draco is not available here.
+    public enum ImageDestination { MainBuffer }
+    [Flags] public enum Compression { Draco = 1 }
+    [Flags] public enum ComponentType { Mesh = 1, All = ~0 }
     public class DracoExportSettings { }
 
     public class ExportSettings
     {
-        public GltfFormat Format = GltfFormat.Json;
-        public ImageDestination ImageDestination = ImageDestination.Automatic;
+        public GltfFormat Format;
+        public ImageDestination ImageDestination;
         public int JpgQuality = 90;
-        public Compression Compression = Compression.Uncompressed;
+        public Compression Compression;
         public DracoExportSettings DracoSettings;
         public ComponentType ComponentMask = ComponentType.All;
     }
@@ -121,7 +122,7 @@ namespace GLTFast.Export
         Accessor Accessor(byte[] data, int count, DimensionType dim, BufferMode mode)
         {
             var a = model.CreateAccessor();
-            a.SetVertexData(model.UseBufferView(data, 0, null, 0, mode), 0, count, dim, EncodingType.FLOAT, false);
+            a.SetVertexData(model.UseBufferView(data, 0, null, 0, mode), 0, count, new SharpGLTF.Memory.AttributeFormat(dim, EncodingType.FLOAT, false));
             return a;
         }
 
@@ -141,7 +142,7 @@ namespace GLTFast.Export
             var c = um.color;
             var ch = gm.FindChannel("BaseColor").Value;
             ch.Color = new System.Numerics.Vector4(c.r, c.g, c.b, c.a);
-            if (um.mainTexture is Texture2D t2 && settings.ImageDestination != ImageDestination.SeparateFile)
+            if (um.mainTexture is Texture2D t2)
             {
                 var png = t2.EncodeToPNG();
                 if (png != null && png.Length > 0) ch.SetTexture(0, model.UseImage(new SharpGLTF.Memory.MemoryImage(png)), null, SharpGLTF.Schema2.TextureWrapMode.REPEAT, SharpGLTF.Schema2.TextureWrapMode.REPEAT, TextureMipMapFilter.DEFAULT, TextureInterpolationFilter.DEFAULT);

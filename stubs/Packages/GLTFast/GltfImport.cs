@@ -1,5 +1,6 @@
 // Stand-in for glTFast's GltfImport (GLTFast): reads GLB/glTF through SharpGLTF and instantiates the main scene as GameObjects.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
@@ -125,11 +126,11 @@ namespace GLTFast
 
         UnityEngine.Mesh ReadMesh(SharpGLTF.Schema2.Mesh gm, out UnityEngine.Material[] mats)
         {
-            var pos = new System.Collections.Generic.List<Vector3>();
-            var nrm = new System.Collections.Generic.List<Vector3>();
-            var uv = new System.Collections.Generic.List<Vector2>();
-            var subs = new System.Collections.Generic.List<int[]>();
-            var ml = new System.Collections.Generic.List<UnityEngine.Material>();
+            var pos = new List<Vector3>();
+            var nrm = new List<Vector3>();
+            var uv = new List<Vector2>();
+            var subs = new List<int[]>();
+            var ml = new List<UnityEngine.Material>();
             bool hasN = true, hasUv = true;
             foreach (var prim in gm.Primitives)
             {
@@ -141,30 +142,36 @@ namespace GLTFast
                 if (na != null) foreach (var v in na.AsVector3Array()) nrm.Add(new Vector3(-v.X, v.Y, v.Z)); else hasN = false;
                 var ta = prim.GetVertexAccessor("TEXCOORD_0");
                 if (ta != null) foreach (var v in ta.AsVector2Array()) uv.Add(new Vector2(v.X, 1f - v.Y)); else hasUv = false;
-                var tris = new System.Collections.Generic.List<int>();
+                var tris = new List<int>();
                 foreach (var (a, b, c) in prim.GetTriangleIndices()) { tris.Add(baseV + a); tris.Add(baseV + c); tris.Add(baseV + b); }
                 subs.Add(tris.ToArray());
-                ml.Add(prim.Material != null ? Materials[prim.Material.LogicalIndex] : DefaultMaterial());
+                ml.Add(prim.Material != null ? Materials[prim.Material.LogicalIndex] : DefaultMaterial(null));
             }
-            var mesh = new UnityEngine.Mesh { name = string.IsNullOrEmpty(gm.Name) ? "Mesh" + gm.LogicalIndex : gm.Name };
+            mats = ml.ToArray();
+            return NewMesh(string.IsNullOrEmpty(gm.Name) ? "Mesh" + gm.LogicalIndex : gm.Name, pos, hasN ? nrm : null, hasUv ? uv : null, subs);
+        }
+
+        // A mesh from vertex lists (normals and uvs only where every vertex has one, else null) and one triangle list per sub-mesh; TriLib's OBJ reader builds its meshes here too.
+        internal static UnityEngine.Mesh NewMesh(string name, List<Vector3> pos, List<Vector3> nrm, List<Vector2> uv, List<int[]> subs)
+        {
+            var mesh = new UnityEngine.Mesh { name = name };
+            bool hasN = nrm != null && nrm.Count == pos.Count;
             if (pos.Count > 65535) mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
             mesh.vertices = pos.ToArray();
-            if (hasN && nrm.Count == pos.Count) mesh.normals = nrm.ToArray();
-            if (hasUv && uv.Count == pos.Count) mesh.uv = uv.ToArray();
+            if (hasN) mesh.normals = nrm.ToArray();
+            if (uv != null && uv.Count == pos.Count) mesh.uv = uv.ToArray();
             mesh.subMeshCount = subs.Count;
             for (int i = 0; i < subs.Count; i++) mesh.SetTriangles(subs[i], i);
-            if (!(hasN && nrm.Count == pos.Count)) mesh.RecalculateNormals();
+            if (!hasN) mesh.RecalculateNormals();
             mesh.RecalculateBounds();
-            mats = ml.ToArray();
             return mesh;
         }
 
-        static UnityEngine.Material DefaultMaterial() => new UnityEngine.Material(Shader.Find("Universal Render Pipeline/Lit")) { name = "Default" };
+        internal static UnityEngine.Material DefaultMaterial(string name) => new UnityEngine.Material(Shader.Find("Universal Render Pipeline/Lit")) { name = name ?? "Default" };
 
         static UnityEngine.Material ReadMaterial(SharpGLTF.Schema2.Material gm)
         {
-            var m = DefaultMaterial();
-            m.name = gm.Name ?? "Material" + gm.LogicalIndex;
+            var m = DefaultMaterial(gm.Name ?? "Material" + gm.LogicalIndex);
             var ch = gm.FindChannel("BaseColor");
             if (ch == null) return m;
             var c = ch.Value.Color;

@@ -31,8 +31,7 @@ namespace GraphProcessor
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class NodeMenuItemAttribute : Attribute
     {
-        public string menuTitle;
-        public NodeMenuItemAttribute(string menuTitle = null) { this.menuTitle = menuTitle; }
+        public NodeMenuItemAttribute(string menuTitle = null) { }
     }
 
     [AttributeUsage(AttributeTargets.Method)]
@@ -46,19 +45,18 @@ namespace GraphProcessor
     public class CustomPortIOAttribute : Attribute
     {
         public string fieldName;
-        public Type type;
-        public bool allowCast, allowMultiple, input;
-        public CustomPortIOAttribute(string fieldName, Type type, bool allowCast, bool input) { this.fieldName = fieldName; this.type = type; this.allowCast = allowCast; this.input = input; }
+        public bool allowMultiple, input;
+        public CustomPortIOAttribute(string fieldName, bool input) { this.fieldName = fieldName; this.input = input; }
     }
 
     public class CustomPortInputAttribute : CustomPortIOAttribute
     {
-        public CustomPortInputAttribute(string fieldName, Type inputType, bool allowCast = true) : base(fieldName, inputType, allowCast, true) { }
+        public CustomPortInputAttribute(string fieldName, Type inputType, bool allowCast = true) : base(fieldName, true) { }
     }
 
     public class CustomPortOutputAttribute : CustomPortIOAttribute
     {
-        public CustomPortOutputAttribute(string fieldName, Type outputType, bool allowCast = true) : base(fieldName, outputType, allowCast, false) { }
+        public CustomPortOutputAttribute(string fieldName, Type outputType, bool allowCast = true) : base(fieldName, false) { }
     }
 
     public class PortData
@@ -101,16 +99,13 @@ namespace GraphProcessor
         public void PullDatas() { foreach (var p in this) p.PullData(); }
         public void PushDatas() { foreach (var p in this) p.PushData(); }
     }
-    public class NodeInputPortContainer : NodePortContainer { }
-    public class NodeOutputPortContainer : NodePortContainer { }
 
     [Serializable]
     public abstract class BaseNode
     {
         public string GUID = Guid.NewGuid().ToString();
         [NonSerialized] public BaseGraph graph;
-        [NonSerialized] public readonly NodeInputPortContainer inputPorts = new NodeInputPortContainer();
-        [NonSerialized] public readonly NodeOutputPortContainer outputPorts = new NodeOutputPortContainer();
+        [NonSerialized] public readonly NodePortContainer inputPorts = new NodePortContainer(), outputPorts = new NodePortContainer();
         [NonSerialized] readonly List<(string message, NodeMessageType type)> messages = new List<(string, NodeMessageType)>();
 
         public virtual string name => GetType().Name;

@@ -15,8 +15,7 @@ namespace TriLibCore
 
     public class ContextualizedError : Exception, IContextualizedError
     {
-        public readonly AssetLoaderContext Context;
-        public ContextualizedError(Exception inner, AssetLoaderContext context) : base(inner.Message, inner) { Context = context; }
+        public ContextualizedError(Exception inner) : base(inner.Message, inner) { }
         public override string ToString() => Message;
     }
 
@@ -28,7 +27,6 @@ namespace TriLibCore
 
     public class TextureLoadingContext : ITexture
     {
-        public AssetLoaderContext Context;
         public string Filename { get; set; }
         public string ResolvedFilename { get; set; }
         public ITexture Texture => this;
@@ -97,7 +95,7 @@ namespace TriLibCore
             {
                 if (ctx.RootGameObject != null) UnityEngine.Object.Destroy(ctx.RootGameObject);
                 ctx.RootGameObject = null;
-                onError?.Invoke(new ContextualizedError(e, ctx));
+                onError?.Invoke(new ContextualizedError(e));
                 return ctx;
             }
             onProgress?.Invoke(ctx, 1f);
@@ -126,7 +124,7 @@ namespace TriLibCore
         {
             var key = ctx.LoadedTextures.Keys.FirstOrDefault(k => k.Filename == filename);
             if (key != null) return ctx.LoadedTextures[key];
-            var tl = new TextureLoadingContext { Context = ctx, Filename = filename };
+            var tl = new TextureLoadingContext { Filename = filename };
             foreach (var m in ctx.Options.TextureMappers ?? Array.Empty<TextureMapper>())
             {
                 if (m == null) continue;
@@ -163,9 +161,8 @@ namespace TriLibCore
             }
             catch (Exception e)
             {
-                var failed = AssetLoader.NewContext("model.zip", wrapperGameObject, assetLoaderOptions, _ => null);
-                onError?.Invoke(new ContextualizedError(e, failed));
-                return failed;
+                onError?.Invoke(new ContextualizedError(e));
+                return AssetLoader.NewContext("model.zip", wrapperGameObject, assetLoaderOptions, _ => null);
             }
             var dir = Path.GetDirectoryName(entry.FullName)?.Replace('\\', '/') ?? "";
             var ctx = AssetLoader.NewContext(entry.Name, wrapperGameObject, assetLoaderOptions, rel =>
@@ -183,14 +180,10 @@ namespace TriLibCore
 
     public static class AssetDownloader
     {
-        public enum HttpRequestMethod { Get, Post, Put, Delete, Head }
+        public enum HttpRequestMethod { Get }
 
         public static UnityWebRequest CreateWebRequest(string uri, HttpRequestMethod httpRequestMethod = HttpRequestMethod.Get, string data = null, int timeout = 2000)
-        {
-            var request = new UnityWebRequest(uri, httpRequestMethod.ToString().ToUpperInvariant()) { downloadHandler = new DownloadHandlerBuffer(), timeout = timeout };
-            if (data != null) request.uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(data));
-            return request;
-        }
+            => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer(), timeout = timeout };
 
         public static void LoadModelFromUri(UnityWebRequest unityWebRequest, Action<AssetLoaderContext> onLoad, Action<AssetLoaderContext> onMaterialsLoad,
             Action<AssetLoaderContext, float> onProgress, Action<IContextualizedError> onError, GameObject wrapperGameObject, AssetLoaderOptions assetLoaderOptions,
@@ -203,8 +196,7 @@ namespace TriLibCore
                 await unityWebRequest.SendWebRequest();
                 if (unityWebRequest.result != UnityWebRequest.Result.Success)
                 {
-                    onError?.Invoke(new ContextualizedError(new IOException($"Download of {unityWebRequest.url} failed: {unityWebRequest.error}"),
-                        AssetLoader.NewContext(name, wrapperGameObject, assetLoaderOptions, _ => null)));
+                    onError?.Invoke(new ContextualizedError(new IOException($"Download of {unityWebRequest.url} failed: {unityWebRequest.error}")));
                     return;
                 }
                 var stream = new MemoryStream(unityWebRequest.downloadHandler.data);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using GLTFast;
 using UnityEngine;
 
 namespace TriLibCore
@@ -26,13 +27,8 @@ namespace TriLibCore
                 if (cur.parts.Count == 0 || cur.parts[^1].mat != mat) cur.parts.Add((mat, new List<int[]>()));
                 return cur.parts[^1].faces;
             }
-            foreach (var raw in Encoding.UTF8.GetString(data).Split('\n'))
+            foreach (var (key, rest, a) in Lines(data))
             {
-                var line = raw.Trim();
-                int sp = line.IndexOfAny(new[] { ' ', '\t' });
-                if (line.Length == 0 || line[0] == '#' || sp < 0) continue;
-                string key = line.Substring(0, sp), rest = line.Substring(sp + 1).Trim();
-                var a = rest.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
                 switch (key)
                 {
                     case "v": v.Add(new Vector3(-F(a[0]), F(a[1]), F(a[2]))); break;
@@ -88,18 +84,9 @@ namespace TriLibCore
                         for (int i = 1; i + 1 < n; i++) { tris.Add(corner[0]); tris.Add(corner[i + 1]); tris.Add(corner[i]); }
                     }
                     subs.Add(tris.ToArray());
-                    mats.Add(mname != null && materials.TryGetValue(mname, out var m) ? m : Default(mname));
+                    mats.Add(mname != null && materials.TryGetValue(mname, out var m) ? m : GltfReader.DefaultMaterial(mname));
                 }
-                var mesh = new Mesh { name = g.name };
-                if (pos.Count > 65535) mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
-                mesh.vertices = pos.ToArray();
-                mesh.uv = uv.ToArray();
-                if (hasN) mesh.normals = nrm.ToArray();
-                mesh.subMeshCount = subs.Count;
-                for (int i = 0; i < subs.Count; i++) mesh.SetTriangles(subs[i], i);
-                if (!hasN) mesh.RecalculateNormals();
-                mesh.RecalculateBounds();
-                go.AddComponent<MeshFilter>().sharedMesh = mesh;
+                go.AddComponent<MeshFilter>().sharedMesh = GltfReader.NewMesh(g.name, pos, hasN ? nrm : null, uv, subs);
                 go.AddComponent<MeshRenderer>().sharedMaterials = mats.ToArray();
             }
             return root;
@@ -107,21 +94,27 @@ namespace TriLibCore
 
         static int Index(string s, int count) { int i = int.Parse(s, CultureInfo.InvariantCulture); return i < 0 ? count + i : i - 1; }
 
-        static Material Default(string name) => new Material(Shader.Find("Universal Render Pipeline/Lit")) { name = name ?? "Default" };
+        // The "key rest" lines of an OBJ or MTL text (blank, comment and bare-key lines skipped), rest also split on blanks.
+        static IEnumerable<(string key, string rest, string[] a)> Lines(byte[] data)
+        {
+            foreach (var raw in Encoding.UTF8.GetString(data).Split('\n'))
+            {
+                var line = raw.Trim();
+                int sp = line.IndexOfAny(new[] { ' ', '\t' });
+                if (sp < 0 || line[0] == '#') continue;
+                string rest = line.Substring(sp + 1).Trim();
+                yield return (line.Substring(0, sp), rest, rest.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries));
+            }
+        }
 
         static void ReadMtl(AssetLoaderContext ctx, string file, Dictionary<string, Material> materials)
         {
             var bytes = ctx.ReadRelative(file);
             if (bytes == null) return;
             Material m = null;
-            foreach (var raw in Encoding.UTF8.GetString(bytes).Split('\n'))
+            foreach (var (key, rest, a) in Lines(bytes))
             {
-                var line = raw.Trim();
-                int sp = line.IndexOfAny(new[] { ' ', '\t' });
-                if (sp < 0 || line[0] == '#') continue;
-                string key = line.Substring(0, sp), rest = line.Substring(sp + 1).Trim();
-                var a = rest.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                if (key == "newmtl") materials[rest] = m = Default(rest);
+                if (key == "newmtl") materials[rest] = m = GltfReader.DefaultMaterial(rest);
                 else if (m == null) continue;
                 else if (key == "Kd" && a.Length >= 3) { var c = m.color; m.color = new Color(F(a[0]), F(a[1]), F(a[2]), c.a); }
                 else if (key == "d" || key == "Tr") { var c = m.color; c.a = key == "d" ? F(a[0]) : 1f - F(a[0]); m.color = c; }

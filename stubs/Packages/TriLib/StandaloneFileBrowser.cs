@@ -1,16 +1,13 @@
-// Stand-in for TriLib's StandaloneFileBrowser (TriLibCore.SFB): a device stand-in that answers each dialog with the paths the host or a test put in Picks.
+// Stand-in for TriLib's StandaloneFileBrowser (TriLibCore.SFB): no one sits at a file dialog here, so each dialog comes back cancelled.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 
 namespace TriLibCore.SFB
 {
     public struct ExtensionFilter
     {
-        public string Name;
-        public string[] Extensions;
-        public ExtensionFilter(string filterName, params string[] filterExtensions) { Name = filterName; Extensions = filterExtensions; }
+        public ExtensionFilter(string filterName, params string[] filterExtensions) { }
     }
 
     public class ItemWithStream
@@ -23,25 +20,10 @@ namespace TriLibCore.SFB
 
     public static class StandaloneFileBrowser
     {
-        // What the "user" picks in the next dialogs (file or folder paths); empty means the dialog is cancelled.
-        public static List<string> Picks { get; } = new List<string>();
+        public static IList<ItemWithStream> OpenFolderPanel(string title, string directory, bool multiselect) => new List<ItemWithStream>();
 
-        static IList<ItemWithStream> Take(bool multiselect)
-        {
-            var names = multiselect ? Picks.ToList() : Picks.Take(1).ToList();
-            Picks.Clear();
-            return names.Select(n => new ItemWithStream { Name = n }).ToList();
-        }
+        public static void OpenFilePanelAsync(string title, string directory, ExtensionFilter[] extensions, bool multiselect, Action<IList<ItemWithStream>> cb) => cb?.Invoke(new List<ItemWithStream>());
 
-        public static IList<ItemWithStream> OpenFolderPanel(string title, string directory, bool multiselect) => Take(multiselect);
-
-        public static void OpenFilePanelAsync(string title, string directory, ExtensionFilter[] extensions, bool multiselect, Action<IList<ItemWithStream>> cb) => cb?.Invoke(Take(multiselect));
-
-        public static void SaveFilePanelAsync(string title, string directory, string defaultName, ExtensionFilter[] extensions, Action<ItemWithStream> cb, Action onCancel)
-        {
-            var item = Take(false).FirstOrDefault();
-            if (item != null && Directory.Exists(item.Name)) item.Name = Path.Combine(item.Name, defaultName);
-            cb?.Invoke(item);
-        }
+        public static void SaveFilePanelAsync(string title, string directory, string defaultName, ExtensionFilter[] extensions, Action<ItemWithStream> cb, Action onCancel) => cb?.Invoke(null);
     }
 }

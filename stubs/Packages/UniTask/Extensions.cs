@@ -11,7 +11,7 @@ namespace Cysharp.Threading.Tasks
     {
         public static void Forget(this UniTask task) => Forget(task, null);
 
-        public static void Forget(this UniTask task, Action<Exception> exceptionHandler, bool handleExceptionOnMainThread = true)
+        public static void Forget(this UniTask task, Action<Exception> exceptionHandler)
         {
             if (task.task == null) return;
             FrameLoop.Continue(task.task, () =>
@@ -24,10 +24,8 @@ namespace Cysharp.Threading.Tasks
         }
 
         public static void Forget<T>(this UniTask<T> task) => Forget((UniTask)task, null);
-        public static void Forget<T>(this UniTask<T> task, Action<Exception> exceptionHandler, bool handleExceptionOnMainThread = true) => Forget((UniTask)task, exceptionHandler);
 
         public static UniTask AsUniTask(this Task task) => new UniTask(task);
-        public static UniTask<T> AsUniTask<T>(this Task<T> task) => new UniTask<T>(task);
 
         public static async UniTask ContinueWith<T>(this UniTask<T> task, Action<T> continuationFunction) => continuationFunction(await task);
 

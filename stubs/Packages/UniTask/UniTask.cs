@@ -121,7 +121,6 @@ namespace Cysharp.Threading.Tasks
         public UniTask Task => new UniTask(tcs.Task);
         public bool TrySetResult() => tcs.TrySetResult(true);
         public bool TrySetException(Exception exception) => tcs.TrySetException(exception);
-        public bool TrySetCanceled(CancellationToken cancellationToken = default) => tcs.TrySetCanceled(cancellationToken);
     }
 
     public class UniTaskCompletionSource<T>
