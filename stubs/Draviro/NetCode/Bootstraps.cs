@@ -31,15 +31,12 @@ namespace Draviro.Compatibility.UnityNetCode
 
         const WorldSystemFilterFlags ServerFilter = WorldSystemFilterFlags.ServerSimulation;
         const WorldSystemFilterFlags ClientFilter = WorldSystemFilterFlags.ClientSimulation | WorldSystemFilterFlags.Presentation;
-        const WorldSystemFilterFlags ThinFilter = WorldSystemFilterFlags.ThinClientSimulation;
         const WorldSystemFilterFlags LocalFilter = WorldSystemFilterFlags.LocalSimulation | WorldSystemFilterFlags.Presentation;
 
         public static World CreateServerWorld(string name)
             => Create<ICustomServerWorldBootstrap>(b => b.Initialize(name, WorldFlags.GameServer, ServerFilter), () => ClientServerBootstrap.CreateServerWorld(name));
         public static World CreateClientWorld(string name, bool appendToPlayerLoop = true)
             => Create<ICustomClientWorldBootstrap>(b => b.Initialize(name, WorldFlags.GameClient, ClientFilter), () => ClientServerBootstrap.CreateClientWorld(name), appendToPlayerLoop);
-        public static World CreateThinClientWorld(string name = "ThinClientWorld")
-            => Create<ICustomThinClientWorldBootstrap>(b => b.Initialize(name, WorldFlags.GameThinClient, ThinFilter), ClientServerBootstrap.CreateThinClientWorld);
         public static World CreateLocalWorld(string name)
             => Create<ICustomLocalWorldBootstrap>(b => b.Initialize(name, WorldFlags.Game, LocalFilter), () => ClientServerBootstrap.CreateLocalWorld(name));
     }

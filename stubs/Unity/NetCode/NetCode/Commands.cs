@@ -39,7 +39,7 @@ namespace Unity.NetCode
     {
         static readonly ConditionalWeakTable<World, Dictionary<(Entity, ulong), Queue<byte[]>>> s_Pending = new ConditionalWeakTable<World, Dictionary<(Entity, ulong), Queue<byte[]>>>();
         static Dictionary<(Entity, ulong), Queue<byte[]>> Of(World w) => s_Pending.GetValue(w, _ => new Dictionary<(Entity, ulong), Queue<byte[]>>());
-        internal static void Receive(World world, Driver d, Entity conn, ref DataStreamReader r)
+        internal static void Receive(World world, Entity conn, ref DataStreamReader r)
         {
             var hash = r.ReadULong(); var p = Of(world);
             if (!p.TryGetValue((conn, hash), out var q)) p[(conn, hash)] = q = new Queue<byte[]>();
@@ -48,7 +48,8 @@ namespace Unity.NetCode
         }
         internal static Queue<byte[]> Take(World world, Entity conn, ulong hash) => Of(world).TryGetValue((conn, hash), out var q) ? q : null;
         internal static ulong Id<T>() => NetCodeRegistry.Hash(typeof(T).FullName);
-        internal static Driver DriverOf(World w) => w.GetExistingSystemManaged<NetworkStreamReceiveSystem>()?.m_Driver;
+        internal static EntityQuery Connections(ref SystemState state)
+            => state.GetEntityQuery(ComponentType.ReadOnly<NetworkStreamConnection>(), ComponentType.ReadOnly<NetworkStreamInGame>(), ComponentType.ReadOnly<CommandTarget>());
     }
 
     public struct CommandSendSystem<TCommandDataSerializer, TCommandData>
@@ -60,7 +61,7 @@ namespace Unity.NetCode
             internal World World;
             public void Execute(ArchetypeChunk chunk, int orderIndex)
             {
-                var em = World.EntityManager; var d = CommandTransport.DriverOf(World);
+                var em = World.EntityManager; var d = Driver.Of(World);
                 if (d == null) return;
                 var conns = chunk.GetNativeArray(em.GetEntityTypeHandle()).ToArray();
                 foreach (var conn in conns)
@@ -91,8 +92,7 @@ namespace Unity.NetCode
                 }
             }
         }
-        public void OnCreate(ref SystemState state)
-            => Query = state.GetEntityQuery(ComponentType.ReadOnly<NetworkStreamConnection>(), ComponentType.ReadOnly<NetworkStreamInGame>(), ComponentType.ReadOnly<CommandTarget>());
+        public void OnCreate(ref SystemState state) => Query = CommandTransport.Connections(ref state);
         public bool ShouldRunCommandJob(ref SystemState state) => !Query.IsEmpty;
         public SendJobData InitJobData(ref SystemState state) => new SendJobData { World = state.World };
     }
@@ -129,8 +129,7 @@ namespace Unity.NetCode
                 }
             }
         }
-        public void OnCreate(ref SystemState state)
-            => Query = state.GetEntityQuery(ComponentType.ReadOnly<NetworkStreamConnection>(), ComponentType.ReadOnly<NetworkStreamInGame>(), ComponentType.ReadOnly<CommandTarget>());
+        public void OnCreate(ref SystemState state) => Query = CommandTransport.Connections(ref state);
         public ReceiveJobData InitJobData(ref SystemState state) => new ReceiveJobData { World = state.World };
     }
 
@@ -177,13 +176,13 @@ namespace Unity.NetCode
     [UpdateInGroup(typeof(SimulationSystemGroup)), UpdateAfter(typeof(GhostInputSystemGroup))]
     public partial class CopyInputToCommandBufferSystem : SystemBase
     {
-        protected override void OnUpdate() { var d = CommandTransport.DriverOf(World); if (d != null) InputBuffers.Run(true, EntityManager, d.Tick, true); }
+        protected override void OnUpdate() { var d = Driver.Of(World); if (d != null) InputBuffers.Run(true, EntityManager, d.Tick, true); }
     }
 
     [WorldSystemFilter(WorldSystemFilterFlags.ClientSimulation | WorldSystemFilterFlags.ServerSimulation)]
     [UpdateInGroup(typeof(PredictedSimulationSystemGroup), OrderFirst = true)]
     public partial class ApplyInputBufferSystem : SystemBase
     {
-        protected override void OnUpdate() { var d = CommandTransport.DriverOf(World); if (d != null) InputBuffers.Run(false, EntityManager, d.Tick, !World.IsServer()); }
+        protected override void OnUpdate() { var d = Driver.Of(World); if (d != null) InputBuffers.Run(false, EntityManager, d.Tick, !World.IsServer()); }
     }
 }

@@ -1,39 +1,31 @@
 // Stand-in for Unity NetCode's components, enums and attributes (connections, ghosts, ticks, RPC requests, commands).
 using System;
-using Unity.Collections;
 using Unity.Entities;
-using Unity.Networking.Transport;
 
 namespace Unity.NetCode
 {
-    [Flags] public enum GhostPrefabType { None = 0, InterpolatedClient = 1, PredictedClient = 2, Client = 3, Server = 4, AllPredicted = 6, All = 7 }
-    [Flags] public enum GhostSendType { DontSend = 0, OnlyInterpolatedClients = 1, OnlyPredictedClients = 2, AllClients = 3 }
-    [Flags] public enum SendToOwnerType { None = 0, SendToOwner = 1, SendToNonOwner = 2, All = 3 }
+    [Flags] public enum GhostPrefabType { InterpolatedClient = 1, PredictedClient = 2, Client = 3, Server = 4, AllPredicted = 6, All = 7 }
+    [Flags] public enum GhostSendType { OnlyInterpolatedClients = 1, OnlyPredictedClients = 2, AllClients = 3 }
+    [Flags] public enum SendToOwnerType { SendToOwner = 1, SendToNonOwner = 2, All = 3 }
     public enum GhostMode { Interpolated, Predicted, OwnerPredicted }
     [Flags] public enum GhostModeMask { Interpolated = 1, Predicted = 2, All = 3 }
-    public enum GhostOptimizationMode { Dynamic, Static }
-    public enum SmoothingAction { Clamp = 0, Interpolate = 1, InterpolateAndExtrapolate = 3 }
+    public enum GhostOptimizationMode { Dynamic }
+    public enum SmoothingAction { InterpolateAndExtrapolate = 3 }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class GhostFieldAttribute : Attribute
     {
         public int Quantization { get; set; } = -1;
-        public bool Composite { get; set; }
         public SmoothingAction Smoothing { get; set; }
-        public int SubType { get; set; }
-        public bool SendData { get; set; } = true;
-        public float MaxSmoothingDistance { get; set; }
     }
     [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class)]
     public sealed class GhostComponentAttribute : Attribute
     {
         public GhostPrefabType PrefabType { get; set; } = GhostPrefabType.All;
         public GhostSendType SendTypeOptimization { get; set; } = GhostSendType.AllClients;
-        public SendToOwnerType OwnerSendType { get; set; } = SendToOwnerType.All;
-        public bool SendDataForChildEntity { get; set; }
     }
     [AttributeUsage(AttributeTargets.Struct)] public sealed class GhostEnabledBitAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Struct)] public sealed class GhostComponentVariationAttribute : Attribute { public GhostComponentVariationAttribute(Type componentType, string displayName = null) { } }
+    [AttributeUsage(AttributeTargets.Struct)] public sealed class GhostComponentVariationAttribute : Attribute { public GhostComponentVariationAttribute(Type componentType) { } }
 
     public struct NetworkTick : IEquatable<NetworkTick>
     {
@@ -46,7 +38,6 @@ namespace Unity.NetCode
         public int TicksSince(NetworkTick older) => (int)((SerializedData >> 1) - (older.SerializedData >> 1)) << 1 >> 1;
         public void Increment() => SerializedData += 2;
         public void Decrement() => SerializedData -= 2;
-        public void Add(uint n) => SerializedData += n << 1;
         public void Subtract(uint n) => SerializedData -= n << 1;
         public bool Equals(NetworkTick o) => SerializedData == o.SerializedData;
         public override bool Equals(object o) => o is NetworkTick t && Equals(t);
@@ -59,47 +50,30 @@ namespace Unity.NetCode
     public struct NetworkTime : IComponentData
     {
         public NetworkTick ServerTick;
-        public NetworkTick InterpolationTick;
-        public float ServerTickFraction;
         public bool IsFirstTimeFullyPredictingTick;
-        public bool IsInPredictionLoop;
-        public int SimulationStepBatchSize;
     }
 
     public struct NetworkId : IComponentData { public int Value; }
     public struct NetworkStreamInGame : IComponentData { }
-    public struct NetworkStreamRequestListen : IComponentData { public NetworkEndpoint Endpoint; }
-    public struct NetworkStreamRequestConnect : IComponentData { public NetworkEndpoint Endpoint; }
-    public struct NetworkStreamRequestDisconnect : IComponentData { public NetworkStreamDisconnectReason Reason; }
-    public enum NetworkStreamDisconnectReason { ConnectionClose, Timeout, MaxConnectionAttempts, ClosedByRemote, BadProtocolVersion, InvalidRpc }
-    public struct NetworkSnapshotAck : IComponentData { public NetworkTick LastReceivedSnapshotByRemote; public float EstimatedRTT; public float DeviationRTT; }
+    public struct NetworkSnapshotAck : IComponentData { public float EstimatedRTT; }
     public struct CommandTarget : IComponentData { public Entity targetEntity; }
     public struct CommandDataInterpolationDelay : IComponentData { public uint Delay; }
 
-    public struct ConnectionState : IComponentData, ICleanupComponentData
+    public struct ConnectionState
     {
-        public enum State { Unknown, Disconnected, Connecting, Handshake, Approval, Connected }
-        public State CurrentState;
-        public NetworkStreamDisconnectReason DisconnectReason;
-        public NetworkId NetworkId;
+        public enum State { Unknown, Disconnected, Connecting, Connected }
     }
     public struct NetworkStreamConnection : IComponentData
     {
         internal int LinkId;
         public ConnectionState.State CurrentState;
     }
-    public struct NetCodeConnectionEvent
-    {
-        public NetworkId Id;
-        public ConnectionState.State State;
-        public NetworkStreamDisconnectReason DisconnectReason;
-        public Entity ConnectionEntity;
-    }
+    public struct NetCodeConnectionEvent { public ConnectionState.State State; }
 
-    public struct GhostInstance : IComponentData { public int ghostId; public int ghostType; public NetworkTick spawnTick; }
+    public struct GhostInstance : IComponentData { public int ghostId; public NetworkTick spawnTick; }
     public struct GhostOwner : IComponentData { public int NetworkId; }
     public struct GhostOwnerIsLocal : IComponentData, IEnableableComponent { }
-    public struct PredictedGhost : IComponentData { public NetworkTick AppliedTick; public NetworkTick PredictionStartTick; }
+    public struct PredictedGhost : IComponentData { }
     public struct SpawnedGhost : IEquatable<SpawnedGhost>
     {
         public int ghostId;
@@ -110,7 +84,6 @@ namespace Unity.NetCode
     }
 
     public struct SendRpcCommandRequest : IComponentData { public Entity TargetConnection; }
-    public struct ReceiveRpcCommandRequest : IComponentData { public Entity SourceConnection; public bool IsConsumed; }
+    public struct ReceiveRpcCommandRequest : IComponentData { public Entity SourceConnection; }
     [InternalBufferCapacity(0)] public struct OutgoingRpcDataStreamBuffer : IBufferElementData { public byte Value; }
-    [InternalBufferCapacity(0)] public struct IncomingRpcDataStreamBuffer : IBufferElementData { public byte Value; }
 }

@@ -37,6 +37,7 @@ namespace Unity.NetCode
         public NetworkTick Tick = new NetworkTick(1);
 
         public static Driver Get(int h) { lock (s_Drivers) return s_Drivers.TryGetValue(h, out var d) ? d : null; }
+        public static Driver Of(World w) => w.GetExistingSystemManaged<NetworkStreamReceiveSystem>()?.m_Driver;
         public Driver(World w) { World = w; IsServer = w.IsServer(); lock (s_Drivers) s_Drivers[Handle] = this; }
         public void Dispose()
         {
@@ -49,7 +50,7 @@ namespace Unity.NetCode
             lock (s_Drivers)
             {
                 s_Listeners.Add((ep, this));
-                foreach (var id in Unity.Services.Relay.RelayService.PendingHostAllocations()) RelayHosts[id] = this;
+                foreach (var id in Unity.Services.Relay.Relay.PendingHostAllocations()) RelayHosts[id] = this;
             }
             return true;
         }
@@ -57,7 +58,7 @@ namespace Unity.NetCode
         {
             lock (s_Drivers)
             {
-                var relay = Unity.Services.Relay.RelayService.AllocationFor(ep);
+                var relay = Unity.Services.Relay.Relay.AllocationFor(ep);
                 if (relay.HasValue && RelayHosts.TryGetValue(relay.Value, out var host)) return host;
                 foreach (var (l, d) in s_Listeners)
                     if (l.Port == ep.Port && (l.IsAny || l == ep || (ep.IsLoopback && l.IsLoopback))) return d;
@@ -79,7 +80,7 @@ namespace Unity.NetCode
         {
             foreach (var (link, e) in Links.Values) if (e == connection) { Send(link, data); return; }
         }
-        public void AddEvent(Entity e, ConnectionState.State s, int id) => Events.Add(new NetCodeConnectionEvent { ConnectionEntity = e, State = s, Id = new NetworkId { Value = id } });
+        public void AddEvent(ConnectionState.State s) => Events.Add(new NetCodeConnectionEvent { State = s });
     }
 
     public struct NetworkStreamDriver : IComponentData
@@ -117,20 +118,13 @@ namespace Unity.NetCode
     public partial class NetworkStreamReceiveSystem : SystemBase
     {
         internal Driver m_Driver;
-        EntityQuery m_Listen, m_Connect, m_Disconnect;
 
-        internal static Entity CreateConnection(EntityManager em, ConnectionState.State s)
+        internal static Entity CreateConnection(EntityManager em, ConnectionState.State s, int linkId = 0)
         {
-            var e = em.CreateEntity(typeof(NetworkStreamConnection), typeof(ConnectionState), typeof(CommandTarget), typeof(NetworkSnapshotAck));
+            var e = em.CreateEntity(typeof(NetworkStreamConnection), typeof(CommandTarget), typeof(NetworkSnapshotAck));
             em.AddBuffer<OutgoingRpcDataStreamBuffer>(e); em.AddBuffer<LinkedEntityGroup>(e).Add(new LinkedEntityGroup { Value = e });
-            em.SetComponentData(e, new NetworkStreamConnection { CurrentState = s });
-            em.SetComponentData(e, new ConnectionState { CurrentState = s });
+            em.SetComponentData(e, new NetworkStreamConnection { CurrentState = s, LinkId = linkId });
             return e;
-        }
-        static void SetState(EntityManager em, Entity e, ConnectionState.State s, int id)
-        {
-            var c = em.GetComponentData<NetworkStreamConnection>(e); c.CurrentState = s; em.SetComponentData(e, c);
-            em.SetComponentData(e, new ConnectionState { CurrentState = s, NetworkId = new NetworkId { Value = id } });
         }
 
         protected override void OnCreate()
@@ -139,9 +133,6 @@ namespace Unity.NetCode
             var e = EntityManager.CreateEntity(typeof(NetworkStreamDriver), typeof(NetworkTime));
             EntityManager.SetName(e, "NetworkStreamDriver");
             EntityManager.SetComponentData(e, new NetworkStreamDriver { Handle = m_Driver.Handle });
-            m_Listen = GetEntityQuery(typeof(NetworkStreamRequestListen));
-            m_Connect = GetEntityQuery(typeof(NetworkStreamRequestConnect));
-            m_Disconnect = GetEntityQuery(typeof(NetworkStreamRequestDisconnect));
             NetCodeRegistry.Discover(ref CheckedStateRef);
         }
         protected override void OnDestroy() => m_Driver.Dispose();
@@ -152,35 +143,21 @@ namespace Unity.NetCode
             d.Events.Clear();
             d.Tick.Increment();
 
-            using (var reqs = m_Listen.ToEntityArray(Allocator.Temp))
-                foreach (var r in reqs) { d.Listen(em.GetComponentData<NetworkStreamRequestListen>(r).Endpoint); em.DestroyEntity(r); }
-            using (var reqs = m_Connect.ToEntityArray(Allocator.Temp))
-                foreach (var r in reqs)
-                {
-                    var ep = em.GetComponentData<NetworkStreamRequestConnect>(r).Endpoint; em.DestroyEntity(r);
-                    var c = CreateConnection(em, ConnectionState.State.Connecting);
-                    if (!d.TryConnect(c, ep)) d.Connecting.Add((c, ep));
-                }
             for (int i = d.Connecting.Count - 1; i >= 0; i--)
                 if (!em.Exists(d.Connecting[i].conn) || d.TryConnect(d.Connecting[i].conn, d.Connecting[i].ep)) d.Connecting.RemoveAt(i);
-            using (var reqs = m_Disconnect.ToEntityArray(Allocator.Temp))
-                foreach (var r in reqs)
-                    foreach (var l in d.Links.Values.ToList()) if (l.entity == r) l.link.Closed = true;
 
             if (d.IsServer)
             {
                 NetLink[] pending; lock (d.Pending) { pending = d.Pending.ToArray(); d.Pending.Clear(); }
                 foreach (var link in pending)
                 {
-                    var c = CreateConnection(em, ConnectionState.State.Connected);
+                    var c = CreateConnection(em, ConnectionState.State.Connected, link.Id);
                     var id = d.NextNetworkId++;
                     em.AddComponentData(c, new NetworkId { Value = id });
-                    SetState(em, c, ConnectionState.State.Connected, id);
-                    var cc = em.GetComponentData<NetworkStreamConnection>(c); cc.LinkId = link.Id; em.SetComponentData(c, cc);
                     d.Links[link.Id] = (link, c);
                     var w = new DataStreamWriter(new byte[8]); w.WriteByte((byte)Msg.Accept); w.WriteInt(id);
                     d.Send(link, w.ToBytes());
-                    d.AddEvent(c, ConnectionState.State.Connected, id);
+                    d.AddEvent(ConnectionState.State.Connected);
                 }
             }
 
@@ -191,16 +168,11 @@ namespace Unity.NetCode
                 if (link.Closed || !em.Exists(conn))
                 {
                     link.Closed = true; d.Links.Remove(link.Id);
-                    if (em.Exists(conn))
-                    {
-                        var id = em.HasComponent<NetworkId>(conn) ? em.GetComponentData<NetworkId>(conn).Value : 0;
-                        d.AddEvent(conn, ConnectionState.State.Disconnected, id);
-                        em.DestroyEntity(conn);
-                    }
+                    if (em.Exists(conn)) { d.AddEvent(ConnectionState.State.Disconnected); em.DestroyEntity(conn); }
                     if (!d.IsServer) GhostReceive.Clear(World);
                 }
             }
-            var time = new NetworkTime { ServerTick = d.Tick, InterpolationTick = d.Tick, IsFirstTimeFullyPredictingTick = true, SimulationStepBatchSize = 1 };
+            var time = new NetworkTime { ServerTick = d.Tick, IsFirstTimeFullyPredictingTick = true };
             using var tq = em.CreateEntityQuery(typeof(NetworkTime));
             em.SetComponentData(tq.GetSingletonEntity(), time);
         }
@@ -213,11 +185,11 @@ namespace Unity.NetCode
                 case Msg.Accept:
                     var id = r.ReadInt(); d.LocalNetworkId = id;
                     em.AddComponentData(conn, new NetworkId { Value = id });
-                    SetState(em, conn, ConnectionState.State.Connected, id);
-                    d.AddEvent(conn, ConnectionState.State.Connected, id);
+                    var c = em.GetComponentData<NetworkStreamConnection>(conn); c.CurrentState = ConnectionState.State.Connected; em.SetComponentData(conn, c);
+                    d.AddEvent(ConnectionState.State.Connected);
                     break;
                 case Msg.Rpc: NetCodeRegistry.ReceiveRpc(World, conn, ref r); break;
-                case Msg.Command: CommandTransport.Receive(World, d, conn, ref r); break;
+                case Msg.Command: CommandTransport.Receive(World, conn, ref r); break;
                 case Msg.Snapshot: GhostReceive.Apply(World, d, ref r); break;
             }
         }
@@ -235,7 +207,7 @@ namespace Unity.NetCode
         }
         protected override void OnUpdate()
         {
-            var em = EntityManager; var d = World.GetExistingSystemManaged<NetworkStreamReceiveSystem>()?.m_Driver;
+            var em = EntityManager; var d = Driver.Of(World);
             if (d == null) return;
             using var reqs = m_Requests.ToEntityArray(Allocator.Temp);
             if (reqs.Length == 0) return;

@@ -24,7 +24,6 @@ namespace Unity.NetCode
             public GhostModeMask SupportedGhostModes;
             public GhostMode DefaultGhostMode;
             public GhostOptimizationMode OptimizationMode;
-            public bool UsePreSerialization;
         }
         public static void ConvertToGhostPrefab(EntityManager entityManager, Entity prefab, Config ghostConfig)
         {
@@ -121,7 +120,7 @@ namespace Unity.NetCode
         }
         protected override void OnUpdate()
         {
-            var em = EntityManager; var d = World.GetExistingSystemManaged<NetworkStreamReceiveSystem>()?.m_Driver;
+            var em = EntityManager; var d = Driver.Of(World);
             if (d == null) return;
             var gs = GhostWorldState.Of(World);
             using var ghosts = m_Ghosts.ToEntityArray(Allocator.Temp);
@@ -132,7 +131,6 @@ namespace Unity.NetCode
                 if (gi.ghostId == 0)
                 {
                     gi.ghostId = d.NextGhostId++; gi.spawnTick = d.Tick;
-                    gi.ghostType = em.HasComponent<GhostPrefabInfo>(g) ? (int)em.GetComponentData<GhostPrefabInfo>(g).Hash : 0;
                     em.SetComponentData(g, gi);
                     gs.Map.TryAdd(new SpawnedGhost { ghostId = gi.ghostId, spawnTick = gi.spawnTick }, g);
                 }
@@ -231,7 +229,6 @@ namespace Unity.NetCode
 
     internal static unsafe class GhostReceive
     {
-        internal static NativeParallelHashMap<SpawnedGhost, Entity> Map(World w) => GhostWorldState.Of(w).Map;
         internal static void Clear(World w)
         {
             var gs = GhostWorldState.Of(w); var em = w.EntityManager;
@@ -261,7 +258,7 @@ namespace Unity.NetCode
                 int id = (int)r.ReadPackedUInt(m); var spawn = new NetworkTick { SerializedData = r.ReadUInt() };
                 var hash = r.ReadULong(); var mode = (GhostMode)r.ReadByte();
                 var e = Spawn(em, hash);
-                em.AddComponentData(e, new GhostInstance { ghostId = id, ghostType = (int)hash, spawnTick = spawn });
+                em.AddComponentData(e, new GhostInstance { ghostId = id, spawnTick = spawn });
                 if (mode != GhostMode.Interpolated && !em.HasComponent<PredictedGhost>(e)) em.AddComponent<PredictedGhost>(e);
                 gs.ById[id] = e; gs.Map.TryAdd(new SpawnedGhost { ghostId = id, spawnTick = spawn }, e);
             }

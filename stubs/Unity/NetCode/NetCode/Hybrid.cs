@@ -12,17 +12,13 @@ namespace Unity.NetCode.Hybrid
     [UpdateInGroup(typeof(PresentationSystemGroup))]
     public partial class GhostPresentationGameObjectSystem : SystemBase
     {
-        readonly Dictionary<Entity, GameObject> m_Objects = new Dictionary<Entity, GameObject>();
         protected override void OnUpdate()
         {
             foreach (var e in GetEntityQuery(typeof(GameObject)).ToEntityArray(Unity.Collections.Allocator.Temp))
                 foreach (var c in EntityManager.GetComponentObject<GameObject>(e).GetComponents<GhostAnimationController>()) (c.World, c.Entity) = (World, e);
         }
         public GameObject GetGameObjectForEntity(EntityManager entityManager, Entity entity)
-        {
-            if (m_Objects.TryGetValue(entity, out var go)) return go;
-            return entityManager.Exists(entity) && entityManager.HasComponent<GameObject>(entity) ? entityManager.GetComponentObject<GameObject>(entity) : null;
-        }
+            => entityManager.Exists(entity) && entityManager.HasComponent<GameObject>(entity) ? entityManager.GetComponentObject<GameObject>(entity) : null;
     }
 
     public class GhostAnimationController : MonoBehaviour

@@ -104,7 +104,7 @@ namespace Unity.NetCode
             if (s_RpcSerializer.TryGetValue(t, out var ser))
             {
                 var exec = typeof(IRpcCommandSerializer<>).MakeGenericType(t).GetMethod("CompileExecute").Invoke(Activator.CreateInstance(ser), null);
-                var p = new RpcExecutor.Parameters { Reader = r, Connection = conn, EntityManager = em, DeserializerState = new RpcDeserializerState { ghostMap = GhostReceive.Map(world) } };
+                var p = new RpcExecutor.Parameters { Reader = r, Connection = conn, EntityManager = em, DeserializerState = new RpcDeserializerState { ghostMap = GhostWorldState.Of(world).Map } };
                 ((PortableFunctionPointer<RpcExecutor.ExecuteDelegate>)exec).Ptr(ref p);
                 return;
             }

@@ -15,7 +15,7 @@ namespace Unity.NetCode
     }
 
     public struct GhostSerializerState { public ComponentLookup<GhostInstance> GhostFromEntity; }
-    public struct GhostDeserializerState { public NativeParallelHashMap<SpawnedGhost, Entity> GhostMap; public int SendToOwner; }
+    public struct GhostDeserializerState { public NativeParallelHashMap<SpawnedGhost, Entity> GhostMap; }
     public struct RpcSerializerState { public ComponentLookup<GhostInstance> GhostFromEntity; }
     public struct RpcDeserializerState { public NativeParallelHashMap<SpawnedGhost, Entity> ghostMap; }
 

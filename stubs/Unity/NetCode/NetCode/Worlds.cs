@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Unity.Entities;
-using Unity.Networking.Transport;
 
 namespace Unity.NetCode
 {
@@ -10,29 +9,7 @@ namespace Unity.NetCode
     {
         public enum PlayType { ClientAndServer = 0, Client = 1, Server = 2 }
         public static PlayType RequestedPlayType => PlayType.ClientAndServer;
-        public static ushort AutoConnectPort;
-        public static NetworkEndpoint DefaultListenAddress = NetworkEndpoint.AnyIpv4;
-        public static NetworkEndpoint DefaultConnectAddress = NetworkEndpoint.LoopbackIpv4;
-
-        static World Find(WorldFlags f) => World.All.FirstOrDefault(w => w.IsCreated && w.Flags == f);
-        public static World ServerWorld => Find(WorldFlags.GameServer);
-        public static World ClientWorld => Find(WorldFlags.GameClient);
-        public static List<World> ServerWorlds => World.All.Where(w => w.IsCreated && w.Flags == WorldFlags.GameServer).ToList();
-        public static List<World> ClientWorlds => World.All.Where(w => w.IsCreated && w.Flags == WorldFlags.GameClient).ToList();
-        public static bool HasServerWorld => ServerWorld != null;
-        public static bool HasClientWorlds => ClientWorld != null;
-
-        public virtual bool Initialize(string defaultWorldName)
-        {
-            var server = CreateServerWorld("ServerWorld");
-            var client = CreateClientWorld("ClientWorld");
-            if (AutoConnectPort != 0)
-            {
-                server.EntityManager.CreateEntityQuery(typeof(NetworkStreamDriver)).GetSingletonRW<NetworkStreamDriver>().ValueRW.Listen(DefaultListenAddress.WithPort(AutoConnectPort));
-                client.EntityManager.CreateEntityQuery(typeof(NetworkStreamDriver)).GetSingletonRW<NetworkStreamDriver>().ValueRW.Connect(client.EntityManager, DefaultConnectAddress.WithPort(AutoConnectPort));
-            }
-            return true;
-        }
+        public static World ClientWorld => World.All.FirstOrDefault(w => w.IsCreated && w.Flags == WorldFlags.GameClient);
 
         static World Create(string name, WorldFlags flags, WorldSystemFilterFlags filter)
         {
@@ -43,18 +20,15 @@ namespace Unity.NetCode
         }
         public static World CreateServerWorld(string name) => Create(name, WorldFlags.GameServer, WorldSystemFilterFlags.ServerSimulation);
         public static World CreateClientWorld(string name) => Create(name, WorldFlags.GameClient, WorldSystemFilterFlags.ClientSimulation | WorldSystemFilterFlags.Presentation);
-        public static World CreateThinClientWorld() => Create("ThinClientWorld", WorldFlags.GameThinClient, WorldSystemFilterFlags.ThinClientSimulation);
         public static World CreateLocalWorld(string name) => Create(name, WorldFlags.Game, WorldSystemFilterFlags.Default | WorldSystemFilterFlags.LocalSimulation | WorldSystemFilterFlags.Presentation);
     }
 
     public static class ClientServerWorldExtensions
     {
         public static bool IsServer(this World w) => (w.Flags & WorldFlags.GameServer) == WorldFlags.GameServer;
-        public static bool IsClient(this World w) => (w.Flags & WorldFlags.GameClient) == WorldFlags.GameClient || IsThinClient(w);
-        public static bool IsThinClient(this World w) => (w.Flags & WorldFlags.GameThinClient) == WorldFlags.GameThinClient;
+        public static bool IsClient(this World w) => (w.Flags & WorldFlags.GameClient) == WorldFlags.GameClient || (w.Flags & WorldFlags.GameThinClient) == WorldFlags.GameThinClient;
         public static bool IsServer(this WorldUnmanaged w) => (w.Flags & WorldFlags.GameServer) == WorldFlags.GameServer;
-        public static bool IsClient(this WorldUnmanaged w) => (w.Flags & WorldFlags.GameClient) == WorldFlags.GameClient || IsThinClient(w);
-        public static bool IsThinClient(this WorldUnmanaged w) => (w.Flags & WorldFlags.GameThinClient) == WorldFlags.GameThinClient;
+        public static bool IsClient(this WorldUnmanaged w) => (w.Flags & WorldFlags.GameClient) == WorldFlags.GameClient || (w.Flags & WorldFlags.GameThinClient) == WorldFlags.GameThinClient;
     }
 
     [WorldSystemFilter(WorldSystemFilterFlags.ClientSimulation | WorldSystemFilterFlags.ServerSimulation | WorldSystemFilterFlags.ThinClientSimulation, WorldSystemFilterFlags.ClientSimulation | WorldSystemFilterFlags.ServerSimulation | WorldSystemFilterFlags.ThinClientSimulation)]
@@ -99,12 +73,7 @@ namespace Unity.NetCode
 {
     public abstract partial class DefaultVariantSystemBase : SystemBase
     {
-        public struct Rule
-        {
-            public System.Type VariantForParents, VariantForChildren;
-            public static Rule ForAll(System.Type variantForBoth) => new Rule { VariantForParents = variantForBoth, VariantForChildren = variantForBoth };
-            public static Rule OnlyParents(System.Type variantForParents) => new Rule { VariantForParents = variantForParents };
-        }
+        public struct Rule { public static Rule ForAll(System.Type variantForBoth) => default; }
         protected abstract void RegisterDefaultVariants(Dictionary<ComponentType, Rule> defaultVariants);
         protected override void OnCreate() { RegisterDefaultVariants(new Dictionary<ComponentType, Rule>()); Enabled = false; }
         protected override void OnUpdate() { }

@@ -34,10 +34,7 @@ namespace Unity.Collections
 
         internal DataStreamWriter(byte[] buffer) { m_Buffer = buffer; m_Bits = 0; m_Failed = false; }
 
-        public bool IsCreated => m_Buffer != null;
-        public int Capacity => m_Buffer.Length;
         public int Length => (m_Bits + 7) >> 3;
-        public int LengthInBits => m_Bits;
         public bool HasFailedWrites => m_Failed;
         internal byte[] Buffer => m_Buffer;
         internal byte[] ToBytes() { var r = new byte[Length]; Array.Copy(m_Buffer, r, r.Length); return r; }
@@ -74,11 +71,9 @@ namespace Unity.Collections
         }
 
         public bool WriteByte(byte value) => WriteBytes(value, 1);
-        public bool WriteShort(short value) => WriteBytes((ushort)value, 2);
         public bool WriteUShort(ushort value) => WriteBytes(value, 2);
         public bool WriteInt(int value) => WriteBytes((uint)value, 4);
         public bool WriteUInt(uint value) => WriteBytes(value, 4);
-        public bool WriteLong(long value) => WriteBytes((ulong)value, 8);
         public bool WriteULong(ulong value) => WriteBytes(value, 8);
         public bool WriteFloat(float value) => WriteBytes(BitConverter.SingleToUInt32Bits(value), 4);
 
@@ -98,7 +93,6 @@ namespace Unity.Collections
         public bool WritePackedInt(int value, in StreamCompressionModel model) => WritePackedUInt((uint)((value >> 31) ^ (value << 1)), model);
         public bool WritePackedIntDelta(int value, int baseline, in StreamCompressionModel model) => WritePackedInt(unchecked(value - baseline), model);
         public bool WritePackedUIntDelta(uint value, uint baseline, in StreamCompressionModel model) => WritePackedInt(unchecked((int)(value - baseline)), model);
-        public bool WritePackedFloat(float value, in StreamCompressionModel model) => WritePackedFloatDelta(value, 0f, model);
         public bool WritePackedFloatDelta(float value, float baseline, in StreamCompressionModel model)
         {
             uint v = BitConverter.SingleToUInt32Bits(value), b = BitConverter.SingleToUInt32Bits(baseline);
@@ -116,10 +110,8 @@ namespace Unity.Collections
 
         internal DataStreamReader(byte[] buffer, int length = -1) { m_Buffer = buffer; m_Length = length < 0 ? buffer.Length : length; m_Bits = 0; m_Failed = false; }
 
-        public bool IsCreated => m_Buffer != null;
         public int Length => m_Length;
         public int GetBytesRead() => (m_Bits + 7) >> 3;
-        public int GetBitsRead() => m_Bits;
         public bool HasFailedReads => m_Failed;
 
         public uint ReadRawBits(int numbits)
@@ -149,11 +141,9 @@ namespace Unity.Collections
         }
 
         public byte ReadByte() => (byte)ReadBytes(1);
-        public short ReadShort() => (short)ReadBytes(2);
         public ushort ReadUShort() => (ushort)ReadBytes(2);
         public int ReadInt() => (int)ReadBytes(4);
         public uint ReadUInt() => (uint)ReadBytes(4);
-        public long ReadLong() => (long)ReadBytes(8);
         public ulong ReadULong() => ReadBytes(8);
         public float ReadFloat() => BitConverter.UInt32BitsToSingle((uint)ReadBytes(4));
 
@@ -173,7 +163,6 @@ namespace Unity.Collections
         public int ReadPackedInt(in StreamCompressionModel model) { uint v = ReadPackedUInt(model); return (int)(v >> 1) ^ -(int)(v & 1); }
         public int ReadPackedIntDelta(int baseline, in StreamCompressionModel model) => unchecked(baseline + ReadPackedInt(model));
         public uint ReadPackedUIntDelta(uint baseline, in StreamCompressionModel model) => unchecked(baseline + (uint)ReadPackedInt(model));
-        public float ReadPackedFloat(in StreamCompressionModel model) => ReadPackedFloatDelta(0f, model);
         public float ReadPackedFloatDelta(float baseline, in StreamCompressionModel model)
             => ReadRawBits(1) == 0 ? baseline : BitConverter.UInt32BitsToSingle(ReadRawBits(32));
     }
@@ -212,17 +201,11 @@ namespace Unity.Collections
             for (int i = 0; i < n; i++) p[2 + i] = (byte)r.ReadPackedUIntDelta(i < bn ? q[2 + i] : 0u, m);
             return s;
         }
-        public static bool WriteFixedString32(ref this DataStreamWriter w, FixedString32Bytes s) => Write(ref w, s);
         public static bool WriteFixedString64(ref this DataStreamWriter w, FixedString64Bytes s) => Write(ref w, s);
-        public static bool WriteFixedString128(ref this DataStreamWriter w, FixedString128Bytes s) => Write(ref w, s);
         public static bool WriteFixedString512(ref this DataStreamWriter w, FixedString512Bytes s) => Write(ref w, s);
-        public static FixedString32Bytes ReadFixedString32(ref this DataStreamReader r) => Read<FixedString32Bytes>(ref r);
         public static FixedString64Bytes ReadFixedString64(ref this DataStreamReader r) => Read<FixedString64Bytes>(ref r);
-        public static FixedString128Bytes ReadFixedString128(ref this DataStreamReader r) => Read<FixedString128Bytes>(ref r);
         public static FixedString512Bytes ReadFixedString512(ref this DataStreamReader r) => Read<FixedString512Bytes>(ref r);
         public static bool WritePackedFixedString32Delta(ref this DataStreamWriter w, FixedString32Bytes s, FixedString32Bytes b, in StreamCompressionModel m) => WriteDelta(ref w, s, b, m);
-        public static bool WritePackedFixedString64Delta(ref this DataStreamWriter w, FixedString64Bytes s, FixedString64Bytes b, in StreamCompressionModel m) => WriteDelta(ref w, s, b, m);
         public static FixedString32Bytes ReadPackedFixedString32Delta(ref this DataStreamReader r, FixedString32Bytes b, in StreamCompressionModel m) => ReadDelta(ref r, b, m);
-        public static FixedString64Bytes ReadPackedFixedString64Delta(ref this DataStreamReader r, FixedString64Bytes b, in StreamCompressionModel m) => ReadDelta(ref r, b, m);
     }
 }

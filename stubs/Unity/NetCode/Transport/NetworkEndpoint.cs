@@ -4,14 +4,13 @@ using System.Net;
 
 namespace Unity.Networking.Transport
 {
-    public enum NetworkFamily { Invalid = 0, Ipv4 = 2, Ipv6 = 23, Custom = 1 }
+    public enum NetworkFamily { Ipv4 = 2, Ipv6 = 23 }
 
     public struct NetworkEndpoint : IEquatable<NetworkEndpoint>
     {
         IPAddress m_Address;
         public ushort Port;
 
-        public NetworkFamily Family => m_Address == null ? NetworkFamily.Invalid : m_Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? NetworkFamily.Ipv6 : NetworkFamily.Ipv4;
         public bool IsValid => m_Address != null;
         public bool IsAny => m_Address != null && (m_Address.Equals(IPAddress.Any) || m_Address.Equals(IPAddress.IPv6Any));
         public bool IsLoopback => m_Address != null && IPAddress.IsLoopback(m_Address);
@@ -19,8 +18,6 @@ namespace Unity.Networking.Transport
 
         public static NetworkEndpoint AnyIpv4 => new NetworkEndpoint { m_Address = IPAddress.Any };
         public static NetworkEndpoint LoopbackIpv4 => new NetworkEndpoint { m_Address = IPAddress.Loopback };
-        public static NetworkEndpoint AnyIpv6 => new NetworkEndpoint { m_Address = IPAddress.IPv6Any };
-        public static NetworkEndpoint LoopbackIpv6 => new NetworkEndpoint { m_Address = IPAddress.IPv6Loopback };
 
         public NetworkEndpoint WithPort(ushort port) { var e = this; e.Port = port; return e; }
 

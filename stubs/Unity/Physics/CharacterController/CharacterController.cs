@@ -17,7 +17,7 @@ namespace Unity.CharacterController
 
     public struct KinematicCharacterBody : IComponentData
     {
-        public float3 RelativeVelocity, GroundingUp; public bool IsGrounded, WasGroundedBeforeCharacterUpdate; public BasicHit GroundHit;
+        public float3 RelativeVelocity, GroundingUp; public bool IsGrounded; public BasicHit GroundHit;
     }
     public struct CharacterInterpolation : IComponentData
     {
@@ -51,7 +51,6 @@ namespace Unity.CharacterController
         public void Update_Grounding<T, C>(in T processor, ref C context, ref KinematicCharacterUpdateContext baseContext, ref KinematicCharacterBody characterBody, ref float3 characterPosition)
             where T : struct, IKinematicCharacterProcessor<C> where C : struct
         {
-            characterBody.WasGroundedBeforeCharacterUpdate = characterBody.IsGrounded;
             var up = math.lengthsq(characterBody.GroundingUp) > 0 ? characterBody.GroundingUp : math.up();
             var hits = new NativeList<RaycastHit>(8, Allocator.Temp);
             baseContext.PhysicsWorld.CastRay(new RaycastInput { Start = characterPosition + up * Probe, End = characterPosition - up * Probe, Filter = CollisionFilter.Default }, ref hits);
@@ -82,7 +81,7 @@ namespace Unity.CharacterController
     }
     public static class PhysicsUtilities
     {
-        public static bool IsCollidable(in Material material) => material.CollisionResponse == CollisionResponsePolicy.Collide || material.CollisionResponse == CollisionResponsePolicy.CollideRaiseCollisionEvents;
+        public static bool IsCollidable(in Material material) => material.IsSolid;
     }
     public static class MathUtilities
     {

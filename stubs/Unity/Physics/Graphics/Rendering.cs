@@ -21,8 +21,7 @@ namespace Unity.Rendering
 
     public struct RenderMeshDescription
     {
-        public ShadowCastingMode ShadowCastingMode; public bool ReceiveShadows; public int Layer;
-        public RenderMeshDescription(ShadowCastingMode shadowCastingMode = ShadowCastingMode.Off, bool receiveShadows = false, int layer = 0) { ShadowCastingMode = shadowCastingMode; ReceiveShadows = receiveShadows; Layer = layer; }
+        public RenderMeshDescription(ShadowCastingMode shadowCastingMode = ShadowCastingMode.Off, bool receiveShadows = false, int layer = 0) { }
     }
 
     public static class RenderMeshUtility

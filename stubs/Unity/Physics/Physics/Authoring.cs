@@ -48,7 +48,7 @@ namespace Unity.Physics.Authoring
                 var body = GetComponent<PhysicsBodyAuthoring>();
                 var e = GetEntity(body != null && body.enabled && body.MotionType != BodyMotionType.Static ? TransformUsageFlags.Dynamic : TransformUsageFlags.Renderable);
                 var filter = new CollisionFilter { BelongsTo = a.BelongsTo.Value, CollidesWith = a.CollidesWith.Value };
-                AddComponent(e, new PhysicsCollider { Value = BoxCollider.Create(a.FittedBox(), filter, new Material { CollisionResponse = a.CollisionResponse, Friction = 0.5f }) });
+                AddComponent(e, new PhysicsCollider { Value = BoxCollider.Create(a.FittedBox(), filter, new Material { CollisionResponse = a.CollisionResponse }) });
                 AddSharedComponent(e, new PhysicsWorldIndex());
             }
         }
@@ -65,9 +65,7 @@ namespace Unity.Physics.Authoring
                 if (!a.enabled || a.MotionType == BodyMotionType.Static) return;
                 var e = GetEntity(TransformUsageFlags.Dynamic);
                 AddComponent(e, new PhysicsVelocity());
-                AddComponent(e, a.MotionType == BodyMotionType.Dynamic
-                    ? new PhysicsMass { Transform = RigidTransform.identity, InverseMass = 1, InverseInertia = new float3(1, 1, 1) }
-                    : new PhysicsMass { Transform = RigidTransform.identity });
+                AddComponent(e, a.MotionType == BodyMotionType.Dynamic ? new PhysicsMass { InverseMass = 1, InverseInertia = new float3(1, 1, 1) } : default);
                 if (GetComponent<PhysicsShapeAuthoring>() == null) AddSharedComponent(e, new PhysicsWorldIndex());
             }
         }

@@ -24,8 +24,6 @@ namespace Unity.Physics.Systems
     public partial class PhysicsSimulationGroup : ComponentSystemGroup { }
     [UpdateInGroup(typeof(FixedStepSimulationSystemGroup)), UpdateBefore(typeof(PhysicsSystemGroup))]
     public partial class BeforePhysicsSystemGroup : ComponentSystemGroup { }
-    [UpdateInGroup(typeof(FixedStepSimulationSystemGroup)), UpdateAfter(typeof(PhysicsSystemGroup))]
-    public partial class AfterPhysicsSystemGroup : ComponentSystemGroup { }
 
     [UpdateInGroup(typeof(PhysicsInitializeGroup), OrderFirst = true)]
     public partial struct BuildPhysicsWorld : ISystem
@@ -82,7 +80,7 @@ namespace Unity.Physics.Systems
             {
                 var b = world.Bodies[i]; if (!b.Collider.IsCreated) continue;
                 shapes[i] = WorldShape.Of(b.Collider.Value, b.WorldFromBody, b.Scale);
-                var r = b.Collider.Value.GetCollisionResponse(); solid[i] = r == CollisionResponsePolicy.Collide || r == CollisionResponsePolicy.CollideRaiseCollisionEvents;
+                solid[i] = b.Collider.Value.m_Material.IsSolid;
             }
             sim.m_Triggers.Clear();
             for (int i = 0; i < n; i++)
@@ -93,7 +91,7 @@ namespace Unity.Physics.Systems
                     bool ti = ci.GetCollisionResponse() == CollisionResponsePolicy.RaiseTriggerEvents, tj = cj.GetCollisionResponse() == CollisionResponsePolicy.RaiseTriggerEvents;
                     if (ti == tj || !(ti ? solid[j] : solid[i])) continue;
                     if (!CollisionFilter.IsCollisionEnabled(ci.m_Filter, cj.m_Filter) || !WorldShape.Overlap(shapes[i].Value, shapes[j].Value)) continue;
-                    sim.m_Triggers.Add(new TriggerEvent { EntityA = world.Bodies[i].Entity, EntityB = world.Bodies[j].Entity, BodyIndexA = i, BodyIndexB = j });
+                    sim.m_Triggers.Add(new TriggerEvent { EntityA = world.Bodies[i].Entity, EntityB = world.Bodies[j].Entity });
                 }
             sim.m_Poses.Clear();
             for (int i = 0; i < world.NumDynamicBodies; i++)

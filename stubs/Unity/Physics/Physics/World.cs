@@ -10,7 +10,7 @@ namespace Unity.Physics
     public struct RaycastInput { public float3 Start, End; public CollisionFilter Filter; }
     public struct RaycastHit
     {
-        public float Fraction; public float3 Position, SurfaceNormal; public int RigidBodyIndex; public ColliderKey ColliderKey; public Material Material; public Entity Entity;
+        public float Fraction; public float3 Position, SurfaceNormal; public int RigidBodyIndex; public Material Material; public Entity Entity;
     }
 
     public struct RigidBody { public BlobAssetReference<Collider> Collider; public RigidTransform WorldFromBody; public float Scale; public Entity Entity; }
@@ -44,7 +44,7 @@ namespace Unity.Physics
             float s = b.Scale == 0 ? 1 : b.Scale; var inv = math.inverse(b.WorldFromBody);
             float3 o = math.transform(inv, input.Start) / s, d = math.rotate(inv.rot, input.End - input.Start) / s;
             if (!c.Raycast(o, d, 1f, out var t, out var n)) return false;
-            hit = new RaycastHit { Fraction = t, Position = math.lerp(input.Start, input.End, t), SurfaceNormal = math.rotate(b.WorldFromBody.rot, n), RigidBodyIndex = i, ColliderKey = ColliderKey.Empty, Material = c.m_Material, Entity = b.Entity };
+            hit = new RaycastHit { Fraction = t, Position = math.lerp(input.Start, input.End, t), SurfaceNormal = math.rotate(b.WorldFromBody.rot, n), RigidBodyIndex = i, Material = c.m_Material, Entity = b.Entity };
             return true;
         }
         internal CollisionWorld Clone() => new CollisionWorld { m_Bodies = m_Bodies.IsCreated ? new NativeArray<RigidBody>(m_Bodies, Allocator.Persistent) : default, m_NumDynamic = m_NumDynamic };
@@ -55,7 +55,6 @@ namespace Unity.Physics
     {
         public CollisionWorld CollisionWorld;
         public int NumDynamicBodies => CollisionWorld.NumDynamicBodies;
-        public bool CastRay(RaycastInput input, out RaycastHit closestHit) => CollisionWorld.CastRay(input, out closestHit);
         public bool CastRay(RaycastInput input, ref NativeList<RaycastHit> allHits) => CollisionWorld.CastRay(input, ref allHits);
     }
 
@@ -70,7 +69,6 @@ namespace Unity.Physics
     public struct PhysicsWorldIndex : ISharedComponentData, IEquatable<PhysicsWorldIndex>
     {
         public uint Value;
-        public PhysicsWorldIndex(uint worldIndex = 0) { Value = worldIndex; }
         public bool Equals(PhysicsWorldIndex o) => Value == o.Value;
         public override bool Equals(object o) => o is PhysicsWorldIndex p && Equals(p);
         public override int GetHashCode() => (int)Value;
@@ -94,10 +92,10 @@ namespace Unity.Physics
     }
     public struct PhysicsMass : IComponentData
     {
-        public RigidTransform Transform; public float InverseMass; public float3 InverseInertia;
+        public float InverseMass; public float3 InverseInertia;
     }
 
-    public struct TriggerEvent { public Entity EntityA, EntityB; public int BodyIndexA, BodyIndexB; }
+    public struct TriggerEvent { public Entity EntityA, EntityB; }
     public interface ITriggerEventsJob { void Execute(TriggerEvent triggerEvent); }
     public struct SimulationSingleton : IComponentData { internal NativeList<TriggerEvent> m_Triggers; internal NativeList<RigidTransform> m_Poses; }
     public static class ITriggerEventsJobExtensions
