@@ -2,6 +2,7 @@ using DORVILIN.Components;
 using Unity.CharacterController;
 using Unity.Entities;
 using Unity.Mathematics;
+using Unity.Transforms;
 
 namespace DORVILIN.Systems
 {
@@ -9,6 +10,15 @@ namespace DORVILIN.Systems
     {
         const float GroundMaxSpeed = 5f, SprintSpeedMultiplier = 2f, JumpSpeed = 5f, MaxGroundSlopeCos = 0.5f;
         static readonly float3 Gravity = new float3(0f, -9.81f, 0f);
+
+        // The processor over one character's components, as the character update systems run it.
+        public static FirstPersonCharacterProcessor For(Entity entity, RefRW<LocalTransform> transform, RefRW<KinematicCharacterBody> body,
+            RefRW<FirstPersonCharacterComponent> component, RefRW<FirstPersonCharacterControl> control) => new FirstPersonCharacterProcessor
+        {
+            CharacterDataAccess = new KinematicCharacterDataAccess { CharacterEntity = entity, LocalTransform = transform, CharacterBody = body },
+            CharacterComponent = component,
+            CharacterControl = control,
+        };
 
         // Ground probe, velocity from the control's move vector (jump on ground, gravity in the air), move, then report grounding to the control.
         public void PhysicsUpdate(ref FirstPersonCharacterUpdateContext context, ref KinematicCharacterUpdateContext baseContext)

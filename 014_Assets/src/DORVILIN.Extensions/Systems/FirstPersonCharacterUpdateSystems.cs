@@ -31,15 +31,7 @@ namespace DORVILIN.Systems
             _baseContext.OnSystemUpdate(ref state, SystemAPI.Time, SystemAPI.GetSingleton<PhysicsWorldSingleton>());
             foreach (var (transform, body, component, control, entity) in SystemAPI.Query<RefRW<LocalTransform>, RefRW<KinematicCharacterBody>, RefRW<FirstPersonCharacterComponent>, RefRW<FirstPersonCharacterControl>>()
                          .WithAll<Simulate>().WithNone<SpawnHold>().WithEntityAccess())
-            {
-                var processor = new FirstPersonCharacterProcessor
-                {
-                    CharacterDataAccess = new KinematicCharacterDataAccess { CharacterEntity = entity, LocalTransform = transform, CharacterBody = body },
-                    CharacterComponent = component,
-                    CharacterControl = control,
-                };
-                processor.PhysicsUpdate(ref _context, ref _baseContext);
-            }
+                FirstPersonCharacterProcessor.For(entity, transform, body, component, control).PhysicsUpdate(ref _context, ref _baseContext);
         }
     }
 
@@ -69,14 +61,10 @@ namespace DORVILIN.Systems
                 if (!SystemAPI.HasComponent<FirstPersonCharacterControl>(character) || !SystemAPI.HasComponent<KinematicCharacterBody>(character))
                     continue;
 
-                SystemAPI.GetComponentRW<FirstPersonCharacterControl>(character).ValueRW.LookYawPitchDegreesDelta = delta;
-                var processor = new FirstPersonCharacterProcessor
-                {
-                    CharacterDataAccess = new KinematicCharacterDataAccess { CharacterEntity = character, LocalTransform = SystemAPI.GetComponentRW<LocalTransform>(character), CharacterBody = SystemAPI.GetComponentRW<KinematicCharacterBody>(character) },
-                    CharacterComponent = SystemAPI.GetComponentRW<FirstPersonCharacterComponent>(character),
-                    CharacterControl = SystemAPI.GetComponentRW<FirstPersonCharacterControl>(character),
-                };
-                processor.VariableUpdate(ref _context, ref _baseContext);
+                var control = SystemAPI.GetComponentRW<FirstPersonCharacterControl>(character);
+                control.ValueRW.LookYawPitchDegreesDelta = delta;
+                FirstPersonCharacterProcessor.For(character, SystemAPI.GetComponentRW<LocalTransform>(character), SystemAPI.GetComponentRW<KinematicCharacterBody>(character),
+                    SystemAPI.GetComponentRW<FirstPersonCharacterComponent>(character), control).VariableUpdate(ref _context, ref _baseContext);
             }
         }
     }

@@ -22,23 +22,22 @@ namespace DORVILIN.RelaySupport
     {
         public void SendChat(string nickname, string message)
         {
-            if (!TryGetClient(out var em, out var id))
-                return;
-
-            var rpc = em.CreateEntity();
-            em.AddComponentData(rpc, new PlayerChatRpc { SenderNetworkId = id, Nickname = nickname, Message = message });
-            em.AddComponentData(rpc, new SendRpcCommandRequest());
+            if (TryGetClient(out var em, out var id))
+                Send(em, new PlayerChatRpc { SenderNetworkId = id, Nickname = nickname, Message = message });
         }
 
         public void SendCommand(PlayerCommandEnum command)
         {
-            if (!TryGetClient(out var em, out var id))
-                return;
-
-            var rpc = em.CreateEntity();
             var text = command == PlayerCommandEnum.ShowPosition ? "SHOWPOS" : "EMOTE:" + command.ToString().ToLowerInvariant();
-            em.AddComponentData(rpc, new PlayerCommandRpc { SenderNetworkId = id, Text = text });
-            em.AddComponentData(rpc, new SendRpcCommandRequest());
+            if (TryGetClient(out var em, out var id))
+                Send(em, new PlayerCommandRpc { SenderNetworkId = id, Text = text });
+        }
+
+        static void Send<T>(EntityManager em, T rpc) where T : unmanaged, IRpcCommand
+        {
+            var entity = em.CreateEntity();
+            em.AddComponentData(entity, rpc);
+            em.AddComponentData(entity, new SendRpcCommandRequest());
         }
 
         static bool TryGetClient(out EntityManager em, out int networkId)

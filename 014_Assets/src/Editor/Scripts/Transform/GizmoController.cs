@@ -21,7 +21,6 @@ public class GizmoController : MonoBehaviour
 
     private TransformGizmo Tool(EditorTool t) => t == EditorTool.Rotate ? _rotate : t == EditorTool.Scale ? (TransformGizmo)_scale : _move;
 
-
     private void Update()
     {
         if (PointerRouter.TypingInField() || Input.GetMouseButton(0)) return;

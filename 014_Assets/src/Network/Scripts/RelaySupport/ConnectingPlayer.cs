@@ -5,22 +5,20 @@ using Unity.Networking.Transport.Relay;
 using Unity.Services.Authentication;
 using Unity.Services.Core;
 using Unity.Services.Relay.Models;
-using UnityEngine;
 
 namespace DORVILIN.RelaySupport
 {
     // Joining through Relay: with the host's own join code or a typed one, it gets the join allocation's relay data.
     [DisableAutoCreation]
-    public partial class ConnectingPlayer : SystemBase
+    public partial class ConnectingPlayer : RelayLaunchSystem
     {
         public RelayServerData RelayClientData;
 
-        RoomLaunchState _state;
         string _joinCode;
         Task _setupTask;
         Task<JoinAllocation> _joinTask;
 
-        protected override void OnCreate() => RequireForUpdate<EnableRelayServer>();
+        protected override RoomLaunchState FailedState => RoomLaunchState.FailedToConnect_Client;
 
         public void GetJoinCodeFromHost() => Set(RoomLaunchState.GetJoinCodeFromHost_Client);
 
@@ -61,21 +59,6 @@ namespace DORVILIN.RelaySupport
         {
             _joinTask = Unity.Services.Relay.Relay.Instance.JoinAllocationAsync(joinCode);
             Set(RoomLaunchState.WaitingRelayResponse_Client);
-        }
-
-        bool Done(Task task)
-        {
-            if (!task.IsCompleted) return false;
-            if (!task.IsFaulted && !task.IsCanceled) return true;
-            Debug.LogError($"Relay join failed: {task.Exception?.GetBaseException().Message}");
-            Set(RoomLaunchState.FailedToConnect_Client);
-            return false;
-        }
-
-        void Set(RoomLaunchState state)
-        {
-            _state = state;
-            if (ServiceLocator.TryResolve(out RelayFrontend frontend) && frontend != null) frontend.RoomLaunchState = state;
         }
     }
 }

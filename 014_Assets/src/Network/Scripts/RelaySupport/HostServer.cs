@@ -1,4 +1,3 @@
-using System;
 using System.Threading.Tasks;
 using DORVILIN.Relay.Bootstrap;
 using Unity.Entities;
@@ -6,25 +5,25 @@ using Unity.Networking.Transport.Relay;
 using Unity.Services.Authentication;
 using Unity.Services.Core;
 using Unity.Services.Relay.Models;
-using UnityEngine;
 
 namespace DORVILIN.RelaySupport
 {
     // Hosting through Relay: services, anonymous sign-in, allocation, join code, then the relay server data.
     [DisableAutoCreation]
-    public partial class HostServer : SystemBase
+    public partial class HostServer : RelayLaunchSystem
     {
         public string JoinCode;
         public RelayServerData RelayServerData;
 
-        RoomLaunchState _state;
         Task _initTask, _signInTask;
         Task<Allocation> _allocationTask;
         Task<string> _joinCodeTask;
 
+        protected override RoomLaunchState FailedState => RoomLaunchState.FailedToHost_Host;
+
         protected override void OnCreate()
         {
-            RequireForUpdate<EnableRelayServer>();
+            base.OnCreate();
             _state = RoomLaunchState.InitializeServices_Host;
         }
 
@@ -59,21 +58,6 @@ namespace DORVILIN.RelaySupport
                     Set(RoomLaunchState.Ready_Host);
                     break;
             }
-        }
-
-        bool Done(Task task)
-        {
-            if (!task.IsCompleted) return false;
-            if (!task.IsFaulted && !task.IsCanceled) return true;
-            Debug.LogError($"Relay host failed: {task.Exception?.GetBaseException().Message}");
-            Set(RoomLaunchState.FailedToHost_Host);
-            return false;
-        }
-
-        void Set(RoomLaunchState state)
-        {
-            _state = state;
-            if (ServiceLocator.TryResolve(out RelayFrontend frontend) && frontend != null) frontend.RoomLaunchState = state;
         }
     }
 }

@@ -1,5 +1,5 @@
 namespace DORVILIN.LocalHub.Connection
 {
-    // The LAN connection dropdown's choices, in its order.
-    public enum ConnectionMode { Host, Server, Client }
+	// The LAN connection dropdown's choices, in its order.
+	public enum ConnectionMode { Host, Server, Client }
 }

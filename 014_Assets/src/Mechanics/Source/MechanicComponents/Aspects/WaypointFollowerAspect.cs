@@ -1,6 +1,6 @@
-using Unity.Mathematics;
 using DORVILIN.Mechanics.Components;
 using Unity.Entities;
+using Unity.Mathematics;
 using Unity.Transforms;
 
 namespace DORVILIN.Aspects

@@ -416,7 +416,7 @@ public class ModelEnterController : IServiceEntry
                     localPath,
                     "PreloadedFirstModel",
                     null,
-                    ModelLoadingScreen.Preload);
+                    onProgress: ModelLoadingScreen.Preload);
             }
             else
             {
@@ -425,9 +425,8 @@ public class ModelEnterController : IServiceEntry
                     remoteUrl,
                     "PreloadedFirstModel",
                     null,
-                    ModelLoadingScreen.Preload,
-                    default,
-                    fileName);
+                    onProgress: ModelLoadingScreen.Preload,
+                    fileNameHint: fileName);
             }
 
             if (_preloadedFirstModel == null || _preloadedFirstModel.Wrapper == null)

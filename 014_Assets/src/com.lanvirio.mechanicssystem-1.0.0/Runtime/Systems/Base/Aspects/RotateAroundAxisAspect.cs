@@ -10,6 +10,5 @@ namespace DORVILIN.Aspects
         public readonly RefRO<RotateAroundAxis> AxisRotate;
 
         public void Rotate(float deltaTime) => Transform.ValueRW.TwinLocalRotationAroundAxis(AxisRotate.ValueRO, deltaTime);
-
     }
 }
