@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
 namespace UnityEngine.InputSystem
 {
-    public enum TouchPhase { None, Began, Moved, Ended, Canceled, Stationary }
+    public enum TouchPhase { Began = 1, Moved, Ended, Canceled, Stationary }
 
-    public abstract class InputDevice { }
-
-    public sealed class Keyboard : InputDevice
+    public sealed class Keyboard
     {
         static readonly Keyboard s_Current = new();
         public static Keyboard current => s_Current;
@@ -16,7 +14,7 @@ namespace UnityEngine.InputSystem
         public KeyControl numpadEnterKey { get; } = new(KeyCode.KeypadEnter);
     }
 
-    public sealed class Touchscreen : InputDevice
+    public sealed class Touchscreen
     {
         public static Touchscreen current => null;
         public ReadOnlyArray<TouchControl> touches { get; } = new(new TouchControl[0]);
@@ -27,8 +25,7 @@ namespace UnityEngine.InputSystem
     {
         readonly List<(string part, string path)> m_Bindings = new();
         bool m_Enabled;
-        public string name { get; }
-        public InputAction(string name = null, string binding = null) { this.name = name; if (binding != null) m_Bindings.Add((null, binding)); }
+        public InputAction(string name = null, string binding = null) { if (binding != null) m_Bindings.Add((null, binding)); }
         public CompositeSyntax AddCompositeBinding(string composite) => new(this);
         public void Enable() => m_Enabled = true;
         public void Disable() => m_Enabled = false;

@@ -1,7 +1,6 @@
-// Stand-in for Unity's Localization package (LocalizedString, LocalizationSettings, Locale, string tables): in-memory tables, locales "en" and "ru", a missing entry gives Unity's "No translation found" text.
+// Stand-in for Unity's Localization package (LocalizedString, LocalizationSettings, Locale): locales "en" and "ru"; no string table is loaded, so every entry gives Unity's "No translation found" text.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using UnityEngine.Localization.Settings;
@@ -14,7 +13,6 @@ namespace UnityEngine.Localization
     {
         public string Code { get; }
         public LocaleIdentifier(string code) { Code = code; }
-        public CultureInfo CultureInfo { get { try { return CultureInfo.GetCultureInfo(Code); } catch (CultureNotFoundException) { return CultureInfo.InvariantCulture; } } }
         public override string ToString() => Code;
     }
 
@@ -58,8 +56,7 @@ namespace UnityEngine.Localization
             handlers(GetLocalizedString());
             return true;
         }
-        public string GetLocalizedString() => LocalizationSettings.StringDatabase.Resolve(table, entry, Arguments);
-        public string GetLocalizedString(params object[] arguments) => LocalizationSettings.StringDatabase.Resolve(table, entry, arguments);
+        public string GetLocalizedString() => LocalizationSettings.StringDatabase.Resolve(table, entry);
         public override string ToString() => $"{table}/{entry}";
     }
 }
@@ -81,19 +78,6 @@ namespace UnityEngine.Localization.Tables
         public static implicit operator TableEntryReference(string key) => new TableEntryReference { Key = key ?? "" };
         public override string ToString() => Key ?? "";
     }
-
-    public class StringTableEntry
-    {
-        public string Key { get; internal set; }
-        public string Value { get; set; }
-    }
-
-    public class StringTable
-    {
-        readonly Dictionary<string, StringTableEntry> entries = new();
-        public StringTableEntry AddEntry(string key, string localized) { var e = new StringTableEntry { Key = key, Value = localized }; entries[key] = e; return e; }
-        public StringTableEntry GetEntry(string key) => key != null && entries.TryGetValue(key, out var e) ? e : null;
-    }
 }
 
 namespace UnityEngine.Localization.Settings
@@ -105,24 +89,8 @@ namespace UnityEngine.Localization.Settings
 
     public class LocalizedStringDatabase
     {
-        readonly Dictionary<(string, string), StringTable> tables = new();
-        public StringTable GetTable(TableReference tableReference, Locale locale = null)
-        {
-            var key = ((locale ?? LocalizationSettings.SelectedLocale)?.Identifier.Code ?? "", tableReference.ToString());
-            if (!tables.TryGetValue(key, out var t)) tables[key] = t = new StringTable();
-            return t;
-        }
-        public string GetLocalizedString(TableReference tableReference, TableEntryReference tableEntryReference, params object[] arguments) => Resolve(tableReference, tableEntryReference, arguments);
-
-        internal string Resolve(TableReference table, TableEntryReference entry, IList<object> args)
-        {
-            var locale = LocalizationSettings.SelectedLocale;
-            var value = GetTable(table, locale).GetEntry(entry.Key)?.Value;
-            if (value == null) return $"No translation found for '{entry}' in {table}";
-            if (args == null || args.Count == 0) return value;
-            try { return string.Format(locale?.Identifier.CultureInfo ?? CultureInfo.InvariantCulture, value, new List<object>(args).ToArray()); }
-            catch (FormatException) { return value; }
-        }
+        public string GetLocalizedString(TableReference tableReference, TableEntryReference tableEntryReference, params object[] arguments) => Resolve(tableReference, tableEntryReference);
+        internal string Resolve(TableReference table, TableEntryReference entry) => $"No translation found for '{entry}' in {table}";
     }
 
     public class LocalizationSettings : ScriptableObject

@@ -16,7 +16,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { Success = 1, ConnectionError, ProtocolError, DataProcessingError }
         internal const string kHttpVerbGET = "GET";
 
         static readonly HttpClient http = new() { Timeout = Timeout.InfiniteTimeSpan };
@@ -136,7 +136,7 @@ namespace UnityEngine.Networking
         public virtual void Dispose() { }
     }
 
-    public sealed class DownloadHandlerBuffer : DownloadHandler
+    public class DownloadHandlerBuffer : DownloadHandler
     {
         readonly MemoryStream buffer = new();
         public override byte[] data { get { lock (buffer) return buffer.ToArray(); } }
@@ -167,13 +167,10 @@ namespace UnityEngine.Networking
         public override void Dispose() { file?.Dispose(); file = null; }
     }
 
-    public sealed class DownloadHandlerTexture : DownloadHandler
+    public sealed class DownloadHandlerTexture : DownloadHandlerBuffer
     {
-        readonly MemoryStream buffer = new();
         Texture2D tex;
         public DownloadHandlerTexture(bool readable) { }
-        public override byte[] data { get { lock (buffer) return buffer.ToArray(); } }
-        internal override void Receive(byte[] b, int n) { lock (buffer) buffer.Write(b, 0, n); }
         public Texture2D texture
         {
             get

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
-    public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1 }
+    public enum WrapMode { Once = 1, Loop = 2 }
+    public enum AnimationCullingType { AlwaysAnimate = 0 }
 
     public class AnimationClip : Object
     {
@@ -26,7 +26,7 @@ namespace UnityEngine
 
     public sealed class AnimationState
     {
-        public AnimationClip clip { get; internal set; }
+        public AnimationClip clip { get; }
         public string name { get; set; }
         public bool enabled { get; set; }
         public float weight { get; set; }
@@ -36,18 +36,17 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
     }
 
+    // Clips are never added here, so it holds none.
     public sealed class Animation : Behaviour, IEnumerable
     {
-        readonly List<AnimationState> states = new();
         public bool playAutomatically { get; set; } = true;
         public AnimationCullingType cullingType { get; set; }
-        public AnimationState this[string name] => states.Find(s => s.name == name);
-        public void AddClip(AnimationClip clip, string newName) { states.RemoveAll(s => s.name == newName); states.Add(new AnimationState { clip = clip, name = newName }); }
-        public int GetClipCount() => states.Count;
-        public bool Play(string animation) { var s = this[animation]; if (s == null) return false; foreach (var o in states) o.enabled = o == s; return true; }
-        public void Stop() { foreach (var s in states) { s.enabled = false; s.time = 0f; } }
+        public AnimationState this[string name] => null;
+        public int GetClipCount() => 0;
+        public bool Play(string animation) => false;
+        public void Stop() { }
         public void Sample() { }
-        public IEnumerator GetEnumerator() => states.GetEnumerator();
+        public IEnumerator GetEnumerator() => Array.Empty<AnimationState>().GetEnumerator();
     }
 
     public class AudioClip : Object { }
@@ -55,11 +54,10 @@ namespace UnityEngine
     public sealed class AudioSource : Behaviour
     {
         public float volume { get; set; } = 1f;
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
-        public void UnPause() => isPlaying = true;
+        public void Play() { }
+        public void Stop() { }
+        public void Pause() { }
+        public void UnPause() { }
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
     }
 }
@@ -77,7 +75,7 @@ namespace UnityEngine.Playables
 {
     public sealed class PlayableNode
     {
-        internal double time, duration;
+        internal double duration;
         internal readonly List<(PlayableNode input, float weight)> inputs = new();
     }
     public interface IPlayable { PlayableNode GetHandle(); }
@@ -122,7 +120,7 @@ namespace UnityEngine.Playables
         }
         public static double GetDuration<U>(this U playable) where U : struct, IPlayable => playable.GetHandle().duration;
         public static void SetDuration<U>(this U playable, double value) where U : struct, IPlayable => playable.GetHandle().duration = value;
-        public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable => playable.GetHandle().time = value;
+        public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable { }
     }
 }
 

@@ -74,17 +74,11 @@ namespace UnityEngine
         public string[] shaderKeywords { get => keywords.ToArray(); set { keywords.Clear(); if (value != null) keywords.UnionWith(value); } }
 
         public bool HasProperty(string name) => props.ContainsKey(name);
-        public bool HasProperty(int nameID) => HasProperty(Shader.NameOf(nameID));
         public void SetColor(string name, Color value) => props[name] = value;
-        public void SetColor(int nameID, Color value) => SetColor(Shader.NameOf(nameID), value);
         public Color GetColor(string name) => props.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
-        public Color GetColor(int nameID) => GetColor(Shader.NameOf(nameID));
         public void SetFloat(string name, float value) => props[name] = value;
-        public void SetFloat(int nameID, float value) => SetFloat(Shader.NameOf(nameID), value);
         public float GetFloat(string name) => props.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public float GetFloat(int nameID) => GetFloat(Shader.NameOf(nameID));
         public void SetTexture(string name, Texture value) { props[name] = value; textures.Add(name); }
-        public void SetTexture(int nameID, Texture value) => SetTexture(Shader.NameOf(nameID), value);
         public Texture GetTexture(string name) => props.TryGetValue(name, out var v) ? v as Texture : null;
         public Texture GetTexture(int nameID) => GetTexture(Shader.NameOf(nameID));
         public void SetTextureScale(string name, Vector2 value) => scales[name] = value;
@@ -112,8 +106,6 @@ namespace UnityEngine
     {
         internal readonly Dictionary<string, object> values = new();
         public void SetColor(string name, Color value) => values[name] = value;
-        public void SetColor(int nameID, Color value) => values[Shader.NameOf(nameID)] = value;
-        public void SetFloat(string name, float value) => values[name] = value;
         public void SetFloat(int nameID, float value) => values[Shader.NameOf(nameID)] = value;
     }
 }

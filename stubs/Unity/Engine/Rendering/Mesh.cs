@@ -6,14 +6,10 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+    public enum MeshTopology { Triangles = 0, Lines = 3 }
 
     [Serializable]
-    public struct BoneWeight
-    {
-        public float weight0, weight1, weight2, weight3;
-        public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
-    }
+    public struct BoneWeight { }
 
     public sealed class Mesh : Object
     {
@@ -48,7 +44,6 @@ namespace UnityEngine
         public void GetVertices(List<Vector3> list) { list.Clear(); list.AddRange(m_Vertices); }
         public void SetUVs(int channel, List<Vector4> list) => uvs[channel] = list.ToArray();
         public void SetTriangles(int[] tris, int submesh, bool calculateBounds = true) => SetIndices(tris, MeshTopology.Triangles, submesh, calculateBounds);
-        public void SetTriangles(List<int> tris, int submesh, bool calculateBounds = true) => SetTriangles(tris.ToArray(), submesh, calculateBounds);
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds = true)
         {
             if (submesh >= subs.Count) subMeshCount = submesh + 1;
@@ -118,8 +113,8 @@ namespace UnityEngine
 namespace UnityEngine.Rendering
 {
     public enum IndexFormat { UInt16, UInt32 }
-    public enum VertexAttribute { Position, Normal, Tangent, Color, TexCoord0, TexCoord1, TexCoord2, TexCoord3, TexCoord4, TexCoord5, TexCoord6, TexCoord7, BlendWeight, BlendIndices }
-    public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
+    public enum VertexAttribute { Position, Normal, Tangent, Color, TexCoord0, BlendWeight = 12, BlendIndices }
+    public enum BlendMode { Zero, One, SrcAlpha = 5, OneMinusSrcAlpha = 10 }
     public struct BatchMaterialID : IEquatable<BatchMaterialID>
     {
         public uint value;
@@ -127,7 +122,7 @@ namespace UnityEngine.Rendering
         public override bool Equals(object obj) => obj is BatchMaterialID o && Equals(o);
         public override int GetHashCode() => (int)value;
     }
-    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum LightProbeUsage { Off = 0, BlendProbes = 1, UseProxyVolume = 2, CustomProvided = 4 }
+    public enum RenderQueue { AlphaTest = 2450 }
+    public enum ShadowCastingMode { Off, On, ShadowsOnly = 3 }
+    public enum LightProbeUsage { Off = 0, BlendProbes = 1 }
 }

@@ -5,8 +5,8 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum LineAlignment { View = 0, TransformZ = 1 }
-    public enum SkinQuality { Auto = 0, Bone1 = 1, Bone2 = 2, Bone4 = 4 }
+    public enum LineAlignment { View = 0 }
+    public enum SkinQuality { }
 
     public class Renderer : Component
     {

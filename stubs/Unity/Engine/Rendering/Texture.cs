@@ -5,12 +5,12 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
     public enum RenderTextureReadWrite { Default, Linear, sRGB }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum CubemapFace { Unknown = -1, PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
+    public enum FilterMode { Bilinear = 1 }
+    public enum TextureWrapMode { Clamp = 1 }
+    public enum CubemapFace { PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
 
     public class Texture : Object
     {
@@ -21,7 +21,8 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
         internal void Alloc(int width, int height) { w = Math.Max(1, width); h = Math.Max(1, height); px = new Color[w * h]; }
-        internal Color Sample(float u, float v) => px == null ? Color.clear : px[Mathf.Clamp((int)(v * h), 0, h - 1) * w + Mathf.Clamp((int)(u * w), 0, w - 1)];
+        internal int Index(int x, int y) => Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1);
+        internal Color Sample(float u, float v) => px == null ? Color.clear : px[Index((int)(u * w), (int)(v * h))];
     }
 
     public class Texture2D : Texture
@@ -36,12 +37,11 @@ namespace UnityEngine
         static Texture2D white;
         public static Texture2D whiteTexture { get { if (white == null) { white = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = "UnityWhite" }; Array.Fill(white.px, Color.white); } return white; } }
 
-        Color At(int x, int y) => px[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)];
         public void SetPixel(int x, int y, Color color) { if (x < 0 || y < 0 || x >= w || y >= h) return; px[y * w + x] = color; encoded = null; }
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
             var r = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = At(x + i, y + j);
+            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = px[Index(x + i, y + j)];
             return r;
         }
         public void SetPixels32(Color32[] colors) { for (int i = 0; i < Math.Min(colors.Length, px.Length); i++) px[i] = colors[i]; encoded = null; }
@@ -133,7 +133,7 @@ namespace UnityEngine
         readonly Color[][] faces = new Color[6][];
         Cubemap() : this(1, TextureFormat.RGBA32, false) { }
         public Cubemap(int width, TextureFormat textureFormat, bool mipChain) { w = h = Math.Max(1, width); for (int i = 0; i < 6; i++) faces[i] = new Color[w * w]; }
-        public Color GetPixel(CubemapFace face, int x, int y) => faces[(int)face][Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)];
+        public Color GetPixel(CubemapFace face, int x, int y) => faces[(int)face][Index(x, y)];
         public void SetPixels(Color[] colors, CubemapFace face) => Array.Copy(colors, faces[(int)face], Math.Min(colors.Length, w * w));
         public void Apply() { }
     }
@@ -163,7 +163,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Experimental.Rendering
 {
-    public enum GraphicsFormat { None = 0, R8G8B8_SRGB = 5, R8G8B8A8_SRGB = 8 }
+    public enum GraphicsFormat { R8G8B8_SRGB = 5, R8G8B8A8_SRGB = 8 }
     public static class GraphicsFormatUtility
     {
         public static uint ComputeMipmapSize(int width, int height, GraphicsFormat format) => (uint)(width * height * (format == GraphicsFormat.R8G8B8_SRGB ? 3 : 4));

@@ -96,14 +96,13 @@ namespace UnityEngine.Rendering.Universal
 {
     public enum TonemappingMode { None, Neutral, ACES }
     public enum DepthOfFieldMode { Off, Gaussian, Bokeh }
-    public enum FilmGrainLookup { Thin1, Thin2, Medium1, Medium2, Medium3, Medium4, Medium5, Medium6, Large01, Large02, Custom }
+    public enum FilmGrainLookup { Thin1, Thin2, Medium1, Medium2, Medium3, Medium4, Medium5, Medium6, Large01, Large02 }
 
     public sealed class UniversalRenderPipelineAsset : RenderPipelineAsset { }
 
     public abstract class ScriptableRendererFeature : ScriptableObject
     {
-        public bool isActive { get; private set; } = true;
-        public void SetActive(bool active) => isActive = active;
+        public void SetActive(bool active) { }
     }
 
     public class UniversalAdditionalCameraData : MonoBehaviour

@@ -8,14 +8,14 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { TopLeft = 257, Top = 258, TopRight = 260, Left = 513, Center = 514, Right = 516, BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100 }
-    [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
-    public enum TextWrappingModes { NoWrap = 0, Normal = 1, PreserveWhitespace = 2, PreserveWhitespaceNoWrap = 3 }
+    public enum TextAlignmentOptions { TopLeft = 257, Center = 514, MidlineLeft = 4097, Midline = 4098 }
+    [Flags] public enum FontStyles { }
+    public enum TextOverflowModes { Ellipsis = 1 }
+    public enum TextWrappingModes { NoWrap = 0, Normal = 1 }
 
     public class TMP_FontAsset : ScriptableObject { }
 
-    public struct TMP_LineInfo { public int firstCharacterIndex, lastCharacterIndex; }
+    public struct TMP_LineInfo { public int lastCharacterIndex; }
 
     public class TMP_TextInfo
     {
@@ -46,7 +46,7 @@ namespace TMPro
             var lines = new List<TMP_LineInfo>();
             int start = 0;
             for (int i = 0; i <= m_Text.Length; i++)
-                if (i == m_Text.Length || m_Text[i] == '\n') { lines.Add(new TMP_LineInfo { firstCharacterIndex = start, lastCharacterIndex = Math.Max(start, i - 1) }); start = i + 1; }
+                if (i == m_Text.Length || m_Text[i] == '\n') { lines.Add(new TMP_LineInfo { lastCharacterIndex = Math.Max(start, i - 1) }); start = i + 1; }
             textInfo.lineCount = m_Text.Length == 0 ? 0 : lines.Count;
             textInfo.lineInfo = lines.ToArray();
         }
@@ -58,7 +58,6 @@ namespace TMPro
             foreach (var l in lines) longest = Math.Max(longest, l.Length);
             return new Vector2(longest * fontSize * 0.5f + margin.x + margin.z, lines.Length * fontSize * 1.2f + margin.y + margin.w);
         }
-        public float preferredWidth => GetPreferredValues(m_Text, 0f, 0f).x;
         public float preferredHeight => GetPreferredValues(m_Text, 0f, 0f).y;
     }
 
@@ -71,7 +70,7 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public enum ContentType { IntegerNumber = 2, DecimalNumber }
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
@@ -134,7 +133,6 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
@@ -157,7 +155,6 @@ namespace TMPro
             if (captionText != null) captionText.text = options.Count > 0 && m_Value >= 0 && m_Value < options.Count ? options[m_Value].text ?? "" : "";
         }
         public void AddOptions(List<string> optionList) { foreach (var s in optionList) options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void AddOptions(List<OptionData> optionList) { options.AddRange(optionList); RefreshShownValue(); }
         public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
         public void Hide() { }
     }

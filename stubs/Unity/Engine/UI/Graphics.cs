@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI graphics (Graphic, Image, RawImage, Text, Outline, Mask, CanvasScaler, GraphicRaycaster): they keep what is set, nothing is drawn.
+// Stand-in for Unity's UnityEngine.UI graphics (Graphic, Image, RawImage, Text, Outline, CanvasScaler, GraphicRaycaster): they keep what is set, nothing is drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -9,7 +9,6 @@ namespace UnityEngine.UI
         public virtual Color color { get; set; } = Color.white;
         public virtual Material material { get; set; }
         public virtual bool raycastTarget { get; set; } = true;
-        public virtual Texture mainTexture => null;
         public RectTransform rectTransform => transform as RectTransform;
     }
 
@@ -17,8 +16,8 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        public enum Type { Simple, Sliced, Filled = 3 }
+        public enum FillMethod { Horizontal, Radial360 = 4 }
         public Sprite sprite { get; set; }
         public Type type { get; set; }
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
@@ -26,13 +25,11 @@ namespace UnityEngine.UI
         public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
         float fill = 1f;
         public bool preserveAspect { get; set; }
-        public override Texture mainTexture => sprite != null ? sprite.texture : null;
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public override Texture mainTexture => texture;
     }
 
     public class Text : MaskableGraphic
@@ -46,13 +43,11 @@ namespace UnityEngine.UI
     }
 
     public class Outline : Shadow { }
-    public class Mask : UIBehaviour { }
-    public class RectMask2D : UIBehaviour { }
     public class GraphicRaycaster : UIBehaviour { }
 
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScaleMode { ConstantPixelSize }
         public ScaleMode uiScaleMode { get; set; }
     }
 }

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 namespace UnityEngine
 {
     public class Component : Object
@@ -16,24 +15,14 @@ namespace UnityEngine
         public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
         public bool CompareTag(string t) => m_GameObject.CompareTag(t);
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public Component GetComponent(string type) => m_GameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
-        public bool TryGetComponent(Type type, out Component component) => m_GameObject.TryGetComponent(type, out component);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
-        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(results);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(type, includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
-        public Component GetComponentInParent(Type type, bool includeInactive = false) => m_GameObject.GetComponentInParent(type, includeInactive);
         internal override void DestroyNow()
         {
             if (m_Destroyed) return;
@@ -143,7 +132,6 @@ namespace UnityEngine
             return Coroutine.Start(this, routine);
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in Coroutine.s_All.ToArray()) if (c.m_Owner == this && c.m_Root == routine) c.Stop(); }
         public void StopAllCoroutines() { foreach (var c in Coroutine.s_All.ToArray()) if (c.m_Owner == this) c.Stop(); }
 
         // Per-frame dispatch, called by EngineLoop.
@@ -185,7 +173,6 @@ namespace UnityEngine
         internal static readonly List<ScriptableObject> s_Live = new();
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type type) { var so = CreateRaw(type); so.StandInAwake(); return so; }
-        public static ScriptableObject CreateInstance(string className) { var t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetTypes().FirstOrDefault(x => x.Name == className || x.FullName == className)).FirstOrDefault(x => x != null); return t == null ? null : CreateInstance(t); }
         internal static ScriptableObject CreateRaw(Type type) { var so = (ScriptableObject)Activator.CreateInstance(type, true); s_Live.Add(so); return so; }
         internal void StandInAwake() { var m = Messages.Of(GetType()); Messages.Call(this, m.Awake); Messages.Call(this, m.OnEnable); }
         internal override void DestroyNow() { var m = Messages.Of(GetType()); Messages.Call(this, m.OnDisable); Messages.Call(this, m.OnDestroy); m_Destroyed = true; s_Live.Remove(this); }

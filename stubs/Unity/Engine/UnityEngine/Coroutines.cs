@@ -1,4 +1,4 @@
-// Stand-in for Unity's coroutine scheduler and yield instructions (Coroutine, WaitForSeconds, WaitForEndOfFrame, CustomYieldInstruction, AsyncOperation): plain managed replacement.
+// Stand-in for Unity's coroutine scheduler and yield instructions (Coroutine, WaitForSeconds, WaitForEndOfFrame, AsyncOperation): plain managed replacement.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,22 +7,12 @@ namespace UnityEngine
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal readonly float m_Seconds; public WaitForSeconds(float seconds) { m_Seconds = seconds; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
 
     public class AsyncOperation : YieldInstruction
     {
         bool m_Done; Action<AsyncOperation> m_Completed;
         public bool isDone => m_Done;
         public float progress { get; internal set; }
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed { add { if (m_Done) value(this); else m_Completed += value; } remove => m_Completed -= value; }
         internal void Complete() { if (m_Done) return; m_Done = true; progress = 1f; var c = m_Completed; m_Completed = null; c?.Invoke(this); }
     }
@@ -30,13 +20,12 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal static readonly List<Coroutine> s_All = new();
-        internal MonoBehaviour m_Owner; internal IEnumerator m_Root;
+        internal MonoBehaviour m_Owner;
         readonly Stack<IEnumerator> m_Stack = new();
         object m_Wait; float m_Until; bool m_Done; int m_Frame;
-        internal bool Done => m_Done;
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator e)
         {
-            var c = new Coroutine { m_Owner = owner, m_Root = e };
+            var c = new Coroutine { m_Owner = owner };
             c.m_Stack.Push(e);
             s_All.Add(c);
             c.Step();

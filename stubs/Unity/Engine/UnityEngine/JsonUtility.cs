@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Reflection;
 using System.Text;
 using System.Text.Json;
 namespace UnityEngine
@@ -42,7 +41,7 @@ namespace UnityEngine
             if (t == typeof(double)) { sb.Append(Num(((double)v).ToString("R", CultureInfo.InvariantCulture))); return; }
             if (t == typeof(char)) { sb.Append((int)(char)v); return; }
             if (t.IsPrimitive) { sb.Append(Convert.ToString(v, CultureInfo.InvariantCulture)); return; }
-            var elem = t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+            var elem = Serial.ElementType(t);
             if (elem != null)
             {
                 sb.Append('['); bool first = true;
@@ -121,7 +120,7 @@ namespace UnityEngine
                     v = t == typeof(float) || t == typeof(double) ? Convert.ChangeType(d, t, CultureInfo.InvariantCulture) : Convert.ChangeType(Math.Truncate(d), t, CultureInfo.InvariantCulture);
                     return true;
                 }
-                var elem = t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+                var elem = Serial.ElementType(t);
                 if (elem != null)
                 {
                     if (e.ValueKind != JsonValueKind.Array) return false;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's PlayerPrefs (memory + JSON file under persistentDataPath), Random, ColorUtility, LayerMask, Resources (host-filled registry), Profiler, Gradient, AnimationCurve, TouchScreenKeyboard.
+// Stand-in for Unity's PlayerPrefs (memory + JSON file under persistentDataPath), Random, ColorUtility, LayerMask, Resources (no assets: Load finds nothing), Profiler, Gradient, AnimationCurve, TouchScreenKeyboard.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -72,7 +72,6 @@ namespace UnityEngine
     public struct LayerMask
     {
         int m_Mask;
-        public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new() { m_Mask = intVal };
         static readonly string[] s_Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
@@ -81,11 +80,7 @@ namespace UnityEngine
 
     public static class Resources
     {
-        static readonly Dictionary<string, Object> s_Registry = new();
-        public static void StandInRegister(string path, Object asset) => s_Registry[path] = asset;
-        public static T Load<T>(string path) where T : Object => s_Registry.TryGetValue(path, out var o) && o is T t ? t : null;
-        public static Object Load(string path) => s_Registry.TryGetValue(path, out var o) ? o : null;
-        public static Object Load(string path, Type systemTypeInstance) => s_Registry.TryGetValue(path, out var o) && systemTypeInstance.IsInstanceOfType(o) ? o : null;
+        public static T Load<T>(string path) where T : Object => null;
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
     }
 
@@ -105,13 +100,12 @@ namespace UnityEngine
         public int MoveKey(int index, Keyframe key) { m_Keys[index] = key; Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time)); return Array.IndexOf(m_Keys, key); }
     }
 
-    [Serializable] public struct GradientColorKey { public Color color; public float time; public GradientColorKey(Color col, float time) { color = col; this.time = time; } }
-    [Serializable] public struct GradientAlphaKey { public float alpha; public float time; public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; } }
+    [Serializable] public struct GradientColorKey { public GradientColorKey(Color col, float time) { } }
+    [Serializable] public struct GradientAlphaKey { public GradientAlphaKey(float alpha, float time) { } }
     [Serializable]
     public class Gradient
     {
-        GradientColorKey[] m_ColorKeys; GradientAlphaKey[] m_AlphaKeys;
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { m_ColorKeys = (GradientColorKey[])colorKeys.Clone(); m_AlphaKeys = (GradientAlphaKey[])alphaKeys.Clone(); }
+        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { }
     }
 
     public static class TouchScreenKeyboard
@@ -133,4 +127,3 @@ namespace UnityEngine.Profiling
     }
 }
 namespace UnityEngine.Jobs { internal static class Namespace { } }
-namespace UnityEngine.ResourceManagement.AsyncOperations { internal static class Namespace { } }

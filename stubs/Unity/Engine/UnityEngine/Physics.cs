@@ -1,5 +1,4 @@
 // Stand-in for Unity's GameObject physics (Collider shapes, Rigidbody, Physics.Raycast/RaycastAll): real ray tests against the colliders present; no simulation.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 namespace UnityEngine
@@ -9,35 +8,27 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         // Ray test in the collider's local space; returns the local hit distance parameter along the local ray.
-        internal virtual bool LocalRaycast(Vector3 o, Vector3 d, out float t, out Vector3 n) { t = 0; n = default; return false; }
-        internal static bool Box(Vector3 c, Vector3 size, Vector3 o, Vector3 d, out float t, out Vector3 n)
+        internal virtual bool LocalRaycast(Vector3 o, Vector3 d, out float t) { t = 0; return false; }
+        internal static bool Box(Vector3 c, Vector3 size, Vector3 o, Vector3 d, out float t) => new Bounds(c, size).IntersectRay(new Ray(o, d), out t);
+        internal static bool Sphere(Vector3 c, float r, Vector3 o, Vector3 d, out float t)
         {
-            var b = new Bounds(c, size); n = default;
-            if (!b.IntersectRay(new Ray(o, d), out t)) return false;
-            var p = o + d.normalized * t - c; var e = size * 0.5f; int ax = 0; float best = -1;
-            for (int i = 0; i < 3; i++) { float r = e[i] > 0 ? Mathf.Abs(p[i]) / e[i] : 0; if (r > best) { best = r; ax = i; } }
-            n[ax] = Mathf.Sign(p[ax]);
-            return true;
-        }
-        internal static bool Sphere(Vector3 c, float r, Vector3 o, Vector3 d, out float t, out Vector3 n)
-        {
-            d = d.normalized; var m = o - c; float b = Vector3.Dot(m, d), cc = Vector3.Dot(m, m) - r * r; t = 0; n = default;
+            d = d.normalized; var m = o - c; float b = Vector3.Dot(m, d), cc = Vector3.Dot(m, m) - r * r; t = 0;
             if (cc > 0f && b > 0f) return false;
             float disc = b * b - cc; if (disc < 0f) return false;
-            t = Mathf.Max(0f, -b - Mathf.Sqrt(disc)); n = (o + d * t - c).normalized; return true;
+            t = Mathf.Max(0f, -b - Mathf.Sqrt(disc)); return true;
         }
     }
     public sealed class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
-        internal override bool LocalRaycast(Vector3 o, Vector3 d, out float t, out Vector3 n) => Box(center, size, o, d, out t, out n);
+        internal override bool LocalRaycast(Vector3 o, Vector3 d, out float t) => Box(center, size, o, d, out t);
     }
     public sealed class SphereCollider : Collider
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
-        internal override bool LocalRaycast(Vector3 o, Vector3 d, out float t, out Vector3 n) => Sphere(center, radius, o, d, out t, out n);
+        internal override bool LocalRaycast(Vector3 o, Vector3 d, out float t) => Sphere(center, radius, o, d, out t);
     }
     public sealed class CapsuleCollider : Collider
     {
@@ -45,14 +36,14 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         public int direction { get; set; } = 1;
-        internal override bool LocalRaycast(Vector3 o, Vector3 d, out float t, out Vector3 n)
+        internal override bool LocalRaycast(Vector3 o, Vector3 d, out float t)
         {
             var axis = Vector3.zero; axis[direction] = 1f; float half = Mathf.Max(0f, height * 0.5f - radius);
-            bool hit = false; t = float.MaxValue; n = default; d = d.normalized;
+            bool hit = false; t = float.MaxValue; d = d.normalized;
             for (int i = 0; i <= 16; i++)
             {
                 var c = center + axis * Mathf.Lerp(-half, half, i / 16f);
-                if (Sphere(c, radius, o, d, out var ti, out var ni) && ti < t) { t = ti; n = ni; hit = true; }
+                if (Sphere(c, radius, o, d, out var ti) && ti < t) { t = ti; hit = true; }
             }
             return hit;
         }
@@ -61,10 +52,10 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
         public bool convex { get; set; }
-        internal override bool LocalRaycast(Vector3 o, Vector3 d, out float t, out Vector3 n)
+        internal override bool LocalRaycast(Vector3 o, Vector3 d, out float t)
         {
-            t = 0; n = default;
-            return sharedMesh != null && Box(sharedMesh.bounds.center, sharedMesh.bounds.size, o, d, out t, out n);
+            t = 0;
+            return sharedMesh != null && Box(sharedMesh.bounds.center, sharedMesh.bounds.size, o, d, out t);
         }
     }
     public sealed class Rigidbody : Component { }
@@ -72,7 +63,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform => collider ? collider.transform : null;
@@ -95,9 +85,9 @@ namespace UnityEngine
                 if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 var tr = c.transform;
                 var lo = tr.InverseTransformPoint(ray.origin); var ld = tr.InverseTransformPoint(ray.origin + ray.direction) - lo;
-                if (ld.sqrMagnitude < 1e-12f || !c.LocalRaycast(lo, ld, out var lt, out var ln)) continue;
+                if (ld.sqrMagnitude < 1e-12f || !c.LocalRaycast(lo, ld, out var lt)) continue;
                 var p = tr.TransformPoint(lo + ld.normalized * lt); float dist = Vector3.Distance(ray.origin, p);
-                if (dist <= maxDistance) hits.Add(new RaycastHit { point = p, normal = tr.TransformDirection(ln).normalized, distance = dist, collider = c });
+                if (dist <= maxDistance) hits.Add(new RaycastHit { point = p, distance = dist, collider = c });
             }
             return hits.ToArray();
         }

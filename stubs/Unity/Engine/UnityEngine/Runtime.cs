@@ -1,15 +1,14 @@
 // Stand-in for Unity's Debug (to standard output), Time, Application (folders under the working directory), Screen, Cursor: plain managed replacement.
 using System;
-using System.Collections.Generic;
 using System.IO;
 namespace UnityEngine
 {
-    public enum LogType { Error, Assert, Warning, Log, Exception }
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
-    public enum CursorLockMode { None, Locked, Confined }
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public enum LogType { Error, Warning = 2, Log }
+    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, WebGLPlayer = 17 }
+    public enum CursorLockMode { None, Locked }
+    public enum FullScreenMode { Windowed = 3 }
 
-    public class UnityException : Exception { public UnityException() { } public UnityException(string message) : base(message) { } }
+    public class UnityException : Exception { }
 
     public static class Debug
     {
@@ -19,15 +18,12 @@ namespace UnityEngine
             lock (Console.Out) Console.Out.WriteLine(line);
         }
         public static void Log(object message) => Write("", message, null);
-        public static void Log(object message, Object context) => Write("", message, context);
         public static void LogWarning(object message) => Write("Warning: ", message, null);
         public static void LogWarning(object message, Object context) => Write("Warning: ", message, context);
         public static void LogError(object message) => Write("Error: ", message, null);
         public static void LogError(object message, Object context) => Write("Error: ", message, context);
         public static void LogException(Exception exception) => Write("Exception: ", exception, null);
         public static void LogException(Exception exception, Object context) => Write("Exception: ", exception, context);
-        public static void Assert(bool condition) { if (!condition) Write("Assertion failed", "", null); }
-        public static void Assert(bool condition, object message) { if (!condition) Write("Assertion failed: ", message, null); }
     }
 
     public static class Time
@@ -55,10 +51,9 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static string version { get; set; } = "1.0";
         public static string absoluteURL { get; set; } = "";
-        public static event Action<string> deepLinkActivated;
+        public static event Action<string> deepLinkActivated { add { } remove { } }
         public static bool isQuitRequested { get; private set; }
-        public static readonly List<string> OpenedURLs = new();
-        public static void OpenURL(string url) { OpenedURLs.Add(url); Debug.Log("OpenURL: " + url); }
+        public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
         public static int QuitExitCode { get; private set; }
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
@@ -68,7 +63,6 @@ namespace UnityEngine
             MonoBehaviour.Broadcast(m => m.OnApplicationQuit);
             PlayerPrefs.Save();
         }
-        public static void StandInDeepLink(string url) { absoluteURL = url; deepLinkActivated?.Invoke(url); }
     }
 
     public struct Resolution
@@ -76,7 +70,7 @@ namespace UnityEngine
         public int width, height;
         public override string ToString() => $"{width} x {height}";
     }
-    public struct DisplayInfo { public int width, height; public string name; }
+    public struct DisplayInfo { public int width, height; }
 
     public static class Screen
     {
@@ -84,19 +78,16 @@ namespace UnityEngine
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static Rect safeArea => new(0, 0, width, height);
         public static Resolution currentResolution => new() { width = width, height = height };
-        public static DisplayInfo mainWindowDisplayInfo => new() { width = width, height = height, name = "StandIn" };
+        public static DisplayInfo mainWindowDisplayInfo => new() { width = width, height = height };
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed; }
-        public static void SetResolution(int w, int h, bool full) => SetResolution(w, h, full ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
     }
 
     public static class Cursor
     {
         public static CursorLockMode lockState { get; set; }
         public static bool visible { get; set; } = true;
-        public static Texture2D StandInTexture { get; private set; }
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) => StandInTexture = texture;
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum CursorMode { Auto }
 }

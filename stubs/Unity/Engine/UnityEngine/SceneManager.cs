@@ -13,7 +13,6 @@ namespace UnityEngine.SceneManagement
         internal int m_Handle;
         internal Scene(int handle) { m_Handle = handle; }
         SceneManager.Data D => SceneManager.s_Scenes.TryGetValue(m_Handle, out var d) ? d : null;
-        public int handle => m_Handle;
         public string name => D?.Name;
         public bool isLoaded => D?.Loaded ?? false;
         public bool IsValid() => D != null;
@@ -46,9 +45,7 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneByName(string name) { foreach (var kv in s_Scenes) if (kv.Key > 0 && kv.Value.Loaded && kv.Value.Name == name) return new Scene(kv.Key); return default; }
 
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Queue(Index(sceneName), mode);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Queue(sceneBuildIndex, mode);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Queue(Index(sceneName), mode);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Queue(sceneBuildIndex, mode);
         static int Index(string name)
         {
             int i = s_Table.FindIndex(e => e.name == name || e.name == System.IO.Path.GetFileNameWithoutExtension(name));

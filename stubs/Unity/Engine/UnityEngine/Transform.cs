@@ -25,7 +25,6 @@ namespace UnityEngine
         public Matrix4x4 localToWorldMatrix => m_Parent is null ? Matrix4x4.TRS(m_Pos, m_Rot, m_Scale) : m_Parent.localToWorldMatrix * Matrix4x4.TRS(m_Pos, m_Rot, m_Scale);
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
         public Vector3 TransformPoint(Vector3 p) { var v = m_Rot * Vector3.Scale(m_Scale, p) + m_Pos; return m_Parent is null ? v : m_Parent.TransformPoint(v); }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             if (m_Parent is not null) p = m_Parent.InverseTransformPoint(p);
@@ -33,17 +32,12 @@ namespace UnityEngine
             return new Vector3(Div(v.x, m_Scale.x), Div(v.y, m_Scale.y), Div(v.z, m_Scale.z));
         }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { rotation = r; position = p; }
         public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { localPosition = p; localRotation = r; }
-        public void Translate(Vector3 t, Space space = Space.Self) => position += space == Space.World ? t : TransformDirection(t);
-        public void Translate(float x, float y, float z, Space space = Space.Self) => Translate(new Vector3(x, y, z), space);
         public void Rotate(Vector3 eulers, Space space = Space.Self) { var q = Quaternion.Euler(eulers); if (space == Space.Self) localRotation = m_Rot * q; else rotation = q * rotation; }
         public void Rotate(float x, float y, float z, Space space = Space.Self) => Rotate(new Vector3(x, y, z), space);
         public void Rotate(Vector3 axis, float angle, Space space = Space.Self) { if (space == Space.Self) localRotation = m_Rot * Quaternion.AngleAxis(angle, axis); else rotation = Quaternion.AngleAxis(angle, axis) * rotation; }
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp) { var d = worldPosition - position; if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp); }
 
@@ -72,7 +66,6 @@ namespace UnityEngine
             }
             return cur;
         }
-        public Transform FindChild(string n) => Find(n);
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -80,7 +73,7 @@ namespace UnityEngine
             if (ReferenceEquals(p, m_Parent) || p is not null && p.IsChildOf(this)) return;
             var go = gameObject; bool was = go.activeInHierarchy;
             Vector3 wp = position, ws = lossyScale; Quaternion wr = rotation;
-            if (m_Parent is null) { } else m_Parent.m_Children.Remove(this);
+            m_Parent?.m_Children.Remove(this);
             var oldScene = go.scene;
             m_Parent = p;
             if (p is not null) p.m_Children.Add(this); else go.m_Scene = oldScene;
@@ -96,7 +89,6 @@ namespace UnityEngine
     public sealed class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
         public Vector2 anchorMin { get; set; } = new(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new(0.5f, 0.5f);
