@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace Unity.Entities
 {
-    [Flags] public enum TransformUsageFlags { None = 0, Renderable = 1, Dynamic = 2, WorldSpace = 4, NonUniformScale = 8, ManualOverride = 16 }
+    [Flags] public enum TransformUsageFlags { None = 0, Renderable = 1, Dynamic = 2 }
 
     public abstract class IBaker
     {
@@ -19,8 +19,6 @@ namespace Unity.Entities
         EntityManager Em => m_Ctx.World.EntityManager;
         public Entity GetEntity(TransformUsageFlags flags) => m_Ctx.EntityFor(m_Go, flags);
         public Entity GetEntity(GameObject go, TransformUsageFlags flags) => go == null ? Entity.Null : m_Ctx.EntityFor(go, flags);
-        public Entity GetEntity(Component c, TransformUsageFlags flags) => c == null ? Entity.Null : m_Ctx.EntityFor(c.gameObject, flags);
-        public Entity GetEntityWithoutDependency() => m_Ctx.EntityFor(m_Go, TransformUsageFlags.None);
         public Entity CreateAdditionalEntity(TransformUsageFlags flags, bool bakingOnlyEntity = false, string entityName = "")
         {
             var e = Em.CreateEntity(); if (!string.IsNullOrEmpty(entityName)) Em.SetName(e, entityName);
@@ -29,26 +27,12 @@ namespace Unity.Entities
         public void AddComponent<T>(Entity e) => Em.AddComponent<T>(e);
         public void AddComponent<T>(Entity e, in T v) where T : struct, IComponentData => Em.AddComponentData(e, v);
         public void AddComponent(Entity e, ComponentType t) => Em.AddComponent(e, t);
-        public void AddComponent(Entity e, ComponentTypeSet t) => Em.AddComponent(e, t);
-        public void SetComponent<T>(Entity e, in T v) where T : struct, IComponentData => Em.SetComponentData(e, v);
         public void AddComponentObject<T>(Entity e, T o) where T : class => Em.AddComponentObject(e, o);
         public void AddSharedComponent<T>(Entity e, in T v) where T : struct, ISharedComponentData => Em.AddSharedComponent(e, v);
-        public void SetComponentEnabled<T>(Entity e, bool v) where T : struct, IEnableableComponent => Em.SetComponentEnabled<T>(e, v);
         public DynamicBuffer<T> AddBuffer<T>(Entity e) where T : struct, IBufferElementData => Em.AddBuffer<T>(e);
-        public DynamicBuffer<T> SetBuffer<T>(Entity e) where T : struct, IBufferElementData { var b = Em.GetBuffer<T>(e); b.Clear(); return b; }
-        public void AppendToBuffer<T>(Entity e, T v) where T : struct, IBufferElementData => Em.GetBuffer<T>(e).Add(v);
         public void AddBlobAsset<T>(ref BlobAssetReference<T> r, out ulong hash) where T : struct { hash = r.Hash; m_Ctx.Store.TryAdd(ref r); }
-        public void DependsOn<T>(T o) where T : UnityEngine.Object { }
         public T GetComponent<T>() where T : Component => m_Go.GetComponent<T>();
         public T GetComponent<T>(GameObject go) where T : Component => go == null ? null : go.GetComponent<T>();
-        public T GetComponent<T>(Component c) where T : Component => c == null ? null : c.GetComponent<T>();
-        public T GetComponent<T>(UnityEngine.Object o) where T : Component => o is GameObject g ? GetComponent<T>(g) : o is Component c ? GetComponent<T>(c) : null;
-        public T[] GetComponents<T>() where T : Component => m_Go.GetComponents<T>();
-        public T[] GetComponentsInChildren<T>() where T : Component => m_Go.GetComponentsInChildren<T>();
-        public T GetComponentInParent<T>() where T : Component => m_Go.GetComponentInParent<T>();
-        public GameObject GetParent() => m_Go.transform.parent == null ? null : m_Go.transform.parent.gameObject;
-        public string GetName() => m_Go.name;
-        public bool IsActive() => m_Go.activeInHierarchy;
     }
 
     public abstract class Baker<TAuthoringType> : IBaker where TAuthoringType : Component
@@ -63,7 +47,7 @@ namespace Unity.Entities
     [WorldSystemFilter(WorldSystemFilterFlags.BakingSystem)] [DisableAutoCreation]
     public partial class BakingSystem : SystemBase
     {
-        public BlobAssetStore BlobAssetStore { get; internal set; } = new BlobAssetStore();
+        public BlobAssetStore BlobAssetStore { get; } = new BlobAssetStore();
         protected internal override void OnUpdate() { }
     }
 
@@ -141,9 +125,9 @@ namespace Unity.Entities
         {
             if (f == TransformUsageFlags.None || !em.Exists(e)) return;
             var tr = go.transform; var p = tr.parent;
-            bool parented = (f & TransformUsageFlags.Dynamic) != 0 && (f & TransformUsageFlags.WorldSpace) == 0 && p != null && ctx.Map.TryGetValue(p.gameObject, out var pe) && ctx.Flags.TryGetValue(pe, out var pf) && pf != TransformUsageFlags.None;
+            bool parented = (f & TransformUsageFlags.Dynamic) != 0 && p != null && ctx.Map.TryGetValue(p.gameObject, out var pe) && ctx.Flags.TryGetValue(pe, out var pf) && pf != TransformUsageFlags.None;
             if (!em.HasComponent<LocalToWorld>(e)) em.AddComponentData(e, new LocalToWorld { Value = (float4x4)tr.localToWorldMatrix });
-            if ((f & (TransformUsageFlags.Dynamic | TransformUsageFlags.WorldSpace)) == 0) return;
+            if ((f & TransformUsageFlags.Dynamic) == 0) return;
             var s = parented ? tr.localScale : tr.lossyScale;
             var lt = parented ? LocalTransform.FromPositionRotationScale(tr.localPosition, tr.localRotation, s.x) : LocalTransform.FromPositionRotationScale(tr.position, tr.rotation, s.x);
             if (!em.HasComponent<LocalTransform>(e)) em.AddComponentData(e, lt);

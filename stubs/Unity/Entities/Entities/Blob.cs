@@ -27,7 +27,6 @@ namespace Unity.Entities
             ptr.m_OffsetPtr = (int)(p - (byte*)Unsafe.AsPointer(ref ptr.m_OffsetPtr)); ptr.m_Length = length;
             return new BlobBuilderArray<T>(p, length);
         }
-        public BlobBuilderArray<T> Construct<T>(ref BlobArray<T> ptr, params T[] data) where T : struct { var a = Allocate(ref ptr, data.Length); for (int i = 0; i < data.Length; i++) a[i] = data[i]; return a; }
         public BlobAssetReference<T> CreateBlobAssetReference<T>(Allocator allocator) where T : struct
         {
             long len = Used - 16;
@@ -45,7 +44,6 @@ namespace Unity.Entities
         internal BlobBuilderArray(byte* data, int length) { p = data; n = length; }
         public int Length => n;
         public ref T this[int i] { get { if ((uint)i >= (uint)n) throw new IndexOutOfRangeException(); return ref Unsafe.AsRef<T>(p + (long)i * Unsafe.SizeOf<T>()); } }
-        public void* GetUnsafePtr() => p;
     }
 
     public unsafe struct BlobArray<T> where T : struct
@@ -54,7 +52,6 @@ namespace Unity.Entities
         public int Length => m_Length;
         public void* GetUnsafePtr() => m_Length == 0 ? null : (byte*)Unsafe.AsPointer(ref m_OffsetPtr) + m_OffsetPtr;
         public ref T this[int i] { get { if ((uint)i >= (uint)m_Length) throw new IndexOutOfRangeException($"Index {i} is out of range of '{m_Length}' Length."); return ref Unsafe.AsRef<T>((byte*)GetUnsafePtr() + (long)i * Unsafe.SizeOf<T>()); } }
-        public T[] ToArray() { var a = new T[m_Length]; for (int i = 0; i < a.Length; i++) a[i] = this[i]; return a; }
     }
 
     public unsafe struct BlobAssetReference<T> : IEquatable<BlobAssetReference<T>> where T : struct
@@ -63,23 +60,17 @@ namespace Unity.Entities
         public static BlobAssetReference<T> Null => default;
         public bool IsCreated => m_Ptr != null;
         public ref T Value => ref Unsafe.AsRef<T>(m_Ptr);
-        public void* GetUnsafePtr() => m_Ptr;
-        public long Length => m_Ptr == null ? 0 : *(long*)(m_Ptr - 16);
         public ulong Hash => m_Ptr == null ? 0 : *(ulong*)(m_Ptr - 8);
         public void Dispose() { if (m_Ptr != null) NativeMemory.Free(m_Ptr - 16); m_Ptr = null; }
         public static BlobAssetReference<T> Create(T value) { var b = new BlobBuilder(Allocator.Temp); b.ConstructRoot<T>() = value; var r = b.CreateBlobAssetReference<T>(Allocator.Persistent); b.Dispose(); return r; }
         public bool Equals(BlobAssetReference<T> o) => m_Ptr == o.m_Ptr;
         public override bool Equals(object o) => o is BlobAssetReference<T> b && Equals(b);
         public override int GetHashCode() => ((IntPtr)m_Ptr).GetHashCode();
-        public static bool operator ==(BlobAssetReference<T> a, BlobAssetReference<T> b) => a.m_Ptr == b.m_Ptr;
-        public static bool operator !=(BlobAssetReference<T> a, BlobAssetReference<T> b) => a.m_Ptr != b.m_Ptr;
     }
 
     public unsafe sealed class BlobAssetStore : IDisposable
     {
         readonly Dictionary<(ulong, Type), IntPtr> m_Blobs = new Dictionary<(ulong, Type), IntPtr>();
-        public BlobAssetStore() { }
-        public BlobAssetStore(int capacity) { }
         internal static ulong Hash(byte* p, long n) { ulong h = 14695981039346656037UL; for (long i = 0; i < n; i++) h = (h ^ p[i]) * 1099511628211UL; return h; }
         public bool TryAdd<T>(ref BlobAssetReference<T> r) where T : struct
         {
@@ -87,7 +78,6 @@ namespace Unity.Entities
             if (m_Blobs.TryGetValue(key, out var p)) { if (p != (IntPtr)r.m_Ptr) { r.Dispose(); r.m_Ptr = (byte*)p; } return false; }
             m_Blobs[key] = (IntPtr)r.m_Ptr; return true;
         }
-        public bool TryGet<T>(ulong hash, out BlobAssetReference<T> r) where T : struct { var ok = m_Blobs.TryGetValue((hash, typeof(T)), out var p); r = new BlobAssetReference<T> { m_Ptr = (byte*)p }; return ok; }
         public void Dispose() { foreach (var p in m_Blobs.Values) NativeMemory.Free((byte*)p - 16); m_Blobs.Clear(); }
     }
 }

@@ -10,7 +10,6 @@ namespace Unity.Entities
 
     public static class DefaultWorldInitialization
     {
-        public static event Action<World> DefaultWorldInitialized;
         static AppDomain LoadedDomain() { TypeManager.Initialize(); return AppDomain.CurrentDomain; }
         static IEnumerable<Type> AllTypes() => LoadedDomain().GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } });
 
@@ -20,16 +19,11 @@ namespace Unity.Entities
             foreach (var t in AllTypes().Where(t => typeof(ICustomBootstrap).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null))
                 if (boot == null || boot.IsAssignableFrom(t)) boot = t;
                 else if (!t.IsAssignableFrom(boot)) UnityEngine.Debug.LogError("Multiple custom ICustomBootstrap specified, ignoring " + t);
-            if (boot != null && ((ICustomBootstrap)Activator.CreateInstance(boot)).Initialize(defaultWorldName))
-            {
-                if (World.DefaultGameObjectInjectionWorld != null) DefaultWorldInitialized?.Invoke(World.DefaultGameObjectInjectionWorld);
-                return World.DefaultGameObjectInjectionWorld;
-            }
+            if (boot != null && ((ICustomBootstrap)Activator.CreateInstance(boot)).Initialize(defaultWorldName)) return World.DefaultGameObjectInjectionWorld;
             var world = new World(defaultWorldName, editorWorld ? WorldFlags.Editor : WorldFlags.Game);
             World.DefaultGameObjectInjectionWorld = world;
             AddSystemsToRootLevelSystemGroups(world, GetAllSystems(WorldSystemFilterFlags.Default, false));
             ScriptBehaviourUpdateOrder.AppendWorldToCurrentPlayerLoop(world);
-            DefaultWorldInitialized?.Invoke(world);
             return world;
         }
 
@@ -55,7 +49,6 @@ namespace Unity.Entities
             return AllTypes().Where(IsSystem).Where(t =>
             {
                 var f = FlagsOf(t);
-                if ((f & WorldSystemFilterFlags.Disabled) != 0) return false;
                 if ((filter & WorldSystemFilterFlags.BakingSystem) == 0 && (f & WorldSystemFilterFlags.BakingSystem) != 0 && (f & ~WorldSystemFilterFlags.BakingSystem) == 0) return false;
                 return (Expand(f) & want) != 0;
             }).OrderBy(t => t.FullName, StringComparer.Ordinal).ToList();
@@ -64,31 +57,16 @@ namespace Unity.Entities
         public static IReadOnlyList<SystemTypeIndex> GetAllSystemTypeIndices(WorldSystemFilterFlags filter, bool requireExecuteAlways = false) => GetAllSystems(filter, requireExecuteAlways).Select(TypeManager.GetSystemTypeIndex).ToList();
 
         static readonly Type[] Roots = { typeof(InitializationSystemGroup), typeof(SimulationSystemGroup), typeof(PresentationSystemGroup) };
-        static IEnumerable<Type> CreationOrder(IEnumerable<Type> types)
-        {
-            var list = types.Distinct().ToList(); var set = new HashSet<Type>(list); var done = new HashSet<Type>(); var res = new List<Type>();
-            void Visit(Type t, int d)
-            {
-                if (done.Contains(t) || d > 64) return; done.Add(t);
-                foreach (var a in t.GetCustomAttributes<CreateAfterAttribute>()) if (set.Contains(a.SystemType)) Visit(a.SystemType, d + 1);
-                foreach (var o in list) foreach (var b in o.GetCustomAttributes<CreateBeforeAttribute>()) if (b.SystemType == t) Visit(o, d + 1);
-                res.Add(t);
-            }
-            foreach (var t in list) Visit(t, 0);
-            return res;
-        }
         public static void AddSystemsToRootLevelSystemGroups(World world, IEnumerable<Type> systems)
         {
             var list = systems.ToList();
             foreach (var r in Roots) if (!world.m_Systems.Any(x => r.IsAssignableFrom(x.Type))) world.GetOrCreateSystem(r);
             var handles = new List<SystemHandle>();
-            foreach (var t in CreationOrder(list.Where(typeof(ComponentSystemGroup).IsAssignableFrom))) handles.Add(world.GetOrCreateSystem(t));
-            foreach (var t in CreationOrder(list.Where(t => !typeof(ComponentSystemGroup).IsAssignableFrom(t)))) handles.Add(world.GetOrCreateSystem(t));
+            foreach (var t in list.Where(typeof(ComponentSystemGroup).IsAssignableFrom).Distinct()) handles.Add(world.GetOrCreateSystem(t));
+            foreach (var t in list.Where(t => !typeof(ComponentSystemGroup).IsAssignableFrom(t)).Distinct()) handles.Add(world.GetOrCreateSystem(t));
             foreach (var h in handles) AddToGroup(world, h.Impl);
             foreach (var g in world.m_Systems.Select(s => s.Managed).OfType<ComponentSystemGroup>().ToArray()) g.SortSystems();
         }
-        public static void AddSystemsToRootLevelSystemGroups(World world, IReadOnlyList<SystemTypeIndex> systems) => AddSystemsToRootLevelSystemGroups(world, systems.Select(s => s.Type));
-        public static void AddSystemsToRootLevelSystemGroups(World world, params Type[] systems) => AddSystemsToRootLevelSystemGroups(world, (IEnumerable<Type>)systems);
         internal static void AddToGroup(World world, SystemImpl s)
         {
             if (Roots.Any(r => r.IsAssignableFrom(s.Type))) return;
@@ -111,7 +89,6 @@ namespace Unity.Entities
             Action a = () => { if (world.IsCreated) world.Update(); };
             s_Hooks[world] = a; UnityEngine.EngineLoop.AfterLateUpdate += a;
         }
-        public static bool IsWorldInCurrentPlayerLoop(World world) => s_Hooks.ContainsKey(world);
         internal static void Remove(World world) { if (s_Hooks.Remove(world, out var a)) UnityEngine.EngineLoop.AfterLateUpdate -= a; }
     }
 }

@@ -16,21 +16,14 @@ namespace Unity.Entities
     public interface IQueryTypeParameter { }
     public interface IAspect : IQueryTypeParameter { }
     public struct Prefab : IComponentData { }
-    public struct Disabled : IComponentData { }
     public struct Simulate : IComponentData, IEnableableComponent { }
     public struct SystemInstance : IComponentData { }
     public struct LinkedEntityGroup : IBufferElementData { public Entity Value; public static implicit operator LinkedEntityGroup(Entity e) => new LinkedEntityGroup { Value = e }; }
-    public struct EntityGuid : IComponentData { public ulong a, b; }
 
-    [AttributeUsage(AttributeTargets.Struct)] public sealed class InternalBufferCapacityAttribute : Attribute { public readonly int Capacity; public InternalBufferCapacityAttribute(int c) { Capacity = c; } }
-    [AttributeUsage(AttributeTargets.Struct)] public sealed class WriteGroupAttribute : Attribute { public WriteGroupAttribute(Type t) { } }
-    [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class)] public sealed class ChunkSerializableAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Struct)] public sealed class InternalBufferCapacityAttribute : Attribute { public InternalBufferCapacityAttribute(int c) { } }
     [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class)] public sealed class BakingTypeAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class)] public sealed class TemporaryBakingTypeAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class OptionalAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Parameter)] public sealed class ChunkIndexInQueryAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Parameter)] public sealed class EntityIndexInQueryAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Parameter)] public sealed class EntityIndexInChunkAttribute : Attribute { }
 
     public struct Entity : IEquatable<Entity>, IComparable<Entity>
     {
@@ -52,8 +45,6 @@ namespace Unity.Entities
         internal TypeManager.TypeInfo Info => TypeManager.GetTypeInfo(this);
         public bool IsBuffer => Value != 0 && Info.Kind == TypeManager.Kind.Buffer;
         public bool IsComponentType => Value != 0 && Info.Kind != TypeManager.Kind.Buffer && Info.Kind != TypeManager.Kind.Shared;
-        public bool IsManagedComponent => Value != 0 && Info.Kind == TypeManager.Kind.Managed;
-        public bool IsSharedComponentType => Value != 0 && Info.Kind == TypeManager.Kind.Shared;
         public bool IsEnableable => Value != 0 && Info.IsEnableable;
         public bool IsZeroSized => Value != 0 && Info.IsZeroSized;
         public bool Equals(TypeIndex o) => Value == o.Value;
@@ -76,23 +67,16 @@ namespace Unity.Entities
         public static ComponentType ReadWrite(TypeIndex t) => new ComponentType { TypeIndex = t };
         public static ComponentType ReadOnly<T>() => new ComponentType(typeof(T), AccessMode.ReadOnly);
         public static ComponentType ReadOnly(Type t) => new ComponentType(t, AccessMode.ReadOnly);
-        public static ComponentType ReadOnly(TypeIndex t) => new ComponentType { TypeIndex = t, AccessModeType = AccessMode.ReadOnly };
         public static ComponentType Exclude<T>() => new ComponentType(typeof(T), AccessMode.Exclude);
-        public static ComponentType Exclude(Type t) => new ComponentType(t, AccessMode.Exclude);
-        public static ComponentType FromTypeIndex(TypeIndex t) => ReadWrite(t);
         public static implicit operator ComponentType(Type t) => new ComponentType(t);
         public Type GetManagedType() => TypeManager.GetType(TypeIndex);
         public bool IsBuffer => TypeIndex.IsBuffer;
         public bool IsComponent => TypeIndex.IsComponentType;
         public bool IsZeroSized => TypeIndex.IsZeroSized;
         public bool IsEnableable => TypeIndex.IsEnableable;
-        public bool IsManagedComponent => TypeIndex.IsManagedComponent;
-        public bool IsSharedComponent => TypeIndex.IsSharedComponentType;
         public bool Equals(ComponentType o) => TypeIndex == o.TypeIndex && AccessModeType == o.AccessModeType;
         public override bool Equals(object o) => o is ComponentType c && Equals(c);
         public override int GetHashCode() => TypeIndex.Value * 5 + (int)AccessModeType;
-        public static bool operator ==(ComponentType a, ComponentType b) => a.Equals(b);
-        public static bool operator !=(ComponentType a, ComponentType b) => !a.Equals(b);
         public override string ToString() => TypeIndex.ToString();
     }
 
@@ -101,8 +85,6 @@ namespace Unity.Entities
         public int Value; internal Type Type => TypeManager.s_SystemTypes[Value];
         public bool Equals(SystemTypeIndex o) => Value == o.Value;
         public override int GetHashCode() => Value;
-        public static bool operator ==(SystemTypeIndex a, SystemTypeIndex b) => a.Value == b.Value;
-        public static bool operator !=(SystemTypeIndex a, SystemTypeIndex b) => a.Value != b.Value;
         public override bool Equals(object o) => o is SystemTypeIndex s && Equals(s);
     }
 
@@ -119,14 +101,12 @@ namespace Unity.Entities
                     if (!r.Name.StartsWith("System") && !r.Name.StartsWith("Microsoft") && seen.Add(r.Name)) try { todo.Push(Assembly.Load(r)); } catch (Exception) { }
         }
 
-        public enum TypeCategory { ComponentData, BufferData, ISharedComponentData, EntityData, UnityEngineObject }
         internal enum Kind { Unmanaged, Buffer, Managed, Shared }
         public sealed class TypeInfo
         {
-            public TypeIndex TypeIndex; public Type Type; public int TypeSize, SizeInChunk, ElementSize, AlignmentInBytes, BufferCapacity;
-            public bool IsZeroSized, IsEnableable, HasEntities; public TypeCategory Category;
+            public Type Type; public int TypeSize, SizeInChunk, ElementSize;
+            public bool IsZeroSized, IsEnableable, HasEntities;
             internal Kind Kind; internal int[] EntityOffsets; internal bool IsBakingType;
-            public string DebugTypeName => Type.FullName;
         }
         static readonly List<TypeInfo> s_Infos = new List<TypeInfo> { null };
         static readonly Dictionary<Type, TypeIndex> s_Index = new Dictionary<Type, TypeIndex>();
@@ -142,20 +122,19 @@ namespace Unity.Entities
                 if (t == null) return TypeIndex.Null;
                 if (s_Index.TryGetValue(t, out var ti)) return ti;
                 ti = new TypeIndex { Value = s_Infos.Count };
-                var info = new TypeInfo { TypeIndex = ti, Type = t, IsEnableable = typeof(IEnableableComponent).IsAssignableFrom(t), AlignmentInBytes = 8 };
+                var info = new TypeInfo { Type = t, IsEnableable = typeof(IEnableableComponent).IsAssignableFrom(t) };
                 info.IsBakingType = t.IsDefined(typeof(BakingTypeAttribute), false) || t.IsDefined(typeof(TemporaryBakingTypeAttribute), false);
                 bool refs = !t.IsValueType || (bool)typeof(RuntimeHelpers).GetMethod("IsReferenceOrContainsReferences").MakeGenericMethod(t).Invoke(null, null);
-                if (typeof(ISharedComponentData).IsAssignableFrom(t)) { info.Kind = Kind.Shared; info.Category = TypeCategory.ISharedComponentData; info.TypeSize = t.IsValueType ? SizeOf(t) : 0; }
+                if (typeof(ISharedComponentData).IsAssignableFrom(t)) { info.Kind = Kind.Shared; info.TypeSize = t.IsValueType ? SizeOf(t) : 0; }
                 else if (typeof(IBufferElementData).IsAssignableFrom(t))
                 {
-                    info.Kind = Kind.Buffer; info.Category = TypeCategory.BufferData; info.ElementSize = info.TypeSize = SizeOf(t); info.SizeInChunk = sizeof(BufferHeader);
-                    info.BufferCapacity = t.GetCustomAttribute<InternalBufferCapacityAttribute>()?.Capacity ?? Math.Max(1, 128 / Math.Max(1, info.ElementSize));
+                    info.Kind = Kind.Buffer; info.ElementSize = info.TypeSize = SizeOf(t); info.SizeInChunk = sizeof(BufferHeader);
                     info.EntityOffsets = EntityOffsets(t);
                 }
-                else if (refs) { info.Kind = Kind.Managed; info.Category = typeof(IComponentData).IsAssignableFrom(t) ? TypeCategory.ComponentData : TypeCategory.UnityEngineObject; }
+                else if (refs) info.Kind = Kind.Managed;
                 else
                 {
-                    info.Kind = Kind.Unmanaged; info.Category = TypeCategory.ComponentData;
+                    info.Kind = Kind.Unmanaged;
                     info.IsZeroSized = t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Length == 0;
                     info.TypeSize = info.SizeInChunk = info.IsZeroSized ? 0 : SizeOf(t);
                     info.EntityOffsets = EntityOffsets(t);
@@ -168,7 +147,6 @@ namespace Unity.Entities
         public static TypeInfo GetTypeInfo(TypeIndex t) { lock (s_Lock) return s_Infos[t.Value]; }
         public static TypeInfo GetTypeInfo<T>() => GetTypeInfo(GetTypeIndex<T>());
         public static Type GetType(TypeIndex t) => t.Value == 0 ? null : GetTypeInfo(t).Type;
-        public static bool IsZeroSized(TypeIndex t) => t.IsZeroSized;
         public static SystemTypeIndex GetSystemTypeIndex<T>() => GetSystemTypeIndex(typeof(T));
         public static SystemTypeIndex GetSystemTypeIndex(Type t)
         {
@@ -179,7 +157,6 @@ namespace Unity.Entities
             }
         }
         public static Type GetSystemType(SystemTypeIndex s) => s.Type;
-        public static bool IsSystemAGroup(Type t) => typeof(ComponentSystemGroup).IsAssignableFrom(t);
 
         internal static int SizeOf(Type t) => t.IsValueType ? (int)typeof(Unsafe).GetMethod("SizeOf").MakeGenericMethod(t).Invoke(null, null) : IntPtr.Size;
         static byte[] Bytes<T>(object o) { var b = new byte[Unsafe.SizeOf<T>()]; Unsafe.WriteUnaligned(ref b[0], (T)o); return b; }
@@ -225,11 +202,8 @@ namespace Unity.Entities
     }
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = true)] public sealed class UpdateBeforeAttribute : Attribute { public UpdateBeforeAttribute(Type t) { SystemType = t; } public Type SystemType { get; } }
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = true)] public sealed class UpdateAfterAttribute : Attribute { public UpdateAfterAttribute(Type t) { SystemType = t; } public Type SystemType { get; } }
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = true)] public sealed class CreateBeforeAttribute : Attribute { public CreateBeforeAttribute(Type t) { SystemType = t; } public Type SystemType { get; } }
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = true)] public sealed class CreateAfterAttribute : Attribute { public CreateAfterAttribute(Type t) { SystemType = t; } public Type SystemType { get; } }
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Assembly)] public sealed class DisableAutoCreationAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)] public sealed class RequireMatchingQueriesForUpdateAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)] public sealed class AlwaysUpdateSystemAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]
     public sealed class WorldSystemFilterAttribute : Attribute
     {
@@ -239,18 +213,13 @@ namespace Unity.Entities
     [Flags]
     public enum WorldSystemFilterFlags : uint
     {
-        Default = 1 << 0, Disabled = 1 << 1, Editor = 1 << 2, Presentation = 1 << 3, LocalSimulation = 1 << 4, ServerSimulation = 1 << 5, ClientSimulation = 1 << 6,
-        ThinClientSimulation = 1 << 7, BakingSystem = 1 << 8, ProcessAfterLoad = 1 << 9, EntitySceneOptimizations = 1 << 10, Streaming = 1 << 11, All = ~0u
+        Default = 1 << 0, Presentation = 1 << 3, LocalSimulation = 1 << 4, ServerSimulation = 1 << 5, ClientSimulation = 1 << 6, ThinClientSimulation = 1 << 7, BakingSystem = 1 << 8
     }
     [Flags]
-    public enum WorldFlags : int { None = 0, Live = 1, Editor = Live | 2, Game = Live | 4, Simulation = 1 << 3, Conversion = 1 << 4, Staging = 1 << 5, Shadow = 1 << 6, Streaming = 1 << 7, GameServer = Game | 1 << 8, GameClient = Game | 1 << 9, GameThinClient = Game | 1 << 10 }
+    public enum WorldFlags : int { Live = 1, Editor = Live | 2, Game = Live | 4, Simulation = 1 << 3, Conversion = 1 << 4, GameServer = Game | 1 << 8, GameClient = Game | 1 << 9, GameThinClient = Game | 1 << 10 }
 
     [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class, AllowMultiple = true)] public sealed class WithAllAttribute : Attribute { public Type[] Types; public WithAllAttribute(params Type[] t) { Types = t; } }
     [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class, AllowMultiple = true)] public sealed class WithNoneAttribute : Attribute { public Type[] Types; public WithNoneAttribute(params Type[] t) { Types = t; } }
-    [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class, AllowMultiple = true)] public sealed class WithAnyAttribute : Attribute { public Type[] Types; public WithAnyAttribute(params Type[] t) { Types = t; } }
     [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class, AllowMultiple = true)] public sealed class WithDisabledAttribute : Attribute { public Type[] Types; public WithDisabledAttribute(params Type[] t) { Types = t; } }
-    [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class, AllowMultiple = true)] public sealed class WithPresentAttribute : Attribute { public Type[] Types; public WithPresentAttribute(params Type[] t) { Types = t; } }
-    [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class, AllowMultiple = true)] public sealed class WithAbsentAttribute : Attribute { public Type[] Types; public WithAbsentAttribute(params Type[] t) { Types = t; } }
     [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class)] public sealed class WithOptionsAttribute : Attribute { public EntityQueryOptions Options; public WithOptionsAttribute(EntityQueryOptions o) { Options = o; } }
-    [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class)] public sealed class WithChangeFilterAttribute : Attribute { public WithChangeFilterAttribute(params Type[] t) { } }
 }

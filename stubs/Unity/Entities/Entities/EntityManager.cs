@@ -13,14 +13,9 @@ namespace Unity.Entities
     public struct EntityArchetype : IEquatable<EntityArchetype>
     {
         internal Archetype A;
-        public bool Valid => A != null;
-        public int ChunkCount => A?.Chunks.Count ?? 0;
-        public NativeArray<ComponentType> GetComponentTypes(Allocator a = Allocator.Temp) => new NativeArray<ComponentType>(A.Types.Select(ComponentType.ReadWrite).ToArray(), a);
         public bool Equals(EntityArchetype o) => A == o.A;
         public override bool Equals(object o) => o is EntityArchetype e && Equals(e);
         public override int GetHashCode() => A?.GetHashCode() ?? 0;
-        public static bool operator ==(EntityArchetype a, EntityArchetype b) => a.A == b.A;
-        public static bool operator !=(EntityArchetype a, EntityArchetype b) => a.A != b.A;
     }
 
     public unsafe sealed partial class EntityManager
@@ -31,15 +26,8 @@ namespace Unity.Entities
         internal readonly List<Archetype> m_Archetypes = new List<Archetype>();
         readonly Dictionary<string, Archetype> m_ArchMap = new Dictionary<string, Archetype>();
         internal readonly Dictionary<Entity, string> m_Names = new Dictionary<Entity, string>();
-        internal World m_World;
-        internal uint m_Version = 1;
-        internal EntityManager(World w) { m_World = w; }
+        internal EntityManager() { }
 
-        public World World => m_World;
-        public WorldUnmanaged WorldUnmanaged => m_World.Unmanaged;
-        public bool IsCreated => m_World != null && m_World.IsCreated;
-        public EntityQuery UniversalQuery => CreateEntityQuery(new EntityQueryDesc { Options = EntityQueryOptions.IncludeDisabledEntities | EntityQueryOptions.IncludePrefab });
-        public uint GlobalSystemVersion => m_Version;
 
         // ---- archetypes ----
         internal Archetype GetArchetype(IEnumerable<TypeIndex> types)
@@ -88,15 +76,13 @@ namespace Unity.Entities
             var c = to.FreeChunk(); int ni = c.Count++; c.Entities[ni] = e; c.Clear(ni);
             from.CopyRow(fi, c, ni, false);
             RemoveRow(from, fi);
-            r.C = c; r.I = ni; m_Version++;
+            r.C = c; r.I = ni;
         }
 
         // ---- creation / destruction ----
         public Entity CreateEntity() => CreateEntity(new EntityArchetype { A = GetArchetype(Array.Empty<TypeIndex>()) });
         public Entity CreateEntity(params ComponentType[] types) => CreateEntity(CreateArchetype(types));
-        public Entity CreateEntity(EntityArchetype a) { var e = Alloc(); Place(e, a.A); m_Version++; return e; }
-        public void CreateEntity(EntityArchetype a, NativeArray<Entity> outp) { for (int i = 0; i < outp.Length; i++) outp[i] = CreateEntity(a); }
-        public NativeArray<Entity> CreateEntity(EntityArchetype a, int n, Allocator al) { var r = new NativeArray<Entity>(n, al); CreateEntity(a, r); return r; }
+        public Entity CreateEntity(EntityArchetype a) { var e = Alloc(); Place(e, a.A); return e; }
         public void DestroyEntity(Entity entity)
         {
             if (!Exists(entity)) return;
@@ -111,10 +97,8 @@ namespace Unity.Entities
         {
             if (!Exists(e)) return;
             ref var r = ref m_Recs[e.Index]; r.C.FreeBuffers(r.I, null); RemoveRow(r.C, r.I);
-            r.C = null; r.Version++; m_Free.Push(e.Index); m_Names.Remove(e); m_Version++;
+            r.C = null; r.Version++; m_Free.Push(e.Index); m_Names.Remove(e);
         }
-        public void DestroyEntity(NativeArray<Entity> es) { foreach (var e in es.ToArray()) DestroyEntity(e); }
-        public void DestroyEntity(EntityQuery q) { foreach (var e in q.Entities()) DestroyEntity(e); }
         public void DestroyAndResetAllEntities() { foreach (var e in GetAllEntitiesList(true)) DestroyOne(e); }
 
         public Entity Instantiate(Entity src)
@@ -138,11 +122,8 @@ namespace Unity.Entities
                 map[s] = e;
             }
             foreach (var e in map.Values) Remap(e, map);
-            m_Version++;
             return map[src];
         }
-        public void Instantiate(Entity src, NativeArray<Entity> outp) { for (int i = 0; i < outp.Length; i++) outp[i] = Instantiate(src); }
-        public NativeArray<Entity> Instantiate(Entity src, int n, Allocator a) { var r = new NativeArray<Entity>(n, a); Instantiate(src, r); return r; }
 
         internal void Remap(Entity e, Dictionary<Entity, Entity> map) => Remap(e, x => map.TryGetValue(x, out var y) ? y : x);
         internal void Remap(Entity e, Func<Entity, Entity> f)
@@ -168,11 +149,8 @@ namespace Unity.Entities
             Move(entity, GetArchetype(ArchOf(entity).Types.Append(t.TypeIndex))); return true;
         }
         public bool AddComponent<T>(Entity entity) => AddComponent(entity, ComponentType.ReadWrite<T>());
-        public void AddComponent(Entity entity, ComponentTypeSet types) { foreach (var t in types.Types) AddComponent(entity, t); }
         public void AddComponent<T>(EntityQuery q) => AddComponent(q, ComponentType.ReadWrite<T>());
         public void AddComponent(EntityQuery q, ComponentType t) { foreach (var e in q.Entities()) AddComponent(e, t); }
-        public void AddComponent<T>(NativeArray<Entity> es) { foreach (var e in es.ToArray()) AddComponent<T>(e); }
-        public void AddComponent(NativeArray<Entity> es, ComponentType t) { foreach (var e in es.ToArray()) AddComponent(e, t); }
         public bool AddComponentData<T>(Entity entity, T componentData) where T : struct, IComponentData { var r = AddComponent<T>(entity); SetComponentData(entity, componentData); return r; }
         public bool RemoveComponent(Entity entity, ComponentType t)
         {
@@ -180,10 +158,6 @@ namespace Unity.Entities
             Move(entity, GetArchetype(ArchOf(entity).Types.Where(x => x != t.TypeIndex))); return true;
         }
         public bool RemoveComponent<T>(Entity entity) => RemoveComponent(entity, ComponentType.ReadWrite<T>());
-        public void RemoveComponent(Entity entity, ComponentTypeSet types) { foreach (var t in types.Types) RemoveComponent(entity, t); }
-        public void RemoveComponent<T>(EntityQuery q) { foreach (var e in q.Entities()) RemoveComponent<T>(e); }
-        public void RemoveComponent(EntityQuery q, ComponentType t) { foreach (var e in q.Entities()) RemoveComponent(e, t); }
-        public void RemoveComponent<T>(NativeArray<Entity> es) { foreach (var e in es.ToArray()) RemoveComponent<T>(e); }
 
         // ---- access ----
         public bool HasComponent(Entity entity, ComponentType t) => Exists(entity) && ArchOf(entity).Has(t.TypeIndex);
@@ -218,9 +192,7 @@ namespace Unity.Entities
         }
         public RefRW<T> GetComponentDataRW<T>(Entity entity) where T : struct, IComponentData => new RefRW<T>(GetComponentDataRawRW(entity, TypeManager.GetTypeIndex<T>()));
         public T GetComponentObject<T>(Entity entity) => (T)GetObject(entity, TypeManager.GetTypeIndex<T>());
-        public T GetComponentObject<T>(Entity entity, ComponentType t) => (T)GetObject(entity, t.TypeIndex);
         public void AddComponentObject(Entity entity, object o) { var t = TypeManager.GetTypeIndex(o.GetType()); AddComponent(entity, ComponentType.ReadWrite(t)); SetObject(entity, t, o); }
-        public void SetComponentObject(Entity entity, ComponentType t, object o) => SetObject(entity, t.TypeIndex, o);
         public bool IsComponentEnabled<T>(Entity entity) => IsComponentEnabled(entity, ComponentType.ReadWrite<T>());
         public bool IsComponentEnabled(Entity entity, ComponentType t) { int c = ColOf(entity, t.TypeIndex, out var r); return r.C.GetEnabled(c, r.I); }
         public void SetComponentEnabled<T>(Entity entity, bool componentData) => SetComponentEnabled(entity, ComponentType.ReadWrite<T>(), componentData);
@@ -234,64 +206,38 @@ namespace Unity.Entities
         public T GetSharedComponent<T>(Entity entity) where T : struct, ISharedComponentData => GetObject(entity, TypeManager.GetTypeIndex<T>()) is T componentData ? componentData : default;
         public T GetSharedComponentManaged<T>(Entity entity) where T : struct, ISharedComponentData => GetSharedComponent<T>(entity);
         public void SetSharedComponent<T>(Entity entity, T componentData) where T : struct, ISharedComponentData => SetObject(entity, TypeManager.GetTypeIndex<T>(), componentData);
-        public void SetSharedComponentManaged<T>(Entity entity, T componentData) where T : struct, ISharedComponentData => SetSharedComponent(entity, componentData);
 
-        public void SetName(Entity entity, FixedString64Bytes name) => m_Names[entity] = name.ToString();
         public void SetName(Entity entity, string name) => m_Names[entity] = name;
         public string GetName(Entity entity) => m_Names.TryGetValue(entity, out var n) ? n : "";
         public void GetName(Entity entity, out FixedString64Bytes name) => name = GetName(entity);
 
         public NativeArray<ComponentType> GetComponentTypes(Entity entity, Allocator a = Allocator.Temp) => new NativeArray<ComponentType>(ArchOf(entity).Types.Select(ComponentType.ReadWrite).ToArray(), a);
-        public EntityArchetype GetChunkArchetype(Entity entity) => new EntityArchetype { A = ArchOf(entity) };
-        public ArchetypeChunk GetChunk(Entity entity) { ref var r = ref R(entity); return new ArchetypeChunk(r.C, this); }
-        public EntityStorageInfo GetStorageInfo(Entity entity) { ref var r = ref R(entity); return new EntityStorageInfo { Chunk = new ArchetypeChunk(r.C, this), IndexInChunk = r.I }; }
+        public EntityStorageInfo GetStorageInfo(Entity entity) { ref var r = ref R(entity); return new EntityStorageInfo { Chunk = new ArchetypeChunk(r.C), IndexInChunk = r.I }; }
         internal List<Entity> GetAllEntitiesList(bool withSystems)
         {
             var l = new List<Entity>();
             foreach (var a in m_Archetypes) if (withSystems || !a.System) foreach (var c in a.Chunks) for (int i = 0; i < c.Count; i++) l.Add(c.Entities[i]);
             return l;
         }
-        public NativeArray<Entity> GetAllEntities(Allocator a = Allocator.Temp) => new NativeArray<Entity>(GetAllEntitiesList(false).ToArray(), a);
-        public NativeArray<ArchetypeChunk> GetAllChunks(Allocator a = Allocator.Temp) => new NativeArray<ArchetypeChunk>(m_Archetypes.SelectMany(x => x.Chunks).Where(c => c.Count > 0).Select(c => new ArchetypeChunk(c, this)).ToArray(), a);
 
         public EntityQuery CreateEntityQuery(params ComponentType[] types) => new EntityQuery(this, EntityQueryDesc.Of(types));
         public EntityQuery CreateEntityQuery(params EntityQueryDesc[] d) => new EntityQuery(this, d);
-        public EntityQuery CreateEntityQuery(in EntityQueryBuilder b) => b.Build(this);
 
-        public void CompleteAllTrackedJobs() { }
         public void CompleteDependencyBeforeRW<T>() { }
-        public void CompleteDependencyBeforeRO<T>() { }
-        public ComponentTypeHandle<T> GetComponentTypeHandle<T>(bool ro) where T : struct => new ComponentTypeHandle<T>(this, ro);
-        public BufferTypeHandle<T> GetBufferTypeHandle<T>(bool ro) where T : struct, IBufferElementData => new BufferTypeHandle<T>(this, ro);
-        public EntityTypeHandle GetEntityTypeHandle() => new EntityTypeHandle(this);
-        public DynamicComponentTypeHandle GetDynamicComponentTypeHandle(ComponentType t) => new DynamicComponentTypeHandle(this, t);
+        public ComponentTypeHandle<T> GetComponentTypeHandle<T>(bool ro) where T : struct => new ComponentTypeHandle<T> { t = TypeManager.GetTypeIndex<T>() };
+        public EntityTypeHandle GetEntityTypeHandle() => default;
+        public DynamicComponentTypeHandle GetDynamicComponentTypeHandle(ComponentType t) => new DynamicComponentTypeHandle(t);
         public ComponentLookup<T> GetComponentLookup<T>(bool ro = false) where T : struct, IComponentData => new ComponentLookup<T>(this, ro);
         public BufferLookup<T> GetBufferLookup<T>(bool ro = false) where T : struct, IBufferElementData => new BufferLookup<T>(this, ro);
         public EntityStorageInfoLookup GetEntityStorageInfoLookup() => new EntityStorageInfoLookup(this);
         public T GetAspect<T>(Entity entity) where T : struct, IAspect => QueryItem<T>.Make(this, entity);
 
         // system entities
-        public bool HasComponent<T>(SystemHandle s) => HasComponent<T>(s.Entity);
-        public T GetComponentData<T>(SystemHandle s) where T : struct, IComponentData => GetComponentData<T>(s.Entity);
-        public void SetComponentData<T>(SystemHandle s, T v) where T : struct, IComponentData => SetComponentData(s.Entity, v);
         public bool AddComponentData<T>(SystemHandle s, T v) where T : struct, IComponentData => AddComponentData(s.Entity, v);
-        public bool AddComponent<T>(SystemHandle s) => AddComponent<T>(s.Entity);
-        public RefRW<T> GetComponentDataRW<T>(SystemHandle s) where T : struct, IComponentData => GetComponentDataRW<T>(s.Entity);
     }
 
-    public struct ComponentTypeSet
-    {
-        internal ComponentType[] Types;
-        public ComponentTypeSet(params ComponentType[] t) { Types = t; }
-        public int Length => Types.Length;
-    }
-}
-namespace Unity.Entities
-{
     public static class EntityManagerManagedComponentExtensions
     {
         public static void AddComponentData<T>(this EntityManager em, Entity e, T v) where T : class, IComponentData => em.AddComponentObject(e, v);
-        public static T GetComponentData<T>(this EntityManager em, Entity e) where T : class, IComponentData => em.GetComponentObject<T>(e);
-        public static void SetComponentData<T>(this EntityManager em, Entity e, T v) where T : class, IComponentData => em.SetComponentObject(e, ComponentType.ReadWrite<T>(), v);
     }
 }

@@ -7,7 +7,7 @@ using Unity.Collections;
 namespace Unity.Entities
 {
     [Flags]
-    public enum EntityQueryOptions { Default = 0, IncludePrefab = 1, IncludeDisabled = 2, IncludeDisabledEntities = 2, FilterWriteGroup = 4, IgnoreComponentEnabledState = 8, IncludeSystems = 16, IncludeMetaChunks = 32 }
+    public enum EntityQueryOptions { IncludePrefab = 1, IncludeDisabledEntities = 2, IgnoreComponentEnabledState = 8, IncludeSystems = 16 }
 
     public class EntityQueryDesc
     {
@@ -18,46 +18,29 @@ namespace Unity.Entities
 
     public struct EntityQueryBuilder
     {
-        List<EntityQueryDesc> descs;
-        public EntityQueryBuilder(Allocator a) { descs = new List<EntityQueryDesc> { new EntityQueryDesc() }; }
-        EntityQueryDesc D => (descs ??= new List<EntityQueryDesc> { new EntityQueryDesc() })[descs.Count - 1];
+        EntityQueryDesc desc;
+        public EntityQueryBuilder(Allocator a) { desc = new EntityQueryDesc(); }
+        EntityQueryDesc D => desc ??= new EntityQueryDesc();
         EntityQueryBuilder Add(ref ComponentType[] arr, ComponentType.AccessMode m, params Type[] ts) { arr = arr.Concat(ts.Select(t => new ComponentType(t, m))).ToArray(); return this; }
         public EntityQueryBuilder WithAll<T1>() => Add(ref D.All, ComponentType.AccessMode.ReadOnly, typeof(T1));
         public EntityQueryBuilder WithAll<T1, T2>() => Add(ref D.All, ComponentType.AccessMode.ReadOnly, typeof(T1), typeof(T2));
         public EntityQueryBuilder WithAll<T1, T2, T3>() => Add(ref D.All, ComponentType.AccessMode.ReadOnly, typeof(T1), typeof(T2), typeof(T3));
         public EntityQueryBuilder WithAll<T1, T2, T3, T4>() => Add(ref D.All, ComponentType.AccessMode.ReadOnly, typeof(T1), typeof(T2), typeof(T3), typeof(T4));
-        public EntityQueryBuilder WithAll<T1, T2, T3, T4, T5>() => Add(ref D.All, ComponentType.AccessMode.ReadOnly, typeof(T1), typeof(T2), typeof(T3), typeof(T4), typeof(T5));
-        public EntityQueryBuilder WithAllRW<T1>() => Add(ref D.All, ComponentType.AccessMode.ReadWrite, typeof(T1));
-        public EntityQueryBuilder WithAllRW<T1, T2>() => Add(ref D.All, ComponentType.AccessMode.ReadWrite, typeof(T1), typeof(T2));
-        public EntityQueryBuilder WithAny<T1>() => Add(ref D.Any, ComponentType.AccessMode.ReadOnly, typeof(T1));
-        public EntityQueryBuilder WithAny<T1, T2>() => Add(ref D.Any, ComponentType.AccessMode.ReadOnly, typeof(T1), typeof(T2));
-        public EntityQueryBuilder WithAny<T1, T2, T3>() => Add(ref D.Any, ComponentType.AccessMode.ReadOnly, typeof(T1), typeof(T2), typeof(T3));
         public EntityQueryBuilder WithNone<T1>() => Add(ref D.None, ComponentType.AccessMode.Exclude, typeof(T1));
         public EntityQueryBuilder WithNone<T1, T2>() => Add(ref D.None, ComponentType.AccessMode.Exclude, typeof(T1), typeof(T2));
-        public EntityQueryBuilder WithNone<T1, T2, T3>() => Add(ref D.None, ComponentType.AccessMode.Exclude, typeof(T1), typeof(T2), typeof(T3));
-        public EntityQueryBuilder WithDisabled<T1>() => Add(ref D.Disabled, ComponentType.AccessMode.ReadOnly, typeof(T1));
-        public EntityQueryBuilder WithPresent<T1>() => Add(ref D.Present, ComponentType.AccessMode.ReadOnly, typeof(T1));
-        public EntityQueryBuilder WithAbsent<T1>() => Add(ref D.Absent, ComponentType.AccessMode.Exclude, typeof(T1));
-        public EntityQueryBuilder WithAll(ref NativeList<ComponentType> ts) { D.All = D.All.Concat(ts.ToArray()).ToArray(); return this; }
-        public EntityQueryBuilder WithOptions(EntityQueryOptions o) { D.Options = o; return this; }
-        public EntityQueryBuilder AddAdditionalQuery() { descs.Add(new EntityQueryDesc()); return this; }
-        internal EntityQueryDesc[] Descs => descs?.ToArray() ?? new[] { new EntityQueryDesc() };
+        internal EntityQueryDesc[] Descs => new[] { desc ?? new EntityQueryDesc() };
         public EntityQuery Build(EntityManager em) => new EntityQuery(em, Descs);
         public EntityQuery Build(ref SystemState s) => s.GetEntityQuery(this);
-        public EntityQuery Build(SystemBase s) => s.CheckedStateRef.GetEntityQuery(this);
-        public void Reset() { descs = new List<EntityQueryDesc> { new EntityQueryDesc() }; }
-        public void Dispose() { }
     }
 
     internal unsafe sealed class QueryData
     {
-        internal EntityManager Em; internal EntityQueryDesc[] Descs; internal Func<Entity, bool> Filter;
+        internal EntityManager Em; internal EntityQueryDesc[] Descs;
         internal bool MatchArch(EntityQueryDesc d, Archetype a)
         {
             bool Named(int t) => d.All.Concat(d.Any).Concat(d.Present).Concat(d.Disabled).Any(c => c.TypeIndex.Value == t);
             var o = d.Options;
             if (a.Prefab && (o & EntityQueryOptions.IncludePrefab) == 0 && !Named(TypeManager.GetTypeIndex<Prefab>())) return false;
-            if (a.Disabled && (o & EntityQueryOptions.IncludeDisabledEntities) == 0 && !Named(TypeManager.GetTypeIndex<Disabled>())) return false;
             if (a.System && (o & EntityQueryOptions.IncludeSystems) == 0 && !Named(TypeManager.GetTypeIndex<SystemInstance>())) return false;
             foreach (var c in d.All) if (!a.Has(c.TypeIndex)) return false;
             foreach (var c in d.Present) if (!a.Has(c.TypeIndex)) return false;
@@ -84,14 +67,14 @@ namespace Unity.Entities
         internal List<Entity> Entities()
         {
             var l = new List<Entity>();
-            foreach (var (c, d) in Chunks()) for (int i = 0; i < c.Count; i++) if (MatchRow(d, c, i) && (Filter == null || Filter(c.Entities[i]))) l.Add(c.Entities[i]);
+            foreach (var (c, d) in Chunks()) for (int i = 0; i < c.Count; i++) if (MatchRow(d, c, i)) l.Add(c.Entities[i]);
             return l;
         }
         internal unsafe bool Matches(Entity e)
         {
             if (!Em.Exists(e)) return false;
             var r = Em.m_Recs[e.Index];
-            foreach (var d in Descs) if (MatchArch(d, r.C.A)) return MatchRow(d, r.C, r.I) && (Filter == null || Filter(e));
+            foreach (var d in Descs) if (MatchArch(d, r.C.A)) return MatchRow(d, r.C, r.I);
             return false;
         }
     }
@@ -104,16 +87,10 @@ namespace Unity.Entities
         public bool IsEmpty => q.Entities().Count == 0;
         public bool IsEmptyIgnoreFilter => IsEmpty;
         public int CalculateEntityCount() => q.Entities().Count;
-        public int CalculateEntityCountWithoutFiltering() => CalculateEntityCount();
-        public int CalculateChunkCount() => q.Chunks().Count();
         public bool Matches(Entity e) => q.Matches(e);
         public NativeArray<Entity> ToEntityArray(Allocator a) => new NativeArray<Entity>(q.Entities().ToArray(), a);
-        public NativeList<Entity> ToEntityListAsync(Allocator a, out Unity.Jobs.JobHandle h) { h = default; var l = new NativeList<Entity>(a); foreach (var e in q.Entities()) l.Add(e); return l; }
         public NativeArray<T> ToComponentDataArray<T>(Allocator a) where T : struct, IComponentData { var em = q.Em; return new NativeArray<T>(q.Entities().Select(e => em.GetComponentData<T>(e)).ToArray(), a); }
-        public T[] ToComponentDataArray<T>() where T : class, IComponentData { var em = q.Em; return q.Entities().Select(e => em.GetComponentObject<T>(e)).ToArray(); }
         public T[] ToComponentArray<T>() where T : class { var em = q.Em; return q.Entities().Select(e => em.GetComponentObject<T>(e)).ToArray(); }
-        public void CopyFromComponentDataArray<T>(NativeArray<T> v) where T : struct, IComponentData { var l = q.Entities(); for (int i = 0; i < l.Count; i++) q.Em.SetComponentData(l[i], v[i]); }
-        public NativeArray<ArchetypeChunk> ToArchetypeChunkArray(Allocator a) { var em = q.Em; return new NativeArray<ArchetypeChunk>(q.Chunks().Select(x => new ArchetypeChunk(x.c, em)).ToArray(), a); }
         Entity Single(Type t)
         {
             var l = q.Entities();
@@ -123,31 +100,17 @@ namespace Unity.Entities
         public T GetSingleton<T>() where T : struct, IComponentData => q.Em.GetComponentData<T>(Single(typeof(T)));
         public RefRW<T> GetSingletonRW<T>() where T : struct, IComponentData => q.Em.GetComponentDataRW<T>(Single(typeof(T)));
         public bool TryGetSingleton<T>(out T v) where T : struct, IComponentData { var l = q.Entities(); v = l.Count == 1 ? q.Em.GetComponentData<T>(l[0]) : default; return l.Count == 1; }
-        public bool TryGetSingletonRW<T>(out RefRW<T> v) where T : struct, IComponentData { var l = q.Entities(); v = l.Count == 1 ? q.Em.GetComponentDataRW<T>(l[0]) : default; return l.Count == 1; }
         public bool HasSingleton<T>() => q.Entities().Count == 1;
         public Entity GetSingletonEntity() => Single(null);
         public bool TryGetSingletonEntity<T>(out Entity e) { var l = q.Entities(); e = l.Count == 1 ? l[0] : Entity.Null; return l.Count == 1; }
-        public void SetSingleton<T>(T v) where T : struct, IComponentData => q.Em.SetComponentData(Single(typeof(T)), v);
         public DynamicBuffer<T> GetSingletonBuffer<T>(bool ro = false) where T : struct, IBufferElementData => q.Em.GetBuffer<T>(Single(typeof(T)));
         public bool TryGetSingletonBuffer<T>(out DynamicBuffer<T> b, bool ro = false) where T : struct, IBufferElementData { var l = q.Entities(); b = l.Count == 1 ? q.Em.GetBuffer<T>(l[0]) : default; return l.Count == 1; }
-        public void SetSharedComponentFilter<T>(T v) where T : struct, ISharedComponentData { var em = q.Em; q.Filter = e => Equals(em.GetSharedComponent<T>(e), v); }
-        public void SetSharedComponentFilterManaged<T>(T v) where T : struct, ISharedComponentData => SetSharedComponentFilter(v);
-        public void SetChangedVersionFilter(ComponentType t) { }
-        public void AddChangedVersionFilter(ComponentType t) { }
-        public void ResetFilter() => q.Filter = null;
-        public void CompleteDependency() { }
-        public void AddDependency(Unity.Jobs.JobHandle h) { }
-        public EntityQueryDesc GetEntityQueryDesc() => q.Descs[0];
         public void Dispose() { }
         public bool Equals(EntityQuery o) => q == o.q;
         public override bool Equals(object o) => o is EntityQuery e && Equals(e);
         public override int GetHashCode() => q?.GetHashCode() ?? 0;
-        public static bool operator ==(EntityQuery a, EntityQuery b) => a.q == b.q;
-        public static bool operator !=(EntityQuery a, EntityQuery b) => a.q != b.q;
     }
-}
-namespace Unity.Entities
-{
+
     public static class SystemAPIQueryBuilderExtensions
     {
         public static EntityQuery Build(this EntityQueryBuilder b) => (SystemImpl.Current ?? throw new InvalidOperationException("SystemAPI.QueryBuilder().Build() may only be used inside a system")).State.GetEntityQuery(b);

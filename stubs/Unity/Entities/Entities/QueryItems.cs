@@ -49,12 +49,12 @@ namespace Unity.Entities
         }
         static void Aspect(Type t, ItemKind k)
         {
-            var fields = t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Select(f => (f, Of(f.FieldType), opt: f.IsDefined(typeof(OptionalAttribute)))).ToArray();
-            foreach (var (f, fk, opt) in fields) if (!opt) foreach (var r in fk.Req) if (!k.Req.Any(q => q.t.TypeIndex == r.t.TypeIndex)) k.Req.Add(r);
+            var fields = t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Select(f => (f, Of(f.FieldType))).ToArray();
+            foreach (var (f, fk) in fields) foreach (var r in fk.Req) if (!k.Req.Any(q => q.t.TypeIndex == r.t.TypeIndex)) k.Req.Add(r);
             k.Make = (em, e) =>
             {
                 var box = Activator.CreateInstance(t);
-                foreach (var (f, fk, opt) in fields) if (!opt || fk.Req.All(r => em.HasComponent(e, r.t))) f.SetValue(box, fk.Make(em, e));
+                foreach (var (f, fk) in fields) f.SetValue(box, fk.Make(em, e));
                 return box;
             };
         }
@@ -80,10 +80,7 @@ namespace Unity.Entities
         {
             foreach (var a in t.GetCustomAttributes<WithAllAttribute>()) Add(ref Desc.All, a.Types);
             foreach (var a in t.GetCustomAttributes<WithNoneAttribute>()) Add(ref Desc.None, a.Types);
-            foreach (var a in t.GetCustomAttributes<WithAnyAttribute>()) Add(ref Desc.Any, a.Types);
             foreach (var a in t.GetCustomAttributes<WithDisabledAttribute>()) Add(ref Desc.Disabled, a.Types);
-            foreach (var a in t.GetCustomAttributes<WithPresentAttribute>()) Add(ref Desc.Present, a.Types);
-            foreach (var a in t.GetCustomAttributes<WithAbsentAttribute>()) Add(ref Desc.Absent, a.Types);
             var o = t.GetCustomAttribute<WithOptionsAttribute>(); if (o != null) Desc.Options = o.Options;
         }
         internal static void Add(ref ComponentType[] a, params Type[] ts) => a = a.Concat(ts.Select(t => ComponentType.ReadOnly(t))).ToArray();
@@ -98,32 +95,32 @@ namespace Unity.Entities
 
     internal static unsafe class LambdaRunner
     {
-        enum P { Entity, ChunkIndex, EntityIndex, IndexInChunk, Item }
-        internal static void Run(object target, MethodInfo m, QuerySpec spec, EntityQuery? q)
+        enum P { Entity, ChunkIndex, EntityIndex, Item }
+        internal static void Run(object target, MethodInfo m, QuerySpec spec)
         {
             var ps = m.GetParameters();
             var kinds = ps.Select(p =>
             {
                 var pt = p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType;
                 if (pt == typeof(Entity)) return (P.Entity, (ItemKind)null, false);
-                if (pt == typeof(int)) return (p.IsDefined(typeof(ChunkIndexInQueryAttribute)) ? P.ChunkIndex : p.IsDefined(typeof(EntityIndexInChunkAttribute)) ? P.IndexInChunk : P.EntityIndex, null, false);
+                if (pt == typeof(int)) return (p.IsDefined(typeof(ChunkIndexInQueryAttribute)) ? P.ChunkIndex : P.EntityIndex, null, false);
                 var k = ItemKind.Of(pt); spec.Implicit.AddRange(k.Req);
                 return (P.Item, k, p.ParameterType.IsByRef && !p.IsIn && k.Write != null);
             }).ToArray();
-            var query = q ?? spec.Build(); var em = query.q.Em;
-            var ents = new List<(Entity e, int chunk, int inChunk)>(); int ci = 0;
+            var query = spec.Build(); var em = query.q.Em;
+            var ents = new List<(Entity e, int chunk)>(); int ci = 0;
             foreach (var (c, d) in query.q.Chunks())
             {
                 bool any = false;
-                for (int i = 0; i < c.Count; i++) if (query.q.MatchRow(d, c, i) && (query.q.Filter == null || query.q.Filter(c.Entities[i]))) { ents.Add((c.Entities[i], ci, i)); any = true; }
+                for (int i = 0; i < c.Count; i++) if (query.q.MatchRow(d, c, i)) { ents.Add((c.Entities[i], ci)); any = true; }
                 if (any) ci++;
             }
             var args = new object[ps.Length]; int n = 0;
-            foreach (var (e, chunk, inChunk) in ents)
+            foreach (var (e, chunk) in ents)
             {
                 if (!query.Matches(e)) { n++; continue; }
                 for (int i = 0; i < ps.Length; i++)
-                    args[i] = kinds[i].Item1 switch { P.Entity => e, P.ChunkIndex => chunk, P.EntityIndex => n, P.IndexInChunk => inChunk, _ => kinds[i].Item2.Make(em, e) };
+                    args[i] = kinds[i].Item1 switch { P.Entity => e, P.ChunkIndex => chunk, P.EntityIndex => n, _ => kinds[i].Item2.Make(em, e) };
                 try { m.Invoke(target, args); }
                 catch (TargetInvocationException x) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(x.InnerException).Throw(); }
                 for (int i = 0; i < ps.Length; i++) if (kinds[i].Item3 && em.Exists(e)) kinds[i].Item2.Write(em, e, args[i]);
@@ -135,19 +132,15 @@ namespace Unity.Entities
     public interface IJobEntity { }
     public static class IJobEntityExtensions
     {
-        static Unity.Jobs.JobHandle Go<T>(T job, EntityQuery? q, Unity.Jobs.JobHandle dep) where T : struct, IJobEntity
+        static Unity.Jobs.JobHandle Go<T>(T job, Unity.Jobs.JobHandle dep) where T : struct, IJobEntity
         {
             object box = job; var spec = new QuerySpec(SystemImpl.Current); spec.AddAttrs(typeof(T));
             var m = typeof(T).GetMethod("Execute", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? throw new MissingMethodException(typeof(T).Name, "Execute");
-            LambdaRunner.Run(box, m, spec, q);
+            LambdaRunner.Run(box, m, spec);
             return dep;
         }
-        public static Unity.Jobs.JobHandle Schedule<T>(this T job, Unity.Jobs.JobHandle dep = default) where T : struct, IJobEntity => Go(job, null, dep);
-        public static Unity.Jobs.JobHandle Schedule<T>(this T job, EntityQuery q, Unity.Jobs.JobHandle dep = default) where T : struct, IJobEntity => Go(job, q, dep);
-        public static Unity.Jobs.JobHandle ScheduleParallel<T>(this T job, Unity.Jobs.JobHandle dep = default) where T : struct, IJobEntity => Go(job, null, dep);
-        public static Unity.Jobs.JobHandle ScheduleParallel<T>(this T job, EntityQuery q, Unity.Jobs.JobHandle dep = default) where T : struct, IJobEntity => Go(job, q, dep);
-        public static void Run<T>(this T job) where T : struct, IJobEntity => Go(job, null, default);
-        public static void Run<T>(this T job, EntityQuery q) where T : struct, IJobEntity => Go(job, q, default);
+        public static Unity.Jobs.JobHandle Schedule<T>(this T job, Unity.Jobs.JobHandle dep = default) where T : struct, IJobEntity => Go(job, dep);
+        public static Unity.Jobs.JobHandle ScheduleParallel<T>(this T job, Unity.Jobs.JobHandle dep = default) where T : struct, IJobEntity => Go(job, dep);
     }
 
     public delegate void V<T0>(T0 t0);
@@ -160,15 +153,10 @@ namespace Unity.Entities
         internal ForEachLambdaJobDescription(SystemBase s) { sys = s; spec = new QuerySpec(s.m); }
         public ForEachLambdaJobDescription WithoutBurst() => this;
         public ForEachLambdaJobDescription WithStructuralChanges() => this;
-        public ForEachLambdaJobDescription WithName(string n) => this;
-        public ForEachLambdaJobDescription WithAll<T>() { QuerySpec.Add(ref spec.Desc.All, typeof(T)); return this; }
-        public ForEachLambdaJobDescription WithNone<T>() { QuerySpec.Add(ref spec.Desc.None, typeof(T)); return this; }
         public ForEachLambdaJobDescription ForEach<T0>(V<T0> f) { d = f; return this; }
         public ForEachLambdaJobDescription ForEach<T0>(I<T0> f) { d = f; return this; }
         public ForEachLambdaJobDescription ForEach<T0, T1, T2>(VVR<T0, T1, T2> f) { d = f; return this; }
         public ForEachLambdaJobDescription ForEach<T0, T1, T2, T3>(VVRR<T0, T1, T2, T3> f) { d = f; return this; }
-        public void Run() => spec.Sys.Run(() => LambdaRunner.Run(d, d.GetType().GetMethod("Invoke"), spec, null));
-        public Unity.Jobs.JobHandle Schedule(Unity.Jobs.JobHandle dep = default) { Run(); return dep; }
-        public Unity.Jobs.JobHandle ScheduleParallel(Unity.Jobs.JobHandle dep = default) { Run(); return dep; }
+        public void Run() => spec.Sys.Run(() => LambdaRunner.Run(d, d.GetType().GetMethod("Invoke"), spec));
     }
 }

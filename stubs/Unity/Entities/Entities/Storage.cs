@@ -18,12 +18,12 @@ namespace Unity.Entities
         internal readonly TypeIndex[] Types; internal readonly Dictionary<int, int> Col = new Dictionary<int, int>();
         internal readonly TypeManager.TypeInfo[] Infos;
         internal readonly List<Chunk> Chunks = new List<Chunk>();
-        internal readonly bool Prefab, Disabled, System;
+        internal readonly bool Prefab, System;
         internal Archetype(TypeIndex[] types)
         {
             Types = types; Infos = new TypeManager.TypeInfo[types.Length];
             for (int i = 0; i < types.Length; i++) { Col[types[i].Value] = i; Infos[i] = TypeManager.GetTypeInfo(types[i]); }
-            Prefab = Has(TypeManager.GetTypeIndex<Prefab>()); Disabled = Has(TypeManager.GetTypeIndex<Disabled>()); System = Has(TypeManager.GetTypeIndex<SystemInstance>());
+            Prefab = Has(TypeManager.GetTypeIndex<Prefab>()); System = Has(TypeManager.GetTypeIndex<SystemInstance>());
         }
         internal bool Has(TypeIndex t) => Col.ContainsKey(t.Value);
         internal Chunk FreeChunk()
@@ -38,12 +38,11 @@ namespace Unity.Entities
         internal const int Capacity = 128;
         internal readonly Archetype A; internal int Count;
         internal readonly Entity* Entities; internal readonly byte*[] Data; internal readonly object[][] Objs; internal readonly ulong* Enabled;
-        internal readonly uint[] Versions;
         internal Chunk(Archetype a)
         {
             A = a; int n = a.Types.Length;
             Entities = (Entity*)NativeMemory.AllocZeroed((nuint)(Capacity * sizeof(Entity)));
-            Data = new byte*[n]; Objs = new object[n][]; Versions = new uint[n];
+            Data = new byte*[n]; Objs = new object[n][];
             Enabled = (ulong*)NativeMemory.AllocZeroed((nuint)(Math.Max(1, n) * 16));
             for (int i = 0; i < n; i++)
             {

@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using Unity.Core;
 
 namespace Unity.Entities
@@ -13,42 +12,15 @@ namespace Unity.Entities
         TSelf A(ref ComponentType[] a, params Type[] t) { QuerySpec.Add(ref a, t); return (TSelf)this; }
         public TSelf WithAll<T1>() => A(ref s.Desc.All, typeof(T1));
         public TSelf WithAll<T1, T2>() => A(ref s.Desc.All, typeof(T1), typeof(T2));
-        public TSelf WithAll<T1, T2, T3>() => A(ref s.Desc.All, typeof(T1), typeof(T2), typeof(T3));
-        public TSelf WithAll<T1, T2, T3, T4>() => A(ref s.Desc.All, typeof(T1), typeof(T2), typeof(T3), typeof(T4));
-        public TSelf WithAny<T1>() => A(ref s.Desc.Any, typeof(T1));
-        public TSelf WithAny<T1, T2>() => A(ref s.Desc.Any, typeof(T1), typeof(T2));
-        public TSelf WithAny<T1, T2, T3>() => A(ref s.Desc.Any, typeof(T1), typeof(T2), typeof(T3));
-        public TSelf WithAny<T1, T2, T3, T4>() => A(ref s.Desc.Any, typeof(T1), typeof(T2), typeof(T3), typeof(T4));
         public TSelf WithNone<T1>() => A(ref s.Desc.None, typeof(T1));
-        public TSelf WithNone<T1, T2>() => A(ref s.Desc.None, typeof(T1), typeof(T2));
-        public TSelf WithNone<T1, T2, T3>() => A(ref s.Desc.None, typeof(T1), typeof(T2), typeof(T3));
-        public TSelf WithNone<T1, T2, T3, T4>() => A(ref s.Desc.None, typeof(T1), typeof(T2), typeof(T3), typeof(T4));
-        public TSelf WithDisabled<T1>() => A(ref s.Desc.Disabled, typeof(T1));
-        public TSelf WithDisabled<T1, T2>() => A(ref s.Desc.Disabled, typeof(T1), typeof(T2));
-        public TSelf WithDisabled<T1, T2, T3>() => A(ref s.Desc.Disabled, typeof(T1), typeof(T2), typeof(T3));
-        public TSelf WithDisabled<T1, T2, T3, T4>() => A(ref s.Desc.Disabled, typeof(T1), typeof(T2), typeof(T3), typeof(T4));
-        public TSelf WithPresent<T1>() => A(ref s.Desc.Present, typeof(T1));
-        public TSelf WithPresent<T1, T2>() => A(ref s.Desc.Present, typeof(T1), typeof(T2));
-        public TSelf WithPresent<T1, T2, T3>() => A(ref s.Desc.Present, typeof(T1), typeof(T2), typeof(T3));
-        public TSelf WithPresent<T1, T2, T3, T4>() => A(ref s.Desc.Present, typeof(T1), typeof(T2), typeof(T3), typeof(T4));
-        public TSelf WithAbsent<T1>() => A(ref s.Desc.Absent, typeof(T1));
-        public TSelf WithAbsent<T1, T2>() => A(ref s.Desc.Absent, typeof(T1), typeof(T2));
-        public TSelf WithAbsent<T1, T2, T3>() => A(ref s.Desc.Absent, typeof(T1), typeof(T2), typeof(T3));
-        public TSelf WithAbsent<T1, T2, T3, T4>() => A(ref s.Desc.Absent, typeof(T1), typeof(T2), typeof(T3), typeof(T4));
-        public TSelf WithAllRW<T1>() => WithAll<T1>();
-        public TSelf WithAllRW<T1, T2>() => WithAll<T1, T2>();
         public TSelf WithOptions(EntityQueryOptions o) { s.Desc.Options = o; return (TSelf)this; }
-        public TSelf WithChangeFilter<T1>() => (TSelf)this;
-        public TSelf WithChangeFilter<T1, T2>() => (TSelf)this;
-        public TSelf WithSharedComponentFilter<T1>(T1 v) where T1 : struct, ISharedComponentData { var em = s.Sys.World.EntityManager; Filter = e => Equals(em.GetSharedComponent<T1>(e), v); return (TSelf)this; }
-        internal Func<Entity, bool> Filter;
-        internal IEnumerable<Entity> Ents() { var q = s.Build(); var f = Filter; q.q.Filter = f; var l = q.Entities(); q.q.Filter = null; foreach (var e in l) if (q.q.Em.Exists(e)) yield return e; }
+        internal IEnumerable<Entity> Ents() { var q = s.Build(); foreach (var e in q.Entities()) if (q.q.Em.Exists(e)) yield return e; }
         internal EntityManager Em => s.Sys.World.EntityManager;
     }
     public sealed class QueryEnumerable<T1> : QueryEnumerableBase<QueryEnumerable<T1>>, IEnumerable<T1>
     {
         internal QueryEnumerable(SystemImpl sys) { s = new QuerySpec(sys, typeof(T1)); }
-        public QueryEnumerableWithEntity<T1> WithEntityAccess() => new QueryEnumerableWithEntity<T1> { s = s, Filter = Filter };
+        public QueryEnumerableWithEntity<T1> WithEntityAccess() => new QueryEnumerableWithEntity<T1> { s = s };
         public IEnumerator<T1> GetEnumerator() { var em = Em; foreach (var e in Ents()) yield return QueryItem<T1>.Make(em, e); }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -60,7 +32,7 @@ namespace Unity.Entities
     public sealed class QueryEnumerable<T1, T2> : QueryEnumerableBase<QueryEnumerable<T1, T2>>, IEnumerable<(T1, T2)>
     {
         internal QueryEnumerable(SystemImpl sys) { s = new QuerySpec(sys, typeof(T1), typeof(T2)); }
-        public QueryEnumerableWithEntity<T1, T2> WithEntityAccess() => new QueryEnumerableWithEntity<T1, T2> { s = s, Filter = Filter };
+        public QueryEnumerableWithEntity<T1, T2> WithEntityAccess() => new QueryEnumerableWithEntity<T1, T2> { s = s };
         public IEnumerator<(T1, T2)> GetEnumerator() { var em = Em; foreach (var e in Ents()) yield return (QueryItem<T1>.Make(em, e), QueryItem<T2>.Make(em, e)); }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -72,7 +44,7 @@ namespace Unity.Entities
     public sealed class QueryEnumerable<T1, T2, T3> : QueryEnumerableBase<QueryEnumerable<T1, T2, T3>>, IEnumerable<(T1, T2, T3)>
     {
         internal QueryEnumerable(SystemImpl sys) { s = new QuerySpec(sys, typeof(T1), typeof(T2), typeof(T3)); }
-        public QueryEnumerableWithEntity<T1, T2, T3> WithEntityAccess() => new QueryEnumerableWithEntity<T1, T2, T3> { s = s, Filter = Filter };
+        public QueryEnumerableWithEntity<T1, T2, T3> WithEntityAccess() => new QueryEnumerableWithEntity<T1, T2, T3> { s = s };
         public IEnumerator<(T1, T2, T3)> GetEnumerator() { var em = Em; foreach (var e in Ents()) yield return (QueryItem<T1>.Make(em, e), QueryItem<T2>.Make(em, e), QueryItem<T3>.Make(em, e)); }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -84,7 +56,7 @@ namespace Unity.Entities
     public sealed class QueryEnumerable<T1, T2, T3, T4> : QueryEnumerableBase<QueryEnumerable<T1, T2, T3, T4>>, IEnumerable<(T1, T2, T3, T4)>
     {
         internal QueryEnumerable(SystemImpl sys) { s = new QuerySpec(sys, typeof(T1), typeof(T2), typeof(T3), typeof(T4)); }
-        public QueryEnumerableWithEntity<T1, T2, T3, T4> WithEntityAccess() => new QueryEnumerableWithEntity<T1, T2, T3, T4> { s = s, Filter = Filter };
+        public QueryEnumerableWithEntity<T1, T2, T3, T4> WithEntityAccess() => new QueryEnumerableWithEntity<T1, T2, T3, T4> { s = s };
         public IEnumerator<(T1, T2, T3, T4)> GetEnumerator() { var em = Em; foreach (var e in Ents()) yield return (QueryItem<T1>.Make(em, e), QueryItem<T2>.Make(em, e), QueryItem<T3>.Make(em, e), QueryItem<T4>.Make(em, e)); }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -96,37 +68,13 @@ namespace Unity.Entities
     public sealed class QueryEnumerable<T1, T2, T3, T4, T5> : QueryEnumerableBase<QueryEnumerable<T1, T2, T3, T4, T5>>, IEnumerable<(T1, T2, T3, T4, T5)>
     {
         internal QueryEnumerable(SystemImpl sys) { s = new QuerySpec(sys, typeof(T1), typeof(T2), typeof(T3), typeof(T4), typeof(T5)); }
-        public QueryEnumerableWithEntity<T1, T2, T3, T4, T5> WithEntityAccess() => new QueryEnumerableWithEntity<T1, T2, T3, T4, T5> { s = s, Filter = Filter };
+        public QueryEnumerableWithEntity<T1, T2, T3, T4, T5> WithEntityAccess() => new QueryEnumerableWithEntity<T1, T2, T3, T4, T5> { s = s };
         public IEnumerator<(T1, T2, T3, T4, T5)> GetEnumerator() { var em = Em; foreach (var e in Ents()) yield return (QueryItem<T1>.Make(em, e), QueryItem<T2>.Make(em, e), QueryItem<T3>.Make(em, e), QueryItem<T4>.Make(em, e), QueryItem<T5>.Make(em, e)); }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
     public sealed class QueryEnumerableWithEntity<T1, T2, T3, T4, T5> : QueryEnumerableBase<QueryEnumerableWithEntity<T1, T2, T3, T4, T5>>, IEnumerable<(T1, T2, T3, T4, T5, Entity)>
     {
         public IEnumerator<(T1, T2, T3, T4, T5, Entity)> GetEnumerator() { var em = Em; foreach (var e in Ents()) yield return (QueryItem<T1>.Make(em, e), QueryItem<T2>.Make(em, e), QueryItem<T3>.Make(em, e), QueryItem<T4>.Make(em, e), QueryItem<T5>.Make(em, e), e); }
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-    public sealed class QueryEnumerable<T1, T2, T3, T4, T5, T6> : QueryEnumerableBase<QueryEnumerable<T1, T2, T3, T4, T5, T6>>, IEnumerable<(T1, T2, T3, T4, T5, T6)>
-    {
-        internal QueryEnumerable(SystemImpl sys) { s = new QuerySpec(sys, typeof(T1), typeof(T2), typeof(T3), typeof(T4), typeof(T5), typeof(T6)); }
-        public QueryEnumerableWithEntity<T1, T2, T3, T4, T5, T6> WithEntityAccess() => new QueryEnumerableWithEntity<T1, T2, T3, T4, T5, T6> { s = s, Filter = Filter };
-        public IEnumerator<(T1, T2, T3, T4, T5, T6)> GetEnumerator() { var em = Em; foreach (var e in Ents()) yield return (QueryItem<T1>.Make(em, e), QueryItem<T2>.Make(em, e), QueryItem<T3>.Make(em, e), QueryItem<T4>.Make(em, e), QueryItem<T5>.Make(em, e), QueryItem<T6>.Make(em, e)); }
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-    public sealed class QueryEnumerableWithEntity<T1, T2, T3, T4, T5, T6> : QueryEnumerableBase<QueryEnumerableWithEntity<T1, T2, T3, T4, T5, T6>>, IEnumerable<(T1, T2, T3, T4, T5, T6, Entity)>
-    {
-        public IEnumerator<(T1, T2, T3, T4, T5, T6, Entity)> GetEnumerator() { var em = Em; foreach (var e in Ents()) yield return (QueryItem<T1>.Make(em, e), QueryItem<T2>.Make(em, e), QueryItem<T3>.Make(em, e), QueryItem<T4>.Make(em, e), QueryItem<T5>.Make(em, e), QueryItem<T6>.Make(em, e), e); }
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-    public sealed class QueryEnumerable<T1, T2, T3, T4, T5, T6, T7> : QueryEnumerableBase<QueryEnumerable<T1, T2, T3, T4, T5, T6, T7>>, IEnumerable<(T1, T2, T3, T4, T5, T6, T7)>
-    {
-        internal QueryEnumerable(SystemImpl sys) { s = new QuerySpec(sys, typeof(T1), typeof(T2), typeof(T3), typeof(T4), typeof(T5), typeof(T6), typeof(T7)); }
-        public QueryEnumerableWithEntity<T1, T2, T3, T4, T5, T6, T7> WithEntityAccess() => new QueryEnumerableWithEntity<T1, T2, T3, T4, T5, T6, T7> { s = s, Filter = Filter };
-        public IEnumerator<(T1, T2, T3, T4, T5, T6, T7)> GetEnumerator() { var em = Em; foreach (var e in Ents()) yield return (QueryItem<T1>.Make(em, e), QueryItem<T2>.Make(em, e), QueryItem<T3>.Make(em, e), QueryItem<T4>.Make(em, e), QueryItem<T5>.Make(em, e), QueryItem<T6>.Make(em, e), QueryItem<T7>.Make(em, e)); }
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-    public sealed class QueryEnumerableWithEntity<T1, T2, T3, T4, T5, T6, T7> : QueryEnumerableBase<QueryEnumerableWithEntity<T1, T2, T3, T4, T5, T6, T7>>, IEnumerable<(T1, T2, T3, T4, T5, T6, T7, Entity)>
-    {
-        public IEnumerator<(T1, T2, T3, T4, T5, T6, T7, Entity)> GetEnumerator() { var em = Em; foreach (var e in Ents()) yield return (QueryItem<T1>.Make(em, e), QueryItem<T2>.Make(em, e), QueryItem<T3>.Make(em, e), QueryItem<T4>.Make(em, e), QueryItem<T5>.Make(em, e), QueryItem<T6>.Make(em, e), QueryItem<T7>.Make(em, e), e); }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
     public static class SystemAPI
@@ -139,42 +87,21 @@ namespace Unity.Entities
         public static QueryEnumerable<T1, T2, T3> Query<T1, T2, T3>() => new QueryEnumerable<T1, T2, T3>(S);
         public static QueryEnumerable<T1, T2, T3, T4> Query<T1, T2, T3, T4>() => new QueryEnumerable<T1, T2, T3, T4>(S);
         public static QueryEnumerable<T1, T2, T3, T4, T5> Query<T1, T2, T3, T4, T5>() => new QueryEnumerable<T1, T2, T3, T4, T5>(S);
-        public static QueryEnumerable<T1, T2, T3, T4, T5, T6> Query<T1, T2, T3, T4, T5, T6>() => new QueryEnumerable<T1, T2, T3, T4, T5, T6>(S);
-        public static QueryEnumerable<T1, T2, T3, T4, T5, T6, T7> Query<T1, T2, T3, T4, T5, T6, T7>() => new QueryEnumerable<T1, T2, T3, T4, T5, T6, T7>(S);
         public static EntityQueryBuilder QueryBuilder() => new EntityQueryBuilder(Unity.Collections.Allocator.Temp);
         public static TimeData Time => S.World.Time;
         public static T GetComponent<T>(Entity e) where T : struct, IComponentData => Em.GetComponentData<T>(e);
-        public static void SetComponent<T>(Entity e, T v) where T : struct, IComponentData => Em.SetComponentData(e, v);
         public static bool HasComponent<T>(Entity e) => Em.HasComponent<T>(e);
         public static RefRW<T> GetComponentRW<T>(Entity e) where T : struct, IComponentData => Em.GetComponentDataRW<T>(e);
         public static RefRO<T> GetComponentRO<T>(Entity e) where T : struct, IComponentData { unsafe { return new RefRO<T>(Em.GetComponentDataRawRW(e, TypeManager.GetTypeIndex<T>())); } }
-        public static DynamicBuffer<T> GetBuffer<T>(Entity e, bool isReadOnly = false) where T : struct, IBufferElementData => Em.GetBuffer<T>(e);
-        public static bool HasBuffer<T>(Entity e) where T : struct, IBufferElementData => Em.HasComponent<T>(e);
-        public static bool IsComponentEnabled<T>(Entity e) => Em.IsComponentEnabled<T>(e);
-        public static void SetComponentEnabled<T>(Entity e, bool v) => Em.SetComponentEnabled<T>(e, v);
-        public static bool Exists(Entity e) => Em.Exists(e);
-        public static T GetAspect<T>(Entity e) where T : struct, IAspect => QueryItem<T>.Make(Em, e);
         public static ComponentLookup<T> GetComponentLookup<T>(bool isReadOnly = false) where T : struct, IComponentData => Em.GetComponentLookup<T>(isReadOnly);
         public static BufferLookup<T> GetBufferLookup<T>(bool isReadOnly = false) where T : struct, IBufferElementData => Em.GetBufferLookup<T>(isReadOnly);
-        public static EntityStorageInfoLookup GetEntityStorageInfoLookup() => Em.GetEntityStorageInfoLookup();
-        public static ComponentTypeHandle<T> GetComponentTypeHandle<T>(bool isReadOnly = false) where T : struct => Em.GetComponentTypeHandle<T>(isReadOnly);
-        public static BufferTypeHandle<T> GetBufferTypeHandle<T>(bool isReadOnly = false) where T : struct, IBufferElementData => Em.GetBufferTypeHandle<T>(isReadOnly);
-        public static EntityTypeHandle GetEntityTypeHandle() => Em.GetEntityTypeHandle();
         public static T GetSingleton<T>() where T : struct, IComponentData => Single<T>().GetSingleton<T>();
         public static RefRW<T> GetSingletonRW<T>() where T : struct, IComponentData => Single<T>().GetSingletonRW<T>();
         public static bool TryGetSingleton<T>(out T v) where T : struct, IComponentData => Single<T>().TryGetSingleton(out v);
-        public static bool TryGetSingletonRW<T>(out RefRW<T> v) where T : struct, IComponentData => Single<T>().TryGetSingletonRW(out v);
         public static bool HasSingleton<T>() => Single<T>().HasSingleton<T>();
         public static Entity GetSingletonEntity<T>() => Single<T>().GetSingletonEntity();
         public static bool TryGetSingletonEntity<T>(out Entity e) => Single<T>().TryGetSingletonEntity<T>(out e);
-        public static void SetSingleton<T>(T v) where T : struct, IComponentData => Single<T>().SetSingleton(v);
         public static DynamicBuffer<T> GetSingletonBuffer<T>(bool isReadOnly = false) where T : struct, IBufferElementData => Single<T>().GetSingletonBuffer<T>();
         public static bool TryGetSingletonBuffer<T>(out DynamicBuffer<T> b, bool isReadOnly = false) where T : struct, IBufferElementData => Single<T>().TryGetSingletonBuffer(out b);
-        public static class ManagedAPI
-        {
-            public static T GetComponent<T>(Entity e) where T : class => Em.GetComponentObject<T>(e);
-            public static bool HasComponent<T>(Entity e) where T : class => Em.HasComponent<T>(e);
-            public static T GetSingleton<T>() where T : class => Em.GetComponentObject<T>(Single<T>().GetSingletonEntity());
-        }
     }
 }

@@ -38,11 +38,9 @@ namespace Unity.Entities
         internal World World; internal Type Type; internal object Instance; internal SystemState State; internal int Id; internal Entity Entity;
         internal readonly List<EntityQuery> Queries = new List<EntityQuery>(), Required = new List<EntityQuery>();
         internal bool RequireMatching, Enabled = true, Running, Created;
-        internal JobHandle Dependency; internal uint LastVersion;
+        internal JobHandle Dependency;
         internal SystemHandle Handle => new SystemHandle { m_World = World.SequenceNumber, m_Id = Id };
         internal ComponentSystemBase Managed => Instance as ComponentSystemBase;
-        internal string Name => Type.Name;
-        internal T Run<T>(Func<T> f) { var prev = Current; Current = this; try { return f(); } finally { Current = prev; } }
         internal void Run(Action f) { var prev = Current; Current = this; try { f(); } finally { Current = prev; } }
         internal bool ShouldRun()
         {
@@ -67,9 +65,7 @@ namespace Unity.Entities
                 if (Enabled && ShouldRun())
                 {
                     if (!Running) { Running = true; if (Managed != null) Managed.OnStartRunning(); else if (Instance is ISystemStartStop ss) ss.OnStartRunning(ref State); }
-                    World.EntityManager.m_Version++;
                     if (Managed != null) Managed.OnUpdate(); else ((ISystem)Instance).OnUpdate(ref State);
-                    LastVersion = World.EntityManager.m_Version;
                 }
                 else if (Running) { Running = false; if (Managed != null) Managed.OnStopRunning(); else if (Instance is ISystemStartStop ss) ss.OnStopRunning(ref State); }
             }
@@ -101,29 +97,18 @@ namespace Unity.Entities
         public EntityManager EntityManager => m.World.EntityManager;
         public World World => m.World;
         public WorldUnmanaged WorldUnmanaged => m.World.Unmanaged;
-        public bool Enabled { get => m.Enabled; set => m.Enabled = value; }
+        public bool Enabled { set => m.Enabled = value; }
         public JobHandle Dependency { get => m.Dependency; set => m.Dependency = value; }
-        public SystemHandle SystemHandle => m.Handle;
-        public uint LastSystemVersion => m.LastVersion;
-        public uint GlobalSystemVersion => m.World.EntityManager.m_Version;
         public Allocator WorldUpdateAllocator => Allocator.Temp;
-        public string DebugName => m.Name;
-        public ref readonly TimeData WorldTime => ref m.World.m_Time;
         public void CompleteDependency() { }
         public void RequireForUpdate<T>() => m.Required.Add(m.GetQuery(new[] { new EntityQueryDesc { All = new[] { ComponentType.ReadOnly<T>() }, Options = EntityQueryOptions.IncludeSystems } }));
         public void RequireForUpdate(EntityQuery q) => m.Required.Add(q);
-        public void RequireAnyForUpdate(params EntityQuery[] qs) { var desc = qs.SelectMany(q => q.q.Descs).ToArray(); m.Required.Add(new EntityQuery(EntityManager, desc)); }
         public EntityQuery GetEntityQuery(params ComponentType[] types) => m.GetQuery(new[] { EntityQueryDesc.Of(types) });
         public EntityQuery GetEntityQuery(params EntityQueryDesc[] d) => m.GetQuery(d);
         public EntityQuery GetEntityQuery(in EntityQueryBuilder b) => m.GetQuery(b.Descs);
         public ComponentLookup<T> GetComponentLookup<T>(bool isReadOnly = false) where T : struct, IComponentData => EntityManager.GetComponentLookup<T>(isReadOnly);
-        public BufferLookup<T> GetBufferLookup<T>(bool isReadOnly = false) where T : struct, IBufferElementData => EntityManager.GetBufferLookup<T>(isReadOnly);
         public EntityStorageInfoLookup GetEntityStorageInfoLookup() => EntityManager.GetEntityStorageInfoLookup();
         public ComponentTypeHandle<T> GetComponentTypeHandle<T>(bool isReadOnly = false) where T : struct => EntityManager.GetComponentTypeHandle<T>(isReadOnly);
-        public BufferTypeHandle<T> GetBufferTypeHandle<T>(bool isReadOnly = false) where T : struct, IBufferElementData => EntityManager.GetBufferTypeHandle<T>(isReadOnly);
-        public EntityTypeHandle GetEntityTypeHandle() => EntityManager.GetEntityTypeHandle();
-        public SharedComponentTypeHandle<T> GetSharedComponentTypeHandle<T>() where T : struct, ISharedComponentData => new SharedComponentTypeHandle<T>(EntityManager);
-        public DynamicComponentTypeHandle GetDynamicComponentTypeHandle(ComponentType t) => EntityManager.GetDynamicComponentTypeHandle(t);
     }
 
     public abstract partial class ComponentSystemBase
@@ -131,56 +116,36 @@ namespace Unity.Entities
         internal SystemImpl m;
         public World World => m?.World;
         public EntityManager EntityManager => m.World.EntityManager;
-        public bool Enabled { get => m.Enabled; set => m.Enabled = value; }
+        public bool Enabled { set => m.Enabled = value; }
         public ref SystemState CheckedStateRef => ref m.State;
         public SystemHandle SystemHandle => m.Handle;
-        public ref readonly TimeData Time => ref m.World.m_Time;
-        public uint LastSystemVersion => m.LastVersion;
-        public uint GlobalSystemVersion => m.World.EntityManager.m_Version;
-        public EntityQuery[] EntityQueries => m.Queries.ToArray();
         protected internal virtual void OnCreate() { }
         protected internal virtual void OnDestroy() { }
         protected internal virtual void OnStartRunning() { }
         protected internal virtual void OnStopRunning() { }
         protected internal abstract void OnUpdate();
         public void Update() => m.Update();
-        public bool ShouldRunSystem() => m.ShouldRun();
         protected internal EntityQuery GetEntityQuery(params ComponentType[] types) => m.State.GetEntityQuery(types);
         protected internal EntityQuery GetEntityQuery(params EntityQueryDesc[] d) => m.State.GetEntityQuery(d);
-        protected internal EntityQuery GetEntityQuery(in EntityQueryBuilder b) => m.State.GetEntityQuery(b);
         public void RequireForUpdate<T>() => m.State.RequireForUpdate<T>();
         public void RequireForUpdate(EntityQuery q) => m.State.RequireForUpdate(q);
-        public void RequireAnyForUpdate(params EntityQuery[] qs) => m.State.RequireAnyForUpdate(qs);
     }
 
     public abstract partial class SystemBase : ComponentSystemBase
     {
-        public JobHandle Dependency { get => m.Dependency; set => m.Dependency = value; }
+        public JobHandle Dependency => m.Dependency;
         public void CompleteDependency() { }
         protected ForEachLambdaJobDescription Entities => new ForEachLambdaJobDescription(this);
-        public T GetComponent<T>(Entity e) where T : struct, IComponentData => EntityManager.GetComponentData<T>(e);
-        public void SetComponent<T>(Entity e, T v) where T : struct, IComponentData => EntityManager.SetComponentData(e, v);
-        public bool HasComponent<T>(Entity e) => EntityManager.HasComponent<T>(e);
-        public DynamicBuffer<T> GetBuffer<T>(Entity e, bool isReadOnly = false) where T : struct, IBufferElementData => EntityManager.GetBuffer<T>(e);
-        public ComponentLookup<T> GetComponentLookup<T>(bool isReadOnly = false) where T : struct, IComponentData => EntityManager.GetComponentLookup<T>(isReadOnly);
-        public BufferLookup<T> GetBufferLookup<T>(bool isReadOnly = false) where T : struct, IBufferElementData => EntityManager.GetBufferLookup<T>(isReadOnly);
-        public ComponentTypeHandle<T> GetComponentTypeHandle<T>(bool isReadOnly = false) where T : struct => EntityManager.GetComponentTypeHandle<T>(isReadOnly);
-        public EntityTypeHandle GetEntityTypeHandle() => EntityManager.GetEntityTypeHandle();
     }
 
-    public interface IRateManager
-    {
-        bool ShouldGroupUpdate(ComponentSystemGroup group);
-        float Timestep { get; set; }
-    }
+    public interface IRateManager { bool ShouldGroupUpdate(ComponentSystemGroup group); }
     public static class RateUtils
     {
-        public const float MinFixedDeltaTime = 0.0001f;
         public sealed class FixedRateCatchUpManager : IRateManager
         {
             double m_Last = -1, m_Acc; bool m_Pushed; int m_Steps;
             public FixedRateCatchUpManager(float timeStep) { Timestep = timeStep; }
-            public float Timestep { get; set; }
+            public float Timestep { get; }
             public bool ShouldGroupUpdate(ComponentSystemGroup group)
             {
                 var w = group.World;
@@ -204,8 +169,6 @@ namespace Unity.Entities
         bool m_Dirty;
         public bool EnableSystemSorting { get; set; } = true;
         public IRateManager RateManager { get; set; }
-        public IReadOnlyList<ComponentSystemBase> Systems => m_Systems.Select(s => s.Managed).Where(s => s != null).ToList();
-        public NativeList<SystemHandle> GetAllSystems(Allocator a = Allocator.Temp) { var l = new NativeList<SystemHandle>(m_Systems.Count, a); foreach (var s in m_Systems) l.Add(s.Handle); return l; }
         public void AddSystemToUpdateList(ComponentSystemBase s) => AddSystemToUpdateList(s.SystemHandle);
         public void AddSystemToUpdateList(SystemHandle h) { var s = h.Impl; if (s != null && !m_Systems.Contains(s)) { m_Systems.Add(s); m_Dirty = true; } }
         public void RemoveSystemFromUpdateList(ComponentSystemBase s) => RemoveSystemFromUpdateList(s.SystemHandle);

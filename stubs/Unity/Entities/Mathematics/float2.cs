@@ -9,43 +9,8 @@ namespace Unity.Mathematics
         public float2(float x, float y) { this.x = x; this.y = y; }
         public float2(float v) { x = v; y = v; }
         public static implicit operator float2(float v) => new float2(v);
-        public static implicit operator float2(int2 v) => new float2(v.x, v.y);
         public static float2 operator +(float2 a, float2 b) => new float2(a.x + b.x, a.y + b.y);
-        public static float2 operator +(float2 a, float b) => new float2(a.x + b, a.y + b);
-        public static float2 operator +(float a, float2 b) => new float2(a + b.x, a + b.y);
         public static float2 operator -(float2 a, float2 b) => new float2(a.x - b.x, a.y - b.y);
-        public static float2 operator -(float2 a, float b) => new float2(a.x - b, a.y - b);
-        public static float2 operator -(float a, float2 b) => new float2(a - b.x, a - b.y);
-        public static float2 operator *(float2 a, float2 b) => new float2(a.x * b.x, a.y * b.y);
-        public static float2 operator *(float2 a, float b) => new float2(a.x * b, a.y * b);
-        public static float2 operator *(float a, float2 b) => new float2(a * b.x, a * b.y);
-        public static float2 operator /(float2 a, float2 b) => new float2(a.x / b.x, a.y / b.y);
-        public static float2 operator /(float2 a, float b) => new float2(a.x / b, a.y / b);
-        public static float2 operator /(float a, float2 b) => new float2(a / b.x, a / b.y);
-        public static float2 operator %(float2 a, float2 b) => new float2(a.x % b.x, a.y % b.y);
-        public static float2 operator %(float2 a, float b) => new float2(a.x % b, a.y % b);
-        public static float2 operator %(float a, float2 b) => new float2(a % b.x, a % b.y);
-        public static float2 operator -(float2 a) => new float2(-a.x, -a.y);
-        public static float2 operator +(float2 a) => a;
-        public static bool2 operator <(float2 a, float2 b) => new bool2(a.x < b.x, a.y < b.y);
-        public static bool2 operator <(float2 a, float b) => new bool2(a.x < b, a.y < b);
-        public static bool2 operator <(float a, float2 b) => new bool2(a < b.x, a < b.y);
-        public static bool2 operator <=(float2 a, float2 b) => new bool2(a.x <= b.x, a.y <= b.y);
-        public static bool2 operator <=(float2 a, float b) => new bool2(a.x <= b, a.y <= b);
-        public static bool2 operator <=(float a, float2 b) => new bool2(a <= b.x, a <= b.y);
-        public static bool2 operator >(float2 a, float2 b) => new bool2(a.x > b.x, a.y > b.y);
-        public static bool2 operator >(float2 a, float b) => new bool2(a.x > b, a.y > b);
-        public static bool2 operator >(float a, float2 b) => new bool2(a > b.x, a > b.y);
-        public static bool2 operator >=(float2 a, float2 b) => new bool2(a.x >= b.x, a.y >= b.y);
-        public static bool2 operator >=(float2 a, float b) => new bool2(a.x >= b, a.y >= b);
-        public static bool2 operator >=(float a, float2 b) => new bool2(a >= b.x, a >= b.y);
-        public static bool2 operator ==(float2 a, float2 b) => new bool2(a.x == b.x, a.y == b.y);
-        public static bool2 operator ==(float2 a, float b) => new bool2(a.x == b, a.y == b);
-        public static bool2 operator ==(float a, float2 b) => new bool2(a == b.x, a == b.y);
-        public static bool2 operator !=(float2 a, float2 b) => new bool2(a.x != b.x, a.y != b.y);
-        public static bool2 operator !=(float2 a, float b) => new bool2(a.x != b, a.y != b);
-        public static bool2 operator !=(float a, float2 b) => new bool2(a != b.x, a != b.y);
-        public float this[int i] { get => i switch { 0 => x, 1 => y, _ => throw new IndexOutOfRangeException() }; set { switch (i) { case 0: x = value; break; case 1: y = value; break; default: throw new IndexOutOfRangeException(); } } }
         public bool Equals(float2 o) => x == o.x && y == o.y;
         public override bool Equals(object o) => o is float2 v && Equals(v);
         public override int GetHashCode() => HashCode.Combine(x, y);

@@ -38,21 +38,5 @@ namespace Unity.Mathematics
         public static float4 mul(float4x4 m, float4 v) => m.c0 * v.x + m.c1 * v.y + m.c2 * v.z + m.c3 * v.w;
         public static float4x4 mul(float4x4 a, float4x4 b) => new float4x4(mul(a, b.c0), mul(a, b.c1), mul(a, b.c2), mul(a, b.c3));
         public static float3 transform(float4x4 m, float3 p) => mul(m, new float4(p, 1f)).xyz;
-        public static float4x4 inverse(float4x4 m)
-        {
-            var a = new float[16]; var o = new float[16];
-            for (int c = 0; c < 4; c++) for (int r = 0; r < 4; r++) a[r * 4 + c] = m[c][r];
-            for (int i = 0; i < 4; i++) o[i * 5] = 1f;
-            for (int c = 0; c < 4; c++)
-            {
-                int p = c; for (int r = c + 1; r < 4; r++) if (MathF.Abs(a[r * 4 + c]) > MathF.Abs(a[p * 4 + c])) p = r;
-                for (int k = 0; k < 4; k++) { (a[c * 4 + k], a[p * 4 + k]) = (a[p * 4 + k], a[c * 4 + k]); (o[c * 4 + k], o[p * 4 + k]) = (o[p * 4 + k], o[c * 4 + k]); }
-                float d = 1f / a[c * 4 + c];
-                for (int k = 0; k < 4; k++) { a[c * 4 + k] *= d; o[c * 4 + k] *= d; }
-                for (int r = 0; r < 4; r++) if (r != c) { float f = a[r * 4 + c]; for (int k = 0; k < 4; k++) { a[r * 4 + k] -= f * a[c * 4 + k]; o[r * 4 + k] -= f * o[c * 4 + k]; } }
-            }
-            float4 col(int c) => new float4(o[c], o[4 + c], o[8 + c], o[12 + c]);
-            return new float4x4(col(0), col(1), col(2), col(3));
-        }
     }
 }

@@ -13,7 +13,6 @@ namespace Unity.Mathematics
         public static float sign(float a) => (a > 0f ? 1f : a < 0f ? -1f : 0f);
         public static float saturate(float a) => Math.Clamp(a, 0f, 1f);
         public static float radians(float a) => (a * TORADIANS);
-        public static float degrees(float a) => (a * TODEGREES);
         public static float min(float a, float b) => MathF.Min(a, b);
         public static float max(float a, float b) => MathF.Max(a, b);
         public static float atan2(float a, float b) => MathF.Atan2(a, b);
@@ -21,36 +20,13 @@ namespace Unity.Mathematics
         public static float clamp(float a, float b, float c) => MathF.Max(b, MathF.Min(c, a));
         public static float lerp(float a, float b, float c) => (a + c * (b - a));
         public static bool isfinite(float a) => float.IsFinite(a);
-        public static float2 abs(float2 a) => new float2(MathF.Abs(a.x), MathF.Abs(a.y));
-        public static float2 floor(float2 a) => new float2(MathF.Floor(a.x), MathF.Floor(a.y));
-        public static float2 ceil(float2 a) => new float2(MathF.Ceiling(a.x), MathF.Ceiling(a.y));
-        public static float2 round(float2 a) => new float2(MathF.Round(a.x), MathF.Round(a.y));
-        public static float2 sign(float2 a) => new float2((a.x > 0f ? 1f : a.x < 0f ? -1f : 0f), (a.y > 0f ? 1f : a.y < 0f ? -1f : 0f));
-        public static float2 radians(float2 a) => new float2((a.x * TORADIANS), (a.y * TORADIANS));
-        public static float2 degrees(float2 a) => new float2((a.x * TODEGREES), (a.y * TODEGREES));
-        public static float2 min(float2 a, float2 b) => new float2(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y));
-        public static float2 max(float2 a, float2 b) => new float2(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y));
         public static float2 fmod(float2 a, float2 b) => new float2((a.x % b.x), (a.y % b.y));
-        public static float2 clamp(float2 a, float2 b, float2 c) => new float2(MathF.Max(b.x, MathF.Min(c.x, a.x)), MathF.Max(b.y, MathF.Min(c.y, a.y)));
         public static float2 lerp(float2 a, float2 b, float2 c) => new float2((a.x + c.x * (b.x - a.x)), (a.y + c.y * (b.y - a.y)));
-        public static bool2 isfinite(float2 a) => new bool2(float.IsFinite(a.x), float.IsFinite(a.y));
-        public static float dot(float2 a, float2 b) => a.x * b.x + a.y * b.y;
-        public static float lengthsq(float2 a) => dot(a, a);
-        public static float length(float2 a) => MathF.Sqrt(dot(a, a));
-        public static float distancesq(float2 a, float2 b) => lengthsq(b - a);
-        public static float distance(float2 a, float2 b) => length(b - a);
-        public static float2 normalize(float2 a) => 1f / MathF.Sqrt(dot(a, a)) * a;
-        public static float2 normalizesafe(float2 a, float2 d = default) { float l = dot(a, a); return l > FLT_MIN_NORMAL ? a * (1f / MathF.Sqrt(l)) : d; }
         public static float3 abs(float3 a) => new float3(MathF.Abs(a.x), MathF.Abs(a.y), MathF.Abs(a.z));
-        public static float3 floor(float3 a) => new float3(MathF.Floor(a.x), MathF.Floor(a.y), MathF.Floor(a.z));
-        public static float3 ceil(float3 a) => new float3(MathF.Ceiling(a.x), MathF.Ceiling(a.y), MathF.Ceiling(a.z));
-        public static float3 round(float3 a) => new float3(MathF.Round(a.x), MathF.Round(a.y), MathF.Round(a.z));
         public static float3 sign(float3 a) => new float3((a.x > 0f ? 1f : a.x < 0f ? -1f : 0f), (a.y > 0f ? 1f : a.y < 0f ? -1f : 0f), (a.z > 0f ? 1f : a.z < 0f ? -1f : 0f));
         public static float3 radians(float3 a) => new float3((a.x * TORADIANS), (a.y * TORADIANS), (a.z * TORADIANS));
         public static float3 degrees(float3 a) => new float3((a.x * TODEGREES), (a.y * TODEGREES), (a.z * TODEGREES));
-        public static float3 min(float3 a, float3 b) => new float3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
         public static float3 max(float3 a, float3 b) => new float3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
-        public static float3 fmod(float3 a, float3 b) => new float3((a.x % b.x), (a.y % b.y), (a.z % b.z));
         public static float3 clamp(float3 a, float3 b, float3 c) => new float3(MathF.Max(b.x, MathF.Min(c.x, a.x)), MathF.Max(b.y, MathF.Min(c.y, a.y)), MathF.Max(b.z, MathF.Min(c.z, a.z)));
         public static float3 lerp(float3 a, float3 b, float3 c) => new float3((a.x + c.x * (b.x - a.x)), (a.y + c.y * (b.y - a.y)), (a.z + c.z * (b.z - a.z)));
         public static bool3 isfinite(float3 a) => new bool3(float.IsFinite(a.x), float.IsFinite(a.y), float.IsFinite(a.z));
@@ -61,35 +37,16 @@ namespace Unity.Mathematics
         public static float distance(float3 a, float3 b) => length(b - a);
         public static float3 normalize(float3 a) => 1f / MathF.Sqrt(dot(a, a)) * a;
         public static float3 normalizesafe(float3 a, float3 d = default) { float l = dot(a, a); return l > FLT_MIN_NORMAL ? a * (1f / MathF.Sqrt(l)) : d; }
-        public static float4 abs(float4 a) => new float4(MathF.Abs(a.x), MathF.Abs(a.y), MathF.Abs(a.z), MathF.Abs(a.w));
-        public static float4 floor(float4 a) => new float4(MathF.Floor(a.x), MathF.Floor(a.y), MathF.Floor(a.z), MathF.Floor(a.w));
-        public static float4 ceil(float4 a) => new float4(MathF.Ceiling(a.x), MathF.Ceiling(a.y), MathF.Ceiling(a.z), MathF.Ceiling(a.w));
-        public static float4 round(float4 a) => new float4(MathF.Round(a.x), MathF.Round(a.y), MathF.Round(a.z), MathF.Round(a.w));
-        public static float4 sign(float4 a) => new float4((a.x > 0f ? 1f : a.x < 0f ? -1f : 0f), (a.y > 0f ? 1f : a.y < 0f ? -1f : 0f), (a.z > 0f ? 1f : a.z < 0f ? -1f : 0f), (a.w > 0f ? 1f : a.w < 0f ? -1f : 0f));
-        public static float4 radians(float4 a) => new float4((a.x * TORADIANS), (a.y * TORADIANS), (a.z * TORADIANS), (a.w * TORADIANS));
-        public static float4 degrees(float4 a) => new float4((a.x * TODEGREES), (a.y * TODEGREES), (a.z * TODEGREES), (a.w * TODEGREES));
-        public static float4 min(float4 a, float4 b) => new float4(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z), MathF.Min(a.w, b.w));
-        public static float4 max(float4 a, float4 b) => new float4(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z), MathF.Max(a.w, b.w));
-        public static float4 fmod(float4 a, float4 b) => new float4((a.x % b.x), (a.y % b.y), (a.z % b.z), (a.w % b.w));
-        public static float4 clamp(float4 a, float4 b, float4 c) => new float4(MathF.Max(b.x, MathF.Min(c.x, a.x)), MathF.Max(b.y, MathF.Min(c.y, a.y)), MathF.Max(b.z, MathF.Min(c.z, a.z)), MathF.Max(b.w, MathF.Min(c.w, a.w)));
         public static float4 lerp(float4 a, float4 b, float4 c) => new float4((a.x + c.x * (b.x - a.x)), (a.y + c.y * (b.y - a.y)), (a.z + c.z * (b.z - a.z)), (a.w + c.w * (b.w - a.w)));
         public static bool4 isfinite(float4 a) => new bool4(float.IsFinite(a.x), float.IsFinite(a.y), float.IsFinite(a.z), float.IsFinite(a.w));
         public static float dot(float4 a, float4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
         public static float lengthsq(float4 a) => dot(a, a);
-        public static float length(float4 a) => MathF.Sqrt(dot(a, a));
-        public static float distancesq(float4 a, float4 b) => lengthsq(b - a);
-        public static float distance(float4 a, float4 b) => length(b - a);
         public static float4 normalize(float4 a) => 1f / MathF.Sqrt(dot(a, a)) * a;
-        public static float4 normalizesafe(float4 a, float4 d = default) { float l = dot(a, a); return l > FLT_MIN_NORMAL ? a * (1f / MathF.Sqrt(l)) : d; }
-        public static int abs(int a) => Math.Abs(a);
         public static int min(int a, int b) => Math.Min(a, b);
         public static int max(int a, int b) => Math.Max(a, b);
         public static int clamp(int a, int b, int c) => Math.Max(b, Math.Min(c, a));
-        public static bool any(bool2 a) => a.x || a.y;
-        public static bool all(bool2 a) => a.x && a.y;
         public static bool any(bool3 a) => a.x || a.y || a.z;
         public static bool all(bool3 a) => a.x && a.y && a.z;
-        public static bool any(bool4 a) => a.x || a.y || a.z || a.w;
         public static bool all(bool4 a) => a.x && a.y && a.z && a.w;
     }
 }

@@ -24,7 +24,6 @@ namespace Unity.Mathematics
         public float4 c0, c1, c2, c3;
         public static readonly float4x4 identity = new float4x4(new float4(1f, 0f, 0f, 0f), new float4(0f, 1f, 0f, 0f), new float4(0f, 0f, 1f, 0f), new float4(0f, 0f, 0f, 1f));
         public float4x4(float4 c0, float4 c1, float4 c2, float4 c3) { this.c0 = c0; this.c1 = c1; this.c2 = c2; this.c3 = c3; }
-        public float4 this[int i] => i switch { 0 => c0, 1 => c1, 2 => c2, 3 => c3, _ => throw new IndexOutOfRangeException() };
         public static float4x4 TRS(float3 t, quaternion r, float3 s) { var m = new float3x3(r); return new float4x4(new float4(m.c0 * s.x, 0f), new float4(m.c1 * s.y, 0f), new float4(m.c2 * s.z, 0f), new float4(t, 1f)); }
         public static float4x4 Scale(float3 s) => new float4x4(new float4(s.x, 0f, 0f, 0f), new float4(0f, s.y, 0f, 0f), new float4(0f, 0f, s.z, 0f), new float4(0f, 0f, 0f, 1f));
         public bool Equals(float4x4 o) => c0.Equals(o.c0) && c1.Equals(o.c1) && c2.Equals(o.c2) && c3.Equals(o.c3);

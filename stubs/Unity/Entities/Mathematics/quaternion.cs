@@ -8,7 +8,6 @@ namespace Unity.Mathematics
         public static readonly quaternion identity = new quaternion(0f, 0f, 0f, 1f);
         public quaternion(float x, float y, float z, float w) { value = new float4(x, y, z, w); }
         public quaternion(float4 value) { this.value = value; }
-        public static implicit operator quaternion(float4 v) => new quaternion(v);
         public quaternion(float3x3 m)
         {
             float3 a = m.c0, b = m.c1, c = m.c2; float tr = a.x + b.y + c.z, s;

@@ -1,5 +1,5 @@
 // Stand-in for Unity.Mathematics vector swizzles (only those the callers read).
 namespace Unity.Mathematics
 {
-    public partial struct float4 { public float3 xyz { get => new float3(x, y, z); set { x = value.x; y = value.y; z = value.z; } } }
+    public partial struct float4 { public float3 xyz => new float3(x, y, z); }
 }

@@ -1,24 +1,20 @@
 // Stand-in for Unity.Entities.Content / Serialization (content delivery and weak references answer from in-process state: content is always local).
 using System;
-using UnityEngine;
 
 namespace Unity.Entities.Content
 {
-    public enum ObjectLoadingStatus { None, Queued, Loading, Completed, Error }
+    public enum ObjectLoadingStatus { None, Completed }
+    // No line of the project makes a reference to an object, so every one is empty: not valid, never loading, no result.
     public struct WeakObjectReference<TObject> where TObject : UnityEngine.Object
     {
-        static readonly System.Collections.Generic.List<TObject> s_Objs = new System.Collections.Generic.List<TObject>();
-        int m_Id; ObjectLoadingStatus m_Status;
-        public WeakObjectReference(TObject o) { m_Id = 0; m_Status = ObjectLoadingStatus.None; if (o != null) { s_Objs.Add(o); m_Id = s_Objs.Count; } }
-        public bool IsReferenceValid => m_Id > 0;
-        public ObjectLoadingStatus LoadingStatus => m_Id <= 0 ? ObjectLoadingStatus.None : m_Status;
-        public TObject Result => m_Status == ObjectLoadingStatus.Completed && m_Id > 0 ? s_Objs[m_Id - 1] : null;
-        public void LoadAsync() { if (m_Id > 0) m_Status = ObjectLoadingStatus.Completed; }
-        public void Release() { m_Status = ObjectLoadingStatus.None; }
+        public bool IsReferenceValid => false;
+        public ObjectLoadingStatus LoadingStatus => ObjectLoadingStatus.None;
+        public TObject Result => null;
+        public void LoadAsync() { }
     }
     public static class ContentDeliveryGlobalState
     {
-        public enum ContentUpdateState { None, UpdateFailedNoCache, NoContentAvailable, DownloadingContentSet, DownloadingContent, ContentReady, ContentUpToDate }
+        public enum ContentUpdateState { None, NoContentAvailable, ContentReady, ContentUpToDate }
         public static ContentUpdateState CurrentContentUpdateState { get; private set; }
         public static void Initialize(string remoteUrlRoot, string cachePath, string initialContentSet, Action<ContentUpdateState> updateStateFunc)
         {
@@ -39,16 +35,13 @@ namespace Unity.Entities.Content
 
 namespace Unity.Entities.Serialization
 {
+    // No line of the project makes a reference to a prefab, so every one is the empty one.
     public struct EntityPrefabReference : IEquatable<EntityPrefabReference>
     {
-        internal int m_Id;
-        static readonly System.Collections.Generic.List<GameObject> s_Prefabs = new System.Collections.Generic.List<GameObject>();
-        public EntityPrefabReference(GameObject prefab) { m_Id = 0; if (prefab != null) { s_Prefabs.Add(prefab); m_Id = s_Prefabs.Count; } }
-        internal GameObject Prefab => m_Id > 0 ? s_Prefabs[m_Id - 1] : null;
-        public bool IsReferenceValid => m_Id > 0;
-        public bool Equals(EntityPrefabReference o) => m_Id == o.m_Id;
-        public override bool Equals(object o) => o is EntityPrefabReference r && Equals(r);
-        public override int GetHashCode() => m_Id;
+        public bool IsReferenceValid => false;
+        public bool Equals(EntityPrefabReference o) => true;
+        public override bool Equals(object o) => o is EntityPrefabReference;
+        public override int GetHashCode() => 0;
     }
 }
 
@@ -63,7 +56,6 @@ namespace Unity.Entities
             get => m_Id > 0 ? s_Objs[m_Id - 1] : null;
             set { if (value == null) { m_Id = 0; return; } int i = s_Objs.IndexOf(value); if (i < 0) { s_Objs.Add(value); i = s_Objs.Count - 1; } m_Id = i + 1; }
         }
-        public bool IsValid() => Value != null;
         public static implicit operator UnityObjectRef<T>(T o) => new UnityObjectRef<T> { Value = o };
         public static implicit operator T(UnityObjectRef<T> r) => r.Value;
         public bool Equals(UnityObjectRef<T> o) => m_Id == o.m_Id;
@@ -74,10 +66,5 @@ namespace Unity.Entities
 
 namespace Unity.Entities.Hybrid.Baking
 {
-    public struct AdditionalEntitiesBakingData : IBufferElementData { public Entity Value; }
-}
-
-namespace Unity.Jobs.LowLevel.Unsafe
-{
-    public static class JobsUtility { public const int MaxJobThreadCount = 128; public static int JobWorkerCount => 0; }
+    public struct AdditionalEntitiesBakingData : IBufferElementData { } // the project only names the namespace in a using
 }
