@@ -13,7 +13,8 @@ using UnityEngine.UI;
 namespace DORVILIN.Host
 {
     // Does what the Unity player does at launch: creates the worlds, opens the first scene and runs the frame loop.
-    // Screen and input are typed commands: tree [PATH], click PATH, type PATH TEXT, key NAME, frames N, quit.
+    // Screen and input are typed commands: tree [PATH], click PATH, type PATH TEXT, set PATH VALUE, key NAME[+NAME…] [FRAMES], pick PATH[;PATH…], frames N, quit.
+    // A path segment NAME#N is the Nth object of that name among its siblings (tree shows the index where names repeat).
     public static class Program
     {
         public static int Main(string[] args)
@@ -77,7 +78,20 @@ namespace DORVILIN.Host
                     input.DeactivateInputField();
                     Frames(1);
                     return "";
-                case "key": Input.StandInPressKey(Enum.Parse<KeyCode>(arg, true)); Frames(1); return "";
+                case "set":
+                    var v = arg.Split(' ', 2);
+                    var target = Find(v[0]);
+                    if (target.TryGetComponent(out Slider slider)) slider.value = float.Parse(v[1], System.Globalization.CultureInfo.InvariantCulture);
+                    else target.GetComponent<TMP_Dropdown>().value = int.Parse(v[1]);
+                    Frames(1);
+                    return "";
+                case "key":
+                    // Keys joined by '+' are held together; a count holds them for that many frames.
+                    var k = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    var keys = k[0].Split('+').Select(n => Enum.Parse<KeyCode>(n, true)).ToArray();
+                    for (int i = k.Length > 1 ? int.Parse(k[1]) : 1; i > 0; i--) { foreach (var key in keys) Input.StandInPressKey(key); Frames(1); }
+                    return "";
+                case "pick": TriLibCore.SFB.StandaloneFileBrowser.StandInPick(arg.Split(';', StringSplitOptions.RemoveEmptyEntries)); return "";
                 case "quit": Application.Quit(); return "";
                 default: return "unknown command: " + parts[0] + "\n";
             }
@@ -90,16 +104,18 @@ namespace DORVILIN.Host
 
         static GameObject Find(string path)
         {
-            foreach (var root in Roots())
+            var level = Roots().Select(r => r.transform).ToList();
+            Transform found = null;
+            foreach (var segment in path.Split('/'))
             {
-                if (root.name == path) return root;
-                if (path.StartsWith(root.name + "/"))
-                {
-                    var t = root.transform.Find(path.Substring(root.name.Length + 1));
-                    if (t != null) return t.gameObject;
-                }
+                int hash = segment.LastIndexOf('#');
+                string name = hash > 0 ? segment.Substring(0, hash) : segment;
+                int nth = hash > 0 && int.TryParse(segment.Substring(hash + 1), out var n) ? n : 1;
+                found = level.Where(t => t.name == name).Skip(nth - 1).FirstOrDefault();
+                if (found == null) throw new ArgumentException("no object at " + path);
+                level = Enumerable.Range(0, found.childCount).Select(found.GetChild).ToList();
             }
-            throw new ArgumentException("no object at " + path);
+            return found.gameObject;
         }
 
         static void Click(GameObject go)
@@ -116,14 +132,22 @@ namespace DORVILIN.Host
         static string Tree(string path)
         {
             var sb = new StringBuilder();
-            foreach (var go in path.Length > 0 ? new[] { Find(path) } : Roots()) Print(go.transform, 0, sb);
+            var roots = path.Length > 0 ? new[] { Find(path) } : Roots();
+            foreach (var go in roots) Print(go.transform, 0, sb, Index(go.transform, roots.Select(r => r.transform)));
             return sb.ToString();
         }
 
-        static void Print(Transform t, int depth, StringBuilder sb)
+        // "#N" after a name that its siblings share, N counting from 1.
+        static string Index(Transform t, System.Collections.Generic.IEnumerable<Transform> siblings)
+        {
+            var same = siblings.Where(s => s.name == t.name).ToList();
+            return same.Count > 1 ? "#" + (same.IndexOf(t) + 1) : "";
+        }
+
+        static void Print(Transform t, int depth, StringBuilder sb, string index)
         {
             var go = t.gameObject;
-            sb.Append(' ', depth * 2).Append(go.name);
+            sb.Append(' ', depth * 2).Append(go.name).Append(index);
             if (!go.activeSelf) sb.Append(" (inactive)");
             if (go.TryGetComponent(out Button _)) sb.Append(" [button]");
             if (go.TryGetComponent(out Toggle toggle)) sb.Append(" [toggle ").Append(toggle.isOn).Append(']');
@@ -132,7 +156,8 @@ namespace DORVILIN.Host
             else if (go.TryGetComponent(out TMP_Text text) && !string.IsNullOrEmpty(text.text)) sb.Append(" \"").Append(text.text).Append('"');
             if (go.TryGetComponent(out TMP_Dropdown dropdown) && dropdown.options.Count > dropdown.value) sb.Append(" [dropdown ").Append(dropdown.options[dropdown.value].text).Append(']');
             sb.Append('\n');
-            for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), depth + 1, sb);
+            var children = Enumerable.Range(0, t.childCount).Select(t.GetChild).ToList();
+            foreach (var child in children) Print(child, depth + 1, sb, Index(child, children));
         }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for TriLib's StandaloneFileBrowser (TriLibCore.SFB): no one sits at a file dialog here, so each dialog comes back cancelled.
+// Stand-in for TriLib's StandaloneFileBrowser (TriLibCore.SFB): no dialog is shown; the host's `pick` answers the next dialog
+// with the files typed (a save dialog with the first), and a dialog with nothing picked comes back cancelled.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,10 +21,26 @@ namespace TriLibCore.SFB
 
     public static class StandaloneFileBrowser
     {
-        public static IList<ItemWithStream> OpenFolderPanel(string title, string directory, bool multiselect) => new List<ItemWithStream>();
+        static string[] s_Picked = Array.Empty<string>();
 
-        public static void OpenFilePanelAsync(string title, string directory, ExtensionFilter[] extensions, bool multiselect, Action<IList<ItemWithStream>> cb) => cb?.Invoke(new List<ItemWithStream>());
+        public static void StandInPick(params string[] paths) => s_Picked = paths;
 
-        public static void SaveFilePanelAsync(string title, string directory, string defaultName, ExtensionFilter[] extensions, Action<ItemWithStream> cb, Action onCancel) => cb?.Invoke(null);
+        static List<ItemWithStream> TakePicked(bool multiselect)
+        {
+            var items = new List<ItemWithStream>();
+            foreach (var path in s_Picked) if (multiselect || items.Count == 0) items.Add(new ItemWithStream { Name = Path.GetFullPath(path) });
+            s_Picked = Array.Empty<string>();
+            return items;
+        }
+
+        public static IList<ItemWithStream> OpenFolderPanel(string title, string directory, bool multiselect) => TakePicked(multiselect);
+
+        public static void OpenFilePanelAsync(string title, string directory, ExtensionFilter[] extensions, bool multiselect, Action<IList<ItemWithStream>> cb) => cb?.Invoke(TakePicked(multiselect));
+
+        public static void SaveFilePanelAsync(string title, string directory, string defaultName, ExtensionFilter[] extensions, Action<ItemWithStream> cb, Action onCancel)
+        {
+            var picked = TakePicked(false);
+            cb?.Invoke(picked.Count > 0 ? picked[0] : null);
+        }
     }
 }
