@@ -20,12 +20,14 @@ namespace DORVILIN.Host
         {
             UnitySynchronizationContext.InstallOnCurrentThread();
             using var backend = BackendServer.Start();
-            Start(backend.BaseUrl);
+            // The first scene: a player build's first scene is named as the argument (LocalHub), the bootstrap scene by default.
+            string firstScene = args.FirstOrDefault() ?? "Bootstrap";
+            Start(backend.BaseUrl, firstScene);
             var lines = new BlockingCollection<string>();
             new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
             // Input meets the hub: frames run (in real time) until the start is through and the hub's first answers are in.
             var started = Stopwatch.StartNew();
-            while (!Application.isQuitRequested && !IsStarted() && started.ElapsedMilliseconds < 30000) Frame();
+            while (!Application.isQuitRequested && firstScene == "Bootstrap" && !IsStarted() && started.ElapsedMilliseconds < 30000) Frame();
             for (int i = 0; i < 60 && !Application.isQuitRequested; i++) Frame();
             while (!Application.isQuitRequested)
             {
@@ -50,12 +52,12 @@ namespace DORVILIN.Host
         }
 
         // The player's launch: worlds through the project's bootstrap, then the first scene and its first frame.
-        public static void Start(string apiUrl)
+        public static void Start(string apiUrl, string firstScene = "Bootstrap")
         {
             Application.StandInPlatform = RuntimePlatform.WindowsPlayer;
             Scenes.Register(apiUrl);
             DefaultWorldInitialization.Initialize("Default World", false);
-            UnityEngine.SceneManagement.SceneManager.LoadScene("Bootstrap");
+            UnityEngine.SceneManagement.SceneManager.LoadScene(firstScene);
             EngineLoop.Frame();
         }
 

@@ -17,6 +17,7 @@ namespace DORVILIN.Host
             SceneManager.RegisterScene("folding_hub", Hub);
             RegisterModelScenes();
             RegisterRoomScenes();
+            RegisterLocalHubScenes();
         }
 
         // The model viewer and editor scenes (Scenes.Model.cs) and the room scenes (Scenes.Room.cs).
