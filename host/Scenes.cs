@@ -17,11 +17,13 @@ namespace DORVILIN.Host
             SceneManager.RegisterScene("folding_hub", Hub);
             RegisterModelScenes();
             RegisterRoomScenes();
+            RegisterLocalHubScenes();
         }
 
-        // The model viewer and editor scenes (Scenes.Model.cs) and the room scenes (Scenes.Room.cs).
+        // The model viewer and editor scenes (Scenes.Model.cs), the room scenes (Scenes.Room.cs) and the LAN connection screen (Scenes.LocalHub.cs).
         static partial void RegisterModelScenes();
         static partial void RegisterRoomScenes();
+        static partial void RegisterLocalHubScenes();
 
         static void Bootstrap(string apiUrl)
         {
