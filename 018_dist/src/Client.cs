@@ -39,7 +39,8 @@ namespace Havok.Vdb
 
     // Summary:
     //     The VDB client. It owns the native client, raises the connection events (the native client
-    //     signals them through Module1.RaiseConnecting/RaiseConnected/RaiseDisconnecting/RaiseDisconnected).
+    //     signals them through Module1.RaiseConnecting/RaiseConnected/RaiseDisconnecting/RaiseDisconnected)
+    //     and creates each handler and the render surface from its native client when first asked for it.
     public sealed class Client : IDisposable
     {
         public readonly ConnectionEventSource Connecting;
@@ -49,6 +50,18 @@ namespace Havok.Vdb
 
         internal unsafe hkVdbClient* m_client;
         internal unsafe ClientSignaler* m_signaler;
+
+        private ObjectHandler m_objectHandler;
+        private TextHandler m_textHandler;
+        private FileHandler m_fileHandler;
+        private CustomHandler m_customHandler;
+        private CustomPatchReportHandler m_customPatchReportHandler;
+        private PlaybackHandler m_playbackHandler;
+        private ProcessHandler m_processHandler;
+        private SetupHandler m_setupHandler;
+        private DisplayHandler m_displayHandler;
+        private StatsHandler m_statsHandler;
+        private RenderSurface m_renderSurface;
 
         public unsafe Client()
         {
@@ -64,6 +77,34 @@ namespace Havok.Vdb
         ~Client()
         {
             Dispose(false);
+        }
+
+        public unsafe ObjectHandler ObjectHandler { get { return m_objectHandler ?? (m_objectHandler = new ObjectHandler()); } }
+        public unsafe TextHandler TextHandler { get { return m_textHandler ?? (m_textHandler = new TextHandler(m_client)); } }
+        public unsafe FileHandler FileHandler { get { return m_fileHandler ?? (m_fileHandler = new FileHandler(m_client)); } }
+        public unsafe CustomHandler CustomHandler { get { return m_customHandler ?? (m_customHandler = new CustomHandler(m_client)); } }
+        public unsafe CustomPatchReportHandler CustomPatchReportHandler { get { return m_customPatchReportHandler ?? (m_customPatchReportHandler = new CustomPatchReportHandler(m_client)); } }
+        public unsafe PlaybackHandler PlaybackHandler { get { return m_playbackHandler ?? (m_playbackHandler = new PlaybackHandler(m_client)); } }
+        public unsafe ProcessHandler ProcessHandler { get { return m_processHandler ?? (m_processHandler = new ProcessHandler(m_client, ObjectHandler)); } }
+        public unsafe SetupHandler SetupHandler { get { return m_setupHandler ?? (m_setupHandler = new SetupHandler(m_client, ObjectHandler)); } }
+        public DisplayHandler DisplayHandler { get { return m_displayHandler ?? (m_displayHandler = new DisplayHandler()); } }
+        public unsafe StatsHandler StatsHandler { get { return m_statsHandler ?? (m_statsHandler = new StatsHandler(m_client)); } }
+
+        // Summary:
+        //     The render surface, connected to the graphics plugin made for it and told when the display
+        //     options are set.
+        public unsafe RenderSurface RenderSurface
+        {
+            get
+            {
+                if (m_renderSurface == null)
+                {
+                    m_renderSurface = new RenderSurface(m_client);
+                    m_renderSurface.InitializeHkgRenderSurface((hkgVdbPlugin*)hkgVdbPluginParts.create(), hkMemHeap.New<hkVdbCmdSignals>());
+                    DisplayHandler.DisplayOptionsSet.Event += m_renderSurface.OnDisplayOptionsSet;
+                }
+                return m_renderSurface;
+            }
         }
 
         private unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -89,17 +130,111 @@ namespace Havok.Vdb
     public sealed class ObjectHandler
     {
         public event CanTweakObjectsChangedEventHandler OnCanTweakObjectsChanged;
-    }
 
-    public sealed class DisplayHandler
-    {
+        // The native object handler signals through it (Module1.OnObjectHandlerConnection).
+        internal unsafe ObjectHandlerSignaler* m_signaler;
+
+        internal unsafe ObjectHandler()
+        {
+            m_signaler = (ObjectHandlerSignaler*)NativeCalls.hkMemSmallBlockAlloc(sizeof(ObjectHandlerSignaler));
+            *(long*)m_signaler = SignalerTarget.Alloc(this);
+        }
+
+        internal void RaiseCanTweakObjectsChanged(bool canTweakObjects)
+        {
+            if (OnCanTweakObjectsChanged != null)
+            {
+                OnCanTweakObjectsChanged(this, canTweakObjects);
+            }
+        }
     }
 
     // Summary:
-    //     Dispatches statistics events. Timer node state changes come back from TimerNodeStateStorage.
+    //     Dispatches display events: the server's display options and its cameras.
+    public sealed class DisplayHandler
+    {
+        public readonly DisplayOptionsSetEventSource DisplayOptionsSet = new DisplayOptionsSetEventSource();
+        public readonly CameraEventSource Camera = new CameraEventSource();
+
+        internal void OnDisplayOptionsSet(DisplayOptionsSetEventArgs args)
+        {
+            DisplayOptionsSet.raise_Event(this, args);
+        }
+
+        internal void OnCamera(CameraEventArgs args)
+        {
+            Camera.raise_Event(this, args);
+        }
+    }
+
+    public class DisplayOptionsSetEventSource
+    {
+        private DisplayOptionsSetEventHandler m_delegate;
+
+        public event DisplayOptionsSetEventHandler Event
+        {
+            add { m_delegate = (DisplayOptionsSetEventHandler)Delegate.Combine(m_delegate, value); }
+            remove { m_delegate = (DisplayOptionsSetEventHandler)Delegate.Remove(m_delegate, value); }
+        }
+
+        [SpecialName]
+        public void raise_Event(DisplayHandler a1, DisplayOptionsSetEventArgs a0)
+        {
+            if (m_delegate != null)
+            {
+                m_delegate.Invoke(a1, a0);
+            }
+        }
+    }
+
+    public class CameraEventSource
+    {
+        private CameraEventHandler m_delegate;
+
+        public event CameraEventHandler Event
+        {
+            add { m_delegate = (CameraEventHandler)Delegate.Combine(m_delegate, value); }
+            remove { m_delegate = (CameraEventHandler)Delegate.Remove(m_delegate, value); }
+        }
+
+        [SpecialName]
+        public void raise_Event(DisplayHandler a1, CameraEventArgs a0)
+        {
+            if (m_delegate != null)
+            {
+                m_delegate.Invoke(a1, a0);
+            }
+        }
+    }
+
+    // Summary:
+    //     Dispatches statistics events. Timer node state changes come back from TimerNodeStateStorage;
+    //     memory statistics come from the native stats handler, which signals each one it receives.
     public sealed class StatsHandler
     {
         public readonly PerfStatsUpdatedEventSource PerfStatsUpdated = new PerfStatsUpdatedEventSource();
+        public readonly MemStatsUpdatedEventSource MemStatsUpdated = new MemStatsUpdatedEventSource();
+
+        // The native stats handler's slot holds this handler weakly (the NativeRecord34 layout).
+        private unsafe long* m_receiver;
+
+        internal unsafe StatsHandler(hkVdbClient* client)
+        {
+            m_receiver = (long*)NativeCalls.hkMemSmallBlockAlloc(sizeof(long));
+            *m_receiver = SignalerTarget.Alloc(this);
+            client->m_statsHandler->connectMemStatsReceived(&OnMemStatsReceived, m_receiver);
+        }
+
+        private static unsafe void OnMemStatsReceived(void* receiver, hkVdbMemStats* stats)
+        {
+            StatsHandler target = Module1.GetWeakTarget((NativeRecord34*)receiver).Target as StatsHandler;
+            if (target != null)
+            {
+                var args = new MemStatsUpdatedEventArgs();
+                Module1.FillMemoryChildren(target, args, stats);
+                target.MemStatsUpdated.raise_Event(target, args);
+            }
+        }
 
         internal void OnTimerNodesCleared(PerfStatsType type)
         {
@@ -129,6 +264,26 @@ namespace Havok.Vdb
 
         [SpecialName]
         public void raise_Event(StatsHandler a1, PerfStatsUpdatedEventArgs a0)
+        {
+            if (m_delegate != null)
+            {
+                m_delegate.Invoke(a1, a0);
+            }
+        }
+    }
+
+    public class MemStatsUpdatedEventSource
+    {
+        private MemStatsUpdatedEventHandler m_delegate;
+
+        public event MemStatsUpdatedEventHandler Event
+        {
+            add { m_delegate = (MemStatsUpdatedEventHandler)Delegate.Combine(m_delegate, value); }
+            remove { m_delegate = (MemStatsUpdatedEventHandler)Delegate.Remove(m_delegate, value); }
+        }
+
+        [SpecialName]
+        public void raise_Event(StatsHandler a1, MemStatsUpdatedEventArgs a0)
         {
             if (m_delegate != null)
             {

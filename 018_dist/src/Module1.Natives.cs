@@ -158,6 +158,12 @@ internal partial class Module1
     private static unsafe hkgVdbPlugin* bxw(long core) { return (hkgVdbPlugin*)core; }
     private static unsafe hkgVdbSelectionWidget* chy(hkgVdbPlugin* plugin) { return NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(plugin)); }
 
+    // --- renamed glue: the object handler's signaler tells its handler whether objects can be tweaked ---
+    private static unsafe void bkv(ObjectHandlerSignaler* p, long canTweakObjects)
+    {
+        (GetWeakTarget((NativeRecord34*)p).Target as ObjectHandler)?.RaiseCanTweakObjectsChanged(canTweakObjects != 0L);
+    }
+
     // --- renamed glue: destructors (the stand-in's native objects own nothing more) and sized frees ---
     private static unsafe void bwi(NativeRecord73* p) { }
     private static unsafe void bah(hkVdbCmdBlock* p) { }
@@ -168,7 +174,6 @@ internal partial class Module1
     private static unsafe void beu(hkgWindowWpf* p) { }
     private static unsafe void bev(hkgWindowWpf* p, long arg) { }
     private static unsafe void bey(hkgWindowWpf* p) { }
-    private static unsafe void bkv(ObjectHandlerSignaler* p, long arg) { }
     private static unsafe void cqe(hkVersionReporter.PlatformInfo* p) { }
     private static unsafe void cvd(hkDefaultError* p) { }
     private static unsafe void cvc(hkLog.Output* p) { }

@@ -7,6 +7,19 @@ namespace Havok.Vdb
 {
     public sealed partial class RenderSurface
     {
+        // Summary:
+        //     Connects the render surface to the native graphics plugin made for it (its window, the
+        //     local viewport camera, the widgets and the geometry) and to the plugin's command signals.
+        internal unsafe void InitializeHkgRenderSurface(hkgVdbPlugin* plugin, hkVdbCmdSignals* pluginSignals)
+        {
+            m_plugin = plugin;
+            m_pluginSignals = pluginSignals;
+            m_renderCameraName = DefaultCameraName;
+            m_renderCameraProperties = new CameraProperties();
+            m_cameraNameToCameraProperties[DefaultCameraName] = m_renderCameraProperties;
+            InitializeHkgDisplayWorld(NativeMethods.hkgVdbPlugin__getWindow(plugin), null);
+        }
+
         private unsafe void CleanupHkgRenderSurface()
         {
             if (m_rendering)

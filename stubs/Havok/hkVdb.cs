@@ -41,6 +41,19 @@ public struct hkVdbCustomPatchReportHandler { public int m_referenceCount; publi
 public struct hkVdbCustomHandler { public int m_referenceCount; }
 public struct hkVdbProcessHandler { public int m_referenceCount; }
 public struct hkVdbSetupHandler { public int m_referenceCount; }
+
+/// <summary>The stats handler: signals each memory statistics it receives to the one slot connected to it.</summary>
+public unsafe struct hkVdbStatsHandler
+{
+    public int m_referenceCount;
+    public delegate*<void*, hkVdbMemStats*, void> m_memStatsReceived;
+    public void* m_memStatsReceiver;
+
+    public void connectMemStatsReceived(delegate*<void*, hkVdbMemStats*, void> slot, void* receiver) { m_memStatsReceived = slot; m_memStatsReceiver = receiver; }
+
+    /// <summary>What the client does when a server's memory statistics arrive.</summary>
+    public void receiveMemStats(hkVdbMemStats* stats) { if (m_memStatsReceived != null) m_memStatsReceived(m_memStatsReceiver, stats); }
+}
 public struct hkVdbProgressReporter { public int m_referenceCount; }
 
 /// <summary>Every display category is enabled.</summary>
@@ -98,6 +111,9 @@ public unsafe struct hkVdbClient
     public hkVdbFrameHandler* m_frameHandler;
     public hkVdbTimelineHandler* m_timelineHandler;
     public hkVdbPlaybackHandler* m_playbackHandler;
+    public hkVdbProcessHandler* m_processHandler;
+    public hkVdbSetupHandler* m_setupHandler;
+    public hkVdbStatsHandler* m_statsHandler;
     public hkVdbCustomHandler* m_customHandler;
     public hkVdbDisplayHandler* m_displayHandler;
     public hkVdbCmdSignals* m_signals;
@@ -118,6 +134,9 @@ public unsafe struct hkVdbClient
         c->m_timelineHandler->m_fileHandler = hkMemHeap.New<hkVdbFileHandler>();
         c->m_timelineHandler->m_textHandler = hkMemHeap.New<hkVdbTextHandler>();
         c->m_playbackHandler = hkMemHeap.New<hkVdbPlaybackHandler>();
+        c->m_processHandler = hkMemHeap.New<hkVdbProcessHandler>();
+        c->m_setupHandler = hkMemHeap.New<hkVdbSetupHandler>();
+        c->m_statsHandler = hkMemHeap.New<hkVdbStatsHandler>();
         c->m_customHandler = hkMemHeap.New<hkVdbCustomHandler>();
         c->m_displayHandler = hkMemHeap.New<hkVdbDisplayHandler>();
         c->m_signals = hkMemHeap.New<hkVdbCmdSignals>();

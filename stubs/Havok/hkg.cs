@@ -1,6 +1,7 @@
 // Stand-in for Havok's native graphics (hkg) and the VDB graphics plugin types (hkgVdb*) that
 // 018_dist names: flags and key enums, display objects, the geometry control with per-geometry display
-// options, id sets and camera info. Draws nothing; only what a line of 018_dist calls.
+// options, id sets, camera info and the plugin made for a render surface. Draws nothing; only what a line of
+// 018_dist calls.
 
 namespace hkg.flags
 {
@@ -118,4 +119,29 @@ public unsafe struct hkgVdbGeometryControl
 
     public static hkgVdbGeometryDisplayOptions* getDisplayOptions(hkgVdbGeometryControl* c, ulong id) => null;
     public static hkgDisplayObject* getDisplayObject(hkgVdbGeometryControl* c, ulong id) => null;
+}
+
+/// <summary>The graphics plugin made for a render surface. 018_dist declares the plugin's types opaque and reads
+/// their parts from pointer slots: plugin {widget manager, geometry control, window, local viewport camera info},
+/// widget manager {selection widget}, selection widget {highlighted, selected, emphasized id sets},
+/// window {timer running, viewport}; a viewport keeps one movement key per direction.</summary>
+public static unsafe class hkgVdbPluginParts
+{
+    public static void* create()
+    {
+        void** selection = (void**)hkMemHeap.alloc(3 * sizeof(void*));
+        for (int i = 0; i < 3; i++) selection[i] = hkMemHeap.New<hkgVdbIdSet>();
+        void** manager = (void**)hkMemHeap.alloc(sizeof(void*));
+        manager[0] = selection;
+        void** window = (void**)hkMemHeap.alloc(2 * sizeof(void*));
+        window[1] = hkMemHeap.alloc(8);
+        hkgVdbCameraInfo* camera = hkMemHeap.New<hkgVdbCameraInfo>();
+        camera->m_type = hkgVdbProtocol.Enum.CI_PERSP;
+        void** plugin = (void**)hkMemHeap.alloc(4 * sizeof(void*));
+        plugin[0] = manager;
+        plugin[1] = hkMemHeap.New<hkgVdbGeometryControl>();
+        plugin[2] = window;
+        plugin[3] = camera;
+        return plugin;
+    }
 }

@@ -2,7 +2,7 @@ using System.Threading;
 using Havok.Vdb;
 using Xunit;
 
-namespace Vdb.Tests
+namespace DORVILIN.Tests.Vdb
 {
     public class ClockTests
     {

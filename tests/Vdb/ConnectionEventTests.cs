@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Havok.Vdb;
 using Xunit;
 
-namespace Vdb.Tests
+namespace DORVILIN.Tests.Vdb
 {
     public class ConnectionEventTests
     {

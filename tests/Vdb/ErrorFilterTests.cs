@@ -1,7 +1,7 @@
 using Havok.Vdb;
 using Xunit;
 
-namespace Vdb.Tests
+namespace DORVILIN.Tests.Vdb
 {
     public class ErrorFilterTests
     {

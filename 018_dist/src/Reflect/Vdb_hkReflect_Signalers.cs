@@ -43,6 +43,8 @@ namespace Havok.Vdb
 
     internal unsafe partial struct ProcessHandlerSignaler
     {
+        internal ProcessHandlerSignaler(ProcessHandler handler, hkVdbClient* client) { field_0 = SignalerTarget.Alloc(handler); }
+
         // Native: re-announces the tweakers of the registered processes; the stand-in client registers none.
         internal void callAvailableTweakerCallback() { }
 
@@ -51,6 +53,8 @@ namespace Havok.Vdb
 
     internal unsafe partial struct SetupHandlerSignaler
     {
+        internal SetupHandlerSignaler(SetupHandler handler, hkVdbClient* client) { field_0 = SignalerTarget.Alloc(handler); }
+
         // Native: re-announces the server settings tweaker; the stand-in server has none.
         internal void callAvailableTweakerCallback() { }
 
