@@ -62,9 +62,11 @@ namespace DORVILIN.Host
             return preset;
         }
 
-        // The hub: SceneLinksHolder's objects, with the references a scene file shares between them, and the graph's 2D card mode.
+        // The hub: SceneLinksHolder's objects, with the references a scene file shares between them, and the graph's 2D card mode
+        // (a root above the hub's, so that in 2D mode it takes Escape before the tabs do).
         static void Hub()
         {
+            new GameObject("Graph2DMode").AddComponent<Graph2DModeController>();
             var links = new GameObject("Hub").AddComponent<SceneLinksHolder>();
             foreach (var f in typeof(SceneLinksHolder).GetFields(BindingFlags.Instance | BindingFlags.Public))
                 f.SetValue(links, Service(links.gameObject, f.FieldType, f.Name));
@@ -78,7 +80,14 @@ namespace DORVILIN.Host
             Set(profile, "_colorButtonsController", colors);
             Set(colors, "_colors", new[] { ("white", Color.white), ("red", Color.red), ("green", Color.green), ("blue", Color.blue) }
                 .Select(c => new ProfileColorButtonsController.ColorEntry { key = c.Item1, color = c.Item2 }).ToList());
-            new GameObject("Graph2DMode").AddComponent<Graph2DModeController>();
+            // The four tab toggles sit in one toggle group.
+            var tabs = links.hubTabsController.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+            foreach (var tab in new[] { "_graphTabToggle", "_projectsTabToggle", "_serversTabToggle", "_profileTabToggle" })
+            {
+                var toggle = (UnityEngine.UI.Toggle)Service(links.hubTabsController.gameObject, typeof(UnityEngine.UI.Toggle), tab);
+                toggle.group = tabs;
+                Set(links.hubTabsController, tab, toggle);
+            }
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             // The scene's camera is the one tagged MainCamera; the graph's mark prefabs sit under an inactive holder as
             // prefab assets do, and a project mark is clicked through its collider.

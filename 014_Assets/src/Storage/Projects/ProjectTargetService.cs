@@ -69,6 +69,9 @@ public class ProjectTargetService : IServiceEntry
         if (!string.IsNullOrWhiteSpace(resolved.ProjectId))
             resolved.ProjectId = ProjectLaunchParser.NormalizeProjectId(resolved.ProjectId);
 
+        if (resolved.IsExternal && RequiresProjectFocus(resolved))
+            ReportIfProjectUnknown(resolved).Forget();
+
         if (resolved.IsExternal && !IsHubReady())
         {
             _pendingLaunchCommand = resolved;
@@ -248,6 +251,17 @@ public class ProjectTargetService : IServiceEntry
                && manager != null;
     }
     
+
+    // A launch whose project the backend doesn't know goes to the launch error presenter.
+    private async UniTask ReportIfProjectUnknown(ProjectLaunchCommand command)
+    {
+        if (await ServiceLocator.Resolve<ProjectsLoadingBackend>().GetProjectById(command.ProjectId, System.Threading.CancellationToken.None) != null)
+            return;
+
+        var result = new ProjectLaunchParseResult { Command = command, DebugLaunchOutput = command.DebugLaunchOutput, FallbackToHub = command.FallbackToHub };
+        result.AddIssue(ProjectLaunchIssueType.ProjectNotFound, command.ProjectId);
+        ProjectLaunchErrorPresenter.Handle(result);
+    }
 
     private async UniTask EnsureDataForPending(string projectId)
     {

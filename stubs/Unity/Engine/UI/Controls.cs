@@ -1,5 +1,6 @@
-// Stand-in for Unity's UnityEngine.UI controls (Selectable, Button, Toggle, Slider, ScrollRect, InputField): values and their events as Unity fires them, no input or drawing.
+// Stand-in for Unity's UnityEngine.UI controls (Selectable, Button, Toggle, ToggleGroup, Slider, ScrollRect, InputField): values and their events as Unity fires them, no input or drawing.
 using System;
+using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -43,13 +44,51 @@ namespace UnityEngine.UI
         public ToggleEvent onValueChanged = new ToggleEvent();
         public Graphic graphic;
         bool on;
+        ToggleGroup grp;
         public bool isOn { get => on; set => Set(value, true); }
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+        // In a group, a toggle turned on turns the others off, and the last one on stays on unless the group allows switching off.
         void Set(bool value, bool notify)
         {
             if (on == value) return;
             on = value;
+            if (grp != null && grp.isActiveAndEnabled && IsActive() && (on || !grp.allowSwitchOff && !grp.AnyOn()))
+            {
+                on = true;
+                grp.NotifyToggleOn(this, notify);
+            }
             if (notify) onValueChanged.Invoke(on);
+        }
+        public ToggleGroup group { get => grp; set => SetGroup(value, true); }
+        protected virtual void OnEnable() => SetGroup(grp, false);
+        protected virtual void OnDisable() => SetGroup(null, false);
+        void SetGroup(ToggleGroup value, bool setMember)
+        {
+            grp?.toggles.Remove(this);
+            if (setMember) grp = value;
+            if (value == null || !IsActive()) return;
+            if (!value.toggles.Contains(this)) value.toggles.Add(this);
+            if (on) value.NotifyToggleOn(this, true);
+        }
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        internal readonly List<Toggle> toggles = new();
+        public bool allowSwitchOff { get; set; }
+        internal bool AnyOn() => toggles.Exists(t => t.isOn);
+        internal void NotifyToggleOn(Toggle toggle, bool notify)
+        {
+            foreach (var t in toggles.ToArray())
+                if (t != toggle) { if (notify) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
+        }
+        protected virtual void Start() => EnsureValidState();
+        protected virtual void OnEnable() => EnsureValidState();
+        void EnsureValidState()
+        {
+            if (!allowSwitchOff && !AnyOn() && toggles.Count != 0) toggles[0].isOn = true;
+            var first = toggles.Find(t => t.isOn);
+            foreach (var t in toggles.ToArray()) if (t.isOn && t != first) t.isOn = false;
         }
     }
 
