@@ -21,8 +21,9 @@ namespace DORVILIN.Host
         {
             UnitySynchronizationContext.InstallOnCurrentThread();
             using var backend = BackendServer.Start();
-            // The first scene: a player build's first scene is named as the argument (LocalHub), the bootstrap scene by default.
-            string firstScene = args.FirstOrDefault() ?? "Bootstrap";
+            // The first scene: a player build's first scene is named as the argument (LocalHub), the bootstrap scene by default;
+            // options (--projectId …) are the launch command the game reads itself.
+            string firstScene = args.Length > 0 && !args[0].StartsWith("-") ? args[0] : "Bootstrap";
             Start(backend.BaseUrl, firstScene);
             var lines = new BlockingCollection<string>();
             new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
