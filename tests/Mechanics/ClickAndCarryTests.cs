@@ -89,7 +89,6 @@ namespace DORVILIN.Tests.Mechanics
         public void ClickRayHitsTheEntityInFrontAndMarksItOnTheServer()
         {
             ClickChain();
-            S.AddComponentData(Box(new float3(0, 1, -5), 1), new RaycastData()); // a raycast target elsewhere keeps the ray systems running
             var front = Box(new float3(0, 1, 5), 1);
             var behind = Box(new float3(0, 1, 9), 1);
             foreach (var e in new[] { front, behind })

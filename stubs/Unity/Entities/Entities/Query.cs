@@ -85,7 +85,7 @@ namespace Unity.Entities
         internal EntityQuery(EntityManager em, params EntityQueryDesc[] d) { q = new QueryData { Em = em, Descs = d }; }
         internal List<Entity> Entities() => q.Entities();
         public bool IsEmpty => q.Entities().Count == 0;
-        public bool IsEmptyIgnoreFilter => IsEmpty;
+        public bool IsEmptyIgnoreFilter => !q.Chunks().Any(); // archetypes only: enabled bits aren't read
         public int CalculateEntityCount() => q.Entities().Count;
         public bool Matches(Entity e) => q.Matches(e);
         public NativeArray<Entity> ToEntityArray(Allocator a) => new NativeArray<Entity>(q.Entities().ToArray(), a);

@@ -44,8 +44,9 @@ namespace Unity.Entities
         internal void Run(Action f) { var prev = Current; Current = this; try { f(); } finally { Current = prev; } }
         internal bool ShouldRun()
         {
-            if (Required.Count > 0 && Required.Any(q => q.IsEmpty)) return false;
-            if (RequireMatching && Queries.Count > 0 && Queries.All(q => q.IsEmpty)) return false;
+            // As Unity: required and matching queries are checked ignoring filters and enabled bits.
+            if (Required.Count > 0 && Required.Any(q => q.IsEmptyIgnoreFilter)) return false;
+            if (RequireMatching && Queries.Count > 0 && Queries.All(q => q.IsEmptyIgnoreFilter)) return false;
             return true;
         }
         internal void Create()
