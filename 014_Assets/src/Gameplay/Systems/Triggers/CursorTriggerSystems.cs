@@ -121,7 +121,68 @@ namespace DORVILIN.Systems
             RequireForUpdate<CursorTriggerRule>();
         }
 
-        protected override void OnUpdate() { }
+        [UnityEngine.Scripting.Preserve]
+        protected override void OnUpdate()
+        {
+            CompleteDependency();
+
+            var collision = SystemAPI.GetSingleton<PhysicsWorldSingleton>().CollisionWorld;
+            _seen.Clear();
+            _fire.Clear();
+
+            foreach (var (commands, ray, entity) in SystemAPI
+                         .Query<RefRO<FirstPersonPlayerCommands>, RefRO<RayData>>()
+                         .WithEntityAccess())
+            {
+                _seen.Add(entity);
+                if (!_players.TryGetValue(entity, out var hover)) _players[entity] = hover = new PlayerHover();
+
+                var claim = commands.ValueRO.HoverTarget;
+                if (claim != hover.Claim)
+                {
+                    hover.Claim = claim;
+                    hover.Verified = Entity.Null;
+                    hover.RetryIn = 0;
+                }
+
+                // A verified hover is checked again every tick; a refused claim only every RetryInterval ticks.
+                if (hover.Verified != Entity.Null || --hover.RetryIn <= 0)
+                {
+                    hover.Verified = Verify(in collision, in ray.ValueRO, claim, commands.ValueRO.HoverDistance) ? claim : Entity.Null;
+                    if (hover.Verified == Entity.Null) hover.RetryIn = RetryInterval;
+                }
+
+                _next.Clear();
+                CursorTriggerUtility.CollectActive(EntityManager, hover.Verified, CursorTriggerMode.Server, commands.ValueRO.HoverDistance, _next);
+                CursorTriggerUtility.Diff(hover.Active, _next, _fire);
+                hover.Active.Clear();
+                hover.Active.AddRange(_next);
+            }
+
+            // Players that left take their hover with them: its exits fire.
+            _gone.Clear();
+            foreach (var player in _players.Keys)
+                if (!_seen.Contains(player)) _gone.Add(player);
+            foreach (var player in _gone)
+            {
+                _next.Clear();
+                CursorTriggerUtility.Diff(_players[player].Active, _next, _fire);
+                _players.Remove(player);
+            }
+
+            if (_fire.Count == 0) return;
+
+            foreach (var (events, overrides) in SystemAPI
+                         .Query<DynamicBuffer<EventedObjectElement>, DynamicBuffer<ActionOverrideEvent>>())
+            {
+                foreach (var rule in _fire)
+                {
+                    if (!events.AsNativeArray().Contains(new EventedObjectElement(rule.SourceInstanceId))) continue;
+
+                    overrides.Add(new ActionOverrideEvent(rule.Event, 1u, rule.SourceInstanceId));
+                }
+            }
+        }
 
         private bool Verify(in CollisionWorld collision, in RayData ray, Entity target, float distance)
         {
