@@ -220,6 +220,10 @@ namespace DORVILIN.Serialization.Wire.Entities
                         WireRecord record = GraphWireDecoder.GetRecord(ref payload);
                         ComponentCodecs.Enqueue(ref record, (byte*)data.GetUnsafePtr(), data.Length, entity, ref commands);
                         break;
+                    case GraphOpcode.ClearBuffer:
+                        var empty = new WireRecord { TypeId = instruction.Payload.TypeId, Version = ComponentCodecs.CurrentVersion(instruction.Payload.TypeId) };
+                        ComponentCodecs.Enqueue(ref empty, (byte*)data.GetUnsafePtr(), data.Length, entity, ref commands);
+                        break;
                 }
             }
         }
