@@ -12,7 +12,7 @@ using GraphProcessor;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
-using Unity.NetCode;
+using DORVILIN.Tests.Net;
 using Unity.Transforms;
 using UnityEngine;
 using Xunit;
@@ -21,16 +21,16 @@ namespace DORVILIN.Tests.CodeCraft
 {
     public class GraphBakeAndRunTests : IDisposable
     {
-        readonly World server = ClientServerBootstrap.CreateServerWorld("CodeCraftServer");
-        public GraphBakeAndRunTests() => ServiceLocator.RegisterGlobal(new AppState()); // as the game's Bootstrapper does
-        EntityManager S => server.EntityManager;
-        public void Dispose() => server.Dispose();
+        readonly ProgramWorlds worlds = new ProgramWorlds();
+        World server => worlds.Server;
+        EntityManager S => worlds.S;
+        public void Dispose() => worlds.Dispose();
 
         static void Link(BaseGraph graph, BaseNode from, string output, BaseNode to, string input)
             => graph.edges.Add(new SerializableEdge { outputNodeGUID = from.GUID, outputFieldName = output, inputNodeGUID = to.GUID, inputFieldName = input });
 
         // Scenario: CraftObject node -> event node -> Add RotateAroundAxis (World Both) fed by a data node.
-        static (GameObject scenario, CraftObject craft) Scenario<TEvent>(Action<TEvent> setup = null) where TEvent : CommandEventNode, new()
+        internal static (GameObject scenario, CraftObject craft) Scenario<TEvent>(Action<TEvent> setup = null) where TEvent : CommandEventNode, new()
         {
             var craft = new GameObject("Spinner").AddComponent<CraftObject>();
             var graph = ScriptableObject.CreateInstance<BaseGraph>();
@@ -53,8 +53,7 @@ namespace DORVILIN.Tests.CodeCraft
 
         Entity[] With<T>() => S.CreateEntityQuery(typeof(T)).ToEntityArray(Allocator.Temp).ToArray();
         Entity Instance() => Assert.Single(With<Overrides>());
-        void Tick(int n) { for (int i = 0; i < n; i++) { EngineLoop.Frame(); server.Update(); } }
-        void Run<T>() where T : struct, ISystem => server.GetExistingSystemManaged<SimulationSystemGroup>().AddSystemToUpdateList(server.GetOrCreateSystem<T>());
+        void Tick(int n) { for (int i = 0; i < n; i++) { EngineLoop.Frame(); worlds.Tick(1); } }
 
         [Fact]
         public unsafe void OnStartGraphBakesIntoValidProgramAndServerSpawnsItWithTheComponent()
@@ -78,7 +77,6 @@ namespace DORVILIN.Tests.CodeCraft
             Assert.Equal(new RotateAroundAxis { Axis = new float3(0, 1, 0), Speed = 90f }, S.GetComponentData<RotateAroundAxis>(instance));
 
             var before = S.GetComponentData<LocalTransform>(instance).Rotation;
-            Run<RotateAroundAxisServerSystem>();
             Tick(1);
             Assert.NotEqual(before, S.GetComponentData<LocalTransform>(instance).Rotation);
         }
@@ -96,12 +94,7 @@ namespace DORVILIN.Tests.CodeCraft
 
             var input = Assert.Single(With<ActionOverrideEventForInput>());
             S.GetBuffer<ActionOverrideEventForInput>(input).Add(new ActionOverrideEventForInput(ActionType.Raycast, 0, craft.GetInstanceID()));
-            Run<ActionKeysComponentSystem>();
-            Tick(1);
-            Assert.Equal(new ActionOverrideEvent(ActionType.Raycast, 0, craft.GetInstanceID()), Assert.Single(S.GetBuffer<ActionOverrideEvent>(instance).AsNativeArray().ToArray()));
-
-            Run<OverrideComponentsSystem>();
-            Tick(2);
+            Tick(1); // the server's ActionKeys and OverrideComponents systems hand the event on and carry out its commands in one tick
             Assert.Empty(S.GetBuffer<ActionOverrideEvent>(instance).AsNativeArray().ToArray());
             Assert.Equal(90f, S.GetComponentData<RotateAroundAxis>(instance).Speed);
         }

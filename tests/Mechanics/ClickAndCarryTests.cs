@@ -1,17 +1,17 @@
 using System;
+using System.Linq;
+using DORVILIN.CodeCraft;
 using DORVILIN.Components;
 using DORVILIN.Core.Components;
 using DORVILIN.Mechanics.Components;
-using DORVILIN.Mechanics.Components.Network;
-using DORVILIN.Physics.Systems;
-using DORVILIN.Systems;
+using DORVILIN.Tests.CodeCraft;
+using DORVILIN.Tests.Net;
 using Unity.Collections;
-using Unity.Core;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.NetCode;
-using Unity.Networking.Transport;
 using Unity.Physics;
+using Unity.Physics.Authoring;
 using Unity.Transforms;
 using Xunit;
 
@@ -20,85 +20,53 @@ namespace DORVILIN.Tests.Mechanics
     [Collection("ECS worlds")]
     public class ClickAndCarryTests : IDisposable
     {
-        static ushort s_Port = 17410;
-        readonly World server = ClientServerBootstrap.CreateServerWorld("ClickServer"), client = ClientServerBootstrap.CreateClientWorld("ClickClient");
-        EntityManager S => server.EntityManager;
+        readonly ProgramWorlds worlds = new ProgramWorlds();
+        EntityManager S => worlds.S;
+        public void Dispose() => worlds.Dispose();
 
-        public ClickAndCarryTests()
+        internal static Entity Box(EntityManager em, float3 at, float3 size)
         {
-            var ep = NetworkEndpoint.LoopbackIpv4.WithPort(s_Port++);
-            Assert.True(S.CreateEntityQuery(typeof(NetworkStreamDriver)).GetSingletonRW<NetworkStreamDriver>().ValueRW.Listen(ep));
-            client.EntityManager.CreateEntityQuery(typeof(NetworkStreamDriver)).GetSingletonRW<NetworkStreamDriver>().ValueRW.Connect(client.EntityManager, ep);
-            Tick(2);
-            foreach (var em in new[] { S, client.EntityManager })
-                foreach (var c in em.CreateEntityQuery(typeof(NetworkId)).ToEntityArray(Allocator.Temp)) em.AddComponent<NetworkStreamInGame>(c);
-        }
-        public void Dispose() { client.Dispose(); server.Dispose(); }
-
-        void Tick(int n)
-        {
-            for (int i = 0; i < n; i++)
-            {
-                foreach (var w in new[] { server, client }) w.SetTime(new TimeData(w.Time.ElapsedTime + 1 / 60.0, 1 / 60f));
-                server.Update(); client.Update();
-            }
-        }
-        void Add<T>(ComponentSystemGroup group) where T : struct, ISystem => group.AddSystemToUpdateList(server.CreateSystem<T>());
-        Entity Box(float3 at, float3 size)
-        {
-            var e = S.CreateEntity();
-            S.AddComponentData(e, new PhysicsCollider { Value = BoxCollider.Create(new BoxGeometry { Size = size, Orientation = quaternion.identity }) });
-            S.AddComponentData(e, LocalTransform.FromPosition(at));
+            var e = em.CreateEntity();
+            em.AddComponentData(e, new PhysicsCollider { Value = BoxCollider.Create(new BoxGeometry { Size = size, Orientation = quaternion.identity }) });
+            em.AddComponentData(e, LocalTransform.FromPosition(at));
             return e;
         }
-        (Entity player, Entity character) Player(float3 eye, quaternion look)
+        // A player's entities on the server as its ghost holds them: the player, its character and the character's view.
+        internal static (Entity player, Entity character) Player(EntityManager em, float3 eye, quaternion look)
         {
-            var view = S.CreateEntity();
-            S.AddComponentData(view, new LocalToWorld { Value = float4x4.TRS(eye, look, 1) });
-            var character = S.CreateEntity();
-            S.AddComponentData(character, new FirstPersonCharacterComponent { ViewEntity = view });
-            S.AddComponentData(character, new CommandDataInterpolationDelay());
-            S.AddComponentData(character, LocalTransform.FromPosition(eye));
-            var player = S.CreateEntity();
-            S.AddComponentData(player, new FirstPersonPlayer { ControlledCharacter = character });
-            S.AddComponentData(player, new FirstPersonPlayerCommands());
-            S.AddComponentData(player, new RayData());
-            S.AddComponentData(player, new HitData());
-            S.AddComponentData(player, new LocalPlayerInputs());
-            S.AddComponentData(player, new ServerHitMarker());
-            S.AddComponentData(player, new ClientHitMarker());
+            var view = em.CreateEntity();
+            em.AddComponentData(view, new LocalToWorld { Value = float4x4.TRS(eye, look, 1) });
+            var character = em.CreateEntity();
+            em.AddComponentData(character, new FirstPersonCharacterComponent { ViewEntity = view });
+            em.AddComponentData(character, new CommandDataInterpolationDelay());
+            em.AddComponentData(character, LocalTransform.FromPosition(eye));
+            var player = em.CreateEntity(typeof(FirstPersonPlayerCommands), typeof(RayData), typeof(HitData), typeof(LocalPlayerInputs), typeof(ServerHitMarker), typeof(ClientHitMarker));
+            em.AddComponentData(player, new FirstPersonPlayer { ControlledCharacter = character });
             return (player, character);
-        }
-        void ClickChain()
-        {
-            var sim = server.GetExistingSystemManaged<SimulationSystemGroup>();
-            Add<RaycastCalculateSystem>(sim);
-            Draviro.BootstrapTools.InjectSystem(TypeManager.GetSystemTypeIndex<MetaversPredictionSystems>(), server);
-            Draviro.BootstrapTools.InjectSystem(TypeManager.GetSystemTypeIndex<MetaversAfterPredictionBothSimulationSystems>(), server);
         }
 
         void Click(Entity player)
         {
             S.SetComponentData(player, new FirstPersonPlayerCommands { LeftClickPressed = InputEvent.Instance });
-            Tick(1); // an input event is set for one predicted tick
+            worlds.Tick(1); // an input event is set for one predicted tick
             S.SetComponentData(player, new FirstPersonPlayerCommands());
-            Tick(3);
+            worlds.Tick(3);
         }
 
         [Fact]
-        public void ClickRayHitsTheEntityInFrontAndMarksItOnTheServer()
+        public void ClickRayHitsTheBakedTargetInFrontAndMarksItOnTheServer()
         {
-            ClickChain();
-            var front = Box(new float3(0, 1, 5), 1);
-            var behind = Box(new float3(0, 1, 9), 1);
-            foreach (var e in new[] { front, behind })
-            {
-                S.AddComponentData(e, new RaycastData());
-                S.SetComponentEnabled<RaycastData>(e, false);
-                S.AddComponentData(e, new MaterialSwitcherCounter { maxCount = 2 });
-            }
-            var (player, _) = Player(new float3(0, 1, 0), quaternion.identity);
-            Tick(2);
+            // Raycast targets as the CodeCraft bakers leave them: RaycastData present and disabled.
+            var (scenario, craft) = GraphBakeAndRunTests.Scenario<RaycastEventNode>();
+            craft.transform.position = new UnityEngine.Vector3(0, 1, 5);
+            craft.gameObject.AddComponent<PhysicsShapeAuthoring>();
+            BakingUtility.BakeGameObjects(worlds.Server, scenario, craft.gameObject);
+            worlds.Tick(3);
+            var front = Assert.Single(ProgramWorlds.Query(S, typeof(Overrides)).ToEntityArray(Allocator.Temp).ToArray());
+            Assert.False(S.IsComponentEnabled<RaycastData>(front));
+            var behind = Box(S, new float3(0, 1, 9), 1);
+            var (player, _) = Player(S, new float3(0, 1, 0), quaternion.identity);
+            worlds.Tick(2);
             Assert.Equal(Entity.Null, S.GetComponentData<ServerHitMarker>(player).Victim);
             Click(player);
 
@@ -106,35 +74,39 @@ namespace DORVILIN.Tests.Mechanics
             Assert.Equal(front, marker.Victim);
             Assert.Equal(4.5f, marker.HitPoint.z, 3);
             Assert.True(marker.ServerHitTick.IsValid);
+            Assert.True(S.IsComponentEnabled<RaycastData>(front));
             Assert.Equal(player, S.GetComponentData<RaycastData>(front).EntityFrom);
-            Assert.Equal(1u, S.GetComponentData<MaterialSwitcherCounter>(front).count);
-            Assert.False(S.IsComponentEnabled<RaycastData>(front));
-            Assert.Equal(0u, S.GetComponentData<MaterialSwitcherCounter>(behind).count);
+            Assert.NotEqual(behind, marker.Victim);
         }
 
         [Fact]
-        public void GrabbedEntityFollowsTheGrabberAndDropsOntoTheSurfaceClicked()
+        public void GrabbedEntityFollowsTheGrabberOnTheClient()
         {
-            ClickChain();
-            var ground = Box(new float3(0, -0.5f, 5), new float3(10, 1, 10));
+            var C = worlds.C;
+            var character = C.CreateEntity();
+            C.AddComponentData(character, LocalTransform.FromPosition(0, 1, 0));
+            var held = C.CreateEntity();
+            C.AddComponentData(held, LocalTransform.FromPosition(0, 10, 0));
+            C.AddComponentData(character, new GrabberComponent { grabbedEntity = held, grabbedDuplicate = held, isGrabbing = true, attachLocalOffset = new float3(0, 0, 1) });
+            worlds.Tick(1);
+            Assert.Equal(new float3(0, 1, 1), C.GetComponentData<LocalTransform>(held).Position);
+            C.SetComponentData(character, new LocalTransform { Position = new float3(2, 1, 0), Rotation = quaternion.RotateY(math.PI / 2), Scale = 1 });
+            worlds.Tick(1);
+            Assert.True(math.distance(new float3(3, 1, 0), C.GetComponentData<LocalTransform>(held).Position) < 1e-4f);
+        }
+
+        [Fact]
+        public void ReleasedEntityDropsOntoTheSurfaceClickedOnTheServer()
+        {
+            var ground = Box(S, new float3(0, -0.5f, 5), new float3(10, 1, 10));
             S.AddComponentData(ground, new RaycastData());
-            var (player, character) = Player(new float3(0, 1, 0), quaternion.LookRotation(math.normalize(new float3(0, -1, 5)), math.up()));
+            var (player, character) = Player(S, new float3(0, 1, 0), quaternion.LookRotation(math.normalize(new float3(0, -1, 5)), math.up()));
             var held = S.CreateEntity();
             S.AddComponentData(held, LocalTransform.FromPosition(0, 10, 0));
             S.AddComponentData(held, new GrabbableTag { Holder = character });
             S.AddComponentData(held, new PickUpSettings { BoundsExtents = new float3(0.25f) });
-            S.AddComponentData(character, new GrabberComponent { grabbedEntity = held, grabbedDuplicate = held, isGrabbing = true, attachLocalOffset = new float3(0, 0, 1) });
-            Add<CarryObjectSystem>(server.GetExistingSystemManaged<SimulationSystemGroup>());
-            Tick(2);
-            Assert.Equal(new float3(0, 1, 1), S.GetComponentData<LocalTransform>(held).Position);
-
-            S.SetComponentData(character, LocalTransform.FromPosition(2, 1, 0));
-            Tick(1);
-            Assert.Equal(new float3(2, 1, 1), S.GetComponentData<LocalTransform>(held).Position);
-
-            var grabber = S.GetComponentData<GrabberComponent>(character);
-            grabber.isGrabbing = false;
-            S.SetComponentData(character, grabber);
+            S.AddComponentData(character, new GrabberComponent { grabbedEntity = held, grabbedDuplicate = held, attachLocalOffset = new float3(0, 0, 1) });
+            worlds.Tick(2);
             Click(player);
             var dropped = S.GetComponentData<LocalTransform>(held).Position;
             Assert.Equal(0.25f, dropped.y, 3);

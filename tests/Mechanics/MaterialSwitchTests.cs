@@ -3,7 +3,7 @@ using DORVILIN.Mechanics.Components;
 using DORVILIN.Mechanics.Components.Network;
 using DORVILIN.Systems;
 using Unity.Entities;
-using Unity.NetCode;
+using DORVILIN.Tests.Net;
 using Unity.Rendering;
 using UnityEngine;
 using Xunit;
@@ -13,28 +13,26 @@ namespace DORVILIN.Tests.Mechanics
     [Collection("ECS worlds")]
     public class MaterialSwitchTests : IDisposable
     {
-        readonly World world = ClientServerBootstrap.CreateClientWorld("MaterialSwitchClient");
-        EntityManager Em => world.EntityManager;
-        public void Dispose() => world.Dispose();
+        readonly ProgramWorlds worlds = new ProgramWorlds();
+        EntityManager Em => worlds.C;
+        public void Dispose() => worlds.Dispose();
 
         [Fact]
         public void SwitcherShowsTheMaterialItsCounterNames()
         {
-            var presentation = world.GetExistingSystemManaged<PresentationSystemGroup>();
-            presentation.AddSystemToUpdateList(world.CreateSystemManaged<SwitchMaterialSystem>());
             var (red, blue) = (new UnityEngine.Material(Shader.Find("Universal Render Pipeline/Lit")), new UnityEngine.Material(Shader.Find("Universal Render Pipeline/Lit")));
             var e = Em.CreateEntity();
             Em.AddComponentObject(e, new MaterialChanger { materials = new[] { red, blue }, texSwitches = new Texture2D[0] });
             Em.AddComponentData(e, new MaterialSwitcherCounter { maxCount = 2 });
             Em.AddComponentData(e, new MaterialMeshInfo());
-            presentation.Update();
+            worlds.Tick(1);
             Assert.Equal(default, Em.GetComponentData<MaterialMeshInfo>(e).MaterialID);
 
-            var graphics = world.GetOrCreateSystemManaged<EntitiesGraphicsSystem>();
+            var graphics = worlds.Client.GetExistingSystemManaged<EntitiesGraphicsSystem>();
             foreach (var (count, material) in new[] { (2u, blue), (1u, red) })
             {
                 Em.SetComponentData(e, new MaterialSwitcherCounter { count = count, currentCount = Em.GetComponentData<MaterialSwitcherCounter>(e).currentCount, maxCount = 2 });
-                presentation.Update();
+                worlds.Tick(1);
                 Assert.Equal(graphics.RegisterMaterial(material), Em.GetComponentData<MaterialMeshInfo>(e).MaterialID);
                 Assert.Equal(count, Em.GetComponentData<MaterialSwitcherCounter>(e).currentCount);
             }

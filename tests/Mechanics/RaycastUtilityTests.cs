@@ -1,8 +1,7 @@
 using System;
-using Unity.Core;
+using DORVILIN.Tests.Net;
 using Unity.Entities;
 using Unity.Mathematics;
-using Unity.NetCode;
 using Unity.Physics;
 using Unity.Transforms;
 using Xunit;
@@ -12,14 +11,13 @@ namespace DORVILIN.Tests.Mechanics
     [Collection("ECS worlds")]
     public class RaycastUtilityTests : IDisposable
     {
-        readonly World world = ClientServerBootstrap.CreateServerWorld("RaycastUtilityServer");
-        EntityManager Em => world.EntityManager;
-        public void Dispose() => world.Dispose();
+        readonly ProgramWorlds worlds = new ProgramWorlds();
+        EntityManager Em => worlds.S;
+        public void Dispose() => worlds.Dispose();
 
         CollisionWorld Step()
         {
-            world.SetTime(new TimeData(world.Time.ElapsedTime + 1 / 60.0, 1 / 60f));
-            world.GetExistingSystemManaged<SimulationSystemGroup>().Update();
+            worlds.Tick(1);
             return Em.CreateEntityQuery(typeof(PhysicsWorldSingleton)).GetSingleton<PhysicsWorldSingleton>().CollisionWorld;
         }
 

@@ -1,10 +1,9 @@
 using System;
 using DORVILIN.Mechanics.Components;
 using DORVILIN.Systems.Transform;
-using Unity.Core;
+using DORVILIN.Tests.Net;
 using Unity.Entities;
 using Unity.Mathematics;
-using Unity.NetCode;
 using Unity.Transforms;
 using Xunit;
 
@@ -13,23 +12,17 @@ namespace DORVILIN.Tests.Mechanics
     [Collection("ECS worlds")]
     public class TransformMechanicsTests : IDisposable
     {
-        readonly World world = ClientServerBootstrap.CreateServerWorld("TransformMechanicsServer");
-        EntityManager Em => world.EntityManager;
-        public void Dispose() => world.Dispose();
+        readonly ProgramWorlds worlds = new ProgramWorlds();
+        EntityManager Em => worlds.S;
+        public void Dispose() => worlds.Dispose();
 
-        void Add<T>() where T : struct, ISystem => world.GetExistingSystemManaged<SimulationSystemGroup>().AddSystemToUpdateList(world.CreateSystem<T>());
-        void Frame(float dt = 0.25f)
-        {
-            world.SetTime(new TimeData(world.Time.ElapsedTime + dt, dt));
-            world.GetExistingSystemManaged<SimulationSystemGroup>().Update();
-        }
+        void Frame() => worlds.Tick(15); // a quarter second of 60 Hz ticks
         float3 Position(Entity e) => Em.GetComponentData<LocalTransform>(e).Position;
         static void Near(float3 expected, float3 actual) => Assert.True(math.distance(expected, actual) < 1e-3f, $"{expected} != {actual}");
 
         [Fact]
         public void WaypointFollowerReachesEachWaypointInTurnAndStopsAtTheEnd()
         {
-            Add<WaypointsFollowSystem>();
             var e = Em.CreateEntity();
             Em.AddComponentData(e, LocalTransform.Identity);
             Em.AddComponentData(e, new WaypointFollower { MovementSpeed = 2, WaypointReachedDistance = 0.01f, ShoodStopOnEnd = true });
@@ -55,7 +48,6 @@ namespace DORVILIN.Tests.Mechanics
         [Fact]
         public void WaypointFollowerLoopsBackWhenNotStoppingOnEnd()
         {
-            Add<WaypointsFollowSystem>();
             var e = Em.CreateEntity();
             Em.AddComponentData(e, LocalTransform.Identity);
             Em.AddComponentData(e, new WaypointFollower { MovementSpeed = 4, WaypointReachedDistance = 0.01f });
@@ -72,8 +64,6 @@ namespace DORVILIN.Tests.Mechanics
         [Fact]
         public void RotatingEntitiesTurnBySpeedTimesTime()
         {
-            Add<RotateAroundAxisServerSystem>();
-            Add<RotateAroundPointServerSystem>();
             var spinner = Em.CreateEntity();
             Em.AddComponentData(spinner, LocalTransform.Identity);
             Em.AddComponentData(spinner, new RotateAroundAxis { Axis = math.up(), Speed = math.PI / 2 });
@@ -92,8 +82,6 @@ namespace DORVILIN.Tests.Mechanics
         [Fact]
         public void WaypointSwitcherAimsRotateToPositionAtTheCurrentWaypoint()
         {
-            Add<WaypointsSwitcherSystem>();
-            Add<RotateToPositionServerSystem>();
             var e = Em.CreateEntity();
             Em.AddComponentData(e, LocalTransform.Identity);
             Em.AddComponentData(e, new WaypointIndex { CurrentWaypointIndex = 1 });
