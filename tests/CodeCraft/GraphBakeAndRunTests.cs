@@ -26,7 +26,7 @@ namespace DORVILIN.Tests.CodeCraft
         EntityManager S => worlds.S;
         public void Dispose() => worlds.Dispose();
 
-        static void Link(BaseGraph graph, BaseNode from, string output, BaseNode to, string input)
+        internal static void Link(BaseGraph graph, BaseNode from, string output, BaseNode to, string input)
             => graph.edges.Add(new SerializableEdge { outputNodeGUID = from.GUID, outputFieldName = output, inputNodeGUID = to.GUID, inputFieldName = input });
 
         // Scenario: CraftObject node -> event node -> Add RotateAroundAxis (World Both) fed by a data node.

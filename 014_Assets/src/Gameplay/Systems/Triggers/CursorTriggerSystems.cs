@@ -179,7 +179,7 @@ namespace DORVILIN.Systems
                 {
                     if (!events.AsNativeArray().Contains(new EventedObjectElement(rule.SourceInstanceId))) continue;
 
-                    overrides.Add(new ActionOverrideEvent(rule.Event, 1u, rule.SourceInstanceId));
+                    overrides.Add(new ActionOverrideEvent(rule.Event, (uint)rule.Mode, rule.SourceInstanceId));
                 }
             }
         }

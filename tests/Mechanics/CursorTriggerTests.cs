@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using DORVILIN.CodeCraft;
+using DORVILIN.Components;
+using DORVILIN.Core.Components;
+using DORVILIN.Mechanics.Components;
+using DORVILIN.Tests.Net;
+using GraphProcessor;
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Mathematics;
+using Unity.Transforms;
+using UnityEngine;
+using Xunit;
+using static DORVILIN.Tests.CodeCraft.GraphBakeAndRunTests;
+
+namespace DORVILIN.Tests.Mechanics
+{
+    [Collection("ECS worlds")]
+    public class CursorTriggerTests : IDisposable
+    {
+        readonly ProgramWorlds worlds = new ProgramWorlds();
+        EntityManager S => worlds.S;
+        public void Dispose() => worlds.Dispose();
+
+        [Fact]
+        public void ServerCursorTriggerFiresEnterAndExitOnlyWhileTheServersRayConfirmsTheHover()
+        {
+            // A CraftObject whose server-side cursor enter adds RotateAroundAxis and whose exit removes it.
+            var craft = new GameObject("Sign").AddComponent<CraftObject>();
+            craft.transform.position = new Vector3(0, 1, 5);
+            var graph = ScriptableObject.CreateInstance<BaseGraph>();
+            var target = new CodeCraftNode { Reference = craft };
+            var enter = new CursorEnterEventNode { Mode = CursorTriggerMode.Server, Distance = 10 };
+            var exit = new CursorExitEventNode { Mode = CursorTriggerMode.Server, Distance = 10 };
+            var add = new AddComponentNode { World = DORVILINComponentWorld.Both };
+            var remove = new RemoveComponentNode { World = DORVILINComponentWorld.Both };
+            var data = new RotateAroundAxisDataNode { Axis = Vector3.up, Speed = 90f };
+            graph.nodes.AddRange(new BaseNode[] { add, remove, data, enter, exit, target });
+            foreach (var (evt, command) in new (BaseNode, BaseNode)[] { (enter, add), (exit, remove) })
+            {
+                Link(graph, target, "Entity", evt, "Source");
+                Link(graph, target, "Entity", command, "Target");
+                Link(graph, evt, "Exec", command, "Exec");
+                Link(graph, data, "Value", command, "Value");
+            }
+            graph.Deserialize();
+            var scenario = new GameObject("Scenario").AddComponent<CodeCraftScenario>();
+            typeof(CodeCraftScenario).GetField("_graphInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(scenario, graph);
+            BakingUtility.BakeGameObjects(worlds.Server, scenario.gameObject, craft.gameObject);
+            var (player, character) = ClickAndCarryTests.Player(S, new float3(0, 1, 0), quaternion.identity);
+            worlds.Tick(3);
+            var sign = Assert.Single(ProgramWorlds.Query(S, typeof(Overrides)).ToEntityArray(Allocator.Temp).ToArray());
+            void Hover(float distance) => S.SetComponentData(player, new FirstPersonPlayerCommands { HoverTarget = sign, HoverDistance = distance });
+            bool Spinning() => S.HasComponent<RotateAroundAxis>(sign);
+
+            Hover(8.5f); // the server's own ray meets the sign at 4.5 m
+            worlds.Tick(2);
+            Assert.False(Spinning());
+            Hover(4.5f);
+            worlds.Tick(12); // a refused claim is looked at again after the retry interval
+            Assert.True(Spinning());
+            Assert.Equal(90f, S.GetComponentData<RotateAroundAxis>(sign).Speed);
+
+            // The player turns away while the client still claims the sign: the server drops the hover and the exit fires.
+            var view = S.GetComponentData<FirstPersonCharacterComponent>(character).ViewEntity;
+            S.SetComponentData(view, new LocalToWorld { Value = float4x4.TRS(new float3(0, 1, 0), quaternion.RotateY(math.PI / 2), 1) });
+            worlds.Tick(2);
+            Assert.False(Spinning());
+        }
+    }
+}
