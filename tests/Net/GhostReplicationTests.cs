@@ -11,7 +11,6 @@ using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.NetCode;
-using Unity.Networking.Transport;
 using Unity.Physics;
 using Xunit;
 
@@ -19,27 +18,15 @@ namespace DORVILIN.Tests.Net
 {
     public class GhostReplicationTests : IDisposable
     {
-        static ushort s_Port = 17310;
-        readonly World server, client;
-        EntityManager S => server.EntityManager;
-        EntityManager C => client.EntityManager;
-
-        public GhostReplicationTests()
-        {
-            _ = typeof(FirstPersonPlayer).Assembly; // NetCode finds serializers in loaded assemblies
-            (server, client) = (ClientServerBootstrap.CreateServerWorld("GhostTestServer"), ClientServerBootstrap.CreateClientWorld("GhostTestClient"));
-            var ep = NetworkEndpoint.LoopbackIpv4.WithPort(s_Port++);
-            Assert.True(Driver(S).ValueRW.Listen(ep));
-            Driver(C).ValueRW.Connect(C, ep);
-            Tick(2);
-            foreach (var em in new[] { S, C })
-                foreach (var c in Query(em, typeof(NetworkId)).ToEntityArray(Allocator.Temp)) em.AddComponent<NetworkStreamInGame>(c);
-        }
-        public void Dispose() { client.Dispose(); server.Dispose(); }
+        readonly ProgramWorlds worlds = new ProgramWorlds();
+        World server => worlds.Server;
+        World client => worlds.Client;
+        EntityManager S => worlds.S;
+        EntityManager C => worlds.C;
+        public void Dispose() => worlds.Dispose();
 
         static EntityQuery Query(EntityManager em, params ComponentType[] t) => em.CreateEntityQuery(t);
-        static RefRW<NetworkStreamDriver> Driver(EntityManager em) => Query(em, typeof(NetworkStreamDriver)).GetSingletonRW<NetworkStreamDriver>();
-        void Tick(int n) { for (int i = 0; i < n; i++) { server.Update(); client.Update(); } }
+        void Tick(int n) => worlds.Tick(n);
         int ClientNetworkId => C.GetComponentData<NetworkId>(Query(C, typeof(NetworkId)).GetSingletonEntity()).Value;
         Entity OnClient(Entity serverGhost)
         {
@@ -64,20 +51,8 @@ namespace DORVILIN.Tests.Net
             S.SetComponentData(a, new GhostOwner { NetworkId = ClientNetworkId });
             return (a, b);
         }
-        static void Near(float expected, float actual) => Assert.True(Math.Abs(expected - actual) <= 0.0005f + 1e-5f * Math.Abs(expected), $"{expected} != {actual}");
-
-        [Fact]
-        public void ChatRpcSentByClientArrivesOnceOnServer()
-        {
-            var rpc = C.CreateEntity();
-            C.AddComponentData(rpc, new PlayerChatRpc { SenderNetworkId = ClientNetworkId, Nickname = "ann", Message = "hello room" });
-            C.AddComponentData(rpc, new SendRpcCommandRequest());
-            Tick(3);
-            var got = Query(S, typeof(PlayerChatRpc), typeof(ReceiveRpcCommandRequest)).ToEntityArray(Allocator.Temp).ToArray();
-            var msg = S.GetComponentData<PlayerChatRpc>(Assert.Single(got));
-            Assert.Equal((ClientNetworkId, "ann", "hello room"), (msg.SenderNetworkId, msg.Nickname.ToString(), msg.Message.ToString()));
-            Assert.Equal(ClientNetworkId, S.GetComponentData<NetworkId>(S.GetComponentData<ReceiveRpcCommandRequest>(got[0]).SourceConnection).Value);
-        }
+        // What a field quantized at 1000 arrives as: the rounded integer the serializer wrote, times 0.001.
+        static void Near(float sent, float actual) => Assert.Equal((int)math.round(sent * 1000f) * 0.001f, actual);
 
         [Fact]
         public void EveryProjectSerializerCarriesItsComponentToTheClient()

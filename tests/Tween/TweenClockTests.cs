@@ -2,10 +2,9 @@ using System;
 using TweenDotsGen;
 using TweenDotsGen.Generator;
 using TweenGenDots.Clocks;
-using Unity.Core;
+using DORVILIN.Tests.Net;
 using Unity.Entities;
 using Unity.Mathematics;
-using Unity.NetCode;
 using Xunit;
 
 namespace DORVILIN.Tests.Tween
@@ -14,18 +13,13 @@ namespace DORVILIN.Tests.Tween
     public class TweenClockTests : IDisposable
     {
         const byte Identity = 2; // no easing declared at 2: TweenSingleEasing.SingleEasing returns t
-        readonly World world = ClientServerBootstrap.CreateServerWorld("DORVILIN SERVER WORLD");
-        double time;
-        EntityManager Em => world.EntityManager;
+        readonly ProgramWorlds worlds = new ProgramWorlds();
+        World world => worlds.Server;
+        EntityManager Em => worlds.S;
 
-        public void Dispose() => world.Dispose();
+        public void Dispose() => worlds.Dispose();
 
-        void Frame()
-        {
-            time += 0.25;
-            world.SetTime(new TimeData(time, 0.25f));
-            world.GetExistingSystemManaged<SimulationSystemGroup>().Update();
-        }
+        void Frame() => worlds.Tick(15); // a quarter second of 60 Hz ticks
 
         Entity Pivo(int index)
         {
@@ -73,7 +67,7 @@ namespace DORVILIN.Tests.Tween
             var pivo = Pivo(0);
             var seen = new float[14];
             for (int i = 0; i < seen.Length; i++) { Frame(); seen[i] = Zet(pivo); }
-            Assert.Equal(new[] { 2.5f, 5, 7.5f, 10, 7.5f, 5, 2.5f, 0, 2.5f, 5, 7.5f, 10, 10, 10 }, seen);
+            Assert.Equal(new[] { 2.5f, 5, 7.5f, 10, 7.5f, 5, 2.5f, 0, 2.5f, 5, 7.5f, 10, 10, 10 }, Array.ConvertAll(seen, v => MathF.Round(v, 3)));
             Assert.False(Em.IsComponentEnabled<TweenClockComponents>(clock));
             Assert.Equal(0, Em.GetComponentData<TweenClockLoopCount>(clock).Count);
         }
@@ -93,7 +87,7 @@ namespace DORVILIN.Tests.Tween
             Assert.Equal(3f, Zet(first), 4);   // 0.5 + 0 * 0.1 - 0.2
             Assert.Equal(6f, Zet(last), 4);    // 0.5 + 3 * 0.1 - 0.2
             Assert.Equal(0f, Zet(outside), 4);
-            world.Dispose();
+            worlds.Dispose();
             blob.Dispose();
         }
 
