@@ -1,16 +1,29 @@
+using System;
+using System.Linq;
+using DORVILIN.Bootstrap.Frontend;
+using DORVILIN.Components;
+using DORVILIN.RelaySupport;
+using Unity.CharacterController;
+using Unity.Entities;
+using Unity.Mathematics;
+using Unity.NetCode;
+using Unity.NetCode.Hybrid;
+using Unity.Physics;
+using Unity.Scenes;
+using Unity.Transforms;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using DORVILIN.Bootstrap.Frontend;
 
 namespace DORVILIN.Host
 {
-    // The room scenes: the game scene with its in-game menu (the prefabs it instantiates are UI objects), and the additive content scene.
+    // The room scenes: the game scene with its in-game menu (the prefabs it instantiates are UI objects), and the additive content scene
+    // whose sub-scene holds what the room's baked content holds.
     public static partial class Scenes
     {
         static partial void RegisterRoomScenes()
         {
             SceneManager.RegisterScene("GameRoom", GameRoom);
-            SceneManager.RegisterScene("ContentScene", () => new GameObject("Content"));
+            SceneManager.RegisterScene("ContentScene", Content);
         }
 
         static void GameRoom()
@@ -25,9 +38,51 @@ namespace DORVILIN.Host
             }
             var emotes = menu.GetComponentInChildren<EmoteRadialMenu>();
             Set(emotes, "_emotePrefab", Prefab<EmoteUI>("EmoteSlot", "_icon", "_backGround", "_label", "_button"));
+            // The wheel sits at the screen's centre; its emotes are those the players' presentation shows (every command but ShowPosition).
+            var center = (RectTransform)Ui(emotes, "_center", typeof(RectTransform));
+            center.position = new Vector3(Screen.width / 2f, Screen.height / 2f);
+            Set(emotes, "_center", center);
+            Set(emotes, "_emotes", Enum.GetValues<PlayerCommandEnum>().Where(c => c != PlayerCommandEnum.ShowPosition).Select(c => new EmoteRadialMenu.EmoteInfo
+                { Command = c, NameLS = new UnityEngine.Localization.LocalizedString("Emotes", c.ToString()), Icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) }).ToList());
             var names = (PlayerNameList)Service(menu.gameObject, typeof(PlayerNameList), "_playerNameList");
             Set(menu, "_playerNameList", names);
             Set(names, "_usernameLinePrefab", Prefab<PlayerNameLine>("PlayerNameLine", "_textLine", "_micIcon", "_videoIcon"));
+        }
+
+        // The content scene: its sub-scene, baked from the room, loads into the game worlds the player and character ghost prefabs
+        // (the character with its presentation prefab, under an inactive holder as prefab assets are), the spawn singleton and the ground.
+        static void Content()
+        {
+            var root = new GameObject("Content");
+            var prefabs = new GameObject("Prefabs");
+            prefabs.transform.SetParent(root.transform, false);
+            prefabs.SetActive(false);
+            var presentation = (PlayerCustomizationApplier)Service(prefabs, typeof(PlayerCustomizationApplier), "PlayerPresentation");
+            presentation.gameObject.AddComponent<RendererModeController>();
+            var pointer = (MeshRenderer)Service(presentation.gameObject, typeof(MeshRenderer), "Pointer");
+            pointer.sharedMaterial = new UnityEngine.Material(Shader.Find("Universal Render Pipeline/Lit"));
+            Set(presentation, "_pointerRenderer", pointer);
+            Service<SubScene>(root).StandInBakedContent = em => Bake(em, presentation.gameObject);
+        }
+
+        static void Bake(EntityManager em, GameObject presentation)
+        {
+            var look = em.CreateEntity();
+            em.AddComponentData(look, new GhostPresentationGameObjectPrefab { Client = presentation });
+            var player = em.CreateEntity(typeof(FirstPersonPlayer), typeof(FirstPersonPlayerCommands), typeof(FirstPersonPlayerNetworkInput), typeof(LocalPlayerInputs), typeof(GhostOwner));
+            em.AddBuffer<InputBufferData<FirstPersonPlayerCommands>>(player);
+            GhostPrefabCreation.ConvertToGhostPrefab(em, player, new GhostPrefabCreation.Config { Name = "Player", DefaultGhostMode = GhostMode.OwnerPredicted, SupportedGhostModes = GhostModeMask.All });
+            var character = em.CreateEntity(typeof(LocalTransform), typeof(KinematicCharacterBody), typeof(CharacterInterpolation), typeof(FirstPersonCharacterComponent),
+                typeof(FirstPersonCharacterControl), typeof(SpawnHold), typeof(GhostOwner));
+            em.SetComponentData(character, LocalTransform.Identity);
+            em.SetComponentData(character, new FirstPersonCharacterComponent { MinViewAngle = -89, MaxViewAngle = 89 });
+            em.SetComponentEnabled<SpawnHold>(character, false);
+            em.AddComponentData(character, new GhostPresentationGameObjectPrefabReference { Prefab = look });
+            GhostPrefabCreation.ConvertToGhostPrefab(em, character, new GhostPrefabCreation.Config { Name = "Character", DefaultGhostMode = GhostMode.OwnerPredicted, SupportedGhostModes = GhostModeMask.All });
+            em.AddComponentData(em.CreateEntity(), new PlayerPrefab { Player = player, Character = character });
+            var ground = em.CreateEntity();
+            em.AddComponentData(ground, new PhysicsCollider { Value = Unity.Physics.BoxCollider.Create(new BoxGeometry { Size = new float3(100, 1, 100), Orientation = quaternion.identity }) });
+            em.AddComponentData(ground, LocalTransform.FromPosition(new float3(0, -0.5f, 0)));
         }
 
         // A prefab asset: a UI object with the component and a child for each named UI part it references.

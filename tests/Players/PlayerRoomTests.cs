@@ -1,199 +1,112 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using DORVILIN.Bootstrap;
 using DORVILIN.Chat;
 using DORVILIN.Components;
-using DORVILIN.RelaySupport;
-using Draviro;
-using Unity.CharacterController;
+using DORVILIN.Host;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.NetCode;
-using Unity.Networking.Transport;
-using Unity.Physics;
+using Unity.NetCode.Hybrid;
 using Unity.Transforms;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-namespace DORVILIN.Tests.Players
+namespace DORVILIN.Tests.Room
 {
-    public class PlayerRoomTests : IDisposable
+    // The host's own player in the seeded room, entered from the hub: spawned from the room's content, moved, chatting and emoting through the in-game menu.
+    [Collection("Room")]
+    public class PlayerRoomTests
     {
-        static ushort s_Port = 17410;
-        readonly World server;
-        readonly World[] clients;
-        readonly List<(int id, string nick, string text)> chat = new();
-        readonly Action<int, string, string> onChat;
-
-        public PlayerRoomTests()
+        // In the room once the in-game menu counts the host's own player (it counts once it is set up).
+        public PlayerRoomTests(RoomFixture app)
         {
-            _ = typeof(FirstPersonPlayer).Assembly;
-            server = ClientServerBootstrap.CreateServerWorld("PlayersServer");
-            clients = new[] { ClientServerBootstrap.CreateClientWorld("PlayersClientA"), ClientServerBootstrap.CreateClientWorld("PlayersClientB") };
-            server.GetExistingSystemManaged<ServerInfoUpdateSystem>().Enabled = false; // room-info upload to the backend: not part of this room
-            BootstrapTools.InjectSystem(TypeManager.GetSystemTypeIndex<MetaversBeforePredictionServerSimulationSystems>(), server);
-            BootstrapTools.InjectSystem(TypeManager.GetSystemTypeIndex<DORVILIN.Systems.SpawnHoldServerSystem>(), server);
-            Setup(server.EntityManager);
-            var ground = server.EntityManager.CreateEntity();
-            server.EntityManager.AddComponentData(ground, new PhysicsCollider { Value = Unity.Physics.BoxCollider.Create(new BoxGeometry { Size = new float3(100, 1, 100), Orientation = quaternion.identity }) });
-            server.EntityManager.AddComponentData(ground, LocalTransform.FromPosition(new float3(0, -0.5f, 0)));
-            var names = new[] { ("ann", "FF8800"), ("bob", "0088FF") };
-            for (int i = 0; i < clients.Length; i++)
-            {
-                BootstrapTools.InjectSystem(TypeManager.GetSystemTypeIndex<MetaversClientSimulationSystems>(), clients[i]);
-                Setup(clients[i].EntityManager);
-                Single(clients[i].EntityManager, new UserInfo { userName = names[i].Item1, userCustomizationColor = names[i].Item2 });
-            }
-            var ep = NetworkEndpoint.LoopbackIpv4.WithPort(s_Port++);
-            Assert.True(Driver(server.EntityManager).ValueRW.Listen(ep));
-            foreach (var c in clients) Driver(c.EntityManager).ValueRW.Connect(c.EntityManager, ep);
-            onChat = (id, nick, text) => chat.Add((id, nick, text));
-            ChatEvents.MessageReceived += onChat;
-            Tick(8);
-            foreach (var c in clients)
-                foreach (var character in Query(c.EntityManager, typeof(FirstPersonCharacterControl)).ToEntityArray(Allocator.Temp))
-                    c.EntityManager.AddComponentObject(character, Presentation());
-            Tick(2);
+            app.Host();
+            Assert.True(RoomFixture.RunUntil(() => Own(Client) != Entity.Null && Presentation() != null && Program.Run("tree GameMenu/_playersCountText").Contains("\"1 ")),
+                "the host's player never spawned");
         }
 
-        public void Dispose()
-        {
-            ChatEvents.MessageReceived -= onChat;
-            NetCodeWorlds.ClientWorld = null;
-            foreach (var c in clients) c.Dispose();
-            server.Dispose();
-        }
-
-        static void Single<T>(EntityManager em, T value) where T : unmanaged, IComponentData => em.AddComponentData(em.CreateEntity(), value);
-        static EntityQuery Query(EntityManager em, params ComponentType[] t) => em.CreateEntityQuery(t);
-        static RefRW<NetworkStreamDriver> Driver(EntityManager em) => Query(em, typeof(NetworkStreamDriver)).GetSingletonRW<NetworkStreamDriver>();
-        void Tick(int n) { for (int i = 0; i < n; i++) { server.Update(); foreach (var c in clients) c.Update(); } }
+        static World Client => NetCodeWorlds.ClientWorld;
+        static World Server => NetCodeWorlds.ServerWorld;
+        static Entity[] Players(World w) => w.EntityManager.CreateEntityQuery(typeof(FirstPersonPlayer)).ToEntityArray(Allocator.Temp).ToArray();
+        static Entity Own(World w) => Players(w).FirstOrDefault(e => !w.IsClient() || w.EntityManager.IsComponentEnabled<GhostOwnerIsLocal>(e));
+        static Entity Character(World w) => w.EntityManager.GetComponentData<FirstPersonPlayer>(Own(w)).ControlledCharacter;
+        static float3 Position(World w) => w.EntityManager.GetComponentData<LocalTransform>(Character(w)).Position;
+        static float3 Flat(float3 p) => new float3(p.x, 0, p.z);
+        static PlayerCustomizationApplier Presentation() =>
+            Client.GetExistingSystemManaged<GhostPresentationGameObjectSystem>().GetGameObjectForEntity(Client.EntityManager, Character(Client))?.GetComponent<PlayerCustomizationApplier>();
         static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
-        static void Set(object o, string name, object value) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
-
-        static void Setup(EntityManager em)
-        {
-            var player = em.CreateEntity(typeof(FirstPersonPlayer), typeof(FirstPersonPlayerCommands), typeof(FirstPersonPlayerNetworkInput), typeof(LocalPlayerInputs), typeof(GhostOwner));
-            em.AddBuffer<InputBufferData<FirstPersonPlayerCommands>>(player);
-            GhostPrefabCreation.ConvertToGhostPrefab(em, player, new GhostPrefabCreation.Config { Name = "RoomPlayer", DefaultGhostMode = GhostMode.OwnerPredicted, SupportedGhostModes = GhostModeMask.All });
-            var character = em.CreateEntity(typeof(LocalTransform), typeof(KinematicCharacterBody), typeof(CharacterInterpolation), typeof(FirstPersonCharacterComponent), typeof(FirstPersonCharacterControl), typeof(SpawnHold), typeof(GhostOwner));
-            em.SetComponentData(character, LocalTransform.FromPosition(new float3(0, 0.2f, 0)));
-            em.SetComponentData(character, new FirstPersonCharacterComponent { MinViewAngle = -89, MaxViewAngle = 89 });
-            em.SetComponentEnabled<SpawnHold>(character, false);
-            GhostPrefabCreation.ConvertToGhostPrefab(em, character, new GhostPrefabCreation.Config { Name = "RoomCharacter", DefaultGhostMode = GhostMode.OwnerPredicted, SupportedGhostModes = GhostModeMask.All });
-            Single(em, new PlayerPrefab { Player = player, Character = character });
-            Single(em, new SceneLoaded { isLoaded = true });
-        }
-
-        static GameObject Presentation()
-        {
-            var go = new GameObject("PlayerPresentation");
-            go.SetActive(false);
-            var applier = go.AddComponent<PlayerCustomizationApplier>();
-            var canvas = new GameObject("Emote").AddComponent<Canvas>();
-            Set(applier, "_renderers", new Renderer[0]);
-            var pointer = new GameObject("Pointer").AddComponent<MeshRenderer>();
-            pointer.sharedMaterial = new UnityEngine.Material(Shader.Find("Universal Render Pipeline/Lit"));
-            Set(applier, "_pointerRenderer", pointer);
-            Set(applier, "_canvasEmote", canvas);
-            Set(applier, "_emoteImage", canvas.gameObject.AddComponent<Image>());
-            Set(applier, "_happySprite", Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));
-            var modes = go.AddComponent<RendererModeController>();
-            Set(modes, "renderers", new List<Renderer>());
-            go.SetActive(true);
-            return go;
-        }
-
-        int NetworkIdOf(World w) => w.EntityManager.GetComponentData<NetworkId>(Query(w.EntityManager, typeof(NetworkId)).GetSingletonEntity()).Value;
-        Entity[] Players(World w) => Query(w.EntityManager, typeof(FirstPersonPlayer)).ToEntityArray(Allocator.Temp).ToArray();
-        FirstPersonPlayer PlayerOf(World w, int networkId) => Players(w).Select(e => w.EntityManager.GetComponentData<FirstPersonPlayer>(e))
-            .Single(p => w.EntityManager.GetComponentData<GhostOwner>(p.ControlledCharacter).NetworkId == networkId);
-        PlayerCustomizationApplier ApplierOf(World w, int networkId) => w.EntityManager.GetComponentObject<GameObject>(PlayerOf(w, networkId).ControlledCharacter).GetComponent<PlayerCustomizationApplier>();
 
         [Fact]
-        public void BothPlayersSpawnOnceAndEachClientSeesTheOthersNameAndColour()
+        public void PlayerSpawnsOnceOnServerAndClientWithNicknameAndColourInTheNamesList()
         {
-            Assert.Equal(2, Players(server).Length);
-            Assert.Equal(2, Query(server.EntityManager, typeof(FirstPersonCharacterControl)).CalculateEntityCount());
-            var (a, b) = (clients[0], clients[1]);
-            var bobSeenByAnn = PlayerOf(a, NetworkIdOf(b));
-            var annSeenByBob = PlayerOf(b, NetworkIdOf(a));
-            Assert.Equal(("bob", "0088FF"), (bobSeenByAnn.UserName.ToString(), bobSeenByAnn.CustomizationColor.ToString()));
-            Assert.Equal(("ann", "FF8800"), (annSeenByBob.UserName.ToString(), annSeenByBob.CustomizationColor.ToString()));
-            Assert.True(a.EntityManager.HasComponent<NonOwnerCharacterInitialized>(bobSeenByAnn.ControlledCharacter));
-            Assert.True(a.EntityManager.HasComponent<OwnerCharacterInitialized>(PlayerOf(a, NetworkIdOf(a)).ControlledCharacter));
-            Assert.Equal(new Color(0, 0x88 / 255f, 1f, 1f), Field<Renderer>(ApplierOf(a, NetworkIdOf(b)), "_pointerRenderer").material.color);
-            Assert.Equal(new Color(1f, 0x88 / 255f, 0, 1f), Field<Renderer>(ApplierOf(b, NetworkIdOf(a)), "_pointerRenderer").material.color);
+            var settings = ServiceLocator.Resolve<UserSettings>();
+            string nick = settings.GetNicknamePrefs(), colour = ColorUtility.ToHtmlStringRGB(settings.GetCustomizationColor());
+            Assert.Equal((1, 1), (Players(Server).Length, Players(Client).Length));
+            var player = Client.EntityManager.GetComponentData<FirstPersonPlayer>(Own(Client));
+            Assert.Equal((nick, colour), (player.UserName.ToString(), player.CustomizationColor.ToString()));
+            Assert.True(RoomFixture.RunUntil(() => Program.Run("tree GameMenu").Contains("\"" + nick + "\"")), "the names list never showed the nickname");
+            Assert.Equal(colour, ColorUtility.ToHtmlStringRGB(Field<Renderer>(Presentation(), "_pointerRenderer").material.color));
         }
 
         [Fact]
-        public void MoveInputMovesTheOwnersCharacterOnServerAndTheOtherClientSeesIt()
+        public void HeldMoveKeyMovesTheCharacterOnTheGround()
         {
-            var (a, b) = (clients[0], clients[1]);
-            var id = NetworkIdOf(a);
-            var serverCharacter = PlayerOf(server, id).ControlledCharacter;
-            var start = server.EntityManager.GetComponentData<LocalTransform>(serverCharacter).Position;
-            var ownPlayer = Players(a).Single(e => a.EntityManager.IsComponentEnabled<GhostOwnerIsLocal>(e));
-            for (int i = 0; i < 20; i++)
-            {
-                a.EntityManager.SetComponentData(ownPlayer, new FirstPersonPlayerCommands { MoveInput = new float2(0, 1) });
-                Tick(1);
-            }
-            var moved = server.EntityManager.GetComponentData<LocalTransform>(serverCharacter).Position;
-            Assert.True(moved.z - start.z > 0.5f, $"server character at {moved}");
+            var start = Position(Server);
+            Program.Run("key W 30");
+            Program.Frames(3);
+            var moved = Position(Server);
+            Assert.True(math.distance(Flat(moved), Flat(start)) > 0.5f, $"character went from {start} to {moved}");
             Assert.True(math.abs(moved.y) < 0.01f, $"character left the ground: {moved}");
-            Tick(2);
-            var seen = b.EntityManager.GetComponentData<LocalTransform>(PlayerOf(b, id).ControlledCharacter).Position;
-            Assert.True(seen.z - start.z > 0.5f, $"other client sees {seen}");
+            Assert.True(math.distance(Flat(Position(Client)), Flat(moved)) < 0.5f, $"client sees {Position(Client)}, server {moved}");
         }
 
         [Fact]
-        public void ChatLineReachesBothClientsWithSendersNicknameAndEmptyLineIsNotSent()
+        public void ChatLineArrivesOnceAndAnEmptyOneIsNotSent()
         {
-            NetCodeWorlds.ClientWorld = clients[0];
-            var go = new GameObject("Chat");
-            go.SetActive(false);
-            var controller = go.AddComponent<ChatController>();
-            var sender = go.AddComponent<PlayerMonoCommandSender>();
-            var viewType = typeof(ChatController).GetNestedType("ChatViewRefs", BindingFlags.NonPublic);
-            var view = Activator.CreateInstance(viewType, true);
-            var input = new GameObject("Input").AddComponent<TMPro.TMP_InputField>();
-            var send = new GameObject("Send").AddComponent<Button>();
-            viewType.GetField("InputField").SetValue(view, input);
-            viewType.GetField("SendButton").SetValue(view, send);
-            Set(controller, "_pcView", view);
-            Set(controller, "_sender", sender);
-            Set(controller, "_localNicknameOverride", "ann");
-            go.SetActive(true);
-            controller.OpenForTypingFromButton();
-
-            input.text = "   ";
-            send.onClick.Invoke();
-            Tick(4);
-            Assert.Empty(chat);
-
-            input.text = "hello room";
-            send.onClick.Invoke();
-            Tick(4);
-            var id = NetworkIdOf(clients[0]);
-            Assert.Equal(new[] { (id, "ann", "hello room"), (id, "ann", "hello room") }, chat);
-            Assert.Equal("", input.text);
+            var chat = new List<(int id, string nick, string text)>();
+            void OnChat(int id, string nick, string text) => chat.Add((id, nick, text));
+            ChatEvents.MessageReceived += OnChat;
+            try
+            {
+                const string input = "GameMenu/_chatController/InputField#1";
+                Program.Run("key Return");
+                Program.Run($"type {input}    ");
+                Program.Run("key Return");
+                Program.Frames(4);
+                Assert.Empty(chat);
+                Program.Run($"type {input} hello room");
+                Program.Run("key Return");
+                Program.Frames(4);
+                int id = Client.EntityManager.CreateEntityQuery(typeof(NetworkId)).GetSingleton<NetworkId>().Value;
+                Assert.Equal(new[] { (id, ServiceLocator.Resolve<UserSettings>().GetNicknamePrefs(), "hello room") }, chat);
+                Assert.Contains("InputField#1 [input \"\"]", Program.Run("tree GameMenu/_chatController"));
+            }
+            finally
+            {
+                ChatEvents.MessageReceived -= OnChat;
+                if (Object.FindAnyObjectByType<ChatController>().IsOpen) Program.Run("key Escape");
+            }
         }
 
         [Fact]
-        public void EmoteReachesTheOtherClientsPresentation()
+        public void EmotePickedInTheRadialMenuShowsOnThePlayersPresentation()
         {
-            NetCodeWorlds.ClientWorld = clients[0];
-            new GameObject("Sender").AddComponent<PlayerMonoCommandSender>().SendCommand(PlayerCommandEnum.Happy);
-            Tick(4);
-            var applier = ApplierOf(clients[1], NetworkIdOf(clients[0]));
-            Assert.True(Field<Canvas>(applier, "_canvasEmote").gameObject.activeSelf);
-            Assert.Same(Field<Sprite>(applier, "_happySprite"), Field<Image>(applier, "_emoteImage").sprite);
-            Assert.False(Field<Canvas>(ApplierOf(clients[1], NetworkIdOf(clients[1])), "_canvasEmote").gameObject.activeSelf);
+            Program.Run("key Tab");
+            var menu = Object.FindAnyObjectByType<EmoteRadialMenu>();
+            Assert.True(menu.IsOpen);
+            var center = Field<RectTransform>(menu, "_center");
+            var sad = (RectTransform)center.GetChild(2); // the cancel slot first, then the emotes in order: Happy, Sad …
+            Input.StandInMouse((Vector2)center.position + sad.anchoredPosition);
+            Program.Run("key Mouse0");
+            Program.Frames(4);
+            Assert.False(menu.IsOpen);
+            var shown = Presentation();
+            Assert.True(Field<Canvas>(shown, "_canvasEmote").gameObject.activeSelf);
+            Assert.Same(Field<Sprite>(shown, "_sadSprite"), Field<Image>(shown, "_emoteImage").sprite);
         }
     }
 }

@@ -15,7 +15,13 @@ namespace DORVILIN.Tests.Room
 
         static string Cache(string name) => Path.Combine(Application.persistentDataPath, "archive-cache", name);
 
-        bool EndsWithDialog(string message) => RoomFixture.RunUntil(() => ServiceLocator.Resolve<PanelService>().IsOpen && _app.Log.ToString().Contains(message));
+        // The error dialog shows, and the user dismisses it with its OK button.
+        bool EndsWithDialog(string message)
+        {
+            if (!RoomFixture.RunUntil(() => ServiceLocator.Resolve<PanelService>().IsOpen && _app.Log.ToString().Contains(message))) return false;
+            DORVILIN.Host.Program.Run("click Services/PanelService/_panelParent/_panelPrefab(Clone)/_buttonRoot/_okButtonPrefab(Clone)/_button");
+            return RoomFixture.RunUntil(() => !ServiceLocator.Resolve<PanelService>().IsOpen);
+        }
 
         void InHub()
         {

@@ -21,22 +21,10 @@ namespace DORVILIN.Tests.Room
         public RoomEnterTests(RoomFixture app) => _app = app;
 
         static string Cache(string name) => Path.Combine(Application.persistentDataPath, "archive-cache", name);
-        static bool InRoom => SceneManager.GetActiveScene().name == "GameRoom" && RelayHelper.GetJoinCode().Length == 6;
-        string Rooms() => System.Threading.Tasks.Task.Run(() => new HttpClient().GetStringAsync(_app.Backend.BaseUrl + "Room/GetNotPrivateRooms")).Result;
-
         static bool Connected(World world)
         {
             using var q = world.EntityManager.CreateEntityQuery(typeof(NetworkId));
             return !q.IsEmpty;
-        }
-
-        void Host()
-        {
-            RoomFixture.OnMainThread();
-            if (InRoom) return;
-            Assert.True(ServiceLocator.Resolve<ProjectsRepository>().TryGet("p-harbor", out var project));
-            ServiceLocator.Resolve<GameEnterController>().StartHost(project, true);
-            Assert.True(RoomFixture.RunUntil(() => InRoom && Rooms().Contains(RelayHelper.GetJoinCode())), "the host never landed in the room");
         }
 
         void Enter(string projectId)
@@ -48,18 +36,18 @@ namespace DORVILIN.Tests.Room
         [Fact]
         public void HostingDownloadsUnpacksAndLandsInTheRoomPostedToTheBackend()
         {
-            Host();
+            _app.Host();
             Assert.True(Directory.Exists(Path.Combine(Cache("room"), "Windows")));
             Assert.True(File.Exists(Cache("room.zip")));
             Assert.True(SceneManager.GetSceneByName("ContentScene").isLoaded);
             Assert.True(Connected(NetCodeWorlds.ClientWorld));
-            Assert.Contains("\"projectId\":\"p-harbor\"", Rooms());
+            Assert.Contains("\"projectId\":\"p-harbor\"", _app.Rooms());
         }
 
         [Fact]
         public void SecondClientWorldJoinsTheHostedRoomWithItsCode()
         {
-            Host();
+            _app.Host();
             string code = RelayHelper.GetJoinCode();
             var local = World.All[0];
             var joining = local.GetOrCreateSystemManaged<ConnectingPlayer>();
@@ -78,11 +66,11 @@ namespace DORVILIN.Tests.Room
         [Fact]
         public void ReturnToHubBringsTheHubBack()
         {
-            Host();
+            _app.Host();
             Object.FindAnyObjectByType<GameMenu>().ReturnToFrontend();
             Assert.True(RoomFixture.RunUntil(() => SceneManager.GetActiveScene().name == "folding_hub" && ServiceLocator.Resolve<AppStateMachine>().CurrentState is IdleState), "the hub never came back");
             Assert.DoesNotContain(World.All, w => w.IsClient() || w.IsServer());
-            Assert.DoesNotContain("p-harbor", Rooms());
+            Assert.DoesNotContain("p-harbor", _app.Rooms());
         }
     }
 }

@@ -36,10 +36,19 @@ namespace DORVILIN.Tests.Room
             Program.Start(Backend.BaseUrl);
             Assert.True(RunUntil(() => ServiceLocator.TryResolve(out AppStateMachine m) && m.CurrentState is IdleState), "the hub never became idle");
             Assert.True(RunUntil(() => ServiceLocator.Resolve<ProjectsRepository>().TryGet("p-slow", out _)), "the hub never listed the seeded projects");
-            // Scene data the loading canvas's card needs (a sprite on its card back), as the scene file holds it.
-            var viewer = UnityEngine.Object.FindAnyObjectByType<ModelViewer>(UnityEngine.FindObjectsInactive.Include);
-            var back = (UnityEngine.SpriteRenderer)typeof(ModelViewer).GetField("_cardBack", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(viewer);
-            back.sprite = UnityEngine.Sprite.Create(new UnityEngine.Texture2D(4, 4), new UnityEngine.Rect(0, 0, 4, 4), UnityEngine.Vector2.zero);
+        }
+
+        static bool InRoom => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "GameRoom" && DORVILIN.RelaySupport.RelayHelper.GetJoinCode().Length == 6;
+        public string Rooms() => System.Threading.Tasks.Task.Run(() => new System.Net.Http.HttpClient().GetStringAsync(Backend.BaseUrl + "Room/GetNotPrivateRooms")).Result;
+
+        // Hosts the seeded room from the hub as a user does (unless already in it), until the room is posted to the backend.
+        public void Host()
+        {
+            OnMainThread();
+            if (InRoom) return;
+            Assert.True(ServiceLocator.Resolve<ProjectsRepository>().TryGet("p-harbor", out var project));
+            ServiceLocator.Resolve<DORVILIN.Relay.Bootstrap.GameEnterController>().StartHost(project, true);
+            Assert.True(RunUntil(() => InRoom && Rooms().Contains(DORVILIN.RelaySupport.RelayHelper.GetJoinCode())), "the host never landed in the room");
         }
 
         static string Project(string id, string name, string url, long size) =>

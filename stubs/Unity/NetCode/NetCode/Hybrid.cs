@@ -1,4 +1,5 @@
 // Stand-in for Unity NetCode's Hybrid presentation (GhostPresentationGameObjectSystem, GhostAnimationController, GhostPlayableBehaviour): data kept, nothing drawn.
+// A ghost whose prefab references a presentation prefab gets its own instance of the client GameObject, kept as the entity's GameObject and destroyed with it.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -8,12 +9,23 @@ using UnityEngine.Playables;
 
 namespace Unity.NetCode.Hybrid
 {
+    public class GhostPresentationGameObjectPrefab : IComponentData { public GameObject Server; public GameObject Client; }
+    public struct GhostPresentationGameObjectPrefabReference : IComponentData { public Entity Prefab; }
+
     [WorldSystemFilter(WorldSystemFilterFlags.ClientSimulation)]
     [UpdateInGroup(typeof(PresentationSystemGroup))]
     public partial class GhostPresentationGameObjectSystem : SystemBase
     {
+        readonly Dictionary<Entity, GameObject> m_Instances = new Dictionary<Entity, GameObject>();
         protected override void OnUpdate()
         {
+            foreach (var kv in new List<KeyValuePair<Entity, GameObject>>(m_Instances))
+                if (!EntityManager.Exists(kv.Key)) { UnityEngine.Object.Destroy(kv.Value); m_Instances.Remove(kv.Key); }
+            foreach (var e in GetEntityQuery(new EntityQueryDesc { All = new ComponentType[] { typeof(GhostPresentationGameObjectPrefabReference) }, None = new ComponentType[] { typeof(GameObject) } }).ToEntityArray(Unity.Collections.Allocator.Temp))
+            {
+                var prefab = EntityManager.GetComponentObject<GhostPresentationGameObjectPrefab>(EntityManager.GetComponentData<GhostPresentationGameObjectPrefabReference>(e).Prefab).Client;
+                if (prefab != null) EntityManager.AddComponentObject(e, m_Instances[e] = UnityEngine.Object.Instantiate(prefab));
+            }
             foreach (var e in GetEntityQuery(typeof(GameObject)).ToEntityArray(Unity.Collections.Allocator.Temp))
                 foreach (var c in EntityManager.GetComponentObject<GameObject>(e).GetComponents<GhostAnimationController>()) (c.World, c.Entity) = (World, e);
         }
