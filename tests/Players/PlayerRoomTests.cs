@@ -49,7 +49,9 @@ namespace DORVILIN.Tests.Room
             var player = Client.EntityManager.GetComponentData<FirstPersonPlayer>(Own(Client));
             Assert.Equal((nick, colour), (player.UserName.ToString(), player.CustomizationColor.ToString()));
             Assert.True(RoomFixture.RunUntil(() => Program.Run("tree GameMenu").Contains("\"" + nick + "\"")), "the names list never showed the nickname");
-            Assert.Equal(colour, ColorUtility.ToHtmlStringRGB(Field<Renderer>(Presentation(), "_pointerRenderer").material.color));
+            // The character carries the colour its presentation is customized with (applied on the others' screens: the own one is shadows only).
+            Assert.True(RoomFixture.RunUntil(() => Client.EntityManager.HasComponent<PlayerCustomization>(Character(Client))), "the character was never customized");
+            Assert.Equal(colour, Client.EntityManager.GetComponentData<PlayerCustomization>(Character(Client)).Color.ToString());
         }
 
         [Fact]
