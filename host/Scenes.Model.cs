@@ -5,6 +5,7 @@ using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
+using UnityEngine.UI;
 
 namespace DORVILIN.Host
 {
@@ -39,11 +40,19 @@ namespace DORVILIN.Host
                 Set(row, "Label", Ui(go.transform, "Label", typeof(TextMeshProUGUI))); Set(row, "Value", Ui(go.transform, "Value", typeof(TextMeshProUGUI)));
                 rows.Add(row);
             }
+            var open = (OpenEditorButton)Ui(parts[0], "OpenEditor", typeof(OpenEditorButton));
+            Clicks(open, open.OpenEditor);
             return scene;
         }
 
-        // The editor: the viewer's scene, RuntimeModelIo with its gizmos, scene objects, autosave and the inspector column with its sections;
-        // each editor part's references to these objects are set as the scene file sets them.
+        // The hub's way into the model editor: a button whose onClick calls ModelSceneEntryButton.Enter, as the scene file wires it.
+        static void ModelEntry(Transform hub) { var entry = (ModelSceneEntryButton)Ui(hub, "ModelEditorEntry", typeof(ModelSceneEntryButton)); Clicks(entry, entry.Enter); }
+
+        static void Clicks(UnityEngine.Component owner, UnityEngine.Events.UnityAction action) => owner.gameObject.AddComponent<Button>().onClick.AddListener(action);
+
+        // The editor: the viewer's scene, RuntimeModelIo with its gizmos, scene objects, autosave, play mode, the toolbar's Add model and Export,
+        // the inspector column with its sections and the add-component popover; each editor part's references to these objects are set as
+        // the scene file sets them, and each panel's and section's controls sit in rows, which the code shows and hides.
         static void ModelEditor()
         {
             var scene = ModelView();
@@ -51,17 +60,62 @@ namespace DORVILIN.Host
             cam.tag = "MainCamera"; cam.transform.position = new Vector3(0f, 5f, -10f);
             var editor = new GameObject("Editor");
             var parts = new[] { typeof(RuntimeModelIo), typeof(GizmoController), typeof(SceneObjectController), typeof(AutosaveService), typeof(SceneSettings),
-                typeof(ModelInspector), typeof(TransformInspector) }.Select(t => Service(editor, t)).ToList();
+                typeof(ModelInspector), typeof(TransformInspector), typeof(PlayModeController), typeof(ViewerInteractController) }.Select(t => Service(editor, t)).ToList();
             var volume = Service<Volume>(editor);
             volume.sharedProfile = ScriptableObject.CreateInstance<VolumeProfile>();
+            var io = (RuntimeModelIo)parts[0];
+            var toolbar = Ui(scene, "Toolbar", typeof(RectTransform));
+            Clicks(Ui(toolbar, "AddModel", typeof(RectTransform)), io.OnAddModelClicked);
+            Clicks(Ui(toolbar, "Export", typeof(RectTransform)), io.OnExportSceneClicked);
+            foreach (var (field, type) in new[] { ("_move", typeof(MoveTool)), ("_rotate", typeof(RotateTool)), ("_scale", typeof(ScaleTool)) })
+                Set(parts[1], field, Gizmo(parts[1].gameObject, field, type));
             var panel = Ui(scene, "Inspector", typeof(InspectorPanel));
-            parts.AddRange(new[] { Ui(scene, "MaterialPanel", typeof(MaterialPanel)), panel });
-            parts.AddRange(new[] { typeof(MaterialsSection), typeof(CollidersSection), typeof(LightSection), typeof(PostProcessSection), typeof(UseLabelSection) }
-                .Select(t => Ui(panel, t.Name.Replace("Section", ""), t)));
-            var shared = parts.Cast<object>().Concat(new object[] { scene, cam, volume.sharedProfile }).ToArray();
+            parts.AddRange(new[] { Ui(scene, "MaterialPanel", typeof(MaterialPanel)), Ui(scene, "TransformPanel", typeof(TransformPanel)), panel });
+            parts.AddRange(new[] { typeof(MaterialsSection), typeof(CollidersSection), typeof(LightSection), typeof(PostProcessSection), typeof(UseLabelSection),
+                typeof(AddComponentSection), typeof(StateCyclerSection) }.Select(t => Ui(panel, t.Name.Replace("Section", ""), t)));
+            foreach (var owner in parts.Skip(9)) Rows(owner);
+            var popover = Ui(scene, "AddComponentPopover", typeof(AddComponentPopover));
+            var list = (RectTransform)Ui(Ui(popover, "_root", typeof(RectTransform)), "_panel", typeof(RectTransform));
+            Set(popover, "_root", list.parent.gameObject); Set(popover, "_panel", list);
+            foreach (var kind in AuthoringComponents.All) Ui(list, "Add_" + kind.Id, typeof(Button));
+            var shared = parts.Cast<object>().Concat(new object[] { scene, cam, volume.sharedProfile, scene.GetComponentInChildren<ModelAnimationController>() }).ToArray();
             foreach (var owner in parts)
                 foreach (var f in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
                     if (f.IsDefined(typeof(SerializeField)) && shared.FirstOrDefault(o => o.GetType() == f.FieldType) is object o) f.SetValue(owner, o);
+        }
+
+        // A gizmo tool and its rig: an axis handle per arrow (move, scale) with a plane knob per axis pair and a centre cube, each a collider
+        // with its GizmoHandle; the rotate tool's rings are picked by their radius, so its handles only light up.
+        static UnityEngine.Component Gizmo(GameObject parent, string name, Type type)
+        {
+            var tool = Service(parent, type, name);
+            var visual = new GameObject("_visual");
+            visual.transform.SetParent(tool.transform, false);
+            Set(tool, "_visual", visual);
+            foreach (var axis in type == typeof(RotateTool) ? new[] { GizmoAxis.X, GizmoAxis.Y, GizmoAxis.Z } : Enum.GetValues<GizmoAxis>())
+            {
+                var handle = Service(visual, typeof(GizmoHandle), "Handle" + axis);
+                ((GizmoHandle)handle).Axis = axis;
+                if (type == typeof(RotateTool)) continue;
+                var along = axis switch
+                {
+                    GizmoAxis.X => Vector3.right, GizmoAxis.Y => Vector3.up, GizmoAxis.Z => Vector3.forward,
+                    GizmoAxis.XY => new Vector3(1, 1, 0), GizmoAxis.YZ => new Vector3(0, 1, 1), GizmoAxis.XZ => new Vector3(1, 0, 1), _ => Vector3.zero
+                };
+                var box = handle.gameObject.AddComponent<BoxCollider>();
+                bool arrow = axis <= GizmoAxis.Z;
+                box.center = arrow ? along * 0.6f : along * 0.3f;
+                box.size = arrow ? Vector3.one * 0.1f + along * 0.9f : axis == GizmoAxis.Center ? Vector3.one * 0.2f : Vector3.one * 0.02f + along * 0.18f;
+            }
+            return tool;
+        }
+
+        // Each control of a panel or section (a selectable or colour picker) under a row of its own, as the editor's prefabs lay them out.
+        static void Rows(UnityEngine.Component owner)
+        {
+            foreach (var f in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                if (f.IsDefined(typeof(SerializeField)) && (typeof(Selectable).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(ColorPickerHSV)) && f.GetValue(owner) == null)
+                    f.SetValue(owner, Ui(Ui(owner, f.Name.TrimStart('_') + "Row", typeof(RectTransform)), f.Name, f.FieldType));
         }
 
         static UnityEngine.Component Ui(UnityEngine.Component parent, string name, Type type) => Ui(parent.transform, name, type);

@@ -79,6 +79,7 @@ namespace DORVILIN.Host
             Set(colors, "_colors", new[] { ("white", Color.white), ("red", Color.red), ("green", Color.green), ("blue", Color.blue) }
                 .Select(c => new ProfileColorButtonsController.ColorEntry { key = c.Item1, color = c.Item2 }).ToList());
             new GameObject("Graph2DMode").AddComponent<Graph2DModeController>();
+            ModelEntry(links.transform);
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             // The scene's camera is the one tagged MainCamera; the graph's mark prefabs sit under an inactive holder as
             // prefab assets do, and a project mark is clicked through its collider.

@@ -109,6 +109,12 @@ public class ProjectTargetService : IServiceEntry
         if (command == null)
             return;
 
+        if (command.OpenEditor)
+        {
+            ServiceLocator.Resolve<ModelEnterController>().OpenFromLaunchCommand(command);
+            return;
+        }
+
         switch (command.Mode)
         {
             case ProjectLaunchMode.ModelsGallery:
