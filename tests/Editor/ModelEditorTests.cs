@@ -12,7 +12,8 @@ namespace DORVILIN.Tests.Editor
     [Collection("Model")]
     public class ModelEditorTests
     {
-        static void Key(string keys) => Program.Run("key " + keys);
+        // A key press, then a frame with it released (a key still held is not pressed again).
+        static void Key(string keys) { Program.Run("key " + keys); Program.Frames(1); }
 
         static void Mouse(Vector3 world, bool held)
         {
@@ -89,6 +90,7 @@ namespace DORVILIN.Tests.Editor
             Program.Run("pick " + path);
             Program.Run("click ModelScene/Toolbar/Export");
             Assert.True(RunUntil(() => File.Exists(path)));
+            Program.Frames(2);
             io.ClearSceneImmediate();
             Assert.Equal(0, io.Document.ObjectCount);
             AddModels(2, path);
