@@ -93,6 +93,7 @@ namespace DORVILIN.Host
                     var k = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                     var keys = k[0].Split('+').Select(n => Enum.Parse<KeyCode>(n, true)).ToArray();
                     for (int i = k.Length > 1 ? int.Parse(k[1]) : 1; i > 0; i--) { foreach (var key in keys) Input.StandInPressKey(key); Frames(1); }
+                    Frames(1); // released, so that the next key command is a new press
                     return "";
                 case "pick": TriLibCore.SFB.StandaloneFileBrowser.StandInPick(arg.Split(';', StringSplitOptions.RemoveEmptyEntries)); return "";
                 case "quit": Application.Quit(); return "";

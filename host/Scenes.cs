@@ -90,6 +90,7 @@ namespace DORVILIN.Host
                 toggle.group = tabs;
                 Set(links.hubTabsController, tab, toggle);
             }
+            ModelEntry(links.transform);
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             // The scene's camera is the one tagged MainCamera; the graph's mark prefabs sit under an inactive holder as
             // prefab assets do, and a project mark is clicked through its collider.

@@ -112,6 +112,12 @@ public class ProjectTargetService : IServiceEntry
         if (command == null)
             return;
 
+        if (command.OpenEditor)
+        {
+            ServiceLocator.Resolve<ModelEnterController>().OpenFromLaunchCommand(command);
+            return;
+        }
+
         switch (command.Mode)
         {
             case ProjectLaunchMode.ModelsGallery:
