@@ -29,26 +29,34 @@ namespace DORVILIN.Tests.CodeCraft
         internal static void Link(BaseGraph graph, BaseNode from, string output, BaseNode to, string input)
             => graph.edges.Add(new SerializableEdge { outputNodeGUID = from.GUID, outputFieldName = output, inputNodeGUID = to.GUID, inputFieldName = input });
 
-        // Scenario: CraftObject node -> event node -> Add RotateAroundAxis (World Both) fed by a data node.
-        internal static (GameObject scenario, CraftObject craft) Scenario<TEvent>(Action<TEvent> setup = null) where TEvent : CommandEventNode, new()
+        // A CodeCraftScenario whose graph targets the CraftObject: each chain is event node -> command node, fed by a data node if given.
+        internal static GameObject Scenario(CraftObject craft, params (CommandEventNode evt, ComponentCommandNode command, BaseNode data)[] chains)
         {
-            var craft = new GameObject("Spinner").AddComponent<CraftObject>();
             var graph = ScriptableObject.CreateInstance<BaseGraph>();
             var target = new CodeCraftNode { Reference = craft };
-            var evt = new TEvent();
-            setup?.Invoke(evt);
-            var add = new AddComponentNode { World = DORVILINComponentWorld.Both };
-            var data = new RotateAroundAxisDataNode { Axis = Vector3.up, Speed = 90f };
-            graph.nodes.AddRange(new BaseNode[] { add, data, evt, target });
-            Link(graph, target, "Entity", evt, "Source");
-            Link(graph, target, "Entity", add, "Target");
-            Link(graph, evt, "Exec", add, "Exec");
-            Link(graph, data, "Value", add, "Value");
+            foreach (var (evt, command, data) in chains)
+            {
+                graph.nodes.AddRange(data == null ? new BaseNode[] { command, evt } : new BaseNode[] { command, data, evt });
+                Link(graph, target, "Entity", evt, "Source");
+                Link(graph, target, "Entity", command, "Target");
+                Link(graph, evt, "Exec", command, "Exec");
+                if (data != null) Link(graph, data, "Value", command, "Value");
+            }
+            graph.nodes.Add(target);
             graph.Deserialize();
             var scenario = new GameObject("Scenario");
             var authoring = scenario.AddComponent<CodeCraftScenario>();
             typeof(CodeCraftScenario).GetField("_graphInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(authoring, graph);
-            return (scenario, craft);
+            return scenario;
+        }
+
+        // Scenario: CraftObject node -> event node -> Add RotateAroundAxis (World Both) fed by a data node.
+        internal static (GameObject scenario, CraftObject craft) Scenario<TEvent>(Action<TEvent> setup = null) where TEvent : CommandEventNode, new()
+        {
+            var craft = new GameObject("Spinner").AddComponent<CraftObject>();
+            var evt = new TEvent();
+            setup?.Invoke(evt);
+            return (Scenario(craft, (evt, new AddComponentNode { World = DORVILINComponentWorld.Both }, new RotateAroundAxisDataNode { Axis = Vector3.up, Speed = 90f })), craft);
         }
 
         Entity[] With<T>() => S.CreateEntityQuery(typeof(T)).ToEntityArray(Allocator.Temp).ToArray();
@@ -97,6 +105,26 @@ namespace DORVILIN.Tests.CodeCraft
             Tick(1); // the server's ActionKeys and OverrideComponents systems hand the event on and carry out its commands in one tick
             Assert.Empty(S.GetBuffer<ActionOverrideEvent>(instance).AsNativeArray().ToArray());
             Assert.Equal(90f, S.GetComponentData<RotateAroundAxis>(instance).Speed);
+        }
+
+        [Fact]
+        public void ClearBufferNodeEmptiesTheInstancesBufferWhenItsEventArrives()
+        {
+            // OnStart adds a WaypointBuffer to the instance; a click clears it.
+            var craft = new GameObject("Route").AddComponent<CraftObject>();
+            uint waypoints = ComponentCodecs.GetTypeId<WaypointBuffer>();
+            var scenario = Scenario(craft, (new StartEventNode(), new AddBufferNode { World = DORVILINComponentWorld.Both, TypeId = waypoints }, null),
+                (new RaycastEventNode(), new ClearBufferNode { World = DORVILINComponentWorld.Both, TypeId = waypoints }, null));
+            BakingUtility.BakeGameObjects(server, scenario, craft.gameObject);
+            Tick(3);
+            var instance = Instance();
+            S.GetBuffer<WaypointBuffer>(instance).Add(new WaypointBuffer { Position = new float3(0, 0, 5) });
+            S.GetBuffer<WaypointBuffer>(instance).Add(new WaypointBuffer { Position = new float3(5, 0, 5) });
+
+            S.GetBuffer<ActionOverrideEventForInput>(Assert.Single(With<ActionOverrideEventForInput>())).Add(new ActionOverrideEventForInput(ActionType.Raycast, 0, craft.GetInstanceID()));
+            Tick(1);
+            Assert.True(S.HasBuffer<WaypointBuffer>(instance));
+            Assert.Equal(0, S.GetBuffer<WaypointBuffer>(instance).Length);
         }
 
         [Fact]

@@ -5,7 +5,6 @@ using DORVILIN.Components;
 using DORVILIN.Core.Components;
 using DORVILIN.Mechanics.Components;
 using DORVILIN.Tests.Net;
-using GraphProcessor;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
@@ -29,25 +28,11 @@ namespace DORVILIN.Tests.Mechanics
             // A CraftObject whose server-side cursor enter adds RotateAroundAxis and whose exit removes it.
             var craft = new GameObject("Sign").AddComponent<CraftObject>();
             craft.transform.position = new Vector3(0, 1, 5);
-            var graph = ScriptableObject.CreateInstance<BaseGraph>();
-            var target = new CodeCraftNode { Reference = craft };
             var enter = new CursorEnterEventNode { Mode = CursorTriggerMode.Server, Distance = 10 };
             var exit = new CursorExitEventNode { Mode = CursorTriggerMode.Server, Distance = 10 };
-            var add = new AddComponentNode { World = DORVILINComponentWorld.Both };
-            var remove = new RemoveComponentNode { World = DORVILINComponentWorld.Both };
-            var data = new RotateAroundAxisDataNode { Axis = Vector3.up, Speed = 90f };
-            graph.nodes.AddRange(new BaseNode[] { add, remove, data, enter, exit, target });
-            foreach (var (evt, command) in new (BaseNode, BaseNode)[] { (enter, add), (exit, remove) })
-            {
-                Link(graph, target, "Entity", evt, "Source");
-                Link(graph, target, "Entity", command, "Target");
-                Link(graph, evt, "Exec", command, "Exec");
-                Link(graph, data, "Value", command, "Value");
-            }
-            graph.Deserialize();
-            var scenario = new GameObject("Scenario").AddComponent<CodeCraftScenario>();
-            typeof(CodeCraftScenario).GetField("_graphInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(scenario, graph);
-            BakingUtility.BakeGameObjects(worlds.Server, scenario.gameObject, craft.gameObject);
+            RotateAroundAxisDataNode Spin() => new RotateAroundAxisDataNode { Axis = Vector3.up, Speed = 90f };
+            var scenario = Scenario(craft, (enter, new AddComponentNode { World = DORVILINComponentWorld.Both }, Spin()), (exit, new RemoveComponentNode { World = DORVILINComponentWorld.Both }, Spin()));
+            BakingUtility.BakeGameObjects(worlds.Server, scenario, craft.gameObject);
             var (player, character) = ClickAndCarryTests.Player(S, new float3(0, 1, 0), quaternion.identity);
             worlds.Tick(3);
             var sign = Assert.Single(ProgramWorlds.Query(S, typeof(Overrides)).ToEntityArray(Allocator.Temp).ToArray());
