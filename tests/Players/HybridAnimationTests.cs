@@ -6,7 +6,6 @@ using Unity.Collections;
 using Unity.Entities;
 using Unity.NetCode;
 using Unity.NetCode.Hybrid;
-using Unity.Networking.Transport;
 using UnityEngine;
 using UnityEngine.Playables;
 using Xunit;
@@ -29,16 +28,9 @@ namespace DORVILIN.Tests.Players
         public void InAirPhaseSetOnServerReachesTheClientsPlayable()
         {
             _ = typeof(InAirGhostPlayableBehaviour).Assembly;
-            using var server = ClientServerBootstrap.CreateServerWorld("InAirServer");
-            using var client = ClientServerBootstrap.CreateClientWorld("InAirClient");
-            var (S, C) = (server.EntityManager, client.EntityManager);
-            void Tick(int n) { for (int i = 0; i < n; i++) { server.Update(); client.Update(); } }
-            var ep = NetworkEndpoint.LoopbackIpv4.WithPort(17390);
-            Assert.True(Query(S, typeof(NetworkStreamDriver)).GetSingletonRW<NetworkStreamDriver>().ValueRW.Listen(ep));
-            Query(C, typeof(NetworkStreamDriver)).GetSingletonRW<NetworkStreamDriver>().ValueRW.Connect(C, ep);
-            Tick(2);
-            foreach (var em in new[] { S, C })
-                foreach (var c in Query(em, typeof(NetworkId)).ToEntityArray(Allocator.Temp)) em.AddComponent<NetworkStreamInGame>(c);
+            using var worlds = new DORVILIN.Tests.Net.ProgramWorlds();
+            var (S, C, client) = (worlds.S, worlds.C, worlds.Client);
+            void Tick(int n) => worlds.Tick(n);
             Prefab(C);
             var ghost = S.Instantiate(Prefab(S));
             S.SetComponentData(ghost, new FirstPersonCharacterControl { OnGround = 0 });
