@@ -51,6 +51,15 @@ namespace DORVILIN.Tests.Editor
         }
 
         [Fact]
+        public void ALaunchCommandInEditorModeOpensTheEditorOnceTheHubFocusesItsProject()
+        {
+            ToHub();
+            // The launcher hands a running program its launch command through the shared command file.
+            File.WriteAllText(FileListener.GetSharedFilePath(), "{\"projectId\":\"m-triangle\",\"mode\":\"editor\"}");
+            Assert.True(RunUntil(() => Io != null, 30000));
+        }
+
+        [Fact]
         public void CtrlGGroupsAndCtrlShiftGUngroupsAndBothUndo()
         {
             var io = OpenEditor();

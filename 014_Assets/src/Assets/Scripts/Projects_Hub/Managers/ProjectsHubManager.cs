@@ -328,7 +328,10 @@ public class ProjectsHubManager : MonoBehaviour
         if (_isDestroyed)
             return;
 
-        FocusProjectExternal(projectId);
+        if (ServiceLocator.TryResolve(out ProjectTargetService targets) && targets.HasPendingTarget())
+            targets.TryApplyPendingTarget();
+        else
+            FocusProjectExternal(projectId);
     }
 
     public void FocusProject(string projectIdOrUrl)
