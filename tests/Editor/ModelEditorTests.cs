@@ -95,6 +95,7 @@ namespace DORVILIN.Tests.Editor
             AddModels(2, TwoMeshGlb("Left"), TwoMeshGlb("Right"));
             Key("LeftControl+A");
             Key("LeftControl+G");
+            io.Document.Models[1].Root.transform.position = new Vector3(-4f, 0f, 1f);
             string path = Path.Combine(Directory.CreateTempSubdirectory("export").FullName, "scene.glb");
             Program.Run("pick " + path);
             Program.Run("click ModelScene/Toolbar/Export");
@@ -106,6 +107,7 @@ namespace DORVILIN.Tests.Editor
             Assert.True(RunUntil(() => io.Document.Groups.Count == 1));
             Assert.Equal(new[] { "Left", "Right" }, io.Document.Models.Select(m => m.DisplayName).ToArray());
             Assert.All(io.Document.Models, m => Assert.Equal(2, m.Root.GetComponentsInChildren<MeshFilter>().Length));
+            Assert.Equal(new Vector3(-4f, 0f, 1f), io.Document.Models[1].Root.transform.position);
             Assert.Same(io.Document.Groups[0], io.Document.ParentGroupOf(io.Document.Models[0]));
         }
 

@@ -50,6 +50,8 @@ public static class SceneGlbImporter
         // Re-stage children: detach the loaded meshes from the wrapper and register
         // them as editor-managed wrappers.
         var wrapper = result.Wrapper;
+        // The loader grounds and centres a model; a scene's nodes keep the places they were exported at.
+        wrapper.transform.localPosition = Vector3.zero;
         var stageRoot = wrapper.transform;
 
         // Group export wrapper: a GLB with several nodes may load under a single-root
