@@ -1,4 +1,5 @@
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using DORVILIN.Host;
 using UnityEngine;
@@ -57,6 +58,17 @@ namespace DORVILIN.Tests.Editor
             // The launcher hands a running program its launch command through the shared command file.
             File.WriteAllText(FileListener.GetSharedFilePath(), "{\"projectId\":\"m-triangle\",\"mode\":\"editor\"}");
             Assert.True(RunUntil(() => Io != null, 30000));
+        }
+
+        [Fact]
+        public void AZipHoldingOneModelAddsItAsOneModel()
+        {
+            var io = OpenEditor();
+            string zip = Path.Combine(Directory.CreateTempSubdirectory("zip").FullName, "model.zip");
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            using (var w = new StreamWriter(archive.CreateEntry("inner/tri.obj").Open())) w.Write("v 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n");
+            AddModels(1, zip);
+            Assert.Equal(3, Assert.Single(io.Document.Models[0].Root.GetComponentsInChildren<MeshFilter>()).sharedMesh.vertexCount);
         }
 
         [Fact]

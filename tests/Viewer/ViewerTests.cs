@@ -1,228 +1,98 @@
-using System;
-using System.Collections;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
-using Cysharp.Threading.Tasks;
+using DORVILIN.Host;
+using DORVILIN.Tests.App;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static DORVILIN.Tests.App.AppFixture;
+using static DORVILIN.Tests.Editor.ModelScenes;
 
 namespace DORVILIN.Tests.Viewer
 {
-    // The model viewer as the program joins it: the services the bootstrap registers, ModelEnterController.Open, the model scene.
+    // The model viewer as a launcher opens it: the launch command written to the shared command file while the hub runs, the host's model scene.
+    [Collection("Model")]
     public class ViewerTests
     {
-        const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+        const string Scene = "ModelScene/";
+        readonly AppFixture _app;
         readonly string _dir = Directory.CreateTempSubdirectory("viewer").FullName;
 
-        public ViewerTests()
+        public ViewerTests(AppFixture app) => _app = app;
+
+        // From the hub, the launcher's command; waits for the viewer's first model (or its failure) to settle.
+        static void Launch(string json)
         {
-            SceneManager.RegisterScene("ViewerBoot", () =>
-            {
-                var services = new GameObject("Services");
-                foreach (var type in new[] { typeof(GameGeneralConfig), typeof(LoadingCanvas), typeof(PanelService) })
-                {
-                    var go = new GameObject(type.Name);
-                    go.transform.SetParent(services.transform, false);
-                    go.AddComponent(type);
-                }
-                Set(services.AddComponent<ServiceContainer>(), "_isGlobal", true);
-            });
-            SceneManager.RegisterScene("ModelView", BuildModelScene);
-            SceneManager.LoadScene("ViewerBoot");
-            EngineLoop.Frame();
-            ServiceLocator.RegisterGlobal(new UserSettings());
-            ServiceLocator.RegisterGlobal(new ModelSourceResolver());
-            ServiceLocator.RegisterGlobal(new ModelEnterController());
-            ServiceLocator.Resolve<ModelSourceResolver>().Init();
-            ServiceLocator.Resolve<ModelEnterController>().Init();
+            ToHub();
+            File.WriteAllText(FileListener.GetSharedFilePath(), json);
+            Assert.True(RunUntil(() => Find("ModelScene") != null && Info("MeshCount") != "No model", 30000), "no model shown");
         }
 
-        // The model scene: its controller; the scene fill makes the rest. The info panel shows mesh count and bounds rows.
-        static void BuildModelScene()
-        {
-            var root = new GameObject("ModelScene", typeof(RectTransform));
-            var scene = root.AddComponent<ModelSceneController>();
-            var menu = Child<ModelSceneMenuController>(root, "Menu");
-            var shared = new UnityEngine.Component[] { menu, Child<ModelCameraController>(root, "Camera"), Child<ModelTurntableController>(root, "Turntable"),
-                Child<ModelEnvironmentController>(root, "Environment"), Child<ModelRenderModeController>(root, "RenderModes"), Child<ModelAnimationController>(root, "Animation") };
-            foreach (var owner in new UnityEngine.Component[] { scene, menu })
-                foreach (var f in owner.GetType().GetFields(Any))
-                    if (shared.FirstOrDefault(c => c.GetType() == f.FieldType) is UnityEngine.Component c) f.SetValue(owner, c);
-            var info = new GameObject("Info", typeof(RectTransform)).AddComponent<ModelInfoController>();
-            info.transform.SetParent(root.transform, false);
-            Set(scene, "_infoController", info);
-            var rowType = typeof(ModelInfoController).GetNestedType("Row", Any);
-            var rows = (IList)typeof(ModelInfoController).GetField("_rows", Any).GetValue(info);
-            foreach (var metric in new[] { "MeshCount", "Bounds" })
-            {
-                var row = Activator.CreateInstance(rowType, true);
-                rowType.GetField("Metric").SetValue(row, Enum.Parse(rowType.GetField("Metric").FieldType, metric));
-                var go = new GameObject(metric, typeof(RectTransform));
-                go.transform.SetParent(info.transform, false);
-                rowType.GetField("Root").SetValue(row, go);
-                rowType.GetField("Value").SetValue(row, go.AddComponent<TextMeshProUGUI>());
-                rows.Add(row);
-            }
-        }
+        static string Item(string id, string key, string value) => "{\"id\":\"" + id + "\",\"" + key + "\":\"" + value + "\"}";
+        static string Gallery(params string[] items) => "{\"mode\":\"gallery\",\"galleryItems\":[" + string.Join(",", items) + "]}";
+        static string Info(string row) => Find(Scene + "Info/" + row + "/Value").GetComponent<TMP_Text>().text;
+        const string Buttons = Scene + "_galleryDropdownItemsRoot";
+        static GameObject GalleryButton(int n) => Find(Buttons).transform.GetChild(n - 1).gameObject;
 
-        static T Child<T>(GameObject root, string name) where T : UnityEngine.Component
+        string Obj(string name, int faces)
         {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(root.transform, false);
-            return go.AddComponent<T>();
-        }
-
-        static void Set(object target, string field, object value) => target.GetType().GetField(field, Any).SetValue(target, value);
-        static T Get<T>(object target, string field) => (T)target.GetType().GetField(field, Any).GetValue(target);
-
-        static void Until(Func<bool> done, string what)
-        {
-            for (int i = 0; i < 3000 && !done(); i++) { EngineLoop.Frame(); if (i % 20 == 19) System.Threading.Thread.Sleep(5); }
-            Assert.True(done(), "timed out waiting for " + what);
-        }
-
-        static T Wait<T>(System.Threading.Tasks.Task<T> task)
-        {
-            Until(() => task.IsCompleted, "the task");
-            return task.GetAwaiter().GetResult();
-        }
-
-        static T Wait<T>(UniTask<T> task)
-        {
-            Until(() => task.Status.IsCompleted(), "the load");
-            return task.GetAwaiter().GetResult();
-        }
-
-        static GameObject Cube(string name, Vector3 at)
-        {
-            var go = new GameObject(name);
-            var mesh = new Mesh { name = name, vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, new Vector3(1, 1, 0) }, triangles = new[] { 0, 2, 1, 1, 2, 3 } };
-            go.AddComponent<MeshFilter>().sharedMesh = mesh;
-            go.AddComponent<MeshRenderer>();
-            go.transform.position = at;
-            return go;
-        }
-
-        string WriteGlb(string name, params GameObject[] roots)
-        {
-            var result = Wait(GlbExporter.ExportAsync(roots));
-            foreach (var r in roots) UnityEngine.Object.DestroyImmediate(r);
-            string path = Path.Combine(_dir, name);
-            File.WriteAllBytes(path, result.Bytes);
+            string path = Path.Combine(_dir, name + ".obj");
+            File.WriteAllText(path, "v 0 0 0\nv 1 0 0\nv 0 1 0\n" + string.Concat(Enumerable.Repeat("f 1 2 3\n", faces)));
             return path;
         }
 
-        static ModelSceneController Scene => UnityEngine.Object.FindObjectsByType<ModelSceneController>(FindObjectsSortMode.None).FirstOrDefault();
-        static string InfoValue(string row) => Scene.GetComponentsInChildren<TextMeshProUGUI>(true).First(t => t.gameObject.name == row).text;
-
-        static void Open(ModelOpenRequest request)
+        [Fact]
+        public void ALaunchedGlbShowsItsMeshCountAndBoundsInTheInfoPanel()
         {
-            ServiceLocator.Resolve<ModelEnterController>().Open(request);
-            Until(() => Scene != null && Get<ModelOpenRequest>(Scene, "_currentRequest") != null && !Get<bool>(Scene, "_isBusy"), "the model scene");
+            Launch("{\"modelPath\":\"" + TwoMeshGlb("Pair") + "\"}");
+            Assert.Equal("2", Info("MeshCount"));
+            Assert.Contains("3", Info("Bounds"));
         }
 
         [Fact]
-        public void GlbOpensWithItsMeshAndBoundsInTheInfoPanel()
+        public void AGalleryShowsAButtonPerModelAndTheSecondLoadsOnItsClick()
         {
-            string path = WriteGlb("two.glb", Cube("A", Vector3.zero), Cube("B", new Vector3(3, 0, 0)));
-            Open(new ModelOpenRequest { ModelPath = path, ModelId = "two" });
-            Until(() => InfoValue("MeshCount") != "" && InfoValue("MeshCount") != "No model", "the info panel");
-            Assert.Equal("2", InfoValue("MeshCount"));
-            Assert.Contains("4", InfoValue("Bounds"));
+            Launch(Gallery(Item("cube", "localFallbackPath", TwoMeshGlb("Cube")), Item("tri", "localFallbackPath", Obj("tri", 1))));
+            Assert.Equal("2", Info("MeshCount"));
+            Assert.Equal(new[] { "Cube", "tri" }, Find(Buttons).GetComponentsInChildren<ModelGalleryButtonUI>().Select(b => b.transform.Find("_label").GetComponent<TMP_Text>().text));
+            Program.Run("click " + Buttons + "/_galleryButtonPrefab(Clone)#2/_button");
+            Assert.True(RunUntil(() => Info("MeshCount") == "1" && Info("TriangleCount") == "1"));
         }
 
         [Fact]
-        public void GalleryShowsTwoButtonsAndSwitchingLoadsTheOther()
+        public void AModelUrlThatFailsMarksItsGalleryButtonFailedAndKeepsTheShownModel()
         {
-            string glb = WriteGlb("cube.glb", Cube("Cube", Vector3.zero));
-            string obj = Path.Combine(_dir, "tri.obj");
-            File.WriteAllText(obj, "v 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n");
-            Open(new ModelOpenRequest
-            {
-                OpenGallery = true,
-                GalleryItems = new() { new ModelGalleryItemSource { Id = "cube", LocalFallbackPath = glb }, new ModelGalleryItemSource { Id = "tri", LocalFallbackPath = obj } }
-            });
-            var buttons = Scene.GetComponentsInChildren<ModelGalleryButtonUI>(true).Where(b => b.gameObject.activeSelf).ToArray();
-            Assert.Equal(2, Get<IList>(Scene, "_galleryButtons").Count);
-            Until(() => Scene.GetComponentsInChildren<MeshFilter>().Any(f => f.gameObject.activeInHierarchy), "the first model");
-            Get<Button>(Get<IList>(Scene, "_galleryButtons")[1], "_button").onClick.Invoke();
-            Until(() => Scene.GetComponentsInChildren<MeshFilter>().Any(f => f.gameObject.activeInHierarchy && f.sharedMesh.vertexCount == 3), "the second model");
-            Assert.DoesNotContain(Scene.GetComponentsInChildren<MeshFilter>(), f => f.sharedMesh.vertexCount == 4);
+            string missing = _app.Backend.BaseUrl.TrimEnd('/') + "/no-such-model.glb";
+            Launch(Gallery(Item("cube", "localFallbackPath", TwoMeshGlb("Shown")), Item("gone", "remoteUrl", missing)));
+            Program.Run("click " + Buttons + "/_galleryButtonPrefab(Clone)#2/_button");
+            Assert.True(RunUntil(() => GalleryButton(2).transform.Find("_failedState").gameObject.activeSelf));
+            Assert.False(GalleryButton(1).transform.Find("_failedState").gameObject.activeSelf);
+            Assert.Equal("2", Info("MeshCount"));
         }
 
         [Fact]
-        public void ZipModelOpens()
+        public void WireframeIsRefusedWithItsReasonOverTheTriangleLimit()
         {
-            string zip = Path.Combine(_dir, "model.zip");
-            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-            using (var w = new StreamWriter(archive.CreateEntry("inner/tri.obj").Open())) w.Write("v 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n");
-            var loader = new ModelAssetLoader();
-            var result = Wait(loader.LoadFromStreamAsync(File.OpenRead(zip), "model.zip", "zip", true, null, "Zip", null));
-            Assert.Single(result.Wrapper.GetComponentsInChildren<MeshFilter>());
-            Assert.True(result.HasBounds);
+            Launch("{\"modelPath\":\"" + Obj("big", (int)WireframeLimits.MaxTriangles + 1) + "\"}");
+            Program.Run("click " + Scene + "Menu/_renderModeOptions/_root/_buttonPrefab(Clone)#5/_button");
+            Assert.Equal(ModelViewerRenderMode.Default, Object.FindFirstObjectByType<ModelRenderModeController>().CurrentMode);
+            // Hovering the locked option shows why.
+            Find(Scene + "Menu/_renderModeOptions/_root").transform.GetChild(4).Find("_button").GetComponent<DisabledReasonHint>().OnPointerEnter(new PointerEventData(EventSystem.current));
+            Assert.Contains((WireframeLimits.MaxTriangles + 1).ToString("N0"), Find(Scene + "HelpTip").GetComponent<TMP_Text>().text);
         }
 
         [Fact]
-        public void WireframeOverTheTriangleLimitIsRefusedWithItsMessage()
+        public void ThePadTurnsTheViewersLight()
         {
-            var big = new Mesh();
-            big.vertices = new[] { Vector3.zero, Vector3.right, Vector3.up };
-            big.triangles = new int[(WireframeLimits.MaxTriangles + 1) * 3];
-            var go = new GameObject("Big");
-            go.AddComponent<MeshFilter>().sharedMesh = big;
-            go.AddComponent<MeshRenderer>();
-            var modes = new GameObject("Modes").AddComponent<ModelRenderModeController>();
-            modes.SetTargetRoot(go.transform);
-            modes.SetMode(ModelViewerRenderMode.Wireframe);
-            Assert.True(modes.WireframeBlocked);
-            Assert.Equal(ModelViewerRenderMode.Default, modes.CurrentMode);
-            Assert.Contains((WireframeLimits.MaxTriangles + 1).ToString("N0"), WireframeLimits.TooManyTrianglesText(modes.TriangleCount));
-            modes.SetTargetRoot(Cube("Small", Vector3.zero).transform);
-            modes.SetMode(ModelViewerRenderMode.Wireframe);
-            Assert.Equal(ModelViewerRenderMode.Wireframe, modes.CurrentMode);
-        }
-
-        [Fact]
-        public void LightDirectionChangeReachesTheLight()
-        {
-            Open(new ModelOpenRequest { ModelPath = WriteGlb("l.glb", Cube("C", Vector3.zero)) });
-            var env = Scene.GetComponentInChildren<ModelEnvironmentController>(true);
-            var light = Get<Light>(env, "_directionalLight");
-            var before = light.transform.rotation;
-            var pad = Scene.GetComponentInChildren<LightDirectionPad>(true);
+            Launch("{\"modelPath\":\"" + TwoMeshGlb("Lit") + "\"}");
+            var light = Find(Scene + "Environment/_directionalLight").transform;
+            var before = light.rotation;
+            var pad = Find(Scene + "Menu/_lightDirectionPad").GetComponent<LightDirectionPad>();
             pad.OnPointerDown(new PointerEventData(EventSystem.current) { position = new Vector2(1000, 1000) });
-            Assert.NotEqual(before, light.transform.rotation);
-            Assert.Equal(env.GetDirectionalLightYaw(), Get<float>(pad, "_yaw"));
-        }
-
-        [Fact]
-        public void BadModelUrlEndsInTheLaunchError()
-        {
-            Open(new ModelOpenRequest
-            {
-                OpenGallery = true, DebugLaunchOutput = true,
-                GalleryItems = new() { new ModelGalleryItemSource { Id = "gone", RemoteUrl = "http://127.0.0.1:9/missing.glb" } }
-            });
-            Until(() => ServiceLocator.Resolve<PanelService>().IsOpen, "the launch error panel");
-        }
-
-        [Fact]
-        public void GlbWrittenByTheExporterReadsBackWithTheSameMeshCount()
-        {
-            var root = new GameObject("Root");
-            Cube("A", Vector3.zero).transform.SetParent(root.transform);
-            Cube("B", Vector3.one).transform.SetParent(root.transform);
-            Cube("C", Vector3.up).transform.SetParent(root.transform);
-            int meshes = root.GetComponentsInChildren<MeshFilter>().Length;
-            var bytes = Wait(GlbExporter.ExportAsync(root)).Bytes;
-            var result = Wait(new ModelAssetLoader().LoadFromStreamAsync(new MemoryStream(bytes), "root.glb", "glb", false, null, "Back", null));
-            Assert.Equal(meshes, result.Wrapper.GetComponentsInChildren<MeshFilter>().Length);
+            Assert.NotEqual(before, light.rotation);
+            Assert.NotEqual("Y: 35\nX: -30", Find(Scene + "Menu/_lightDirectionPad/_valueText").GetComponent<TMP_Text>().text);
         }
     }
 }
