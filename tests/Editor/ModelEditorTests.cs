@@ -1,4 +1,5 @@
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using DORVILIN.Host;
 using UnityEngine;
@@ -51,6 +52,26 @@ namespace DORVILIN.Tests.Editor
         }
 
         [Fact]
+        public void ALaunchCommandInEditorModeOpensTheEditorOnceTheHubFocusesItsProject()
+        {
+            ToHub();
+            // The launcher hands a running program its launch command through the shared command file.
+            File.WriteAllText(FileListener.GetSharedFilePath(), "{\"projectId\":\"m-triangle\",\"mode\":\"editor\"}");
+            Assert.True(RunUntil(() => Io != null, 30000));
+        }
+
+        [Fact]
+        public void AZipHoldingOneModelAddsItAsOneModel()
+        {
+            var io = OpenEditor();
+            string zip = Path.Combine(Directory.CreateTempSubdirectory("zip").FullName, "model.zip");
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            using (var w = new StreamWriter(archive.CreateEntry("inner/tri.obj").Open())) w.Write("v 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n");
+            AddModels(1, zip);
+            Assert.Equal(3, Assert.Single(io.Document.Models[0].Root.GetComponentsInChildren<MeshFilter>()).sharedMesh.vertexCount);
+        }
+
+        [Fact]
         public void CtrlGGroupsAndCtrlShiftGUngroupsAndBothUndo()
         {
             var io = OpenEditor();
@@ -86,6 +107,7 @@ namespace DORVILIN.Tests.Editor
             AddModels(2, TwoMeshGlb("Left"), TwoMeshGlb("Right"));
             Key("LeftControl+A");
             Key("LeftControl+G");
+            io.Document.Models[1].Root.transform.position = new Vector3(-4f, 0f, 1f);
             string path = Path.Combine(Directory.CreateTempSubdirectory("export").FullName, "scene.glb");
             Program.Run("pick " + path);
             Program.Run("click ModelScene/Toolbar/Export");
@@ -97,6 +119,7 @@ namespace DORVILIN.Tests.Editor
             Assert.True(RunUntil(() => io.Document.Groups.Count == 1));
             Assert.Equal(new[] { "Left", "Right" }, io.Document.Models.Select(m => m.DisplayName).ToArray());
             Assert.All(io.Document.Models, m => Assert.Equal(2, m.Root.GetComponentsInChildren<MeshFilter>().Length));
+            Assert.Equal(new Vector3(-4f, 0f, 1f), io.Document.Models[1].Root.transform.position);
             Assert.Same(io.Document.Groups[0], io.Document.ParentGroupOf(io.Document.Models[0]));
         }
 
