@@ -13,7 +13,7 @@ using UnityEngine.UI;
 namespace DORVILIN.Host
 {
     // Does what the Unity player does at launch: creates the worlds, opens the first scene and runs the frame loop.
-    // Screen and input are typed commands: tree [PATH] (no path: the worlds' connections too), click PATH, type PATH TEXT, set PATH VALUE, key NAME[+NAME…] [FRAMES], pick PATH[;PATH…], frames N, quit.
+    // Screen and input are typed commands: tree [PATH] (a path: its position too; no path: the worlds' connections too), click PATH, type PATH TEXT, set PATH VALUE, key NAME[+NAME…] [FRAMES], pick PATH[;PATH…], frames N, quit.
     // A path segment NAME#N is the Nth object of that name among its siblings (tree shows the index where names repeat).
     public static class Program
     {
@@ -138,6 +138,8 @@ namespace DORVILIN.Host
             var sb = new StringBuilder();
             var roots = path.Length > 0 ? new[] { Find(path) } : Roots();
             foreach (var go in roots) Print(go.transform, 0, sb, Index(go.transform, roots.Select(r => r.transform)));
+            // With a path, where that object stands in the world.
+            if (path.Length > 0) sb.Insert(sb.ToString().IndexOf('\n'), " @ " + roots[0].transform.position);
             // With no path, the worlds too (as the editor's Entities and NetCode windows show them): each world's network connections.
             if (path.Length == 0)
                 foreach (var world in World.All)

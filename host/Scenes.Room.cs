@@ -72,7 +72,7 @@ namespace DORVILIN.Host
             var player = em.CreateEntity(typeof(FirstPersonPlayer), typeof(FirstPersonPlayerCommands), typeof(FirstPersonPlayerNetworkInput), typeof(LocalPlayerInputs), typeof(GhostOwner));
             em.AddBuffer<InputBufferData<FirstPersonPlayerCommands>>(player);
             GhostPrefabCreation.ConvertToGhostPrefab(em, player, new GhostPrefabCreation.Config { Name = "Player", DefaultGhostMode = GhostMode.OwnerPredicted, SupportedGhostModes = GhostModeMask.All });
-            var character = em.CreateEntity(typeof(LocalTransform), typeof(KinematicCharacterBody), typeof(CharacterInterpolation), typeof(FirstPersonCharacterComponent),
+            var character = em.CreateEntity(typeof(LocalTransform), typeof(LocalToWorld), typeof(KinematicCharacterBody), typeof(CharacterInterpolation), typeof(FirstPersonCharacterComponent),
                 typeof(FirstPersonCharacterControl), typeof(SpawnHold), typeof(GhostOwner));
             em.SetComponentData(character, LocalTransform.Identity);
             em.SetComponentData(character, new FirstPersonCharacterComponent { MinViewAngle = -89, MaxViewAngle = 89 });

@@ -64,6 +64,7 @@ namespace DORVILIN.Tests.Room
             Assert.True(math.distance(Flat(moved), Flat(start)) > 0.5f, $"character went from {start} to {moved}");
             Assert.True(math.abs(moved.y) < 0.01f, $"character left the ground: {moved}");
             Assert.True(math.distance(Flat(Position(Client)), Flat(moved)) < 0.5f, $"client sees {Position(Client)}, server {moved}");
+            Assert.True(math.distance(Presentation().transform.position, Position(Client)) < 0.01f, "the presentation stays behind its character");
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for Unity NetCode's Hybrid presentation (GhostPresentationGameObjectSystem, GhostAnimationController, GhostPlayableBehaviour): data kept, nothing drawn.
-// A ghost whose prefab references a presentation prefab gets its own instance of the client GameObject, kept as the entity's GameObject and destroyed with it.
+// A ghost whose prefab references a presentation prefab gets its own instance of the client GameObject, kept as the entity's GameObject,
+// placed where the entity's LocalToWorld is each frame, and destroyed with it.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -27,7 +28,15 @@ namespace Unity.NetCode.Hybrid
                 if (prefab != null) EntityManager.AddComponentObject(e, m_Instances[e] = UnityEngine.Object.Instantiate(prefab));
             }
             foreach (var e in GetEntityQuery(typeof(GameObject)).ToEntityArray(Unity.Collections.Allocator.Temp))
-                foreach (var c in EntityManager.GetComponentObject<GameObject>(e).GetComponents<GhostAnimationController>()) (c.World, c.Entity) = (World, e);
+            {
+                var go = EntityManager.GetComponentObject<GameObject>(e);
+                if (m_Instances.ContainsKey(e) && EntityManager.HasComponent<Unity.Transforms.LocalToWorld>(e))
+                {
+                    var ltw = EntityManager.GetComponentData<Unity.Transforms.LocalToWorld>(e);
+                    go.transform.SetPositionAndRotation(ltw.Position, ltw.Rotation);
+                }
+                foreach (var c in go.GetComponents<GhostAnimationController>()) (c.World, c.Entity) = (World, e);
+            }
         }
         public GameObject GetGameObjectForEntity(EntityManager entityManager, Entity entity)
             => entityManager.Exists(entity) && entityManager.HasComponent<GameObject>(entity) ? entityManager.GetComponentObject<GameObject>(entity) : null;
