@@ -13,7 +13,7 @@ using UnityEngine.UI;
 namespace DORVILIN.Host
 {
     // Does what the Unity player does at launch: creates the worlds, opens the first scene and runs the frame loop.
-    // Screen and input are typed commands: tree [PATH] (a path: its position too; no path: the worlds' connections too), click PATH, type PATH TEXT, set PATH VALUE, key NAME[+NAME…] [FRAMES], pick PATH[;PATH…], frames N, quit.
+    // Screen and input are typed commands: tree [PATH] (a path: its position too; no path: the worlds' connections too), click PATH, type PATH TEXT, set PATH VALUE, key NAME[+NAME…] [FRAMES], mouse X Y, pick PATH[;PATH…], frames N, quit.
     // A path segment NAME#N is the Nth object of that name among its siblings (tree shows the index where names repeat).
     public static class Program
     {
@@ -94,6 +94,11 @@ namespace DORVILIN.Host
                     var keys = k[0].Split('+').Select(n => Enum.Parse<KeyCode>(n, true)).ToArray();
                     for (int i = k.Length > 1 ? int.Parse(k[1]) : 1; i > 0; i--) { foreach (var key in keys) Input.StandInPressKey(key); Frames(1); }
                     Frames(1); // released, so that the next key command is a new press
+                    return "";
+                case "mouse": // the pointer to screen point X Y
+                    var xy = arg.Split(' ').Select(n => float.Parse(n, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                    Input.StandInMouse(new Vector2(xy[0], xy[1]));
+                    Frames(1);
                     return "";
                 case "pick": TriLibCore.SFB.StandaloneFileBrowser.StandInPick(arg.Split(';', StringSplitOptions.RemoveEmptyEntries)); return "";
                 case "quit": Application.Quit(); return "";

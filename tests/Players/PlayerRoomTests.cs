@@ -103,7 +103,8 @@ namespace DORVILIN.Tests.Room
             Assert.True(menu.IsOpen);
             var center = Field<RectTransform>(menu, "_center");
             var sad = (RectTransform)center.GetChild(2); // the cancel slot first, then the emotes in order: Happy, Sad …
-            Input.StandInMouse((Vector2)center.position + sad.anchoredPosition);
+            var at = (Vector2)center.position + sad.anchoredPosition;
+            Program.Run(System.FormattableString.Invariant($"mouse {at.x} {at.y}"));
             Program.Run("key Mouse0");
             Program.Frames(4);
             Assert.False(menu.IsOpen);
