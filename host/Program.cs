@@ -118,11 +118,11 @@ namespace DORVILIN.Host
             foreach (var segment in path.Split('/'))
             {
                 int hash = segment.LastIndexOf('#');
-                string name = hash > 0 ? segment.Substring(0, hash) : segment;
-                int nth = hash > 0 && int.TryParse(segment.Substring(hash + 1), out var n) ? n : 1;
-                found = level.Where(t => t.name == name).Skip(nth - 1).FirstOrDefault();
+                bool indexed = hash > 0 && int.TryParse(segment.Substring(hash + 1), out _);
+                string name = indexed ? segment.Substring(0, hash) : segment;
+                found = level.Where(t => t.name == name).Skip(indexed ? int.Parse(segment.Substring(hash + 1)) - 1 : 0).FirstOrDefault();
                 if (found == null) throw new ArgumentException("no object at " + path);
-                level = Enumerable.Range(0, found.childCount).Select(found.GetChild).ToList();
+                level = Children(found);
             }
             return found.gameObject;
         }
@@ -134,6 +134,8 @@ namespace DORVILIN.Host
             else throw new ArgumentException(go.name + " is not clickable");
         }
 
+        static System.Collections.Generic.List<Transform> Children(Transform t) => Enumerable.Range(0, t.childCount).Select(t.GetChild).ToList();
+
         static GameObject[] Roots() =>
             UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None)
                 .Where(t => t.parent == null).Select(t => t.gameObject).ToArray();
@@ -141,18 +143,22 @@ namespace DORVILIN.Host
         static string Tree(string path)
         {
             var sb = new StringBuilder();
-            var roots = path.Length > 0 ? new[] { Find(path) } : Roots();
-            foreach (var go in roots) Print(go.transform, 0, sb, Index(go.transform, roots.Select(r => r.transform)));
-            // With a path, where that object stands in the world.
-            if (path.Length > 0) sb.Insert(sb.ToString().IndexOf('\n'), " @ " + roots[0].transform.position);
-            // With no path, the worlds too (as the editor's Entities and NetCode windows show them): each world's network connections.
-            if (path.Length == 0)
-                foreach (var world in World.All)
-                {
-                    using var query = world.EntityManager.CreateEntityQuery(typeof(Unity.NetCode.NetworkStreamConnection));
-                    var states = query.ToComponentDataArray<Unity.NetCode.NetworkStreamConnection>(Unity.Collections.Allocator.Temp).ToArray().Select(c => c.CurrentState);
-                    sb.Append("[world] ").Append(world.Name).Append(": ").Append(string.Join(", ", states.Select(s => "connection " + s).DefaultIfEmpty("no connection"))).Append('\n');
-                }
+            if (path.Length > 0)
+            {
+                // With a path, that object, and where it stands in the world.
+                var go = Find(path);
+                Print(go.transform, 0, sb, " @ " + go.transform.position);
+                return sb.ToString();
+            }
+            var roots = Roots().Select(r => r.transform).ToList();
+            foreach (var root in roots) Print(root, 0, sb, Index(root, roots));
+            // The worlds too (as the editor's Entities and NetCode windows show them): each world's network connections.
+            foreach (var world in World.All)
+            {
+                using var query = world.EntityManager.CreateEntityQuery(typeof(Unity.NetCode.NetworkStreamConnection));
+                var states = query.ToComponentDataArray<Unity.NetCode.NetworkStreamConnection>(Unity.Collections.Allocator.Temp).ToArray().Select(c => "connection " + c.CurrentState);
+                sb.Append("[world] ").Append(world.Name).Append(": ").Append(string.Join(", ", states.DefaultIfEmpty("no connection"))).Append('\n');
+            }
             return sb.ToString();
         }
 
@@ -163,10 +169,10 @@ namespace DORVILIN.Host
             return same.Count > 1 ? "#" + (same.IndexOf(t) + 1) : "";
         }
 
-        static void Print(Transform t, int depth, StringBuilder sb, string index)
+        static void Print(Transform t, int depth, StringBuilder sb, string suffix)
         {
             var go = t.gameObject;
-            sb.Append(' ', depth * 2).Append(go.name).Append(index);
+            sb.Append(' ', depth * 2).Append(go.name).Append(suffix);
             if (!go.activeSelf) sb.Append(" (inactive)");
             if (go.TryGetComponent(out Button _)) sb.Append(" [button]");
             if (go.TryGetComponent(out Toggle toggle)) sb.Append(" [toggle ").Append(toggle.isOn).Append(']');
@@ -175,7 +181,7 @@ namespace DORVILIN.Host
             else if (go.TryGetComponent(out TMP_Text text) && !string.IsNullOrEmpty(text.text)) sb.Append(" \"").Append(text.text).Append('"');
             if (go.TryGetComponent(out TMP_Dropdown dropdown) && dropdown.options.Count > dropdown.value) sb.Append(" [dropdown ").Append(dropdown.options[dropdown.value].text).Append(']');
             sb.Append('\n');
-            var children = Enumerable.Range(0, t.childCount).Select(t.GetChild).ToList();
+            var children = Children(t);
             foreach (var child in children) Print(child, depth + 1, sb, Index(child, children));
         }
     }

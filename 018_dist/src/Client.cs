@@ -155,16 +155,6 @@ namespace Havok.Vdb
     {
         public readonly DisplayOptionsSetEventSource DisplayOptionsSet = new DisplayOptionsSetEventSource();
         public readonly CameraEventSource Camera = new CameraEventSource();
-
-        internal void OnDisplayOptionsSet(DisplayOptionsSetEventArgs args)
-        {
-            DisplayOptionsSet.raise_Event(this, args);
-        }
-
-        internal void OnCamera(CameraEventArgs args)
-        {
-            Camera.raise_Event(this, args);
-        }
     }
 
     public class DisplayOptionsSetEventSource

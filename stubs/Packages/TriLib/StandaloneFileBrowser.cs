@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace TriLibCore.SFB
 {
@@ -27,8 +28,7 @@ namespace TriLibCore.SFB
 
         static List<ItemWithStream> TakePicked(bool multiselect)
         {
-            var items = new List<ItemWithStream>();
-            foreach (var path in s_Picked) if (multiselect || items.Count == 0) items.Add(new ItemWithStream { Name = Path.GetFullPath(path) });
+            var items = s_Picked.Take(multiselect ? s_Picked.Length : 1).Select(p => new ItemWithStream { Name = Path.GetFullPath(p) }).ToList();
             s_Picked = Array.Empty<string>();
             return items;
         }
