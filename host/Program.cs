@@ -19,7 +19,6 @@ namespace DORVILIN.Host
     {
         public static int Main(string[] args)
         {
-            UnitySynchronizationContext.InstallOnCurrentThread();
             using var backend = BackendServer.Start();
             // The first scene: a player build's first scene is named as the argument (LocalHub), the bootstrap scene by default;
             // options (--projectId …) are the launch command the game reads itself.
@@ -56,6 +55,7 @@ namespace DORVILIN.Host
         // The player's launch: worlds through the project's bootstrap, then the first scene and its first frame.
         public static void Start(string apiUrl, string firstScene = "Bootstrap")
         {
+            UnitySynchronizationContext.InstallOnCurrentThread();
             Application.StandInPlatform = RuntimePlatform.WindowsPlayer;
             Scenes.Register(apiUrl);
             DefaultWorldInitialization.Initialize("Default World", false);
@@ -65,6 +65,7 @@ namespace DORVILIN.Host
 
         public static string Run(string command)
         {
+            UnitySynchronizationContext.InstallOnCurrentThread();
             var parts = command.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return "";
             string arg = parts.Length > 1 ? parts[1] : "";

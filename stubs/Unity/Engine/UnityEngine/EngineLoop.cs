@@ -8,6 +8,7 @@ namespace UnityEngine
         public static event Action AfterLateUpdate;
         public static void Frame()
         {
+            UnitySynchronizationContext.InstallOnCurrentThread();
             Object.FlushDestroyed();
             SceneManagement.SceneManager.RunPending();
             Time.unscaledDeltaTime = FixedStep; Time.unscaledTime += FixedStep;

@@ -8,8 +8,8 @@ namespace UnityEngine
         public static readonly UnitySynchronizationContext Main = new UnitySynchronizationContext();
         readonly Queue<(SendOrPostCallback, object)> m_Queue = new Queue<(SendOrPostCallback, object)>();
 
-        // Unity's main thread always has it: the host installs it on its main thread; systems run under it.
-        public static void InstallOnCurrentThread() { if (Current == null) SetSynchronizationContext(Main); }
+        // Unity's main thread always has it: the host installs it on the thread that starts the program, takes its input and runs its frames; systems run under it.
+        public static void InstallOnCurrentThread() => SetSynchronizationContext(Main);
 
         public override void Post(SendOrPostCallback d, object state) { lock (m_Queue) m_Queue.Enqueue((d, state)); }
         public override void Send(SendOrPostCallback d, object state) => d(state);
