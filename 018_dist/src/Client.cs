@@ -72,6 +72,7 @@ namespace Havok.Vdb
             m_client = hkVdbClient.create();
             m_signaler = (ClientSignaler*)NativeCalls.hkMemSmallBlockAlloc(sizeof(ClientSignaler));
             *(long*)m_signaler = SignalerTarget.Alloc(this);
+            m_client->connectConnectionSignals(&Module1.RaiseConnecting, &Module1.RaiseConnected, &Module1.RaiseDisconnecting, &Module1.RaiseDisconnected, m_signaler);
         }
 
         ~Client()

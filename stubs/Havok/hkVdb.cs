@@ -104,7 +104,7 @@ public unsafe struct hkVdbTimelineHandler
     public hkVdbTextHandler* getTextHandler() => m_textHandler;
 }
 
-/// <summary>The native client: owns every native handler; never connected here.</summary>
+/// <summary>The native client: owns every native handler and its connections, and signals their changes.</summary>
 public unsafe struct hkVdbClient
 {
     public int m_referenceCount;
@@ -118,12 +118,48 @@ public unsafe struct hkVdbClient
     public hkVdbDisplayHandler* m_displayHandler;
     public hkVdbCmdSignals* m_signals;
 
+    public hkVdbConnection* m_applicationConnection, m_remoteConnection;
+    public delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, hkVdbSignalResult*, void> m_connecting, m_disconnecting;
+    public delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, void> m_connected, m_disconnected;
+    public void* m_connectionReceiver;
+
     public void addReference() { m_referenceCount++; }
     public void removeReference() { m_referenceCount--; }
 
-    public hkVdbConnection* getConnection(hkVdbConnectionUse.Enum use) => null;
+    public hkVdbConnection* getConnection(hkVdbConnectionUse.Enum use) => use == hkVdbConnectionUse.Enum.APPLICATION ? m_applicationConnection : m_remoteConnection;
 
-    /// <summary>A client with all its handlers, not connected.</summary>
+    /// <summary>Subscribes one receiver (of any type, as a C++ slot) to the four connection signals.</summary>
+    public void connectConnectionSignals<T>(delegate*<T*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, hkVdbSignalResult*, void> connecting,
+        delegate*<T*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, void> connected,
+        delegate*<T*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, hkVdbSignalResult*, void> disconnecting,
+        delegate*<T*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, void> disconnected, T* receiver) where T : unmanaged
+    {
+        m_connecting = (delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, hkVdbSignalResult*, void>)connecting;
+        m_connected = (delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, void>)connected;
+        m_disconnecting = (delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, hkVdbSignalResult*, void>)disconnecting;
+        m_disconnected = (delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, void>)disconnected;
+        m_connectionReceiver = receiver;
+    }
+
+    /// <summary>What the client does when a connection for that use is opened (a file or a server) or closed: it signals before and after.</summary>
+    public void connect(hkVdbConnectionUse.Enum use, hkVdbConnection* connection) => setConnection(use, connection);
+    public void disconnect(hkVdbConnectionUse.Enum use) => setConnection(use, null);
+
+    void setConnection(hkVdbConnectionUse.Enum use, hkVdbConnection* connection)
+    {
+        fixed (hkVdbClient* self = &this)
+        {
+            hkVdbConnection* old = getConnection(use);
+            hkVdbSignalResult result = default;
+            if (old != null && m_disconnecting != null) m_disconnecting(m_connectionReceiver, self, use, old, &result);
+            if (connection != null && m_connecting != null) m_connecting(m_connectionReceiver, self, use, connection, &result);
+            if (use == hkVdbConnectionUse.Enum.APPLICATION) m_applicationConnection = connection; else m_remoteConnection = connection;
+            if (old != null && m_disconnected != null) m_disconnected(m_connectionReceiver, self, use, old);
+            if (connection != null && m_connected != null) m_connected(m_connectionReceiver, self, use, connection);
+        }
+    }
+
+    /// <summary>A client with all its handlers, not yet connected.</summary>
     public static hkVdbClient* create()
     {
         hkVdbClient* c = hkMemHeap.New<hkVdbClient>();

@@ -11,19 +11,20 @@ namespace DORVILIN.Tests.Vdb
         {
             using (var client = new Client())
             {
-                var connected = new List<ConnectionInfo>();
-                client.Connected.Event += (sender, info) => { Assert.Same(client, sender); connected.Add(info); };
+                var events = new List<string>();
+                client.Connecting.Event += (sender, info) => events.Add("connecting " + info.Name);
+                client.Connected.Event += (sender, info) => { Assert.Same(client, sender); Assert.Equal(ConnectionType.Network, info.Type); events.Add("connected " + info.Name); };
+                client.Disconnected.Event += (sender, info) => events.Add("disconnected " + info.Name);
                 hkVdbConnection* connection = hkMemHeap.New<hkVdbConnection>();
                 connection->m_type = (int)ConnectionType.Network;
-                connection->m_name = hkMemHeap.Utf8("127.0.0.1:25001");
+                connection->m_name = hkMemHeap.Utf8("localhost:25001");
 
-                Module1.RaiseConnected(client.m_signaler, client.m_client, hkVdbConnectionUse.Enum.USE_REMOTE, connection);
-                Assert.Empty(connected);
+                client.m_client->connect(hkVdbConnectionUse.Enum.USE_REMOTE, connection);
+                Assert.Empty(events);
 
-                Module1.RaiseConnected(client.m_signaler, client.m_client, hkVdbConnectionUse.Enum.APPLICATION, connection);
-                ConnectionInfo info = Assert.Single(connected);
-                Assert.Equal(ConnectionType.Network, info.Type);
-                Assert.Equal("127.0.0.1:25001", info.Name);
+                client.m_client->connect(hkVdbConnectionUse.Enum.APPLICATION, connection);
+                client.m_client->disconnect(hkVdbConnectionUse.Enum.APPLICATION);
+                Assert.Equal(new[] { "connecting localhost:25001", "connected localhost:25001", "disconnected localhost:25001" }, events);
             }
         }
     }
