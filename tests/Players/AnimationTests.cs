@@ -26,6 +26,7 @@ namespace DORVILIN.Tests.Players
         }
     }
 
+    [Collection("ECS worlds")]
     public class AnimationTests
     {
         static TransformQvvs At(float3 p) => new TransformQvvs(p, quaternion.identity, 1f, new float3(1f), 0);
@@ -70,8 +71,8 @@ namespace DORVILIN.Tests.Players
             var blob = b.CreateBlobAssetReference<SkeletonClipSetBlob>(Allocator.Persistent);
             b.Dispose();
 
-            using var client = ClientServerBootstrap.CreateClientWorld("AnimationClient");
-            var em = client.EntityManager;
+            using var worlds = new DORVILIN.Tests.Net.ProgramWorlds();
+            var em = worlds.C;
             var skeleton = em.CreateEntity();
             em.AddComponentData(skeleton, new ClipSetStorage { blob = blob });
             Entity Bone(short index, float3 position)
@@ -83,7 +84,7 @@ namespace DORVILIN.Tests.Players
                 return e;
             }
             var (hip, arm) = (Bone(0, float3.zero), Bone(1, new float3(0, 1, 0)));
-            for (int i = 0; i < 5; i++) client.Update(); // 5 ticks of 1/60 s: half the clip
+            worlds.Tick(3); // with the 2 ticks of connecting, 5 ticks of 1/60 s: half the clip
 
             Assert.Equal(At(keys[1, 0]).position, em.GetComponentData<RelativeAnimationClipStartPose>(arm).Value.position);
             var (h, a) = (em.GetComponentData<LocalTransform>(hip).Position, em.GetComponentData<LocalTransform>(arm).Position);
