@@ -2,6 +2,8 @@
 // signals, memory stats, the tweaker, the default error filter and the deprecated stats tree with its
 // hkMonitorStreamAnalyzer nodes). Plain structs on the native heap; only what a line of 018_dist calls.
 using System;
+using unsafe ConnectionSlot = delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, void>;
+using unsafe ConnectionRequestSlot = delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, hkVdbSignalResult*, void>;
 
 public static class hkVdbConnectionUse
 {
@@ -119,8 +121,8 @@ public unsafe struct hkVdbClient
     public hkVdbCmdSignals* m_signals;
 
     public hkVdbConnection* m_applicationConnection, m_remoteConnection;
-    public delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, hkVdbSignalResult*, void> m_connecting, m_disconnecting;
-    public delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, void> m_connected, m_disconnected;
+    public ConnectionRequestSlot m_connecting, m_disconnecting;
+    public ConnectionSlot m_connected, m_disconnected;
     public void* m_connectionReceiver;
 
     public void addReference() { m_referenceCount++; }
@@ -134,18 +136,13 @@ public unsafe struct hkVdbClient
         delegate*<T*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, hkVdbSignalResult*, void> disconnecting,
         delegate*<T*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, void> disconnected, T* receiver) where T : unmanaged
     {
-        m_connecting = (delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, hkVdbSignalResult*, void>)connecting;
-        m_connected = (delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, void>)connected;
-        m_disconnecting = (delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, hkVdbSignalResult*, void>)disconnecting;
-        m_disconnected = (delegate*<void*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, void>)disconnected;
+        m_connecting = (ConnectionRequestSlot)connecting; m_connected = (ConnectionSlot)connected;
+        m_disconnecting = (ConnectionRequestSlot)disconnecting; m_disconnected = (ConnectionSlot)disconnected;
         m_connectionReceiver = receiver;
     }
 
-    /// <summary>What the client does when a connection for that use is opened (a file or a server) or closed: it signals before and after.</summary>
-    public void connect(hkVdbConnectionUse.Enum use, hkVdbConnection* connection) => setConnection(use, connection);
-    public void disconnect(hkVdbConnectionUse.Enum use) => setConnection(use, null);
-
-    void setConnection(hkVdbConnectionUse.Enum use, hkVdbConnection* connection)
+    /// <summary>What the client does when the connection for that use is opened (a file or a server) or, given null, closed: it signals before and after.</summary>
+    public void connect(hkVdbConnectionUse.Enum use, hkVdbConnection* connection)
     {
         fixed (hkVdbClient* self = &this)
         {

@@ -23,7 +23,7 @@ namespace DORVILIN.Tests.Vdb
                 Assert.Empty(events);
 
                 client.m_client->connect(hkVdbConnectionUse.Enum.APPLICATION, connection);
-                client.m_client->disconnect(hkVdbConnectionUse.Enum.APPLICATION);
+                client.m_client->connect(hkVdbConnectionUse.Enum.APPLICATION, null);
                 Assert.Equal(new[] { "connecting localhost:25001", "connected localhost:25001", "disconnected localhost:25001" }, events);
             }
         }
