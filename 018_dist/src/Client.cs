@@ -80,7 +80,7 @@ namespace Havok.Vdb
             Dispose(false);
         }
 
-        public unsafe ObjectHandler ObjectHandler { get { return m_objectHandler ?? (m_objectHandler = new ObjectHandler()); } }
+        public unsafe ObjectHandler ObjectHandler { get { return m_objectHandler ?? (m_objectHandler = new ObjectHandler(m_client)); } }
         public unsafe TextHandler TextHandler { get { return m_textHandler ?? (m_textHandler = new TextHandler(m_client)); } }
         public unsafe FileHandler FileHandler { get { return m_fileHandler ?? (m_fileHandler = new FileHandler(m_client)); } }
         public unsafe CustomHandler CustomHandler { get { return m_customHandler ?? (m_customHandler = new CustomHandler(m_client)); } }
@@ -112,6 +112,8 @@ namespace Havok.Vdb
         {
             if (m_signaler != null)
             {
+                m_client->disconnectConnectionSignals(m_signaler);
+                if (m_objectHandler != null) m_objectHandler.Free(m_client);
                 SignalerTarget.Free(ref *(long*)m_signaler);
                 NativeCalls.hkMemSmallBlockFree(m_signaler, sizeof(ClientSignaler));
                 m_signaler = null;
@@ -132,13 +134,23 @@ namespace Havok.Vdb
     {
         public event CanTweakObjectsChangedEventHandler OnCanTweakObjectsChanged;
 
-        // The native object handler signals through it (Module1.OnObjectHandlerConnection).
+        // The native client's connection signal reaches it through its signaler (Module1.OnObjectHandlerConnection).
         internal unsafe ObjectHandlerSignaler* m_signaler;
 
-        internal unsafe ObjectHandler()
+        internal unsafe ObjectHandler(hkVdbClient* client)
         {
             m_signaler = (ObjectHandlerSignaler*)NativeCalls.hkMemSmallBlockAlloc(sizeof(ObjectHandlerSignaler));
             *(long*)m_signaler = SignalerTarget.Alloc(this);
+            client->connectConnectionSignals(null, &Module1.OnObjectHandlerConnection, null, null, m_signaler);
+        }
+
+        // The client frees the signaler when it is disposed.
+        internal unsafe void Free(hkVdbClient* client)
+        {
+            client->disconnectConnectionSignals(m_signaler);
+            SignalerTarget.Free(ref *(long*)m_signaler);
+            NativeCalls.hkMemSmallBlockFree(m_signaler, sizeof(ObjectHandlerSignaler));
+            m_signaler = null;
         }
 
         internal void RaiseCanTweakObjectsChanged(bool canTweakObjects)

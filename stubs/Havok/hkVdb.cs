@@ -106,6 +106,36 @@ public unsafe struct hkVdbTimelineHandler
     public hkVdbTextHandler* getTextHandler() => m_textHandler;
 }
 
+/// <summary>A native signal: each slot connected to it, with its receiver, in the order they connected.</summary>
+public unsafe struct hkVdbSignal
+{
+    public struct Subscriber { public void* m_slot; public void* m_receiver; public Subscriber* m_next; }
+    public Subscriber* m_first;
+
+    public void subscribe(void* slot, void* receiver)
+    {
+        if (slot == null) return;
+        Subscriber* added = hkMemHeap.New<Subscriber>();
+        added->m_slot = slot; added->m_receiver = receiver;
+        if (m_first == null) { m_first = added; return; }
+        Subscriber* last = m_first;
+        while (last->m_next != null) last = last->m_next;
+        last->m_next = added;
+    }
+
+    public void unsubscribe(void* receiver)
+    {
+        Subscriber* previous = null;
+        for (Subscriber* s = m_first, next; s != null; s = next)
+        {
+            next = s->m_next;
+            if (s->m_receiver != receiver) { previous = s; continue; }
+            if (previous == null) m_first = next; else previous->m_next = next;
+            hkMemHeap.free(s, sizeof(Subscriber));
+        }
+    }
+}
+
 /// <summary>The native client: owns every native handler and its connections, and signals their changes.</summary>
 public unsafe struct hkVdbClient
 {
@@ -121,24 +151,28 @@ public unsafe struct hkVdbClient
     public hkVdbCmdSignals* m_signals;
 
     public hkVdbConnection* m_applicationConnection, m_remoteConnection;
-    public ConnectionRequestSlot m_connecting, m_disconnecting;
-    public ConnectionSlot m_connected, m_disconnected;
-    public void* m_connectionReceiver;
+    public hkVdbSignal m_connecting, m_connected, m_disconnecting, m_disconnected;
 
     public void addReference() { m_referenceCount++; }
     public void removeReference() { m_referenceCount--; }
 
     public hkVdbConnection* getConnection(hkVdbConnectionUse.Enum use) => use == hkVdbConnectionUse.Enum.APPLICATION ? m_applicationConnection : m_remoteConnection;
 
-    /// <summary>Subscribes one receiver (of any type, as a C++ slot) to the four connection signals.</summary>
+    /// <summary>Subscribes a receiver (of any type, as a C++ slot) to the connection signals it gives a slot for.</summary>
     public void connectConnectionSignals<T>(delegate*<T*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, hkVdbSignalResult*, void> connecting,
         delegate*<T*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, void> connected,
         delegate*<T*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, hkVdbSignalResult*, void> disconnecting,
         delegate*<T*, hkVdbClient*, hkVdbConnectionUse.Enum, hkVdbConnection*, void> disconnected, T* receiver) where T : unmanaged
     {
-        m_connecting = (ConnectionRequestSlot)connecting; m_connected = (ConnectionSlot)connected;
-        m_disconnecting = (ConnectionRequestSlot)disconnecting; m_disconnected = (ConnectionSlot)disconnected;
-        m_connectionReceiver = receiver;
+        m_connecting.subscribe(connecting, receiver); m_connected.subscribe(connected, receiver);
+        m_disconnecting.subscribe(disconnecting, receiver); m_disconnected.subscribe(disconnected, receiver);
+    }
+
+    /// <summary>Unsubscribes the receiver from the four connection signals.</summary>
+    public void disconnectConnectionSignals(void* receiver)
+    {
+        m_connecting.unsubscribe(receiver); m_connected.unsubscribe(receiver);
+        m_disconnecting.unsubscribe(receiver); m_disconnected.unsubscribe(receiver);
     }
 
     /// <summary>What the client does when the connection for that use is opened (a file or a server) or, given null, closed: it signals before and after.</summary>
@@ -148,11 +182,22 @@ public unsafe struct hkVdbClient
         {
             hkVdbConnection* old = getConnection(use);
             hkVdbSignalResult result = default;
-            if (old != null && m_disconnecting != null) m_disconnecting(m_connectionReceiver, self, use, old, &result);
-            if (connection != null && m_connecting != null) m_connecting(m_connectionReceiver, self, use, connection, &result);
+            if (old != null) signal(&self->m_disconnecting, self, use, old, &result);
+            if (connection != null) signal(&self->m_connecting, self, use, connection, &result);
             if (use == hkVdbConnectionUse.Enum.APPLICATION) m_applicationConnection = connection; else m_remoteConnection = connection;
-            if (old != null && m_disconnected != null) m_disconnected(m_connectionReceiver, self, use, old);
-            if (connection != null && m_connected != null) m_connected(m_connectionReceiver, self, use, connection);
+            if (old != null) signal(&self->m_disconnected, self, use, old, null);
+            if (connection != null) signal(&self->m_connected, self, use, connection, null);
+        }
+    }
+
+    // Calls each slot of the signal; a request signal's slots (connecting, disconnecting) also get the result. A slot may unsubscribe.
+    private static void signal(hkVdbSignal* signal, hkVdbClient* self, hkVdbConnectionUse.Enum use, hkVdbConnection* connection, hkVdbSignalResult* result)
+    {
+        for (hkVdbSignal.Subscriber* s = signal->m_first, next; s != null; s = next)
+        {
+            next = s->m_next;
+            if (result != null) ((ConnectionRequestSlot)s->m_slot)(s->m_receiver, self, use, connection, result);
+            else ((ConnectionSlot)s->m_slot)(s->m_receiver, self, use, connection);
         }
     }
 

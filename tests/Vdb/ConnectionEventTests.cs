@@ -7,7 +7,7 @@ namespace DORVILIN.Tests.Vdb
     public class ConnectionEventTests
     {
         [Fact]
-        public unsafe void OnlyTheApplicationConnectionRaisesClientEvents()
+        public unsafe void OnlyTheApplicationConnectionRaisesClientAndObjectHandlerEvents()
         {
             using (var client = new Client())
             {
@@ -15,6 +15,10 @@ namespace DORVILIN.Tests.Vdb
                 client.Connecting.Event += (sender, info) => events.Add("connecting " + info.Name);
                 client.Connected.Event += (sender, info) => { Assert.Same(client, sender); Assert.Equal(ConnectionType.Network, info.Type); events.Add("connected " + info.Name); };
                 client.Disconnected.Event += (sender, info) => events.Add("disconnected " + info.Name);
+                // The process and setup handlers react to the object handler's signal beside the test's own receiver.
+                Assert.NotNull(client.ProcessHandler);
+                Assert.NotNull(client.SetupHandler);
+                client.ObjectHandler.OnCanTweakObjectsChanged += (sender, canTweak) => { Assert.Same(client.ObjectHandler, sender); events.Add("can tweak " + canTweak); };
                 hkVdbConnection* connection = hkMemHeap.New<hkVdbConnection>();
                 connection->m_type = (int)ConnectionType.Network;
                 connection->m_name = hkMemHeap.Utf8("localhost:25001");
@@ -24,7 +28,7 @@ namespace DORVILIN.Tests.Vdb
 
                 client.m_client->connect(hkVdbConnectionUse.Enum.APPLICATION, connection);
                 client.m_client->connect(hkVdbConnectionUse.Enum.APPLICATION, null);
-                Assert.Equal(new[] { "connecting localhost:25001", "connected localhost:25001", "disconnected localhost:25001" }, events);
+                Assert.Equal(new[] { "connecting localhost:25001", "connected localhost:25001", "can tweak False", "disconnected localhost:25001" }, events);
             }
         }
     }
