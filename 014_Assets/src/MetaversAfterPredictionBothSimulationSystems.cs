@@ -14,6 +14,9 @@ public class MetaversAfterPredictionBothSimulationSystems : Draviro.SuperSystem
         //loading in all bakerRaycasts, and create temporary entities (raycast entities without pieces)
         GetOrCreateAndAddUnmanagedSystem<DORVILIN.Physics.Systems.ValidateRaycastFromServerSystem>();
 
+        //click events of the graphs' raycast objects the server has just hit
+        GetOrCreateAndAddUnmanagedSystem<DORVILIN.Physics.Systems.RaycastClickEventSystem>();
+
         //separating raycasts without pieces on hit and non hit
         GetOrCreateAndAddUnmanagedSystem<DORVILIN.Systems.RaycastLogicSwitcherSystem>();
 

@@ -81,6 +81,7 @@ namespace DORVILIN.CodeCraft
             baker.AddComponent<RaycastData>(entity, setup, DORVILINComponentWorld.Server);
             baker.SetEnabled<RaycastData>(entity, setup, false, DORVILINComponentWorld.Server);
             baker.AddComponent(entity, setup, new RayInteractable { CountClick = countClick }, DORVILINComponentWorld.Server);
+            baker.AddComponent(entity, setup, new ObjectIdentity(Source.InstanceID), DORVILINComponentWorld.Server);
         }
     }
 }
