@@ -69,13 +69,21 @@ namespace DORVILIN.Host
         {
             var look = em.CreateEntity();
             em.AddComponentData(look, new GhostPresentationGameObjectPrefab { Client = presentation });
-            var player = em.CreateEntity(typeof(FirstPersonPlayer), typeof(FirstPersonPlayerCommands), typeof(FirstPersonPlayerNetworkInput), typeof(LocalPlayerInputs), typeof(GhostOwner));
+            var player = em.CreateEntity(typeof(FirstPersonPlayer), typeof(FirstPersonPlayerCommands), typeof(FirstPersonPlayerNetworkInput), typeof(LocalPlayerInputs), typeof(GhostOwner),
+                typeof(RayData), typeof(HitData), typeof(ClientHitMarker), typeof(ServerHitMarker));
             em.AddBuffer<InputBufferData<FirstPersonPlayerCommands>>(player);
             GhostPrefabCreation.ConvertToGhostPrefab(em, player, new GhostPrefabCreation.Config { Name = "Player", DefaultGhostMode = GhostMode.OwnerPredicted, SupportedGhostModes = GhostModeMask.All });
             var character = em.CreateEntity(typeof(LocalTransform), typeof(LocalToWorld), typeof(KinematicCharacterBody), typeof(CharacterInterpolation), typeof(FirstPersonCharacterComponent),
-                typeof(FirstPersonCharacterControl), typeof(SpawnHold), typeof(GhostOwner));
+                typeof(FirstPersonCharacterControl), typeof(SpawnHold), typeof(GhostOwner), typeof(CommandDataInterpolationDelay));
             em.SetComponentData(character, LocalTransform.Identity);
-            em.SetComponentData(character, new FirstPersonCharacterComponent { MinViewAngle = -89, MaxViewAngle = 89 });
+            // The character's view (the eyes the players' clicks are cast from): a child at eye height.
+            var view = em.CreateEntity(typeof(LocalToWorld), typeof(Prefab));
+            em.AddComponentData(view, LocalTransform.FromPosition(0, 1.6f, 0));
+            em.AddComponentData(view, new Parent { Value = character });
+            var group = em.AddBuffer<LinkedEntityGroup>(character);
+            group.Add(character);
+            group.Add(view);
+            em.SetComponentData(character, new FirstPersonCharacterComponent { MinViewAngle = -89, MaxViewAngle = 89, ViewEntity = view });
             em.SetComponentEnabled<SpawnHold>(character, false);
             em.AddComponentData(character, new GhostPresentationGameObjectPrefabReference { Prefab = look });
             GhostPrefabCreation.ConvertToGhostPrefab(em, character, new GhostPrefabCreation.Config { Name = "Character", DefaultGhostMode = GhostMode.OwnerPredicted, SupportedGhostModes = GhostModeMask.All });
