@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using DORVILIN.CodeCraft;
+using DORVILIN.Components;
 using DORVILIN.Core.Components;
 using DORVILIN.Mechanics.Components;
 using DORVILIN.Serialization.Wire;
@@ -21,7 +22,7 @@ namespace DORVILIN.Tests.CodeCraft
 {
     public class GraphBakeAndRunTests : IDisposable
     {
-        readonly ProgramWorlds worlds = new ProgramWorlds();
+        readonly ProgramWorlds worlds = new ProgramWorlds(inRoom: true);
         World server => worlds.Server;
         EntityManager S => worlds.S;
         public void Dispose() => worlds.Dispose();
@@ -29,17 +30,21 @@ namespace DORVILIN.Tests.CodeCraft
         internal static void Link(BaseGraph graph, BaseNode from, string output, BaseNode to, string input)
             => graph.edges.Add(new SerializableEdge { outputNodeGUID = from.GUID, outputFieldName = output, inputNodeGUID = to.GUID, inputFieldName = input });
 
-        // A CodeCraftScenario whose graph targets the CraftObject: each chain is event node -> command node, fed by a data node if given.
+        // A CodeCraftScenario whose graph targets the CraftObject: each chain is event node -> command node, fed by a data node if given;
+        // an event node's next chain leaves from its next output port (a Raycast event's next click).
         internal static GameObject Scenario(CraftObject craft, params (CommandEventNode evt, ComponentCommandNode command, BaseNode data)[] chains)
         {
             var graph = ScriptableObject.CreateInstance<BaseGraph>();
             var target = new CodeCraftNode { Reference = craft };
-            foreach (var (evt, command, data) in chains)
+            for (int i = 0; i < chains.Length; i++)
             {
-                graph.nodes.AddRange(data == null ? new BaseNode[] { command, evt } : new BaseNode[] { command, data, evt });
-                Link(graph, target, "Entity", evt, "Source");
+                var (evt, command, data) = chains[i];
+                int port = chains.Take(i).Count(c => c.evt == evt);
+                graph.nodes.AddRange(new BaseNode[] { command, data, port == 0 ? evt : null }.Where(n => n != null));
+                if (port == 0) Link(graph, target, "Entity", evt, "Source");
                 Link(graph, target, "Entity", command, "Target");
                 Link(graph, evt, "Exec", command, "Exec");
+                graph.edges[^1].outputPortIdentifier = port == 0 ? null : port.ToString();
                 if (data != null) Link(graph, data, "Value", command, "Value");
             }
             graph.nodes.Add(target);
@@ -62,6 +67,8 @@ namespace DORVILIN.Tests.CodeCraft
         Entity[] With<T>() => S.CreateEntityQuery(typeof(T)).ToEntityArray(Allocator.Temp).ToArray();
         Entity Instance() => Assert.Single(With<Overrides>());
         void Tick(int n) { for (int i = 0; i < n; i++) { EngineLoop.Frame(); worlds.Tick(1); } }
+        // Where the room's player looks from: its character's view.
+        float3 Eye() => S.GetComponentData<LocalToWorld>(S.GetComponentData<FirstPersonCharacterComponent>(S.GetComponentData<FirstPersonPlayer>(Assert.Single(With<FirstPersonPlayer>())).ControlledCharacter).ViewEntity).Position;
 
         [Fact]
         public unsafe void OnStartGraphBakesIntoValidProgramAndServerSpawnsItWithTheComponent()
@@ -90,21 +97,31 @@ namespace DORVILIN.Tests.CodeCraft
         }
 
         [Fact]
-        public void RaycastEventReachesEventedInstanceAndRunsItsCommands()
+        public void ClicksOnTheObjectRunItsRaycastEventsClickPortsInTurnAndAClickOnEmptySpaceRunsNothing()
         {
-            var (scenario, craft) = Scenario<RaycastEventNode>();
+            // The room's player looks at the object: its first click adds RotateAroundAxis (port 0), the second removes it (port 1).
+            var craft = new GameObject("Switch").AddComponent<CraftObject>();
+            craft.transform.position = (Vector3)(Eye() + new float3(0, 0, 5));
+            var click = new RaycastEventNode();
+            click.OnClickPlusButton();
+            RotateAroundAxisDataNode Spin() => new RotateAroundAxisDataNode { Axis = Vector3.up, Speed = 90f };
+            var scenario = Scenario(craft, (click, new AddComponentNode { World = DORVILINComponentWorld.Both }, Spin()), (click, new RemoveComponentNode { World = DORVILINComponentWorld.Both }, Spin()));
             BakingUtility.BakeGameObjects(server, scenario, craft.gameObject);
             Tick(3);
             var instance = Instance();
-            Assert.True(S.HasComponent<RaycastData>(instance) && !S.IsComponentEnabled<RaycastData>(instance));
-            Assert.Equal(1u, S.GetComponentData<RayInteractable>(instance).CountClick);
             Assert.False(S.HasComponent<RotateAroundAxis>(instance));
 
-            var input = Assert.Single(With<ActionOverrideEventForInput>());
-            S.GetBuffer<ActionOverrideEventForInput>(input).Add(new ActionOverrideEventForInput(ActionType.Raycast, 0, craft.GetInstanceID()));
-            Tick(1); // the server's ActionKeys and OverrideComponents systems hand the event on and carry out its commands in one tick
-            Assert.Empty(S.GetBuffer<ActionOverrideEvent>(instance).AsNativeArray().ToArray());
-            Assert.Equal(90f, S.GetComponentData<RotateAroundAxis>(instance).Speed);
+            foreach (var spinning in new[] { true, false, true })
+            {
+                worlds.Click();
+                Assert.Equal(spinning, S.HasComponent<RotateAroundAxis>(instance));
+            }
+
+            // Turned a quarter away (the mouse moved sideways), the player clicks on empty space: the object keeps spinning.
+            Input.StandInMouse((Vector2)Input.mousePosition + new Vector2(600, 0));
+            Tick(3);
+            worlds.Click();
+            Assert.True(S.HasComponent<RotateAroundAxis>(instance));
         }
 
         [Fact]
@@ -112,6 +129,7 @@ namespace DORVILIN.Tests.CodeCraft
         {
             // OnStart adds a WaypointBuffer to the instance; a click clears it.
             var craft = new GameObject("Route").AddComponent<CraftObject>();
+            craft.transform.position = (Vector3)(Eye() + new float3(0, 0, 5));
             uint waypoints = ComponentCodecs.GetTypeId<WaypointBuffer>();
             var scenario = Scenario(craft, (new StartEventNode(), new AddBufferNode { World = DORVILINComponentWorld.Both, TypeId = waypoints }, null),
                 (new RaycastEventNode(), new ClearBufferNode { World = DORVILINComponentWorld.Both, TypeId = waypoints }, null));
@@ -121,8 +139,7 @@ namespace DORVILIN.Tests.CodeCraft
             S.GetBuffer<WaypointBuffer>(instance).Add(new WaypointBuffer { Position = new float3(0, 0, 5) });
             S.GetBuffer<WaypointBuffer>(instance).Add(new WaypointBuffer { Position = new float3(5, 0, 5) });
 
-            S.GetBuffer<ActionOverrideEventForInput>(Assert.Single(With<ActionOverrideEventForInput>())).Add(new ActionOverrideEventForInput(ActionType.Raycast, 0, craft.GetInstanceID()));
-            Tick(1);
+            worlds.Click();
             Assert.True(S.HasBuffer<WaypointBuffer>(instance));
             Assert.Equal(0, S.GetBuffer<WaypointBuffer>(instance).Length);
         }

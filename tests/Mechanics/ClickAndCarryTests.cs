@@ -9,7 +9,6 @@ using DORVILIN.Tests.Net;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
-using Unity.NetCode;
 using Unity.Physics;
 using Unity.Physics.Authoring;
 using Unity.Transforms;
@@ -20,7 +19,7 @@ namespace DORVILIN.Tests.Mechanics
     [Collection("ECS worlds")]
     public class ClickAndCarryTests : IDisposable
     {
-        readonly ProgramWorlds worlds = new ProgramWorlds();
+        readonly ProgramWorlds worlds = new ProgramWorlds(inRoom: true);
         EntityManager S => worlds.S;
         public void Dispose() => worlds.Dispose();
 
@@ -31,48 +30,34 @@ namespace DORVILIN.Tests.Mechanics
             em.AddComponentData(e, LocalTransform.FromPosition(at));
             return e;
         }
-        // A player's entities on the server as its ghost holds them: the player, its character and the character's view.
-        internal static (Entity player, Entity character) Player(EntityManager em, float3 eye, quaternion look)
+        // The room's player on the server (spawned from the room's content), its character and where it looks from (the character's view).
+        (Entity player, Entity character, float3 eye) Player()
         {
-            var view = em.CreateEntity();
-            em.AddComponentData(view, new LocalToWorld { Value = float4x4.TRS(eye, look, 1) });
-            var character = em.CreateEntity();
-            em.AddComponentData(character, new FirstPersonCharacterComponent { ViewEntity = view });
-            em.AddComponentData(character, new CommandDataInterpolationDelay());
-            em.AddComponentData(character, LocalTransform.FromPosition(eye));
-            var player = em.CreateEntity(typeof(FirstPersonPlayerCommands), typeof(RayData), typeof(HitData), typeof(LocalPlayerInputs), typeof(ServerHitMarker), typeof(ClientHitMarker));
-            em.AddComponentData(player, new FirstPersonPlayer { ControlledCharacter = character });
-            return (player, character);
-        }
-
-        void Click(Entity player)
-        {
-            S.SetComponentData(player, new FirstPersonPlayerCommands { LeftClickPressed = InputEvent.Instance });
-            worlds.Tick(1); // an input event is set for one predicted tick
-            S.SetComponentData(player, new FirstPersonPlayerCommands());
-            worlds.Tick(3);
+            var player = Assert.Single(ProgramWorlds.Query(S, typeof(FirstPersonPlayer)).ToEntityArray(Allocator.Temp).ToArray());
+            var character = S.GetComponentData<FirstPersonPlayer>(player).ControlledCharacter;
+            return (player, character, S.GetComponentData<LocalToWorld>(S.GetComponentData<FirstPersonCharacterComponent>(character).ViewEntity).Position);
         }
 
         [Fact]
         public void ClickRayHitsTheBakedTargetInFrontAndMarksItOnTheServer()
         {
             // Raycast targets as the CodeCraft bakers leave them: RaycastData present and disabled.
+            var (player, _, eye) = Player();
             var (scenario, craft) = GraphBakeAndRunTests.Scenario<RaycastEventNode>();
-            craft.transform.position = new UnityEngine.Vector3(0, 1, 5);
+            craft.transform.position = (UnityEngine.Vector3)(eye + new float3(0, 0, 5));
             craft.gameObject.AddComponent<PhysicsShapeAuthoring>();
             BakingUtility.BakeGameObjects(worlds.Server, scenario, craft.gameObject);
             worlds.Tick(3);
             var front = Assert.Single(ProgramWorlds.Query(S, typeof(Overrides)).ToEntityArray(Allocator.Temp).ToArray());
             Assert.False(S.IsComponentEnabled<RaycastData>(front));
-            var behind = Box(S, new float3(0, 1, 9), 1);
-            var (player, _) = Player(S, new float3(0, 1, 0), quaternion.identity);
+            var behind = Box(S, eye + new float3(0, 0, 9), 1);
             worlds.Tick(2);
             Assert.Equal(Entity.Null, S.GetComponentData<ServerHitMarker>(player).Victim);
-            Click(player);
+            worlds.Click();
 
             var marker = S.GetComponentData<ServerHitMarker>(player);
             Assert.Equal(front, marker.Victim);
-            Assert.Equal(4.5f, marker.HitPoint.z, 3);
+            Assert.Equal(eye.z + 4.5f, marker.HitPoint.z, 3);
             Assert.True(marker.ServerHitTick.IsValid);
             Assert.True(S.IsComponentEnabled<RaycastData>(front));
             Assert.Equal(player, S.GetComponentData<RaycastData>(front).EntityFrom);
@@ -98,19 +83,19 @@ namespace DORVILIN.Tests.Mechanics
         [Fact]
         public void ReleasedEntityDropsOntoTheSurfaceClickedOnTheServer()
         {
-            var ground = Box(S, new float3(0, -0.5f, 5), new float3(10, 1, 10));
-            S.AddComponentData(ground, new RaycastData());
-            var (player, character) = Player(S, new float3(0, 1, 0), quaternion.LookRotation(math.normalize(new float3(0, -1, 5)), math.up()));
+            var (player, character, eye) = Player();
+            var wall = Box(S, eye + new float3(0, 0, 5.5f), new float3(10, 10, 1));
+            S.AddComponentData(wall, new RaycastData());
             var held = S.CreateEntity();
             S.AddComponentData(held, LocalTransform.FromPosition(0, 10, 0));
             S.AddComponentData(held, new GrabbableTag { Holder = character });
             S.AddComponentData(held, new PickUpSettings { BoundsExtents = new float3(0.25f) });
             S.AddComponentData(character, new GrabberComponent { grabbedEntity = held, grabbedDuplicate = held, attachLocalOffset = new float3(0, 0, 1) });
             worlds.Tick(2);
-            Click(player);
+            worlds.Click();
             var dropped = S.GetComponentData<LocalTransform>(held).Position;
-            Assert.Equal(0.25f, dropped.y, 3);
-            Assert.Equal(5f, dropped.z, 1);
+            Assert.Equal(eye.y, dropped.y, 3);
+            Assert.Equal(eye.z + 4.75f, dropped.z, 3);
             Assert.Equal(Entity.Null, S.GetComponentData<GrabbableTag>(held).Holder);
             Assert.Equal(Entity.Null, S.GetComponentData<GrabberComponent>(character).grabbedEntity);
         }

@@ -8,6 +8,7 @@ using DORVILIN.Tests.Net;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
+using Unity.NetCode;
 using Unity.Transforms;
 using UnityEngine;
 using Xunit;
@@ -22,6 +23,20 @@ namespace DORVILIN.Tests.Mechanics
         EntityManager S => worlds.S;
         public void Dispose() => worlds.Dispose();
 
+        // A player's entities on the server as its ghost holds them: the player, its character and the character's view.
+        static (Entity player, Entity character) Player(EntityManager em, float3 eye, quaternion look)
+        {
+            var view = em.CreateEntity();
+            em.AddComponentData(view, new LocalToWorld { Value = float4x4.TRS(eye, look, 1) });
+            var character = em.CreateEntity();
+            em.AddComponentData(character, new FirstPersonCharacterComponent { ViewEntity = view });
+            em.AddComponentData(character, new CommandDataInterpolationDelay());
+            em.AddComponentData(character, LocalTransform.FromPosition(eye));
+            var player = em.CreateEntity(typeof(FirstPersonPlayerCommands), typeof(RayData), typeof(HitData), typeof(LocalPlayerInputs), typeof(ServerHitMarker), typeof(ClientHitMarker));
+            em.AddComponentData(player, new FirstPersonPlayer { ControlledCharacter = character });
+            return (player, character);
+        }
+
         [Fact]
         public void ServerCursorTriggerFiresEnterAndExitOnlyWhileTheServersRayConfirmsTheHover()
         {
@@ -33,7 +48,7 @@ namespace DORVILIN.Tests.Mechanics
             RotateAroundAxisDataNode Spin() => new RotateAroundAxisDataNode { Axis = Vector3.up, Speed = 90f };
             var scenario = Scenario(craft, (enter, new AddComponentNode { World = DORVILINComponentWorld.Both }, Spin()), (exit, new RemoveComponentNode { World = DORVILINComponentWorld.Both }, Spin()));
             BakingUtility.BakeGameObjects(worlds.Server, scenario, craft.gameObject);
-            var (player, character) = ClickAndCarryTests.Player(S, new float3(0, 1, 0), quaternion.identity);
+            var (player, character) = Player(S, new float3(0, 1, 0), quaternion.identity);
             worlds.Tick(3);
             var sign = Assert.Single(ProgramWorlds.Query(S, typeof(Overrides)).ToEntityArray(Allocator.Temp).ToArray());
             void Hover(float distance) => S.SetComponentData(player, new FirstPersonPlayerCommands { HoverTarget = sign, HoverDistance = distance });
