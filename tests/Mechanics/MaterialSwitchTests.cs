@@ -1,5 +1,5 @@
 using System;
-using DORVILIN.Mechanics.Components;
+using DORVILIN.Mechanics.Authorings;
 using DORVILIN.Mechanics.Components.Network;
 using DORVILIN.Systems;
 using Unity.Entities;
@@ -21,8 +21,9 @@ namespace DORVILIN.Tests.Mechanics
         public void SwitcherShowsTheMaterialItsCounterNames()
         {
             var (red, blue) = (new UnityEngine.Material(Shader.Find("Universal Render Pipeline/Lit")), new UnityEngine.Material(Shader.Find("Universal Render Pipeline/Lit")));
-            var e = Em.CreateEntity();
-            Em.AddComponentObject(e, new MaterialChanger { materials = new[] { red, blue }, texSwitches = new Texture2D[0] });
+            var table = new GameObject("Table").AddComponent<TableSwitcherAuthoring>();
+            table.materials = new[] { red, blue };
+            var e = BakingUtility.BakeGameObjects(worlds.Client, table.gameObject)[0];
             Em.AddComponentData(e, new MaterialSwitcherCounter { maxCount = 2 });
             Em.AddComponentData(e, new MaterialMeshInfo());
             worlds.Tick(1);
