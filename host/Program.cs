@@ -86,7 +86,8 @@ namespace DORVILIN.Host
                     var v = arg.Split(' ', 2);
                     var target = Find(v[0]);
                     if (target.TryGetComponent(out Slider slider)) slider.value = float.Parse(v[1], System.Globalization.CultureInfo.InvariantCulture);
-                    else target.GetComponent<TMP_Dropdown>().value = int.Parse(v[1]);
+                    else if (target.TryGetComponent(out TMP_Dropdown dropdown)) dropdown.value = int.Parse(v[1]);
+                    else throw new ArgumentException(target.name + " is neither a slider nor a dropdown");
                     Frames(1);
                     return "";
                 case "key":
@@ -121,7 +122,7 @@ namespace DORVILIN.Host
                 int hash = segment.LastIndexOf('#');
                 bool indexed = hash > 0 && int.TryParse(segment.Substring(hash + 1), out _);
                 string name = indexed ? segment.Substring(0, hash) : segment;
-                found = level.Where(t => t.name == name).Skip(indexed ? int.Parse(segment.Substring(hash + 1)) - 1 : 0).FirstOrDefault();
+                found = level.Where(t => t.name == name).ElementAtOrDefault(indexed ? int.Parse(segment.Substring(hash + 1)) - 1 : 0);
                 if (found == null) throw new ArgumentException("no object at " + path);
                 level = Children(found);
             }
