@@ -181,6 +181,7 @@ namespace DORVILIN.Host
             if (go.TryGetComponent(out Slider slider)) sb.Append(" [slider ").Append(slider.value).Append(']');
             if (go.TryGetComponent(out TMP_InputField field)) sb.Append(" [input \"").Append(field.text).Append("\"]");
             else if (go.TryGetComponent(out TMP_Text text) && !string.IsNullOrEmpty(text.text)) sb.Append(" \"").Append(text.text).Append('"');
+            if (go.TryGetComponent(out Image image) && image.sprite != null && !string.IsNullOrEmpty(image.sprite.name)) sb.Append(" [sprite ").Append(image.sprite.name).Append(']');
             if (go.TryGetComponent(out TMP_Dropdown dropdown) && dropdown.options.Count > dropdown.value) sb.Append(" [dropdown ").Append(dropdown.options[dropdown.value].text).Append(']');
             sb.Append('\n');
             var children = Children(t);

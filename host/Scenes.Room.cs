@@ -42,8 +42,9 @@ namespace DORVILIN.Host
             var center = (RectTransform)Ui(emotes, "_center", typeof(RectTransform));
             center.position = new Vector3(Screen.width / 2f, Screen.height / 2f);
             Set(emotes, "_center", center);
+            Set(emotes, "_centerText", Ui(emotes, "_centerText", typeof(TMPro.TextMeshProUGUI))); // abstract TMP_Text: the loader leaves it null
             Set(emotes, "_emotes", Enum.GetValues<PlayerCommandEnum>().Where(c => c != PlayerCommandEnum.ShowPosition).Select(c => new EmoteRadialMenu.EmoteInfo
-                { Command = c, NameLS = new UnityEngine.Localization.LocalizedString("Emotes", c.ToString()), Icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) }).ToList());
+                { Command = c, NameLS = new UnityEngine.Localization.LocalizedString("Emotes", c.ToString()), Icon = Sprite.Create(new Texture2D(1, 1) { name = c.ToString() }, new Rect(0, 0, 1, 1), Vector2.zero) }).ToList());
             var names = (PlayerNameList)Service(menu.gameObject, typeof(PlayerNameList), "_playerNameList");
             Set(menu, "_playerNameList", names);
             Set(names, "_usernameLinePrefab", Prefab<PlayerNameLine>("PlayerNameLine", "_textLine", "_micIcon", "_videoIcon"));

@@ -105,12 +105,16 @@ namespace DORVILIN.Tests.Room
             var sad = (RectTransform)center.GetChild(2); // the cancel slot first, then the emotes in order: Happy, Sad …
             var at = (Vector2)center.position + sad.anchoredPosition;
             Program.Run(System.FormattableString.Invariant($"mouse {at.x} {at.y}"));
+            var wheel = Program.Run("tree GameMenu/_emoteMenu"); // the centre shows the aimed emote
+            Assert.Contains("_centerText \"" + sad.Find("_label").GetComponent<TMPro.TMP_Text>().text + "\"", wheel);
+            Assert.Contains("_centerIcon [sprite Sad]", wheel);
             Program.Run("key Mouse0");
             Program.Frames(4);
             Assert.False(menu.IsOpen);
             var shown = Presentation();
             Assert.True(Field<Canvas>(shown, "_canvasEmote").gameObject.activeSelf);
             Assert.Same(Field<Sprite>(shown, "_sadSprite"), Field<Image>(shown, "_emoteImage").sprite);
+            Assert.Contains("_emoteImage [sprite _sadSprite]", Program.Run("tree " + shown.name));
         }
     }
 }
