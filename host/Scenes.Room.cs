@@ -80,6 +80,9 @@ namespace DORVILIN.Host
             em.SetComponentEnabled<SpawnHold>(character, false);
             em.AddComponentData(character, new GhostPresentationGameObjectPrefabReference { Prefab = look });
             GhostPrefabCreation.ConvertToGhostPrefab(em, character, new GhostPrefabCreation.Config { Name = "Character", DefaultGhostMode = GhostMode.OwnerPredicted, SupportedGhostModes = GhostModeMask.All });
+            // Named as baking names an entity after its GameObject.
+            em.SetName(player, "Player");
+            em.SetName(character, "Character");
             em.AddComponentData(em.CreateEntity(), new PlayerPrefab { Player = player, Character = character });
             var ground = em.CreateEntity();
             em.AddComponentData(ground, new PhysicsCollider { Value = Unity.Physics.BoxCollider.Create(new BoxGeometry { Size = new float3(100, 1, 100), Orientation = quaternion.identity }) });
