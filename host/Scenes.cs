@@ -90,6 +90,14 @@ namespace DORVILIN.Host
                 toggle.group = tabs;
                 Set(links.hubTabsController, tab, toggle);
             }
+            // The grids' canvases start hidden: their tabs fade them in.
+            foreach (var grid in new[] { "_projectsGridCanvas", "_serversGridCanvas" })
+            {
+                var canvas = (CanvasGroup)Service(links.hubTabsController.gameObject, typeof(CanvasGroup), grid);
+                canvas.alpha = 0;
+                canvas.gameObject.SetActive(false);
+                Set(links.hubTabsController, grid, canvas);
+            }
             ModelEntry(links.transform);
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             // The scene's camera is the one tagged MainCamera; the graph's mark prefabs sit under an inactive holder as
