@@ -37,6 +37,7 @@ namespace DORVILIN.Tests.App
             var panels = ServiceLocator.Resolve<PanelService>();
             Assert.True(RunUntil(() => !panels.IsBusy && !ServiceLocator.Resolve<SettingsCanvas>().IsOpen));
             DORVILIN.Host.Program.Run("click " + Tabs + "_graphTabToggle");
+            Assert.True(RunUntil(() => ProjectMark.Registry.Values.Any(m => m != null && m.IsUnfolded)), "the graph never showed a project");
             DORVILIN.Host.Program.Run("click Hub/selectedProjectController/_toRandomProject");
             Assert.True(RunUntil(In2D, 30000));
 
