@@ -47,12 +47,12 @@ namespace UnityEngine.UI
         ToggleGroup grp;
         public bool isOn { get => on; set => Set(value, true); }
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-        // In a group, a toggle turned on turns the others off, and the last one on stays on unless the group allows switching off.
+        // In a group, a toggle turned on turns the others off, and the last one on stays on.
         void Set(bool value, bool notify)
         {
             if (on == value) return;
             on = value;
-            if (grp != null && grp.isActiveAndEnabled && IsActive() && (on || !grp.allowSwitchOff && !grp.AnyOn()))
+            if (grp != null && grp.isActiveAndEnabled && IsActive() && (on || !grp.AnyOn()))
             {
                 on = true;
                 grp.NotifyToggleOn(this, notify);
@@ -75,7 +75,6 @@ namespace UnityEngine.UI
     public class ToggleGroup : UIBehaviour
     {
         internal readonly List<Toggle> toggles = new();
-        public bool allowSwitchOff { get; set; }
         internal bool AnyOn() => toggles.Exists(t => t.isOn);
         internal void NotifyToggleOn(Toggle toggle, bool notify)
         {
@@ -86,7 +85,7 @@ namespace UnityEngine.UI
         protected virtual void OnEnable() => EnsureValidState();
         void EnsureValidState()
         {
-            if (!allowSwitchOff && !AnyOn() && toggles.Count != 0) toggles[0].isOn = true;
+            if (!AnyOn() && toggles.Count != 0) toggles[0].isOn = true;
             var first = toggles.Find(t => t.isOn);
             foreach (var t in toggles.ToArray()) if (t.isOn && t != first) t.isOn = false;
         }

@@ -22,13 +22,11 @@ namespace Unity.Scenes
 
     public class SubScene : UnityEngine.MonoBehaviour
     {
-        public bool AutoLoadScene = true;
         public Action<EntityManager> StandInBakedContent;
         readonly List<(World world, List<Entity> entities)> m_Loaded = new();
 
         void OnEnable()
         {
-            if (!AutoLoadScene) return;
             foreach (var world in World.All.Where(w => (w.Flags & WorldFlags.Game) == WorldFlags.Game).ToArray())
             {
                 var em = world.EntityManager;

@@ -10,7 +10,7 @@ using UnityEngine.Playables;
 
 namespace Unity.NetCode.Hybrid
 {
-    public class GhostPresentationGameObjectPrefab : IComponentData { public GameObject Server; public GameObject Client; }
+    public class GhostPresentationGameObjectPrefab : IComponentData { public GameObject Client; }
     public struct GhostPresentationGameObjectPrefabReference : IComponentData { public Entity Prefab; }
 
     [WorldSystemFilter(WorldSystemFilterFlags.ClientSimulation)]
