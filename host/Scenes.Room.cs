@@ -42,8 +42,9 @@ namespace DORVILIN.Host
             var center = (RectTransform)Ui(emotes, "_center", typeof(RectTransform));
             center.position = new Vector3(Screen.width / 2f, Screen.height / 2f);
             Set(emotes, "_center", center);
+            Set(emotes, "_centerText", Ui(emotes, "_centerText", typeof(TMPro.TextMeshProUGUI))); // abstract TMP_Text: the loader leaves it null
             Set(emotes, "_emotes", Enum.GetValues<PlayerCommandEnum>().Where(c => c != PlayerCommandEnum.ShowPosition).Select(c => new EmoteRadialMenu.EmoteInfo
-                { Command = c, NameLS = new UnityEngine.Localization.LocalizedString("Emotes", c.ToString()), Icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) }).ToList());
+                { Command = c, NameLS = new UnityEngine.Localization.LocalizedString("Emotes", c.ToString()), Icon = Sprite.Create(new Texture2D(1, 1) { name = c.ToString() }, new Rect(0, 0, 1, 1), Vector2.zero) }).ToList());
             var names = (PlayerNameList)Service(menu.gameObject, typeof(PlayerNameList), "_playerNameList");
             Set(menu, "_playerNameList", names);
             Set(names, "_usernameLinePrefab", Prefab<PlayerNameLine>("PlayerNameLine", "_textLine", "_micIcon", "_videoIcon"));
@@ -87,6 +88,9 @@ namespace DORVILIN.Host
             em.SetComponentEnabled<SpawnHold>(character, false);
             em.AddComponentData(character, new GhostPresentationGameObjectPrefabReference { Prefab = look });
             GhostPrefabCreation.ConvertToGhostPrefab(em, character, new GhostPrefabCreation.Config { Name = "Character", DefaultGhostMode = GhostMode.OwnerPredicted, SupportedGhostModes = GhostModeMask.All });
+            // Named as baking names an entity after its GameObject.
+            em.SetName(player, "Player");
+            em.SetName(character, "Character");
             em.AddComponentData(em.CreateEntity(), new PlayerPrefab { Player = player, Character = character });
             var ground = em.CreateEntity();
             em.AddComponentData(ground, new PhysicsCollider { Value = Unity.Physics.BoxCollider.Create(new BoxGeometry { Size = new float3(100, 1, 100), Orientation = quaternion.identity }) });
