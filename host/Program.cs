@@ -13,7 +13,7 @@ using UnityEngine.UI;
 namespace DORVILIN.Host
 {
     // Does what the Unity player does at launch: creates the worlds, opens the first scene and runs the frame loop.
-    // Screen and input are typed commands: tree [PATH] (a path: its position too; no path: the worlds' connections too), click PATH, type PATH TEXT, set PATH VALUE, key NAME[+NAME…] [FRAMES], mouse X Y, pick PATH[;PATH…], frames N, quit.
+    // Screen and input are typed commands: tree [PATH] (a path: its position too; no path: the worlds' connections too), click PATH, type PATH TEXT, set PATH VALUE, key NAME[+NAME…] [FRAMES], mouse X Y [KEY…], pick PATH[;PATH…], frames N, quit.
     // A path segment NAME#N is the Nth object of that name among its siblings (tree shows the index where names repeat).
     public static class Program
     {
@@ -96,9 +96,10 @@ namespace DORVILIN.Host
                     for (int i = k.Length > 1 ? int.Parse(k[1]) : 1; i > 0; i--) { foreach (var key in keys) Input.StandInPressKey(key); Frames(1); }
                     Frames(1); // released, so that the next key command is a new press
                     return "";
-                case "mouse": // the pointer to screen point X Y
-                    var xy = arg.Split(' ').Select(n => float.Parse(n, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-                    Input.StandInMouse(new Vector2(xy[0], xy[1]));
+                case "mouse": // the pointer to screen point X Y, holding the keys named after it (Mouse0 …) until a later mouse command without them
+                    var m = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    var xy = m.Take(2).Select(n => float.Parse(n, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                    Input.StandInMouse(new Vector2(xy[0], xy[1]), m.Skip(2).Select(n => Enum.Parse<KeyCode>(n, true)).ToArray());
                     Frames(1);
                     return "";
                 case "pick": TriLibCore.SFB.StandaloneFileBrowser.StandInPick(arg.Split(';', StringSplitOptions.RemoveEmptyEntries)); return "";

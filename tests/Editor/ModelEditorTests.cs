@@ -16,11 +16,11 @@ namespace DORVILIN.Tests.Editor
         // A key press, then a frame with it released (a key still held is not pressed again).
         static void Key(string keys) { Program.Run("key " + keys); Program.Frames(1); }
 
-        static void Mouse(Vector3 world, bool held)
+        // The pointer to a world point, holding the named mouse buttons (typed as `mouse X Y Mouse0`); a later move without them releases them.
+        static void Mouse(Vector3 world, string held = "")
         {
-            Input.StandInMouse(Camera.main.WorldToScreenPoint(world));
-            if (held) Input.StandInPressKey(KeyCode.Mouse0);
-            Program.Frames(1);
+            Vector3 p = Camera.main.WorldToScreenPoint(world);
+            Program.Run(System.FormattableString.Invariant($"mouse {p.x} {p.y} {held}"));
         }
 
         [Fact]
@@ -34,9 +34,9 @@ namespace DORVILIN.Tests.Editor
             Transform box = io.Document.Models[0].Root.transform, gizmo = Object.FindFirstObjectByType<MoveTool>().transform;
             Vector3 start = box.position;
             // Press on the X arrow, drag two units along X, release.
-            Mouse(gizmo.position + Vector3.right * 0.6f * gizmo.localScale.x, true);
-            Mouse(gizmo.position + Vector3.right * (0.6f * gizmo.localScale.x + 2f), true);
-            Mouse(gizmo.position, false);
+            Mouse(gizmo.position + Vector3.right * 0.6f * gizmo.localScale.x, "Mouse0");
+            Mouse(gizmo.position + Vector3.right * (0.6f * gizmo.localScale.x + 2f), "Mouse0");
+            Mouse(gizmo.position);
             Program.Frames(1);
             Vector3 moved = box.position;
             Assert.Equal(start.x + 2f, moved.x, 2);

@@ -23,7 +23,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> s_Held = new(), s_Down = new(), s_Up = new(), s_QueuedDown = new(), s_ReleaseNext = new();
+        static readonly HashSet<KeyCode> s_Held = new(), s_Down = new(), s_Up = new(), s_QueuedDown = new(), s_ReleaseNext = new(), s_Hold = new();
         public static Vector3 mousePosition { get; private set; }
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => throw new ArgumentOutOfRangeException(nameof(index));
@@ -47,12 +47,14 @@ namespace UnityEngine
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 
         public static void StandInPressKey(KeyCode key) { s_QueuedDown.Add(key); s_ReleaseNext.Add(key); }
-        public static void StandInMouse(Vector2 position) => s_Mouse = position;
+        // The pointer moves; the given keys (mouse buttons) are held from the next frame until a later move without them.
+        public static void StandInMouse(Vector2 position, params KeyCode[] held) { s_Mouse = position; s_Hold.Clear(); s_Hold.UnionWith(held); }
         public static Vector2 StandInMouseDelta { get; private set; }
 
         internal static void BeginFrame()
         {
             s_Down.Clear(); s_Up.Clear();
+            s_QueuedDown.UnionWith(s_Hold); s_ReleaseNext.UnionWith(s_Hold);
             foreach (var k in s_ReleaseNext) if (!s_QueuedDown.Contains(k) && s_Held.Remove(k)) s_Up.Add(k);
             s_ReleaseNext.RemoveWhere(k => !s_QueuedDown.Contains(k) && !s_Held.Contains(k));
             foreach (var k in s_QueuedDown) if (s_Held.Add(k)) s_Down.Add(k);
