@@ -110,12 +110,16 @@ namespace DORVILIN.Host
             return tool;
         }
 
-        // Each control of a panel or section (a selectable or colour picker) under a row of its own, as the editor's prefabs lay them out.
+        // Each control of a panel or section (a selectable or colour picker) under a row of its own, as the editor's prefabs lay them out;
+        // a panel shown and hidden through its _panelRoot holds its rows under that root.
         static void Rows(UnityEngine.Component owner)
         {
+            var under = owner.transform;
+            if (owner.GetType().GetField("_panelRoot", BindingFlags.Instance | BindingFlags.NonPublic) is FieldInfo panelRoot)
+                panelRoot.SetValue(owner, (under = (Transform)Ui(owner, "_panelRoot", typeof(RectTransform))).gameObject);
             foreach (var f in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
                 if (f.IsDefined(typeof(SerializeField)) && (typeof(Selectable).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(ColorPickerHSV)) && f.GetValue(owner) == null)
-                    f.SetValue(owner, Ui(Ui(owner, f.Name.TrimStart('_') + "Row", typeof(RectTransform)), f.Name, f.FieldType));
+                    f.SetValue(owner, Ui(Ui(under, f.Name.TrimStart('_') + "Row", typeof(RectTransform)), f.Name, f.FieldType));
         }
 
         static UnityEngine.Component Ui(UnityEngine.Component parent, string name, Type type) => Ui(parent.transform, name, type);

@@ -32,12 +32,15 @@ namespace DORVILIN.Tests.Inspector
         {
             var io = OpenEditor();
             Assert.True(Shown("PostProcess"));      // the scene context shows the scene sections
+            var materialRows = Find("ModelScene/MaterialPanel").transform.Find("_panelRoot").gameObject;
+            Assert.False(materialRows.activeSelf);  // and hides the material panel's rows
             var model = Selected(io, "Cube");
             Assert.True(Shown("Materials"));
+            Assert.True(materialRows.activeSelf);
             Assert.False(Shown("PostProcess"));
             var r = model.GetComponentInChildren<Renderer>();
             Color before = r.sharedMaterial.GetColor("_BaseColor");
-            Run("type ModelScene/MaterialPanel/baseColorPickerRow/_baseColorPicker/_hexField #FF0000");
+            Run("type ModelScene/MaterialPanel/_panelRoot/baseColorPickerRow/_baseColorPicker/_hexField #FF0000");
             Color c = r.sharedMaterial.GetColor("_BaseColor");
             Assert.True(c.r > 0.99f && c.g < 0.01f && c.b < 0.01f);
             Run("key LeftControl+Z");
@@ -83,7 +86,7 @@ namespace DORVILIN.Tests.Inspector
             Run("set ModelScene/Inspector/Light/typeDropdownRow/_typeDropdown 0");
             Assert.Equal(LightType.Directional, light.type);
             Assert.NotNull(lgo.GetComponent<LightDirectionGizmo>());
-            Run("type ModelScene/TransformPanel/rotXRow/_rotX 90");
+            Run("type ModelScene/TransformPanel/_panelRoot/rotXRow/_rotX 90");
             Assert.True(Vector3.Distance(Vector3.down, light.transform.forward) < 1e-3f);
             Run("key LeftControl+Z"); Run("key LeftControl+Z");
             Assert.Equal(LightType.Point, light.type);

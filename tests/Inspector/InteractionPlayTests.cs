@@ -34,7 +34,7 @@ namespace DORVILIN.Tests.Inspector
             Quaternion closed = door.transform.localRotation;
             Run("click ModelScene/Inspector/StateCycler/captureButtonRow/_captureButton");     // state 1: closed
             Run("click ModelScene/Inspector/StateCycler/captureButtonRow/_captureButton");     // state 2, the live one: opened below
-            Run("type ModelScene/TransformPanel/rotYRow/_rotY 90");
+            Run("type ModelScene/TransformPanel/_panelRoot/rotYRow/_rotY 90");
             Run("type ModelScene/Inspector/StateCycler/durationInputRow/_durationInput 0");
             Run("click ModelScene/Inspector/StateCycler/enabledToggleRow/_enabledToggle");
             Assert.True(cycler.enabled);
