@@ -110,7 +110,7 @@ public class ColorPickerHSV : MonoBehaviour, IPointerDownHandler, IDragHandler
 
         UpdateSVTexture();
         UpdateHandlePosition();
-        UpdatePreview();
+        UpdatePreview(false);
     }
 
     private void SetupHueSlider()
@@ -299,7 +299,7 @@ public class ColorPickerHSV : MonoBehaviour, IPointerDownHandler, IDragHandler
         _svHandle.anchoredPosition = pos;
     }
 
-    private void UpdatePreview()
+    private void UpdatePreview(bool notify = true)
     {
         // SelectedColor already includes alpha, so preview updates alpha too
         Color c = SelectedColor;
@@ -319,7 +319,7 @@ public class ColorPickerHSV : MonoBehaviour, IPointerDownHandler, IDragHandler
             _hexField.SetTextWithoutNotify(hex);
         }
 
-        ColorChanged?.Invoke(c);
+        if (notify) ColorChanged?.Invoke(c);
     }
 
     private void OnHexEntered(string text)
@@ -338,7 +338,7 @@ public class ColorPickerHSV : MonoBehaviour, IPointerDownHandler, IDragHandler
         if (ColorUtility.TryParseHtmlString(trimmed, out Color c))
         {
             c.a = _alpha;                // preserve current alpha when typing RGB hex
-            SetColorWithoutNotify(c);
+            SetColor(c);
         }
         else
         {
