@@ -51,8 +51,8 @@ namespace DORVILIN.Host
         static void Clicks(UnityEngine.Component owner, UnityEngine.Events.UnityAction action) => owner.gameObject.AddComponent<Button>().onClick.AddListener(action);
 
         // The editor: the viewer's scene, RuntimeModelIo with its gizmos, scene objects, autosave, play mode, the toolbar's Add model and Export,
-        // the inspector column with its sections and the add-component popover; each editor part's references to these objects are set as
-        // the scene file sets them, and each panel's and section's controls sit in rows, which the code shows and hides.
+        // the inspector column with its sections, the add-component popover, the right-click menus and the hierarchy; each editor part's
+        // references to these objects are set as the scene file sets them, and each panel's and section's controls sit in rows, which the code shows and hides.
         static void ModelEditor()
         {
             var scene = ModelView();
@@ -78,6 +78,7 @@ namespace DORVILIN.Host
             var list = (RectTransform)Ui(Ui(popover, "_root", typeof(RectTransform)), "_panel", typeof(RectTransform));
             Set(popover, "_root", list.parent.gameObject); Set(popover, "_panel", list);
             foreach (var kind in AuthoringComponents.All) Ui(list, "Add_" + kind.Id, typeof(Button));
+            parts.AddRange(new[] { ContextMenu(scene), Hierarchy(scene) });
             var shared = parts.Cast<object>().Concat(new object[] { scene, cam, volume.sharedProfile, scene.GetComponentInChildren<ModelAnimationController>() }).ToArray();
             foreach (var owner in parts)
                 foreach (var f in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
@@ -108,6 +109,32 @@ namespace DORVILIN.Host
                 box.size = arrow ? Vector3.one * 0.1f + along * 0.9f : axis == GizmoAxis.Center ? Vector3.one * 0.2f : Vector3.one * 0.02f + along * 0.18f;
             }
             return tool;
+        }
+
+        // The right-click menus under the root the menu shows and hides: its backdrop, the object menu's panel with its buttons
+        // (duplicate … isolate, the hide button's label) and the empty-space menu's panel with its buttons (add box … select all).
+        static UnityEngine.Component ContextMenu(UnityEngine.Component scene)
+        {
+            var menu = Ui(scene, "ContextMenu", typeof(ContextMenuController));
+            var root = (Transform)Ui(menu, "_root", typeof(RectTransform));
+            Set(menu, "_root", root.gameObject);
+            Transform panel = root;
+            foreach (var f in typeof(ContextMenuController).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.IsDefined(typeof(SerializeField))))
+                if (f.FieldType == typeof(RectTransform)) f.SetValue(menu, panel = (Transform)Ui(root, f.Name, f.FieldType));
+                else if (f.FieldType == typeof(Button)) f.SetValue(menu, Ui(f.Name == "_backdrop" ? root : panel, f.Name, f.FieldType));
+            Set(menu, "_hideLabel", Ui(root.Find("_panel/_hideButton"), "Label", typeof(TextMeshProUGUI)));
+            return menu;
+        }
+
+        // The hierarchy tree, whose rows the context menu's Rename edits, with its row template: icon, name input (shown while renaming), label, eye.
+        static UnityEngine.Component Hierarchy(UnityEngine.Component scene)
+        {
+            var hierarchy = Ui(scene, "Hierarchy", typeof(SceneHierarchyPanel));
+            var row = Ui(hierarchy, "_rowTemplate", typeof(Button)).gameObject;
+            foreach (var (name, type) in new[] { ("Icon", typeof(Image)), ("NameInput", typeof(TMP_InputField)), ("Label", typeof(TextMeshProUGUI)), ("Eye", typeof(Button)) })
+                Ui(row.transform, name, type).gameObject.SetActive(name != "NameInput");
+            Set(hierarchy, "_rowTemplate", row);
+            return hierarchy;
         }
 
         // Each control of a panel or section (a selectable or colour picker) under a row of its own, as the editor's prefabs lay them out;

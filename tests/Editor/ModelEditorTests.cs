@@ -23,6 +23,13 @@ namespace DORVILIN.Tests.Editor
             Program.Run(System.FormattableString.Invariant($"mouse {p.x} {p.y} {held}"));
         }
 
+        static void RightClick(GameObject model)
+        {
+            Vector3 at = model.GetComponentInChildren<Renderer>().bounds.center;
+            Mouse(at, "Mouse1");
+            Mouse(at);
+        }
+
         [Fact]
         public void TheEntryOpensTheEditorAndAGizmoDragMovesTheModelUndoAndRedoRestore()
         {
@@ -49,6 +56,20 @@ namespace DORVILIN.Tests.Editor
             Assert.Equal(moved.x + io.NudgeStep, box.position.x, 3);
             Key("LeftControl+Z");
             Assert.Equal(moved, box.position);
+        }
+
+        [Fact]
+        public void AnObjectsRightClickMenuDuplicatesItAndDeletesTheCopy()
+        {
+            var io = OpenEditor();
+            AddModels(1, TwoMeshGlb("Crate"));
+            GameObject crate = io.Document.Models[0].Root;
+            RightClick(crate);
+            Program.Run("click ModelScene/ContextMenu/_root/_panel/_duplicateButton");
+            Assert.True(RunUntil(() => io.Document.Models.Count == 2));
+            RightClick(io.Document.Models[1].Root);
+            Program.Run("click ModelScene/ContextMenu/_root/_panel/_deleteButton");
+            Assert.Same(crate, Assert.Single(io.Document.Models).Root);
         }
 
         [Fact]

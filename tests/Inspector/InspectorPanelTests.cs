@@ -71,27 +71,28 @@ namespace DORVILIN.Tests.Inspector
         }
 
         [Fact]
-        public void ALightsIntensityTypeAndDirectionReachTheLight()
+        public void ALightAddedFromTheRightClickMenuTakesItsIntensityTypeAndDirectionAndUndoes()
         {
             var io = OpenEditor();
-            var lgo = new GameObject("Light 1");
-            var light = lgo.AddComponent<Light>();
-            io.Document.AddLight(lgo);
-            io.Selection.Select(lgo);
-            Program.Frames(1);
+            Run("mouse 960 540 Mouse1");
+            Run("mouse 960 540");
+            Run("click ModelScene/ContextMenu/_root/_scenePanel/_addPointLightButton");
+            var light = Assert.Single(io.Document.Lights).Root.GetComponent<Light>();
             Assert.True(Shown("Light"));
             Assert.False(Shown("Materials"));
             Run("set ModelScene/Inspector/Light/intensityRow/_intensity 0.4");
             Assert.Equal(0.4f, light.intensity);
             Run("set ModelScene/Inspector/Light/typeDropdownRow/_typeDropdown 0");
             Assert.Equal(LightType.Directional, light.type);
-            Assert.NotNull(lgo.GetComponent<LightDirectionGizmo>());
+            Assert.NotNull(light.GetComponent<LightDirectionGizmo>());
             Run("type ModelScene/TransformPanel/_panelRoot/rotXRow/_rotX 90");
             Assert.True(Vector3.Distance(Vector3.down, light.transform.forward) < 1e-3f);
             Run("key LeftControl+Z"); Run("key LeftControl+Z");
             Assert.Equal(LightType.Point, light.type);
             Run("key LeftControl+Z");
             Assert.Equal(1f, light.intensity);
+            Run("key LeftControl+Z");
+            Assert.Empty(io.Document.Lights);
         }
 
         [Fact]
