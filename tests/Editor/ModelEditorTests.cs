@@ -79,6 +79,7 @@ namespace DORVILIN.Tests.Editor
             // The launcher hands a running program its launch command through the shared command file.
             File.WriteAllText(FileListener.GetSharedFilePath(), "{\"projectId\":\"m-triangle\",\"mode\":\"editor\"}");
             Assert.True(RunUntil(() => Io != null, 30000));
+            Assert.Equal("Tiny Triangle", ServiceLocator.Resolve<ModelEnterController>().CurrentRequest.ProjectTitleEn); // the project's titles came with it
         }
 
         [Fact]

@@ -114,7 +114,10 @@ public class ProjectTargetService : IServiceEntry
 
         if (command.OpenEditor)
         {
-            ServiceLocator.Resolve<ModelEnterController>().OpenFromLaunchCommand(command);
+            ProjectDescription project = null;
+            if (!string.IsNullOrWhiteSpace(command.ProjectId))
+                ServiceLocator.Resolve<ProjectsRepository>().TryGet(command.ProjectId, out project);
+            ServiceLocator.Resolve<ModelEnterController>().OpenFromLaunchCommand(command, project);
             return;
         }
 
