@@ -32,12 +32,15 @@ namespace DORVILIN.Tests.Inspector
         {
             var io = OpenEditor();
             Assert.True(Shown("PostProcess"));      // the scene context shows the scene sections
+            var materialRows = Find("ModelScene/MaterialPanel").transform.Find("_panelRoot").gameObject;
+            Assert.False(materialRows.activeSelf);  // and hides the material panel's rows
             var model = Selected(io, "Cube");
             Assert.True(Shown("Materials"));
+            Assert.True(materialRows.activeSelf);
             Assert.False(Shown("PostProcess"));
             var r = model.GetComponentInChildren<Renderer>();
             Color before = r.sharedMaterial.GetColor("_BaseColor");
-            Run("type ModelScene/MaterialPanel/baseColorPickerRow/_baseColorPicker/_hexField #FF0000");
+            Run("type ModelScene/MaterialPanel/_panelRoot/baseColorPickerRow/_baseColorPicker/_hexField #FF0000");
             Color c = r.sharedMaterial.GetColor("_BaseColor");
             Assert.True(c.r > 0.99f && c.g < 0.01f && c.b < 0.01f);
             Run("key LeftControl+Z");
@@ -68,27 +71,28 @@ namespace DORVILIN.Tests.Inspector
         }
 
         [Fact]
-        public void ALightsIntensityTypeAndDirectionReachTheLight()
+        public void ALightAddedFromTheRightClickMenuTakesItsIntensityTypeAndDirectionAndUndoes()
         {
             var io = OpenEditor();
-            var lgo = new GameObject("Light 1");
-            var light = lgo.AddComponent<Light>();
-            io.Document.AddLight(lgo);
-            io.Selection.Select(lgo);
-            Program.Frames(1);
+            Run("mouse 960 540 Mouse1");
+            Run("mouse 960 540");
+            Run("click ModelScene/ContextMenu/_root/_scenePanel/_addPointLightButton");
+            var light = Assert.Single(io.Document.Lights).Root.GetComponent<Light>();
             Assert.True(Shown("Light"));
             Assert.False(Shown("Materials"));
             Run("set ModelScene/Inspector/Light/intensityRow/_intensity 0.4");
             Assert.Equal(0.4f, light.intensity);
             Run("set ModelScene/Inspector/Light/typeDropdownRow/_typeDropdown 0");
             Assert.Equal(LightType.Directional, light.type);
-            Assert.NotNull(lgo.GetComponent<LightDirectionGizmo>());
-            Run("type ModelScene/TransformPanel/rotXRow/_rotX 90");
+            Assert.NotNull(light.GetComponent<LightDirectionGizmo>());
+            Run("type ModelScene/TransformPanel/_panelRoot/rotXRow/_rotX 90");
             Assert.True(Vector3.Distance(Vector3.down, light.transform.forward) < 1e-3f);
             Run("key LeftControl+Z"); Run("key LeftControl+Z");
             Assert.Equal(LightType.Point, light.type);
             Run("key LeftControl+Z");
             Assert.Equal(1f, light.intensity);
+            Run("key LeftControl+Z");
+            Assert.Empty(io.Document.Lights);
         }
 
         [Fact]
