@@ -125,6 +125,27 @@ namespace DORVILIN.Tests.CodeCraft
         }
 
         [Fact]
+        public void AClickReachesAnObjectOnTheGroundOnlyAfterTheMouseLooksDownAtIt()
+        {
+            // A unit box on the ground two metres ahead: the player's level look passes over it.
+            var craft = new GameObject("Floor Switch").AddComponent<CraftObject>();
+            var eye = Eye();
+            craft.transform.position = new Vector3(eye.x, 0.5f, eye.z + 2);
+            var scenario = Scenario(craft, (new RaycastEventNode(), new AddComponentNode { World = DORVILINComponentWorld.Both }, new RotateAroundAxisDataNode { Axis = Vector3.up, Speed = 90f }));
+            BakingUtility.BakeGameObjects(server, scenario, craft.gameObject);
+            Tick(3);
+            var instance = Instance();
+            worlds.Click();
+            Assert.False(S.HasComponent<RotateAroundAxis>(instance));
+
+            // The mouse moves down 200 pixels: the player looks down onto the box.
+            Input.StandInMouse((Vector2)Input.mousePosition + new Vector2(0, -200));
+            for (int i = 0; i < 3; i++) EngineLoop.Frame();
+            worlds.Click();
+            Assert.True(S.HasComponent<RotateAroundAxis>(instance));
+        }
+
+        [Fact]
         public void ClearBufferNodeEmptiesTheInstancesBufferWhenItsEventArrives()
         {
             // OnStart adds a WaypointBuffer to the instance; a click clears it.
