@@ -18,7 +18,7 @@ namespace DORVILIN.Host
             UnityEngine.SceneManagement.SceneManager.RegisterScene("ModelEditor", ModelEditor); // modelEditorSceneName
         }
 
-        // ModelScene and its controllers; each controller is set on both ModelSceneController and its menu.
+        // ModelScene and its controllers; each controller is set on both ModelSceneController and its menu; the camera is set on ModelCameraController.
         static ModelSceneController ModelView()
         {
             var root = new GameObject("ModelScene", typeof(RectTransform));
@@ -29,6 +29,10 @@ namespace DORVILIN.Host
             foreach (var owner in new object[] { scene, parts[0] })
                 foreach (var f in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
                     if (parts.FirstOrDefault(c => c.GetType() == f.FieldType) is UnityEngine.Component c) f.SetValue(owner, c);
+            // The scene's one camera, tagged MainCamera: the one ModelCameraController moves.
+            var cam = new GameObject("Main Camera").AddComponent<Camera>();
+            cam.tag = "MainCamera";
+            Set(parts[1], "_camera", cam);
             var info = parts[^1];
             var rowType = info.GetType().GetNestedType("Row", BindingFlags.NonPublic);
             var rows = (IList)info.GetType().GetField("_rows", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(info);
@@ -56,8 +60,7 @@ namespace DORVILIN.Host
         static void ModelEditor()
         {
             var scene = ModelView();
-            var cam = new GameObject("Main Camera").AddComponent<Camera>();
-            cam.tag = "MainCamera"; cam.transform.position = new Vector3(0f, 5f, -10f);
+            var cam = Camera.main; // the viewer's camera: the editor picks, drags and exports through the view it moves
             var editor = new GameObject("Editor");
             var parts = new[] { typeof(RuntimeModelIo), typeof(GizmoController), typeof(SceneObjectController), typeof(AutosaveService), typeof(SceneSettings),
                 typeof(ModelInspector), typeof(TransformInspector), typeof(PlayModeController), typeof(ViewerInteractController) }.Select(t => Service(editor, t)).ToList();

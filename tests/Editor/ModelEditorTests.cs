@@ -23,22 +23,39 @@ namespace DORVILIN.Tests.Editor
             Program.Run(System.FormattableString.Invariant($"mouse {p.x} {p.y} {held}"));
         }
 
-        static void RightClick(GameObject model)
+        // A click at a world point: the pointer moves there, then the button goes down and up (a right button held while the pointer moves orbits the camera).
+        static void Click(Vector3 at, string button)
         {
-            Vector3 at = model.GetComponentInChildren<Renderer>().bounds.center;
-            Mouse(at, "Mouse1");
+            Mouse(at);
+            Mouse(at, button);
             Mouse(at);
         }
 
+        // The centre of the model's first mesh.
+        static Vector3 On(GameObject model) => model.GetComponentInChildren<Renderer>().bounds.center;
+
+        static void RightClick(Vector3 at) => Click(at, "Mouse1");
+
         [Fact]
-        public void TheEntryOpensTheEditorAndAGizmoDragMovesTheModelUndoAndRedoRestore()
+        public void TheEntryOpensTheEditorAndAModelPickedByMouseAfterAFocusIsDraggedByTheGizmoUndoAndRedoRestore()
         {
             var io = OpenEditor();
-            AddModels(1, TwoMeshGlb("Box"));
-            Assert.Equal(2, io.Document.Models[0].Root.GetComponentsInChildren<MeshFilter>().Length);
-            Key("LeftControl+A");
+            AddModels(2, TwoMeshGlb("Crate"), TwoMeshGlb("Box"));
+            Assert.Equal(2, io.Document.Models[1].Root.GetComponentsInChildren<MeshFilter>().Length);
+            Transform box = io.Document.Models[1].Root.transform, gizmo = Object.FindFirstObjectByType<MoveTool>().transform;
+            // The object menu's Focus frames the box: the camera moves, and the box's centre is in the middle of the screen.
+            Vector3 before = Camera.main.transform.position;
+            RightClick(On(box.gameObject));
+            Program.Run("click ModelScene/ContextMenu/_root/_panel/_focusButton");
+            Bounds bounds = box.GetComponentsInChildren<Renderer>().Select(r => r.bounds).Aggregate((a, b) => { a.Encapsulate(b); return a; });
+            Assert.NotEqual(before, Camera.main.transform.position);
+            Assert.True(Vector2.Distance(new Vector2(Screen.width, Screen.height) / 2f, Camera.main.WorldToScreenPoint(bounds.center)) < 1f);
+            // A left click where the camera now sees the box selects it.
+            Key("Escape");
+            Assert.False(io.Selection.HasSelection);
+            Click(On(box.gameObject), "Mouse0");
+            Assert.Same(box.gameObject, Assert.Single(io.Selection.Selected));
             Program.Frames(2);
-            Transform box = io.Document.Models[0].Root.transform, gizmo = Object.FindFirstObjectByType<MoveTool>().transform;
             Vector3 start = box.position;
             // Press on the X arrow, drag two units along X, release.
             Mouse(gizmo.position + Vector3.right * 0.6f * gizmo.localScale.x, "Mouse0");
@@ -64,10 +81,12 @@ namespace DORVILIN.Tests.Editor
             var io = OpenEditor();
             AddModels(1, TwoMeshGlb("Crate"));
             GameObject crate = io.Document.Models[0].Root;
-            RightClick(crate);
+            RightClick(On(crate));
             Program.Run("click ModelScene/ContextMenu/_root/_panel/_duplicateButton");
             Assert.True(RunUntil(() => io.Document.Models.Count == 2));
-            RightClick(io.Document.Models[1].Root);
+            // The copy stands half a unit right of the crate and behind it: the camera, looking down over the crate, sees the top of its right cube.
+            Bounds right = io.Document.Models[1].Root.GetComponentsInChildren<Renderer>()[1].bounds;
+            RightClick(new Vector3(right.center.x + right.extents.x / 2f, right.max.y, right.center.z + right.extents.z / 2f));
             Program.Run("click ModelScene/ContextMenu/_root/_panel/_deleteButton");
             Assert.Same(crate, Assert.Single(io.Document.Models).Root);
         }
