@@ -13,7 +13,7 @@ using UnityEngine.UI;
 namespace DORVILIN.Host
 {
     // Does what the Unity player does at launch: creates the worlds, opens the first scene and runs the frame loop.
-    // Screen and input are typed commands: tree [PATH] (a path: its position too; no path: the worlds' connections too), click PATH, type PATH TEXT, set PATH VALUE, key NAME[+NAME…] [FRAMES], mouse X Y [KEY…], pick PATH[;PATH…], frames N, quit.
+    // Screen and input are typed commands: tree [PATH] (a path: its position too, and a camera's rotation; no path: the worlds' connections too), click PATH, type PATH TEXT, set PATH VALUE, key NAME[+NAME…] [FRAMES], mouse X Y [KEY…], pick PATH[;PATH…], frames N, quit.
     // A path segment NAME#N is the Nth object of that name among its siblings (tree shows the index where names repeat).
     public static class Program
     {
@@ -148,9 +148,9 @@ namespace DORVILIN.Host
             var sb = new StringBuilder();
             if (path.Length > 0)
             {
-                // With a path, that object, and where it stands in the world.
+                // With a path, that object, and where it stands in the world; a camera, where it looks too (with no screen, the pose a click is aimed from).
                 var go = Find(path);
-                Print(go.transform, 0, sb, " @ " + go.transform.position);
+                Print(go.transform, 0, sb, " @ " + go.transform.position + (go.TryGetComponent(out Camera _) ? " rotation " + go.transform.eulerAngles : ""));
                 return sb.ToString();
             }
             var roots = Roots().Select(r => r.transform).ToList();
