@@ -29,6 +29,14 @@ namespace DORVILIN.Tests.Vdb
                 client.m_client->connect(hkVdbConnectionUse.Enum.APPLICATION, connection);
                 client.m_client->connect(hkVdbConnectionUse.Enum.APPLICATION, null);
                 Assert.Equal(new[] { "connecting localhost:25001", "connected localhost:25001", "can tweak False", "disconnected localhost:25001" }, events);
+
+                // Disposed, the Client has taken its receivers off its native client (kept alive here by a reference of the test's own):
+                // a connection opened there reaches none of them.
+                client.m_client->addReference();
+                client.Dispose();
+                client.m_client->connect(hkVdbConnectionUse.Enum.APPLICATION, connection);
+                Assert.Equal(4, events.Count);
+                client.m_client->removeReference();
             }
         }
     }
