@@ -50,10 +50,11 @@ namespace DORVILIN.Host
             Set(names, "_usernameLinePrefab", Prefab<PlayerNameLine>("PlayerNameLine", "_textLine", "_micIcon", "_videoIcon"));
         }
 
-        // The content scene: its sub-scene, baked from the room, loads into the game worlds the player and character ghost prefabs
+        // The content scene: the room's camera, and its sub-scene, baked from the room, loads into the game worlds the player and character ghost prefabs
         // (the character with its presentation prefab, under an inactive holder as prefab assets are), the spawn singleton and the ground.
         static void Content()
         {
+            new GameObject("Main Camera").AddComponent<Camera>().tag = "MainCamera";
             var root = new GameObject("Content");
             var prefabs = new GameObject("Prefabs");
             prefabs.transform.SetParent(root.transform, false);
@@ -75,10 +76,10 @@ namespace DORVILIN.Host
             em.AddBuffer<InputBufferData<FirstPersonPlayerCommands>>(player);
             GhostPrefabCreation.ConvertToGhostPrefab(em, player, new GhostPrefabCreation.Config { Name = "Player", DefaultGhostMode = GhostMode.OwnerPredicted, SupportedGhostModes = GhostModeMask.All });
             var character = em.CreateEntity(typeof(LocalTransform), typeof(LocalToWorld), typeof(KinematicCharacterBody), typeof(CharacterInterpolation), typeof(FirstPersonCharacterComponent),
-                typeof(FirstPersonCharacterControl), typeof(SpawnHold), typeof(GhostOwner), typeof(CommandDataInterpolationDelay));
+                typeof(FirstPersonCharacterControl), typeof(SpawnHold), typeof(GhostOwner), typeof(CommandDataInterpolationDelay), typeof(Draviro.Myri.AudioListener));
             em.SetComponentData(character, LocalTransform.Identity);
-            // The character's view (the eyes the players' clicks are cast from): a child at eye height.
-            var view = em.CreateEntity(typeof(LocalToWorld), typeof(Prefab));
+            // The character's view (the eyes the players' clicks are cast from, and the camera's place): a child at eye height.
+            var view = em.CreateEntity(typeof(LocalToWorld), typeof(Prefab), typeof(MainEntityCamera));
             em.AddComponentData(view, LocalTransform.FromPosition(0, 1.6f, 0));
             em.AddComponentData(view, new Parent { Value = character });
             var group = em.AddBuffer<LinkedEntityGroup>(character);

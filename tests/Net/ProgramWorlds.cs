@@ -43,14 +43,14 @@ namespace DORVILIN.Tests.Net
                 foreach (var c in Query(em, typeof(NetworkId)).ToEntityArray(Allocator.Temp)) em.AddComponent<NetworkStreamInGame>(c);
         }
 
-        GameObject m_Content;
+        GameObject[] m_Content;
         void EnterRoom()
         {
             Scenes.Register(null);
             C.AddComponentData(C.CreateEntity(), new UserInfo { userName = "Player" });
             SceneManager.LoadScene("ContentScene", LoadSceneMode.Additive);
             EngineLoop.Frame();
-            m_Content = GameObject.Find("Content");
+            m_Content = GameObject.Find("Content").scene.GetRootGameObjects();
             foreach (var em in new[] { C, S }) em.AddComponentData(em.CreateEntity(), new ClientSceneInitDone { isDone = true });
             C.CreateEntity(typeof(EnablePlayerInput));
             for (int i = 0; i < 20 && Query(C, typeof(FirstPersonPlayer)).IsEmpty; i++) Tick(1);
@@ -64,7 +64,7 @@ namespace DORVILIN.Tests.Net
             for (int i = 0; i < 4; i++) EngineLoop.Frame();
         }
 
-        public void Dispose() { UnityEngine.Object.DestroyImmediate(m_Content); Client.Dispose(); Server.Dispose(); }
+        public void Dispose() { foreach (var root in m_Content ?? new GameObject[0]) UnityEngine.Object.DestroyImmediate(root); Client.Dispose(); Server.Dispose(); }
 
         public static EntityQuery Query(EntityManager em, params ComponentType[] t) => em.CreateEntityQuery(t);
         public void Tick(int n) { for (int i = 0; i < n; i++) { Server.Update(); Client.Update(); } }

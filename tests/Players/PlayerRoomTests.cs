@@ -68,6 +68,27 @@ namespace DORVILIN.Tests.Room
         }
 
         [Fact]
+        public void TheCameraFollowsThePlayersEyesAndTheRoomVolumeReachesItsListener()
+        {
+            Program.Run("set Services/SettingsCanvas/_roomVolume 0.35");
+            var start = Camera.main.transform.position;
+            Program.Run("key W 30");
+            Program.Frames(3);
+            var camera = Camera.main.transform;
+            Assert.True(math.distance(Flat(camera.position), Flat(start)) > 0.5f, $"the camera stayed at {start}");
+            Assert.True(math.distance(camera.position, Position(Client) + new float3(0, 1.6f, 0)) < 0.01f, $"camera at {camera.position}, character at {Position(Client)}");
+            var forward = camera.forward;
+            var at = Input.mousePosition;
+            Program.Run(System.FormattableString.Invariant($"mouse {at.x} {at.y - 100}"));
+            Program.Frames(3);
+            var view = Client.EntityManager.GetComponentData<LocalToWorld>(Client.EntityManager.GetComponentData<FirstPersonCharacterComponent>(Character(Client)).ViewEntity);
+            var eyes = math.mul(view.Rotation, math.forward());
+            Assert.True(camera.forward.y < forward.y - 0.1f, $"the camera looked from {forward} to {camera.forward}");
+            Assert.True(math.distance(camera.forward, eyes) < 0.01f, $"the camera looks along {camera.forward}, the eyes along {eyes}");
+            Assert.Equal(0.35f, Client.EntityManager.GetComponentData<Draviro.Myri.AudioListener>(Character(Client)).volume, 3);
+        }
+
+        [Fact]
         public void ChatLineArrivesOnceAndAnEmptyOneIsNotSent()
         {
             var chat = new List<(int id, string nick, string text)>();
