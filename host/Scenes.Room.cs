@@ -50,8 +50,8 @@ namespace DORVILIN.Host
             Set(names, "_usernameLinePrefab", Prefab<PlayerNameLine>("PlayerNameLine", "_textLine", "_micIcon", "_videoIcon"));
         }
 
-        // The content scene: the room's camera, and its sub-scene, baked from the room, loads into the game worlds the player and character ghost prefabs
-        // (the character with its presentation prefab, under an inactive holder as prefab assets are), the spawn singleton and the ground.
+        // The content scene: the room's camera, and the sub-scene that, baked from the room, loads into the game worlds the player and character ghost prefabs
+        // (the character with its Myri audio listener and its presentation prefab, under an inactive holder as prefab assets are), the spawn singleton and the ground.
         static void Content()
         {
             new GameObject("Main Camera").AddComponent<Camera>().tag = "MainCamera";

@@ -43,7 +43,7 @@ namespace DORVILIN.Tests.Net
                 foreach (var c in Query(em, typeof(NetworkId)).ToEntityArray(Allocator.Temp)) em.AddComponent<NetworkStreamInGame>(c);
         }
 
-        GameObject[] m_Content;
+        GameObject[] m_Content = { };
         void EnterRoom()
         {
             Scenes.Register(null);
@@ -64,7 +64,7 @@ namespace DORVILIN.Tests.Net
             for (int i = 0; i < 4; i++) EngineLoop.Frame();
         }
 
-        public void Dispose() { foreach (var root in m_Content ?? new GameObject[0]) UnityEngine.Object.DestroyImmediate(root); Client.Dispose(); Server.Dispose(); }
+        public void Dispose() { foreach (var root in m_Content) UnityEngine.Object.DestroyImmediate(root); Client.Dispose(); Server.Dispose(); }
 
         public static EntityQuery Query(EntityManager em, params ComponentType[] t) => em.CreateEntityQuery(t);
         public void Tick(int n) { for (int i = 0; i < n; i++) { Server.Update(); Client.Update(); } }
