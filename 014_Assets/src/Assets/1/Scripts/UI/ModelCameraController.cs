@@ -263,7 +263,7 @@ public class ModelCameraController : MonoBehaviour
         var urpData = _camera.GetUniversalAdditionalCameraData();
         if (urpData != null)
         {
-            if (transparent)
+            if (transparent && !IsTransparentBackground)
             {
                 _urpPostWasOn = urpData.renderPostProcessing;
             }
