@@ -268,7 +268,7 @@ namespace DORVILIN.Relay.Bootstrap
             }
             catch (OperationCanceledException)
             {
-                StopLoading();
+                StopLoadingByCancel();
             }
             catch (Exception ex)
             {
