@@ -1479,6 +1479,8 @@ public class ModelSceneController : MonoBehaviour
         ClearGalleryButtons();
         _subModels.Clear();
         _subModelIndex = -1;
+        if (_activeWrapper != null)
+            Destroy(_activeWrapper);
         _activeWrapper = null;
         _activeSource = null;
         _builtSelectorMode = SelectorMode.None;
