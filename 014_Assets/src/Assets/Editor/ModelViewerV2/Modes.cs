@@ -44,7 +44,7 @@ public class ModePresetSO : ScriptableObject
                              EditorCaps.Annotations | EditorCaps.Interactions | EditorCaps.Colliders |
                              EditorCaps.UseLabels | EditorCaps.Measure | EditorCaps.PlayMode |
                              EditorCaps.ViewNav | EditorCaps.CanSwitchMode;
-    public EditorCapsExt Ext = ~EditorCapsExt.RestrictedShell;
+    public EditorCapsExt Ext = ~(EditorCapsExt.RestrictedShell | EditorCapsExt.ViewerClutterHide | EditorCapsExt.CompactShell | EditorCapsExt.SingleModel);
 
     [Header("Default dials — fallbacks the launch resolver (R4) overrides per launch")]
     public ModelViewerLaunchQuality Quality;
