@@ -39,9 +39,9 @@ public static class ZipMultiModel
                     if (string.IsNullOrEmpty(e.Name)) continue; // directory entry
                     var ext = ExtOf(e.Name);
                     if (ModelExts.Contains(ext))
-                        models.Add(new Entry { Name = e.Name, Ext = ext, Bytes = ReadEntry(e) });
+                        models.Add(new Entry { Name = e.FullName, Ext = ext, Bytes = ReadEntry(e) });
                     else if (ImageExts.Contains(ext))
-                        images[e.Name] = ReadEntry(e);
+                        images[e.FullName] = ReadEntry(e);
                 }
             }
         }
