@@ -93,7 +93,7 @@ public class ProjectTabController : MonoBehaviour
             var labels = card.GetComponentsInChildren<TMP_Text>(true);
             if (labels.Length > 0) labels[0].text = a.Name;
 
-            var buttons = card.GetComponentsInChildren<Button>(true);
+            var buttons = System.Array.FindAll(card.GetComponentsInChildren<Button>(true), b => b.gameObject != card);
             bool isPrefabCard = a.Kind == AssetKind.Prefab;
             bool isTextureCard = a.Kind == AssetKind.Texture;
 
