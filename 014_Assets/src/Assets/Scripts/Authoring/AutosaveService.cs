@@ -134,7 +134,7 @@ public class AutosaveService : MonoBehaviour
 
     public void SaveNow()
     {
-        if (_editor == null || !EditorMode.Has(EditorCaps.Persist)) return;  // Preview: no storage
+        if (_editor == null || _restoring || !EditorMode.Has(EditorCaps.Persist)) return;  // Preview: no storage
         var doc = _editor.Document;
         var data = new Data();
         for (int i = 0; i < doc.Models.Count; i++)
