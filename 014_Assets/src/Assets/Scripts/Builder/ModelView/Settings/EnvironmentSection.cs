@@ -111,7 +111,14 @@ public class EnvironmentSection : InspectorSection
         var settings = _settings;
         var sky = _skybox;
         EditScope.Run(_editor != null ? _editor.Undo : null, settings, key, Snapshot,
-            s => ApplyEnvState(settings, sky, s),
+            s =>
+            {
+                ApplyEnvState(settings, sky, s);
+                if (_exposure != null) _exposure.SetValueWithoutNotify(s.Exposure);
+                if (_rotation != null) _rotation.SetValueWithoutNotify(s.Rotation);
+                if (_ambient != null) _ambient.SetValueWithoutNotify(s.Ambient);
+                RefreshLabels();
+            },
             mutate: ApplyToScene);
     }
 
