@@ -484,6 +484,7 @@ public class SelectedProjectController : MonoBehaviour
         }
         catch (OperationCanceledException)
         {
+            _projectDetailsRefreshRequested.Remove(projectId);
             return;
         }
         catch (Exception ex)
