@@ -135,7 +135,8 @@ public static class OverrideApplier
 			}
 			else
 			{
-				RestoreTextureAll(mat, pr, "_BaseMap", "_MainTex", "baseColorTexture");
+				if (RestoreTextureAll(mat, pr, "_BaseMap", "_MainTex", "baseColorTexture") == null && pr != null)
+					SetTextureAll(mat, FirstTexture(pr, "_BaseMap", "_MainTex", "baseColorTexture"), "_BaseMap", "_MainTex", "baseColorTexture");
 			}
 
 			if (!string.IsNullOrEmpty(ov.NormalMapId))
@@ -162,7 +163,8 @@ public static class OverrideApplier
 				}
 			}
 			else if (RestoreTextureAll(mat, pr, "_EmissionMap", "emissiveTexture") == null
-			         && !ov.EmissionColor.HasValue)
+			         && !ov.EmissionColor.HasValue
+			         && (pr == null || !pr.IsKeywordEnabled("_EMISSION")))
 			{
 				mat.DisableKeyword("_EMISSION");
 			}
