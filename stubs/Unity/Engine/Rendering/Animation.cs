@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Once = 1, Loop = 2 }
+    public enum WrapMode { Once = 1, Loop = 2, ClampForever = 8 }
     public enum AnimationCullingType { AlwaysAnimate = 0 }
 
     public class AnimationClip : Object

@@ -82,7 +82,7 @@ public class ModelAnimationController : MonoBehaviour
         if (_clipSources[_currentClipIndex] != ClipSourceType.Legacy) return;
 
         var state = GetCurrentLegacyState();
-        if (state != null) state.wrapMode = _loopPlayback ? WrapMode.Loop : WrapMode.Once;
+        if (state != null) state.wrapMode = _loopPlayback ? WrapMode.Loop : WrapMode.ClampForever;
     }
 
     public string GetClipName(int index)
@@ -221,7 +221,7 @@ public class ModelAnimationController : MonoBehaviour
         state.enabled = true;
         state.weight = 1f;
         state.layer = 0;
-        state.wrapMode = _loopPlayback ? WrapMode.Loop : WrapMode.Once;
+        state.wrapMode = _loopPlayback ? WrapMode.Loop : WrapMode.ClampForever;
         state.time = Mathf.Clamp01(_normalizedTime) * Mathf.Max(0.0001f, clip.length);
         state.speed = 1f;
         _legacyAnimation.Play(state.name);
@@ -259,9 +259,9 @@ public class ModelAnimationController : MonoBehaviour
         state.enabled = true;
         state.weight = 1f;
         state.layer = 0;
-        state.wrapMode = _loopPlayback ? WrapMode.Loop : WrapMode.Once;
+        state.wrapMode = _loopPlayback ? WrapMode.Loop : WrapMode.ClampForever;
         state.time = Mathf.Clamp01(normalizedTime) * Mathf.Max(0.0001f, clip.length);
-        state.speed = 0f;
+        state.speed = keepPlaying ? 1f : 0f;
 
         _legacyAnimation.Play(state.name);
         _legacyAnimation.Sample();
