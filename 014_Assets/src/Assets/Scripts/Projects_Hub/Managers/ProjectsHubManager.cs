@@ -244,15 +244,22 @@ public class ProjectsHubManager : MonoBehaviour
             var pending = NormalizeProjectId(_appState != null ? _appState.ProjectIDToLaunch : "");
             if (!string.IsNullOrWhiteSpace(pending) && !dedupe.Contains(pending))
             {
-                await _projectsQueryService.EnsureProjectById(pending, token, forceRefresh: true);
-                token.ThrowIfCancellationRequested();
+                try
+                {
+                    await _projectsQueryService.EnsureProjectById(pending, token, forceRefresh: true);
+                    token.ThrowIfCancellationRequested();
 
-                dedupe.Add(pending);
-                allIds.Insert(0, pending);
+                    dedupe.Add(pending);
+                    allIds.Insert(0, pending);
 
-                _projectsRepository.Pin(pending);
-                if (!_pinnedGraphIds.Contains(pending))
-                    _pinnedGraphIds.Add(pending);
+                    _projectsRepository.Pin(pending);
+                    if (!_pinnedGraphIds.Contains(pending))
+                        _pinnedGraphIds.Add(pending);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogWarning(e);
+                }
             }
 
             PrefetchGraphThumbnails(allIds);
