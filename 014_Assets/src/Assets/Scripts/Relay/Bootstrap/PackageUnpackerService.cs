@@ -106,15 +106,19 @@ namespace DORVILIN.Relay.Bootstrap
 
                 string[] dirs = Directory.GetDirectories(folderPath);
                 bool foundResourceFolder = false;
+                string resourceFolder = null;
                 foreach (string folder in dirs)
                 {
                     if (new[] { "Windows", "Android", "MacOS" }.Contains(folder.Split('/', '\\').Last()))
+                    {
                         foundResourceFolder = true;
+                        resourceFolder = folder;
+                    }
                 }
                 if (!foundResourceFolder)
                     return false;
 
-                if (Directory.GetDirectories(dirs[0]).Length + Directory.GetFiles(dirs[0]).Length < 6)
+                if (Directory.GetDirectories(resourceFolder).Length + Directory.GetFiles(resourceFolder).Length < 6)
                     return false;
 
                 return true;
