@@ -23,6 +23,7 @@ public class LoadingCanvas : MonoBehaviour, IServiceEntry
 
     private float _loadingTime;
     private bool _allowCancel = true;
+    private int _fadeVersion;
 
     private AssetBundleLoader _assetBundleViewer;
 
@@ -187,19 +188,21 @@ public class LoadingCanvas : MonoBehaviour, IServiceEntry
 
     private async UniTask SetCanvasAlphaAsync(float endAlpha, float duration, bool isOpening)
     {
+        int version = ++_fadeVersion;
+
         if (isOpening) _loadingCanvasGroup.gameObject.SetActive(true);
 
         float curAlpha = _loadingCanvasGroup.alpha;
 
         float timePassed = 0f;
 
-        while (timePassed <= duration)
+        while (timePassed <= duration && version == _fadeVersion)
         {
             timePassed += Time.deltaTime;
             _loadingCanvasGroup.alpha = Mathf.Lerp(curAlpha, endAlpha, timePassed / duration);
             await UniTask.WaitForEndOfFrame(this);
         }
 
-        if (!isOpening) _loadingCanvasGroup.gameObject.SetActive(false);
+        if (!isOpening && version == _fadeVersion) _loadingCanvasGroup.gameObject.SetActive(false);
     }
 }
