@@ -51,6 +51,7 @@ namespace DORVILIN.Systems
                     {
                         Debug.LogError(
                             $"Cannot initialize graph prefab {netobjRequest.ValueRO.UniqName}: {validateResult}.");
+                        ecb.DestroyEntity(request);
                         continue;
                     }
                 }
