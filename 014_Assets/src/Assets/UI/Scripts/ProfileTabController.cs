@@ -161,6 +161,9 @@ public class ProfileTabController : MonoBehaviour
 
             if (_graphCameraRoot != null)
                 _graphCameraRoot.SetActive(true);
+
+            if (_graphRoot != null)
+                _graphRoot.SetActive(true);
         });
 
         _exitSeq.Pause();
