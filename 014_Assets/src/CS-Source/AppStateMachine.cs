@@ -53,9 +53,7 @@ public class AppStateMachine : IServiceEntry, IDisposable
 
     private bool NextState()
     {
-        var newStates = _possibleTransitions[_currentState];
-
-        if (newStates.Count <= 0)
+        if (!_possibleTransitions.TryGetValue(_currentState, out var newStates) || newStates.Count <= 0)
         {
             Debug.LogWarning($"No soft transitions from {_currentState.GetType()}");
             return false;
@@ -86,7 +84,7 @@ public class AppStateMachine : IServiceEntry, IDisposable
 
     private bool CanTransitionTo(IState currentState, IState newState)
     {
-        return _possibleTransitions[currentState].Contains(newState);
+        return _possibleTransitions.TryGetValue(currentState, out var states) && states.Contains(newState);
     }
 
     private void TransitionTo(IState newState)
