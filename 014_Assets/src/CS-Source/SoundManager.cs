@@ -119,7 +119,7 @@ public class SoundManager : MonoBehaviour, IServiceEntry
         _sfxVolume = volume;
         if (_audioMixer != null)
         {
-            _audioMixer.SetFloat("SFXVolume", Mathf.Log10(volume) * 20);
+            _audioMixer.SetFloat("SFXVolume", Mathf.Log10(Mathf.Max(volume, 0.0001f)) * 20);
         }
         else
         {
