@@ -94,7 +94,7 @@ public static class ProjectLaunchParser
 
         raw = raw.Trim();
 
-        if (TryParseJson(raw, out command))
+        if (TryParseJson(raw, out command) || raw.StartsWith("{", StringComparison.Ordinal))
             return command != null;
 
         if (TryParseUri(raw, out command))
@@ -393,6 +393,9 @@ public static class ProjectLaunchParser
             return ProjectLaunchMode.ModelsGallery;
 
         if (lower == "model" || lower == "singlemodel")
+            return ProjectLaunchMode.SingleModel;
+
+        if ((lower == "editor" || lower == "modeleditor") && (!string.IsNullOrWhiteSpace(modelId) || !string.IsNullOrWhiteSpace(modelPath)))
             return ProjectLaunchMode.SingleModel;
 
         return ProjectLaunchMode.LegacyProjectFocus;
