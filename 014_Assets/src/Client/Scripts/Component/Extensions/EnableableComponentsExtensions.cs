@@ -10,8 +10,9 @@ namespace DORVILIN.Component.Extensions
             if (!lookup.HasComponent(entity))
             {
                 ecb.AddComponent<T>(sortKey, entity);
+                ecb.SetComponentEnabled<T>(sortKey, entity, enable);
             }
-            if (lookup.IsComponentEnabled(entity) == !enable)
+            else if (lookup.IsComponentEnabled(entity) == !enable)
             {
                 ecb.SetComponentEnabled<T>(sortKey, entity, enable);
             }
@@ -34,7 +35,7 @@ namespace DORVILIN.Component.Extensions
             {
                 ecb.AddComponent<T>(entity);
             }
-            if (!lookup.IsComponentEnabled(entity))
+            else if (!lookup.IsComponentEnabled(entity))
             {
                 ecb.SetComponentEnabled<T>(entity, true);
             }
@@ -62,7 +63,7 @@ namespace DORVILIN.Component.Extensions
                 manager.AddComponent<T>(entity);
             }
             manager.SetComponentData(entity, value);
-            lookup.SetComponentEnabled(entity, enable);
+            manager.SetComponentEnabled<T>(entity, enable);
         }
 
         public static void SetComponentEnableWithAdd<T>(this ComponentLookup<T> lookup, EntityCommandBuffer ecb, Entity entity, bool enable, T value = default)
