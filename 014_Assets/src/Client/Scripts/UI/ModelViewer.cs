@@ -121,8 +121,8 @@ public class ModelViewer : MonoBehaviour, IServiceEntry
         if (_loadedModel != null)
         {
             _loadedModel.layer = ModelContainer.gameObject.layer;
-            MeshRenderer meshRenderer = _loadedModel.GetComponent<MeshRenderer>();
-            meshRenderer.renderingLayerMask = 2;
+            foreach (Renderer meshRenderer in _loadedModel.GetComponentsInChildren<Renderer>())
+                meshRenderer.renderingLayerMask = 2;
             _loadedModel.transform.rotation = Quaternion.identity;
             DisplayModel(_loadedModel);
         }
