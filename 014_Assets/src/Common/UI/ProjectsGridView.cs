@@ -475,7 +475,7 @@ public class ProjectsGridView : MonoBehaviour
 
             if (_totalCount > 0 && _loadedIds.Count >= _totalCount) _allLoaded = true;
             else if (ids.Length == 0 && !queryFailed && !retry) _allLoaded = true;
-            else if (ids.Length < _pageSize) _allLoaded = true;
+            else if (!retry && ids.Length < _pageSize) _allLoaded = true;
 
             CacheCurrentDataset(page, ids.Length);
 
