@@ -4,7 +4,7 @@ public class RenameLibraryAssetCommand : IEditorCommand
     private readonly SceneDocument _doc;
     private readonly string _id;
     private readonly string _before;
-    private readonly string _after;
+    private string _after;
 
     public RenameLibraryAssetCommand(SceneDocument doc, string id, string before, string after)
     {
@@ -27,7 +27,12 @@ public class RenameLibraryAssetCommand : IEditorCommand
     public bool TryMerge(IEditorCommand newer)
     {
         RenameLibraryAssetCommand r = newer as RenameLibraryAssetCommand;
-        return r != null && r._id == _id;
+        if (r == null || r._id != _id)
+        {
+            return false;
+        }
+        _after = r._after;
+        return true;
     }
 
     public void Discard() { }
