@@ -71,7 +71,7 @@ public class ScaleTool : TransformGizmo
             CameraPlanePoint(ray, _startPivot, out Vector3 hit);
             float factor = Mathf.Max(0.01f, Vector3.Distance(hit, _startPivot) / _refDist);
             if (_snap)
-                factor = Mathf.Round(factor * 10f) / 10f;
+                factor = Mathf.Max(0.01f, Mathf.Round(factor * 10f) / 10f);
             for (int i = 0; i < _targets.Count; i++)
             {
                 var target = _targets[i];
@@ -89,7 +89,7 @@ public class ScaleTool : TransformGizmo
                 return;
             float factor = Mathf.Max(0.01f, Vector3.Distance(ray.GetPoint(t), _startPivot) / _refDist);
             if (_snap)
-                factor = Mathf.Round(factor * 10f) / 10f;
+                factor = Mathf.Max(0.01f, Mathf.Round(factor * 10f) / 10f);
             PlaneAxes(_axis, out GizmoAxis a, out GizmoAxis c);
             for (int i = 0; i < _targets.Count; i++)
             {
@@ -118,7 +118,7 @@ public class ScaleTool : TransformGizmo
         float param = ClosestParamOnAxis(ray, _startPivot, _axisDir);
         float factorAxis = Mathf.Max(0.01f, param / _refDist);
         if (_snap)
-            factorAxis = Mathf.Round(factorAxis * 10f) / 10f;
+            factorAxis = Mathf.Max(0.01f, Mathf.Round(factorAxis * 10f) / 10f);
         for (int i = 0; i < _targets.Count; i++)
         {
             var target = _targets[i];
