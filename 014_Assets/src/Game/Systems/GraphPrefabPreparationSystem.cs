@@ -63,6 +63,7 @@ namespace DORVILIN.Systems
                 if (!MovingPlatformRuntime.Prepare(em, prefab, out var platformError))
                 {
                     Debug.LogError($"Cannot prepare physics object {prefab}: {platformError}");
+                    em.AddComponent<GraphPrefabFailed>(prefab);
                     continue;
                 }
 
