@@ -5,6 +5,7 @@ using System.Linq;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Networking.Transport;
+using Unity.Networking.Transport.Relay;
 
 namespace Unity.NetCode
 {
@@ -28,6 +29,7 @@ namespace Unity.NetCode
 
         public readonly int Handle = ++s_NextHandle;
         public World World; public bool IsServer;
+        public NetworkEndpoint? RelayEndpoint;
         public readonly List<NetLink> Pending = new List<NetLink>();
         public readonly Dictionary<int, (NetLink link, Entity entity)> Links = new Dictionary<int, (NetLink, Entity)>();
         public readonly List<NetCodeConnectionEvent> Events = new List<NetCodeConnectionEvent>();
@@ -50,15 +52,16 @@ namespace Unity.NetCode
             lock (s_Drivers)
             {
                 s_Listeners.Add((ep, this));
-                foreach (var id in Unity.Services.Relay.Relay.PendingHostAllocations()) RelayHosts[id] = this;
+                if (RelayEndpoint.HasValue && Unity.Services.Relay.Relay.AllocationFor(RelayEndpoint.Value) is Guid id) RelayHosts[id] = this;
             }
             return true;
         }
-        static Driver FindListener(NetworkEndpoint ep)
+        // Only a driver made with relay data reaches a host through its relay allocation.
+        Driver FindListener(NetworkEndpoint ep)
         {
             lock (s_Drivers)
             {
-                var relay = Unity.Services.Relay.Relay.AllocationFor(ep);
+                var relay = RelayEndpoint.HasValue ? Unity.Services.Relay.Relay.AllocationFor(ep) : null;
                 if (relay.HasValue && RelayHosts.TryGetValue(relay.Value, out var host)) return host;
                 foreach (var (l, d) in s_Listeners)
                     if (l.Port == ep.Port && (l.IsAny || l == ep || (ep.IsLoopback && l.IsLoopback))) return d;
@@ -81,6 +84,20 @@ namespace Unity.NetCode
             foreach (var (link, e) in Links.Values) if (e == connection) { Send(link, data); return; }
         }
         public void AddEvent(ConnectionState.State s) => Events.Add(new NetCodeConnectionEvent { State = s });
+    }
+
+    public interface INetworkStreamDriverConstructor
+    {
+        void CreateClientDriver(World world, ref NetworkDriverStore driverStore, NetDebug netDebug);
+        void CreateServerDriver(World world, ref NetworkDriverStore driverStore, NetDebug netDebug);
+    }
+    public struct NetDebug { }
+    // The drivers a world's NetworkStreamDriver is made with; here only the relay data they go through.
+    public struct NetworkDriverStore { internal RelayServerData? Relay; }
+    public static class DefaultDriverBuilder
+    {
+        public static void RegisterClientDriver(World world, ref NetworkDriverStore driverStore, NetDebug netDebug, ref RelayServerData relayData) => driverStore.Relay = relayData;
+        public static void RegisterServerDriver(World world, ref NetworkDriverStore driverStore, NetDebug netDebug, ref RelayServerData relayData) => driverStore.Relay = relayData;
     }
 
     public struct NetworkStreamDriver : IComponentData
@@ -118,6 +135,7 @@ namespace Unity.NetCode
     public partial class NetworkStreamReceiveSystem : SystemBase
     {
         internal Driver m_Driver;
+        public static INetworkStreamDriverConstructor DriverConstructor { get; set; }
 
         internal static Entity CreateConnection(EntityManager em, ConnectionState.State s, int linkId = 0)
         {
@@ -130,6 +148,10 @@ namespace Unity.NetCode
         protected override void OnCreate()
         {
             m_Driver = new Driver(World);
+            var store = new NetworkDriverStore();
+            if (m_Driver.IsServer) DriverConstructor?.CreateServerDriver(World, ref store, default);
+            else DriverConstructor?.CreateClientDriver(World, ref store, default);
+            m_Driver.RelayEndpoint = store.Relay?.Endpoint;
             var e = EntityManager.CreateEntity(typeof(NetworkStreamDriver), typeof(NetworkTime));
             EntityManager.SetName(e, "NetworkStreamDriver");
             EntityManager.SetComponentData(e, new NetworkStreamDriver { Handle = m_Driver.Handle });

@@ -76,7 +76,6 @@ namespace Unity.Services.Relay
         sealed class Service : IRelayService
         {
             internal readonly Dictionary<Guid, Allocation> m_Allocations = new();
-            internal readonly List<Guid> m_Unbound = new();
             readonly Dictionary<string, Allocation> m_Codes = new(StringComparer.OrdinalIgnoreCase);
             ushort m_NextPort = 40000;
             static void CheckSignedIn()
@@ -91,7 +90,7 @@ namespace Unity.Services.Relay
                 {
                     var port = m_NextPort++;
                     var a = new Allocation { AllocationId = Guid.NewGuid(), ServerEndpoints = new[] { "udp", "dtls", "ws", "wss" }.Select(t => new RelayServerEndpoint(t, "127.0.0.1", port)).ToList() };
-                    m_Allocations[a.AllocationId] = a; m_Unbound.Add(a.AllocationId);
+                    m_Allocations[a.AllocationId] = a;
                     return Task.FromResult(a);
                 }
             }
@@ -125,10 +124,6 @@ namespace Unity.Services.Relay
             }
         }
         public static IRelayService Instance { get; } = new Service();
-        internal static List<Guid> PendingHostAllocations()
-        {
-            var s = (Service)Instance; lock (s.m_Allocations) { var r = new List<Guid>(s.m_Unbound); s.m_Unbound.Clear(); return r; }
-        }
         internal static Guid? AllocationFor(NetworkEndpoint ep)
         {
             var s = (Service)Instance;

@@ -13,11 +13,32 @@ namespace DORVILIN.Relay.Bootstrap
     {
         public static (World clientWorld, World serverWorld) Prepare(ClientServerBootstrap.PlayType playType, RelayServerData? relayData = null)
         {
+            var previousConstructor = NetworkStreamReceiveSystem.DriverConstructor;
+            if (relayData.HasValue)
+                NetworkStreamReceiveSystem.DriverConstructor = new RelayDriverConstructor(relayData.Value);
             World server = playType != ClientServerBootstrap.PlayType.Client ? DraviroClientServerBootstrap.CreateServerWorld("ServerWorld") : null;
             World client = playType != ClientServerBootstrap.PlayType.Server ? DraviroClientServerBootstrap.CreateClientWorld("ClientWorld") : null;
+            NetworkStreamReceiveSystem.DriverConstructor = previousConstructor;
             NetCodeWorlds.ServerWorld = server;
             NetCodeWorlds.ClientWorld = client;
             return (client, server);
+        }
+
+        private class RelayDriverConstructor : INetworkStreamDriverConstructor
+        {
+            private RelayServerData m_RelayData;
+
+            public RelayDriverConstructor(RelayServerData relayData) { m_RelayData = relayData; }
+
+            public void CreateClientDriver(World world, ref NetworkDriverStore driverStore, NetDebug netDebug)
+            {
+                DefaultDriverBuilder.RegisterClientDriver(world, ref driverStore, netDebug, ref m_RelayData);
+            }
+
+            public void CreateServerDriver(World world, ref NetworkDriverStore driverStore, NetDebug netDebug)
+            {
+                DefaultDriverBuilder.RegisterServerDriver(world, ref driverStore, netDebug, ref m_RelayData);
+            }
         }
     }
 
