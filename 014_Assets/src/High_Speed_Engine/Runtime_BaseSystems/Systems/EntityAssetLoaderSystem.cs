@@ -14,8 +14,6 @@ namespace DORVILIN.ContentArchive.Systems
 
         public void OnUpdate(ref SystemState state)
         {
-            state.Enabled = false;
-
             foreach (var e in SystemAPI.QueryBuilder()
                          .WithAll<EntityPrefabImportReference, RequestImportLoad>()
                          .WithNone<ImportEntityLoading, RequestImportUnload>()
