@@ -53,6 +53,13 @@ public class LightDirectionGizmo : MonoBehaviour
   {
     if (_light == null) _light = GetComponent<Light>();
     if (_light == null) return; // this GameObject's light is gone
+    if (_light.type == LightType.Point)
+    {
+      var aim = transform.Find(RootName); // no aim for a point light; Rebuild makes it again when the type switches back
+      if (aim != null) Object.DestroyImmediate(aim.gameObject);
+      _builtType = LightType.Point;
+      return;
+    }
     if (_light.type != _builtType || !Mathf.Approximately(_light.range, _builtRange) ||
         !Mathf.Approximately(_light.spotAngle, _builtAngle) || _light.color != _builtColor)
       Rebuild();
@@ -91,6 +98,7 @@ public class LightDirectionGizmo : MonoBehaviour
       // Aim arrow: a stem plus two head strokes converging on the tip.
       const float len = 3f;
       _axis = EnsureLine(root, "Axis", 2, tint);
+      SetActive(_axis, true);
       _axis.useWorldSpace = false;
       _axis.SetPosition(0, Vector3.zero);
       _axis.SetPosition(1, Vector3.forward * len);
@@ -98,6 +106,8 @@ public class LightDirectionGizmo : MonoBehaviour
       for (int i = 0; i < ConeRays; i++)
       {
         bool used = i < 2; // the other two are unused for a directional aim arrow
+        var staleRay = root.Find("Ray" + i);
+        if (staleRay != null) staleRay.gameObject.SetActive(false);
         var seg = EnsureLine(root, "Head" + i, 2, tint);
         SetActive(seg, used);
         if (!used) continue;
@@ -119,6 +129,8 @@ public class LightDirectionGizmo : MonoBehaviour
       for (int i = 0; i < ConeRays; i++)
       {
         float theta = Mathf.PI * 0.5f * i;
+        var staleHead = root.Find("Head" + i);
+        if (staleHead != null) staleHead.gameObject.SetActive(false);
         var ray = EnsureLine(root, "Ray" + i, 2, tint);
         SetActive(ray, true);
         ray.useWorldSpace = false;
