@@ -128,6 +128,16 @@ public class RequestServiceClient
         {
             throw; // унес в тот кто вызвал
         }
+        catch (UnityWebRequestException ex)
+        {
+            response = new RestResponse(
+                (int)ex.ResponseCode,
+                ex.Text ?? "",
+                ex.Error
+            );
+            callback?.Invoke(response);
+            return response;
+        }
         catch (System.Exception ex)
         {
             Debug.LogWarning(ex);

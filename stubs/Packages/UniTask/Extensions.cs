@@ -60,16 +60,17 @@ namespace Cysharp.Threading.Tasks
             return new UniTask(tcs.Task).GetAwaiter();
         }
 
+        // As UniTask: a request that ends in an error throws UnityWebRequestException.
         public static UniTask<UnityWebRequest> WithCancellation(this UnityWebRequestAsyncOperation asyncOperation, CancellationToken cancellationToken)
         {
             var request = asyncOperation.webRequest;
-            if (asyncOperation.isDone) return UniTask.FromResult(request);
-            var wait = FrameLoop.WaitFor(() => asyncOperation.isDone, cancellationToken);
+            var wait = asyncOperation.isDone ? UniTask.CompletedTask : FrameLoop.WaitFor(() => asyncOperation.isDone, cancellationToken);
             return Finish();
             async UniTask<UnityWebRequest> Finish()
             {
                 try { await wait; }
                 catch (OperationCanceledException) { request.Abort(); throw; }
+                if (request.result != UnityWebRequest.Result.Success) throw new UnityWebRequestException(request);
                 return request;
             }
         }
