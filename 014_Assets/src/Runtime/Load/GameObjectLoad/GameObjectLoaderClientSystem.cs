@@ -20,8 +20,6 @@ public partial struct GameobjectLoaderClientSystem : ISystem
 
     public void OnUpdate(ref SystemState state)
     {
-        state.Enabled = false;
-        
         var entitiesToAddLoading = SystemAPI.QueryBuilder()
             .WithAll<GameObjectImportReference, RequestImportLoad>()
             .WithNone<GameObjectLoading, RequestImportUnload>()
