@@ -27,7 +27,7 @@ public partial struct GameobjectLoaderEventSystem : ISystem
 
     public void OnUpdate(ref SystemState state)
     {
-        state.Enabled = false;
+        bool allLoaded = true;
         var entities = _loadingQuere.ToEntityArray(Allocator.Temp);
         var gameObjectLoadings = _loadingQuere.ToComponentArray<GameObjectLoading>();
 
@@ -37,6 +37,15 @@ public partial struct GameobjectLoaderEventSystem : ISystem
             {
                 state.EntityManager.RemoveComponent<RequestImportLoad>(entities[i]);
             }
+            else
+            {
+                allLoaded = false;
+            }
+        }
+
+        if (allLoaded)
+        {
+            state.Enabled = false;
         }
     }
 }
