@@ -7,7 +7,7 @@ public static class TransformTwiningExtensions
     public static void TwinLocalRotationToPosition(this ref LocalTransform localTransform, in RotateToPosition rotateTo, float deltaTime, out bool rotationComplete)
     {
         float3 direction = rotateTo.TargetPos - localTransform.Position;
-        quaternion targetRotation = quaternion.LookRotation(math.normalizesafe(direction), math.up());
+        quaternion targetRotation = quaternion.LookRotationSafe(math.normalizesafe(direction), math.up());
         
         rotationComplete = false;
         if (rotateTo.ShoodStopOnRotationComplete && localTransform.Rotation.IsRotationDotProductEqual(targetRotation))
