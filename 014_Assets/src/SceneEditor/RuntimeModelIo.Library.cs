@@ -51,6 +51,11 @@ public partial class RuntimeModelIo
     {
         var asset = _document.Library.FindById(id);
         if (asset == null) return;
+        if ((asset.Kind == AssetKind.Model || asset.Kind == AssetKind.Texture) && IsReferencedByPrefabDef(id))
+        {
+            SetStatus(ModelViewLocalization.Get("model_editor.project.asset_in_prefab", "Asset is used by a prefab definition; not deleted."));
+            return;
+        }
         if (asset.Kind == AssetKind.Model)
         {
             for (int i = _document.Models.Count - 1; i >= 0; i--)
@@ -93,6 +98,27 @@ public partial class RuntimeModelIo
         _document.Library.RemoveAsset(id);
         FreeUnusedMemory();
         SetStatus(ModelViewLocalization.Get("model_editor.project.asset_deleted", "Deleted library asset (cascaded)."));
+    }
+
+    private bool IsReferencedByPrefabDef(string id)
+    {
+        var lib = _document.Library;
+        for (int i = 0; i < lib.Assets.Count; i++)
+        {
+            ProjectAsset a = lib.Assets[i];
+            if (a == null || a.Kind != AssetKind.Prefab || a.Id == id) continue;
+            PrefabDefDto def = lib.GetPrefabDef(a.Id);
+            if (def == null || def.nodes == null) continue;
+            for (int n = 0; n < def.nodes.Count; n++)
+            {
+                PrefabNodeDto nd = def.nodes[n];
+                if (nd.assetId == id) return true;
+                if (nd.overrides == null) continue;
+                foreach (SceneSerializer.OverrideDto ov in nd.overrides)
+                    if (ov != null && (ov.baseMapId == id || ov.normalMapId == id || ov.emissionMapId == id)) return true;
+            }
+        }
+        return false;
     }
 
     /// <summary>Confirmed removal of every library asset nothing references.</summary>
