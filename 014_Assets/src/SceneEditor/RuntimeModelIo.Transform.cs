@@ -185,7 +185,8 @@ public partial class RuntimeModelIo
                 Vector3 p = src.position;
                 p[axis] = 2f * pivot - p[axis];
                 t.position = p;
-                t.rotation = src.rotation;
+                Quaternion r = src.rotation;
+                t.rotation = new Quaternion(axis == 0 ? r.x : -r.x, axis == 1 ? r.y : -r.y, axis == 2 ? r.z : -r.z, r.w);
                 Vector3 s = src.localScale;
                 s[axis] = -s[axis];
                 t.localScale = s;
