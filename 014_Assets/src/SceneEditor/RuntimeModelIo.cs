@@ -855,7 +855,7 @@ public partial class RuntimeModelIo : MonoBehaviour
             if (_discardImport)
             {
                 _discardImport = false; // consume the request so a later Add isn't wiped too
-                if (EditorMode.Has(EditorCapsExt.SingleModel))
+                if (before != null || EditorMode.Has(EditorCapsExt.SingleModel))
                 {
                     for (int i = _document.Models.Count - 1; i >= 0; i--)
                         if (!(before != null && before.Contains(_document.Models[i].Root))) RemoveModelCore(_document.Models[i]);
