@@ -24,7 +24,10 @@ namespace Samples.HelloNetcode.Hybrid
                 m_controller.SetEntityComponentData(transform);
             }
 
-            data.Phase += deltaTime / (float)m_clip.GetDuration();
+            if (firstPerson.OnGround != 0)
+                data.Phase = 0f;
+            else
+                data.Phase = Mathf.Repeat(data.Phase + deltaTime / (float)m_clip.GetDuration(), 1f);
         }
 
         public override void PrepareFrame(Playable playable, FrameData info)
