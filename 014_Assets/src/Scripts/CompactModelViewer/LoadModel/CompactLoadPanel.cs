@@ -43,6 +43,8 @@ public class CompactLoadPanel : MonoBehaviour
 
         if (_editor != null)
         {
+            _editor.ImportStarted -= OnImportStarted;
+            _editor.ImportFinished -= OnImportFinished;
             _editor.ImportStarted += OnImportStarted;
             _editor.ImportFinished += OnImportFinished;
         }
@@ -60,14 +62,17 @@ public class CompactLoadPanel : MonoBehaviour
         Refresh();
     }
 
-    void OnDisable()
+    void OnDestroy()
     {
         if (_editor != null)
         {
             _editor.ImportStarted -= OnImportStarted;
             _editor.ImportFinished -= OnImportFinished;
         }
+    }
 
+    void OnDisable()
+    {
         DragDropImport.DragOverChanged -= OnDragOverChanged;
 
         if (_pickButton != null) _pickButton.onClick.RemoveListener(OnPick);
@@ -110,10 +115,10 @@ public class CompactLoadPanel : MonoBehaviour
     {
         _importing = true;
         if (_fileName != null) _fileName.text = fileName ?? "";
-        Refresh();
+        if (isActiveAndEnabled) Refresh();
     }
 
-    void OnImportFinished() { _importing = false; Refresh(); }
+    void OnImportFinished() { _importing = false; if (isActiveAndEnabled) Refresh(); }
 
     void OnDragOverChanged(bool over) { _dragOver = over; ApplyDragOver(); }
 
