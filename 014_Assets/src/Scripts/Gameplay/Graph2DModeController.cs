@@ -165,6 +165,7 @@ public class Graph2DModeController : MonoBehaviour
 
     private Vector2 _cardBasePos;
     private Quaternion _cardBaseRot;
+    private bool _cardBaseCached;
 
     private int _enterVersion;
 
@@ -1205,13 +1206,14 @@ public class Graph2DModeController : MonoBehaviour
 
     private void CacheCardBase()
     {
-        if (_cardFloatRoot == null)
+        if (_cardFloatRoot == null || _cardBaseCached)
         {
             return;
         }
 
         _cardBasePos = _cardFloatRoot.anchoredPosition;
         _cardBaseRot = _cardFloatRoot.localRotation;
+        _cardBaseCached = true;
     }
 
     private void Update()
