@@ -59,7 +59,7 @@ namespace DORVILIN.LocalHub.Connection
 				OnConnectionModeChanged(modeDropdown.value);
 			}
 
-			var data = _connectionData.Value;
+			var data = new ConnectionData(serverAddress.text, port.text, _connectionData.Value.Mode);
 			
 			_connectionManager.Connect(data);
 		}
