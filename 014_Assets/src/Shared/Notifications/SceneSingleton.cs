@@ -20,7 +20,8 @@ public class SceneSingleton<T> : MonoBehaviour where T : SceneSingleton<T>
 
     private void OnDestroy()
     {
-        ResetStatics();
+        if (Instance == this)
+            ResetStatics();
     }
 
     public static void ResetStatics()
