@@ -377,7 +377,7 @@ public partial class ModelAssetLoader
 			if (localPath != null)
 			{
 				gltfBytes = File.ReadAllBytes(localPath);
-				ok = await gltf.Load(gltfBytes, new Uri(localPath), null, cancellationToken);
+				ok = await gltf.Load(gltfBytes, new Uri(Path.GetFullPath(localPath)), null, cancellationToken);
 			}
 			else
 			{
