@@ -23,6 +23,7 @@ public class ProjectServerPanelUI : MonoBehaviour
         _serverPanelPrefab = serverPanelPrefab;
         _authorText.text = isEnglish ? projectData.AuthorNameEn : projectData.AuthorNameRu;
         _projectNameText.text = isEnglish ? projectData.ProjectTitleEn : projectData.ProjectTitleRu;
+        _cardButton.onClick.AddListener(() => onServerPanelButtonClick?.Invoke());
         _verticalLayoutRectTransform = _verticalLayout.gameObject.GetComponent<RectTransform>();
     }
     
