@@ -4,6 +4,7 @@ using System.Text;
 public static class StringGenerator
 {
     private static readonly string Characters = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
+    private static readonly Random SharedRandom = new Random();
 
     public static string GenerateRandomString(int length)
     {
@@ -11,11 +12,11 @@ public static class StringGenerator
             throw new ArgumentException("Length must be greater than 0.");
 
         var result = new StringBuilder(length);
-        var random = new Random();
 
         for (int i = 0; i < length; i++)
         {
-            int index = random.Next(Characters.Length);
+            int index;
+            lock (SharedRandom) { index = SharedRandom.Next(Characters.Length); }
             result.Append(Characters[index]);
         }
 
