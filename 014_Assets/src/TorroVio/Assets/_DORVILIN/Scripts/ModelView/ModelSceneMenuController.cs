@@ -531,7 +531,7 @@ public class ModelSceneMenuController : MonoBehaviour
 
     public void HidePauseMenuImmediate()
     {
-        SetPauseMenuVisible(!_keepMenuVisible);
+        SetPauseMenuVisible(false);
     }
 
     public void TogglePauseMenu()
