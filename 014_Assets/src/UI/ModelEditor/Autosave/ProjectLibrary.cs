@@ -97,7 +97,11 @@ public class ProjectLibrary
         var a = FindById(id);
         if (a == null || a.Kind != AssetKind.Prefab || string.IsNullOrEmpty(defJson)) return;
         a.Bytes = System.Text.Encoding.UTF8.GetBytes(defJson);
-        if (thumb != null) a.Thumb = thumb;
+        if (thumb != null)
+        {
+            a.Thumb = thumb;
+            if (a.DecodedThumb != null) { UnityEngine.Object.Destroy(a.DecodedThumb); a.DecodedThumb = null; }
+        }
         Changed?.Invoke();           // galeri ikonlarini yenile
         PrefabDefChanged?.Invoke(id); // editorde acik prefab entry'lerini canliyla yeniden kur
     }
