@@ -28,7 +28,11 @@ public class CompositeCommand : IEditorCommand
     {
         if (!(newer is CompositeCommand other) || other._commands.Count != _commands.Count) return false;
         for (int i = 0; i < _commands.Count; i++)
-            if (!_commands[i].TryMerge(other._commands[i])) return false;
+            if (!_commands[i].TryMerge(other._commands[i]))
+            {
+                if (i == 0) return false;
+                _commands[i] = new CompositeCommand(new List<IEditorCommand> { _commands[i], other._commands[i] });
+            }
         return true;
     }
 
