@@ -18,6 +18,7 @@ public class ViewerBackgroundPanel : MonoBehaviour
     const float TransparentAlpha = 0.004f;
 
     Color _color = Color.white;
+    Color _launchColor = Color.white;  // colour resolved by EnsureLaunchDefault
 
     void OnEnable()
     {
@@ -68,6 +69,7 @@ public class ViewerBackgroundPanel : MonoBehaviour
             : skipped ? settings.Tint
             : _environment != null ? _environment.CurrentSkyboxTint
             : Color.white;
+        _launchColor = _color;
     }
 
     // The skybox preset with "color" in its name, looked up by name rather than a hardcoded index.
@@ -96,9 +98,9 @@ public class ViewerBackgroundPanel : MonoBehaviour
     public void RestoreOriginalSky()
     {
         ResolveServices();
-        // Recompute the launch colour rather than reusing the earlier result.
-        _appliedLaunchDefault = false;
+        // Reuse the launch colour resolved before any pick changed the settings.
         EnsureLaunchDefault();
+        _color = _launchColor;
 
         if (_launchedTransparent)
         {
@@ -109,6 +111,7 @@ public class ViewerBackgroundPanel : MonoBehaviour
             if (_camera != null) _camera.SetBackgroundMode(ModelViewerBackgroundMode.Skybox, Color.black);
             if (_environment != null && _originalSkyboxIndex >= 0 && _environment.CurrentSkyboxIndex != _originalSkyboxIndex)
                 _environment.SetSkyboxIndex(_originalSkyboxIndex);
+            if (_environment != null) _environment.SetSkyboxTint(new Color(_color.r, _color.g, _color.b, 1f));
         }
 
         SyncFromScene();
