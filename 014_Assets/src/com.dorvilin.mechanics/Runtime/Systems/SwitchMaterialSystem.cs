@@ -41,6 +41,7 @@ namespace DORVILIN.Systems
     [Preserve]
     protected override void OnUpdate()
     {
+      var hybridRenderer = World.GetOrCreateSystemManaged<EntitiesGraphicsSystem>();
       Entities
       .WithoutBurst()
       .ForEach((Entity ent,
@@ -51,6 +52,10 @@ namespace DORVILIN.Systems
         var lenght = changer.switchByTex ? changer.texSwitches.Length : changer.materials.Length;
         if (counter.currentCount != counter.count && counter.count != 0 && counter.count <= lenght)
         {
+          if (changer.switchByTex)
+            RegisterMaterialByTexture(hybridRenderer, changer.texSwitches[counter.count - 1]);
+          else
+            RegisterMaterial(hybridRenderer, changer.materials[counter.count - 1]);
           mmi.MaterialID = changer.switchByTex ?
                 m_MaterialByTextureMapping[changer.texSwitches[counter.count - 1]] :
                 m_MaterialMapping[changer.materials[counter.count - 1]];
