@@ -22,10 +22,10 @@ public class JoystickActivator : MonoBehaviour
 
     public void ForceActivateIfMobile()
     {
-        _isJoystickActive = false;
+        _isJoystickActive = Application.isMobilePlatform;
         if (_joystickPanel)
         {
-            _joystickPanel.SetActive(false);
+            _joystickPanel.SetActive(_isJoystickActive);
         }
     }
 
