@@ -22,7 +22,13 @@ public static class CubemapBuilder
         Cubemap cm = new Cubemap(faceSize, TextureFormat.RGBA32, false) { name = "SkyboxCubemap" };
         for (int f = 0; f < 6; f++)
         {
-            Color[] px = strip.GetPixels(f * faceSize, 0, faceSize, faceSize);
+            Color[] src = strip.GetPixels(f * faceSize, 0, faceSize, faceSize);
+            Color[] px = new Color[src.Length];
+            for (int y = 0; y < faceSize; y++)
+            {
+                System.Array.Copy(src, y * faceSize, px, (faceSize - 1 - y) * faceSize, faceSize);
+            }
+
             cm.SetPixels(px, Faces[f]);
         }
 
