@@ -118,6 +118,7 @@ namespace PelreVik
                 return;
 
             _choices.Add(newChoice);
+            RebuildDropdown(keepSelection: true);
         }
 
         /// <summary>
@@ -136,7 +137,11 @@ namespace PelreVik
                 return;
 
             for (int i = 0; i < list.Count; i++)
-                AddChoice(list[i]);
+            {
+                var c = list[i];
+                if (c != null && !string.IsNullOrWhiteSpace(c.Key))
+                    _choices.Add(c);
+            }
         }
 
         private void EnsureHooks()
