@@ -182,6 +182,7 @@ namespace PelreVik
                 return;
 
             _choices.Add(newChoice);
+            RebuildUI(keepSelection: true);
         }
 
         /// <summary>
@@ -200,7 +201,11 @@ namespace PelreVik
                 return;
 
             for (int i = 0; i < list.Count; i++)
-                AddChoice(list[i]);
+            {
+                var c = list[i];
+                if (c != null && !string.IsNullOrWhiteSpace(c.Key))
+                    _choices.Add(c);
+            }
         }
 
         private void EnsureHooks()
