@@ -49,9 +49,9 @@ namespace Havok.Vdb
 		/// </summary>
 		public const Double ThirtyMpf			= 30;
 		/// <summary>
-		/// Sets the Client to try to play back at a rate of 1499.8650121489068.
+		/// Sets the Client to try to play back 15 mpf (15 modules per frame).
 		/// </summary>
-		public const Double FifteenMpf			= 1499.8650121489068;
+		public const Double FifteenMpf			= 15;
 	}
 
 	/// <summary>
@@ -395,6 +395,10 @@ namespace Havok.Vdb
 		[HandleProcessCorruptedStateExceptions]
 		protected unsafe void Dispose(Boolean disposing)
 		{
+			if (m_playbackHandler == null)
+			{
+				return;
+			}
 			if (disposing)
 			{
 				m_client->removeReference();
@@ -407,6 +411,8 @@ namespace Havok.Vdb
 				m_playbackHandler->removeReference();
 				NativeCalls.hkMemSmallBlockFree(m_signaler, sizeof(PlaybackHandlerSignaler));
 			}
+			m_playbackHandler = null;
+			m_signaler = null;
 		}
 
 		/// <summary>
