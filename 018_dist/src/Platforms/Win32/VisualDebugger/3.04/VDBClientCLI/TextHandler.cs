@@ -147,6 +147,10 @@ namespace Havok.Vdb
 		[HandleProcessCorruptedStateExceptions]
 		protected unsafe void Dispose(Boolean disposing)
 		{
+			if (m_textHandler == null)
+			{
+				return;
+			}
 			if (disposing)
 			{
 				m_textHandler->removeReference();
@@ -157,6 +161,8 @@ namespace Havok.Vdb
 				m_textHandler->removeReference();
 				NativeCalls.hkMemSmallBlockFree(m_signaler, sizeof(TextHandlerSignaler));
 			}
+			m_textHandler = null;
+			m_signaler = null;
 		}
 
 		/// <summary>
