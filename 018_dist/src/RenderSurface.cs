@@ -460,7 +460,7 @@ namespace Havok.Vdb
                     throw new InvalidOperationException("Cannot start render loop without initializing");
                 }
                 hkVdbConnection* connection = NativeMethods.hkVdbClient__getConnection(m_client, hkVdbConnectionUse.Enum.USE_REMOTE);
-                if (connection != null && NativeMethods.hkVdbConnection__getMessenger(connection) == null)
+                if (connection != null && NativeMethods.hkVdbConnection__getMessenger(connection) != null)
                 {
                     throw new InvalidOperationException("Cannot start render loop after connecting the client");
                 }
