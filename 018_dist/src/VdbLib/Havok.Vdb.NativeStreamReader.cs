@@ -46,7 +46,11 @@ namespace Havok.Vdb.Convert.Stream.Reader
         private unsafe void Release()
         {
             hkUntracked.markThreadAsNotLeakingUntrackedMemory();
-            Module1.DeallocateChunk(m_data, m_size);
+            if (m_data != null)
+            {
+                Module1.DeallocateChunk(m_data, m_size);
+                m_data = null;
+            }
         }
     }
 }
