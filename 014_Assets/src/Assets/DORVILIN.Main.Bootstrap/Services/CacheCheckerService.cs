@@ -186,16 +186,20 @@ namespace DORVILIN.Relay.Bootstrap
                 var entries = Directory.GetDirectories(folderPath);
 
                 bool hasPlatformFolder = false;
+                string platformFolder = null;
                 string[] platforms = new string[] { "Windows", "Android", "MacOS" };
                 foreach(var directory in entries)
                 {
                     if (platforms.Contains(directory.Split('/', '\\').Last()))
+                    {
                         hasPlatformFolder = true;
+                        platformFolder = directory;
+                    }
                 }
                 if (!hasPlatformFolder)
                     return false;
                 
-                if(Directory.GetDirectories(entries[0]).Length + Directory.GetFiles(entries[0]).Length < 6)
+                if(Directory.GetDirectories(platformFolder).Length + Directory.GetFiles(platformFolder).Length < 6)
                     return false;
 
                 return true;
