@@ -120,6 +120,10 @@ namespace Havok.Vdb
 		[HandleProcessCorruptedStateExceptions]
 		protected unsafe void Dispose(Boolean disposing)
 		{
+			if (m_fileHandler == null)
+			{
+				return;
+			}
 			if (disposing)
 			{
 				m_fileHandler->removeReference();
@@ -130,6 +134,8 @@ namespace Havok.Vdb
 				m_fileHandler->removeReference();
 				NativeCalls.hkMemSmallBlockFree(m_signaler, sizeof(FileHandlerSignaler));
 			}
+			m_fileHandler = null;
+			m_signaler = null;
 		}
 
 		/// <summary>
