@@ -160,6 +160,10 @@ namespace Havok.Vdb
 		[HandleProcessCorruptedStateExceptions]
 		protected unsafe void Dispose(Boolean disposing)
 		{
+			if (m_customPatchReportHandler == null)
+			{
+				return;
+			}
 			if (disposing)
 			{
 				m_customPatchReportHandler->removeReference();
@@ -170,6 +174,8 @@ namespace Havok.Vdb
 				m_customPatchReportHandler->removeReference();
 				NativeCalls.hkMemSmallBlockFree(m_signaler, sizeof(CustomPatchReportHandlerSignaler));
 			}
+			m_customPatchReportHandler = null;
+			m_signaler = null;
 		}
 
 		/// <summary>
