@@ -226,7 +226,7 @@ public class SceneObjectController : MonoBehaviour
         if (lobj != null && !string.IsNullOrEmpty(d.name))
         {
             // A saved name is a deliberate one — keep it verbatim.
-            lobj.DisplayName = d.name;   // keep _objects names in sync (#48)
+            lobj.DisplayName = d.name;   // keep _objects names in sync
             go.name = d.name;
             lobj.IsAutoNamed = false;
         }

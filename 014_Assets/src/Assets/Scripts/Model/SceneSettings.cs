@@ -8,7 +8,7 @@ using UnityEngine.Scripting;
 [Preserve]
 public class SceneSettings : MonoBehaviour
 {
-    // Default scene camera: last viewport view, restored on reopen (#15, #33).
+    // Default scene camera: last viewport view, restored on reopen.
     [Header("Default camera")]
     public bool HasCamera;
     public Vector3 CamPos;
@@ -104,7 +104,7 @@ public class SceneSettings : MonoBehaviour
     public float GridCellSize = 1f;
     public Color GridColor = new Color(1f, 1f, 1f, 0.25f);
 
-    // Generic reset to each field's declared default (#51, closes #34). No
+    // Generic reset to each field's declared default. No
     // hand-written per-field list: a temporary instance on an inactive
     // GameObject holds the field-initializer defaults, and reflection copies
     // every public instance field, so new fields are covered automatically.

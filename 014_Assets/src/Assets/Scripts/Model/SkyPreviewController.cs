@@ -51,7 +51,7 @@ public class SkyPreviewController : MonoBehaviour
         if (_timer >= _refreshInterval)
         {
             _timer = 0f;
-            RefreshMain();           // sky/Tint may change via imports (#27) or presets
+            RefreshMain();           // sky/Tint may change via imports or presets
             UpdateRings();           // _settings change must ring without a click
         }
     }

@@ -34,7 +34,7 @@ public class MaterialPanel : MonoBehaviour
     [SerializeField] private TMPro.TMP_Dropdown _shaderDropdown;
     [SerializeField] private TMPro.TMP_Text _shaderModeLabel;
 
-    [Header("Texture slots (#55)")]
+    [Header("Texture slots")]
     [SerializeField] private RawImage _baseMapThumb;
     [SerializeField] private Button _baseMapUpload;
     [SerializeField] private Button _baseMapClear;

@@ -47,7 +47,7 @@ public class PostProcessSection : InspectorSection {
     [SerializeField] private Slider _vignetteIntensity;
     [SerializeField] private Slider _vignetteSmoothness;
     [SerializeField] private Toggle _vignetteRounded;
-    [Header("Depth of Field (#84)")]
+    [Header("Depth of Field")]
     [SerializeField] private Toggle _dofToggle;
     [SerializeField] private Button _dofModeButton;
     [SerializeField] private TMP_Text _dofModeLabel;
@@ -57,33 +57,33 @@ public class PostProcessSection : InspectorSection {
     [SerializeField] private Slider _dofFocusDistance;
     [SerializeField] private Slider _dofFocalLength;
     [SerializeField] private Slider _dofAperture;
-    [Header("Film Grain (#84)")]
+    [Header("Film Grain")]
     [SerializeField] private Toggle _grainToggle;
     [SerializeField] private Button _grainTypeButton;
     [SerializeField] private TMP_Text _grainTypeLabel;
     [SerializeField] private Slider _grainIntensity;
     [SerializeField] private Slider _grainResponse;
-    [Header("Chromatic Aberration (#84)")]
+    [Header("Chromatic Aberration")]
     [SerializeField] private Toggle _cabToggle;
     [SerializeField] private Slider _cabIntensity;
-    [Header("Lens Distortion (#84)")]
+    [Header("Lens Distortion")]
     [SerializeField] private Toggle _lensToggle;
     [SerializeField] private Slider _lensIntensity;
     [SerializeField] private Slider _lensScale;
-    [Header("Motion Blur (#84)")]
+    [Header("Motion Blur")]
     [SerializeField] private Toggle _mblurToggle;
     [SerializeField] private Slider _mblurIntensity;
     [SerializeField] private Slider _mblurClamp;
-    [Header("Panini Projection (#84)")]
+    [Header("Panini Projection")]
     [SerializeField] private Toggle _paniniToggle;
     [SerializeField] private Slider _paniniDistance;
     [SerializeField] private Slider _paniniCrop;
-    [Header("Split Toning (#84)")]
+    [Header("Split Toning")]
     [SerializeField] private Toggle _splitToggle;
     [SerializeField] private ColorPickerHSV _splitShadowsPicker;
     [SerializeField] private ColorPickerHSV _splitHighlightsPicker;
     [SerializeField] private Slider _splitBalance;
-    [Header("Shadows/Midtones/Highlights (#84)")]
+    [Header("Shadows/Midtones/Highlights")]
     [SerializeField] private Toggle _smhToggle;
     [SerializeField] private ColorPickerHSV _smhShadowsPicker;
     [SerializeField] private Slider _smhShadowsWeight;
@@ -91,7 +91,7 @@ public class PostProcessSection : InspectorSection {
     [SerializeField] private Slider _smhMidtonesWeight;
     [SerializeField] private ColorPickerHSV _smhHighlightsPicker;
     [SerializeField] private Slider _smhHighlightsWeight;
-    [Header("Lift Gamma Gain (#84)")]
+    [Header("Lift Gamma Gain")]
     [SerializeField] private Toggle _lggToggle;
     [SerializeField] private ColorPickerHSV _lggLiftPicker;
     [SerializeField] private Slider _lggLiftWeight;
@@ -99,7 +99,7 @@ public class PostProcessSection : InspectorSection {
     [SerializeField] private Slider _lggGammaWeight;
     [SerializeField] private ColorPickerHSV _lggGainPicker;
     [SerializeField] private Slider _lggGainWeight;
-    [Header("Channel Mixer (#84)")]
+    [Header("Channel Mixer")]
     [SerializeField] private Toggle _mixerToggle;
     [SerializeField] private Slider _mixRR, _mixRG, _mixRB, _mixGR, _mixGG, _mixGB, _mixBR, _mixBG, _mixBB;
     [Header("Fog (#84 — RenderSettings; data rides EnvironmentDto)")]
