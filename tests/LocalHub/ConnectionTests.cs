@@ -25,6 +25,10 @@ namespace DORVILIN.Tests.LocalHub
             Assert.Throws<FormatException>(() => Program.Run("click Connection/connectButton"));
             Assert.DoesNotContain(World.All, w => w.Name == "DORVILIN SERVER WORLD");
 
+            // The mode is picked before the port is typed: the port the button connects on is the one typed last.
+            Program.Run("type Connection/port 7777");
+            Program.Run("set Connection/modeDropdown 1");
+            Program.Run("set Connection/modeDropdown 0");
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             var port = ((IPEndPoint)free.LocalEndpoint).Port;
@@ -44,6 +48,8 @@ namespace DORVILIN.Tests.LocalHub
             Assert.Equal(1, accepted.CalculateEntityCount());
             var connection = connected.ToComponentDataArray<NetworkStreamConnection>(Unity.Collections.Allocator.Temp).Single();
             Assert.Equal(ConnectionState.State.Connected, connection.CurrentState);
+            using var driver = client.EntityManager.CreateEntityQuery(typeof(NetworkStreamDriver));
+            Assert.Equal(port, driver.GetSingleton<NetworkStreamDriver>().GetRemoteEndPoint(connection).Port);
         }
     }
 }

@@ -48,6 +48,17 @@ namespace DORVILIN.Tests.Room
             Assert.True(EndsWithDialog("Download failed: got "));
             Assert.False(File.Exists(Cache("cut.zip")) || File.Exists(Cache("cut.zip.part")));
             Assert.Equal("folding_hub", SceneManager.GetActiveScene().name);
+
+            // Hosting another room at once: its loading screen stays up while the failed one's screen would still be fading out.
+            Assert.True(ServiceLocator.Resolve<ProjectsRepository>().TryGet("p-slow", out var slow));
+            int mark = _app.Log.ToString().Length;
+            ServiceLocator.Resolve<GameEnterController>().StartHost(slow, true);
+            Assert.True(RoomFixture.RunUntil(() => _app.Log.ToString().Substring(mark).Contains("slow.zip")), "the download never started");
+            RoomFixture.RunUntil(() => false, 1500);
+            bool shown = GameObject.Find("Services/LoadingCanvas/_loadingCanvasGroup") != null;
+            ServiceLocator.Resolve<LoadingCanvas>().CancelLoadingButton();
+            Assert.True(RoomFixture.RunUntil(() => !ServiceLocator.Resolve<LoadingCanvas>().IsLongLoadingActive && _app.Log.ToString().Substring(mark).Contains("Download cancelled.")));
+            Assert.True(shown, "the loading screen was hidden");
         }
 
         [Fact]
