@@ -29,6 +29,12 @@ namespace DORVILIN.Tests.App
 
             DORVILIN.Host.Program.Run("click " + Tabs + "_graphTabToggle"); // the tab on stays on
             Assert.True(Find(Tabs + "_graphTabToggle").GetComponent<Toggle>().isOn);
+
+            // The profile tab hides the graph; back on the graph tab it shows again.
+            DORVILIN.Host.Program.Run("click " + Tabs + "_profileTabToggle");
+            Assert.Null(Find(Tabs + "_profileTabController/_graphRoot"));
+            DORVILIN.Host.Program.Run("click " + Tabs + "_graphTabToggle");
+            Assert.True(RunUntil(() => Find(Tabs + "_profileTabController/_graphRoot") != null), "the graph stayed hidden");
         }
 
         [Fact]

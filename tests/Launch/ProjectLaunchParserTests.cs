@@ -13,6 +13,10 @@ namespace DORVILIN.Tests.Launch
             Assert.Equal(ProjectLaunchMode.LegacyProjectFocus, cmd.Mode);
             Assert.Equal(ModelSceneMenuMode.Compact, cmd.MenuMode);
             Assert.True(cmd.OpenEditor);
+
+            var model = ProjectLaunchParser.ParseFromArgs(new[] { "app", "--mode", "editor", "--modelPath", "/m/chair.glb" });
+            Assert.NotNull(model);
+            Assert.Equal((ProjectLaunchMode.SingleModel, "/m/chair.glb", true), (model.Mode, model.ModelPath, model.OpenEditor));
         }
 
         [Fact]
@@ -33,6 +37,7 @@ namespace DORVILIN.Tests.Launch
             Assert.Null(ProjectLaunchParser.ParseFromArgs(new[] { "app", "--menu", "full" }));
             Assert.Null(ProjectLaunchParser.ParseFromArgs(new[] { "app", "--mode", "model" }));
             Assert.False(ProjectLaunchParser.TryParseFromRaw("  ", out _));
+            Assert.False(ProjectLaunchParser.TryParseFromRaw("{\"mode\":\"model\"}", out _));
         }
     }
 }
