@@ -176,11 +176,15 @@ namespace DORVILIN.Tests.Editor
             io.ClearSceneImmediate();
             Assert.Equal(0, io.Document.ObjectCount);
             autosave.RestoreNowAsync();
+            autosave.SaveNow();
             Assert.True(RunUntil(() => io.Document.Models.Count == 2));
             Program.Frames(5);
             var orb = io.Document.Models.Single(m => m.DisplayName == "Orb");
             Assert.Contains(io.Document.Models, m => m.DisplayName == "Crate");
             Assert.Equal(new Vector3(3f, 1f, -2f), orb.Root.transform.position);
+            io.ClearSceneImmediate();
+            autosave.RestoreNowAsync();
+            Assert.True(RunUntil(() => io.Document.Models.Count == 2));
         }
 
         [Fact]

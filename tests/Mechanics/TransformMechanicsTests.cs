@@ -97,5 +97,16 @@ namespace DORVILIN.Tests.Mechanics
             Frame();
             Assert.False(Em.IsComponentEnabled<RotateToPosition>(e));
         }
+
+        [Fact]
+        public void RotateToPositionStaysFiniteForATargetStraightAbove()
+        {
+            var e = Em.CreateEntity();
+            Em.AddComponentData(e, LocalTransform.Identity);
+            Em.AddComponentData(e, new RotateToPosition { TargetPos = new float3(0, 3, 0), SmoothRotation = true, RotationSpeed = 2 });
+            Frame();
+            var rotation = Em.GetComponentData<LocalTransform>(e).Rotation.value;
+            Assert.True(math.all(math.isfinite(rotation)), rotation.ToString());
+        }
     }
 }

@@ -50,6 +50,15 @@ namespace DORVILIN.Tests.Players
             playable.PrepareFrame(owner, default);
             playable.PreparePredictedData(new NetworkTick(10), 0.5f, false);
             Assert.Equal(0.5f, C.GetComponentData<InAirAnimationData>(onClient).Phase, 3);
+
+            S.SetComponentData(ghost, new InAirAnimationData { Phase = 0.9f });
+            Tick(2);
+            playable.PreparePredictedData(new NetworkTick(12), 0.5f, false);
+            Assert.Equal(0.15f, C.GetComponentData<InAirAnimationData>(onClient).Phase, 3);
+            S.SetComponentData(ghost, new FirstPersonCharacterControl { OnGround = 1 });
+            Tick(2);
+            playable.PreparePredictedData(new NetworkTick(14), 0.5f, false);
+            Assert.Equal(0f, C.GetComponentData<InAirAnimationData>(onClient).Phase, 3);
         }
     }
 }
