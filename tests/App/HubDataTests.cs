@@ -8,7 +8,7 @@ using static DORVILIN.Tests.App.AppFixture;
 
 namespace DORVILIN.Tests.App
 {
-    // Issues 8 and 10: the hub's data from the backend stand-in, the grid, the rooms and the profile.
+    // The hub's data from the backend stand-in, the grid, the rooms and the profile.
     [Collection("App")]
     public class HubDataTests
     {

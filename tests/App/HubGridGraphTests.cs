@@ -6,7 +6,7 @@ using static DORVILIN.Tests.App.AppFixture;
 
 namespace DORVILIN.Tests.App
 {
-    // Issue 10: the grid's kind filter, sort and thumbnails, and the 3D project graph.
+    // The grid's kind filter, sort and thumbnails, and the 3D project graph.
     [Collection("App")]
     public class HubGridGraphTests
     {

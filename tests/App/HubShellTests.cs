@@ -7,7 +7,7 @@ using static DORVILIN.Tests.App.AppFixture;
 
 namespace DORVILIN.Tests.App
 {
-    // Issue 9: settings, dialogs, Escape and quit, reached from the hub as a user reaches them.
+    // Settings, dialogs, Escape and quit, reached from the hub as a user reaches them.
     [Collection("App")]
     public class HubShellTests
     {

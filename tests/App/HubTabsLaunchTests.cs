@@ -8,7 +8,7 @@ using static DORVILIN.Tests.App.AppFixture;
 
 namespace DORVILIN.Tests.App
 {
-    // Issue 27: the hub's tabs switch as one group, Escape leaves the graph's 2D card mode, and a launch of an unknown project reaches its presenter.
+    // The hub's tabs switch as one group, Escape leaves the graph's 2D card mode, and a launch of an unknown project reaches its presenter.
     [Collection("App")]
     public class HubTabsLaunchTests
     {

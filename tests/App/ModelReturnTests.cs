@@ -6,7 +6,7 @@ using static DORVILIN.Tests.App.AppFixture;
 
 namespace DORVILIN.Tests.App
 {
-    // Issue 16: leaving the model viewer returns to the hub with the project the user came from focused again.
+    // Leaving the model viewer returns to the hub with the project the user came from focused again.
     [Collection("App")]
     public class ModelReturnTests
     {
