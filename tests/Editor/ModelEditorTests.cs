@@ -73,6 +73,15 @@ namespace DORVILIN.Tests.Editor
             Assert.Equal(moved.x + io.NudgeStep, box.position.x, 3);
             Key("LeftControl+Z");
             Assert.Equal(moved, box.position);
+            // R takes the scale tool; with Ctrl held (snapping) its centre cube dragged almost onto the pivot still leaves the box a size.
+            Key("R");
+            Transform scaler = Object.FindFirstObjectByType<ScaleTool>().transform;
+            Vector3 side = Camera.main.transform.right * scaler.localScale.x;
+            Mouse(scaler.position + side * 0.08f, "LeftControl");
+            Mouse(scaler.position + side * 0.08f, "Mouse0 LeftControl");
+            Mouse(scaler.position + side * 0.002f, "Mouse0 LeftControl");
+            Assert.True(box.localScale.x > 0f);
+            Mouse(scaler.position);
         }
 
         [Fact]

@@ -52,6 +52,19 @@ namespace DORVILIN.Tests.Viewer
         }
 
         [Fact]
+        public void AGltfGivenByAPathRelativeToTheWorkingFolderLoads()
+        {
+            // One triangle, its buffer a data URI (three float positions).
+            var xyz = new[] { 0f, 0f, 0f, 1f, 0f, 0f, 0f, 1f, 0f }.SelectMany(System.BitConverter.GetBytes).ToArray();
+            Directory.CreateDirectory("relative");
+            File.WriteAllText(Path.Combine("relative", "tri.gltf"), "{\"asset\":{\"version\":\"2.0\"},\"scene\":0,\"scenes\":[{\"nodes\":[0]}],\"nodes\":[{\"mesh\":0}],"
+                + "\"meshes\":[{\"primitives\":[{\"attributes\":{\"POSITION\":0}}]}],\"accessors\":[{\"bufferView\":0,\"componentType\":5126,\"count\":3,\"type\":\"VEC3\",\"min\":[0,0,0],\"max\":[1,1,0]}],"
+                + "\"bufferViews\":[{\"buffer\":0,\"byteLength\":36}],\"buffers\":[{\"byteLength\":36,\"uri\":\"data:application/octet-stream;base64," + System.Convert.ToBase64String(xyz) + "\"}]}");
+            Launch("{\"modelPath\":\"relative/tri.gltf\"}");
+            Assert.Equal("1", Info("MeshCount"));
+        }
+
+        [Fact]
         public void AGalleryShowsAButtonPerModelAndTheSecondLoadsOnItsClick()
         {
             Launch(Gallery(Item("cube", "localFallbackPath", TwoMeshGlb("Cube")), Item("tri", "localFallbackPath", Obj("tri", 1))));
