@@ -230,24 +230,24 @@ namespace Havok.Vdb
             {
                 hkTransformf* mix;
                 hkTransformf* mix1 = (hkTransformf*)Module1.AllocateTransform(64);
-                bool flag = false;
+                bool constructed = false;
 
                 try
                 {
                     if (mix1 == null)
                     {
                         mix = null;
-                        flag = true;
+                        constructed = true;
                     }
                     else
                     {
                         mix = Module1.ConstructTransform(mix1);
-                        flag = true;
+                        constructed = true;
                     }
                 }
                 finally
                 {
-                    if (!flag)
+                    if (!constructed)
                     {
                         Module1.FreeTransform(mix1, 64);
                     }
@@ -294,7 +294,7 @@ namespace Havok.Vdb
                 if (m_widget == null && value)
                 {
                     hkgVdbStatLineGraphWidget* widget = (hkgVdbStatLineGraphWidget*)Module1.AllocateStatLineGraphWidget(560);
-                    bool flag = false;
+                    bool constructed = false;
                     hkgVdbStatLineGraphWidget* x;
 
                     try
@@ -302,17 +302,17 @@ namespace Havok.Vdb
                         if (widget != null)
                         {
                             x = Module1.ConstructStatLineGraphWidget(widget);
-                            flag = true;
+                            constructed = true;
                         }
                         else
                         {
                             x = null;
-                            flag = true;
+                            constructed = true;
                         }
                     }
                     finally
                     {
-                        if (!flag)
+                        if (!constructed)
                         {
                             Module1.FreeStatLineGraphWidget(widget, 560);
                         }
@@ -357,7 +357,7 @@ namespace Havok.Vdb
                 if (m_widget == null && value)
                 {
                     hkgVdbLocalStatLineGraphWidget* localStatLineGraphWidget = (hkgVdbLocalStatLineGraphWidget*)Module1.AllocateLocalStatLineGraphWidget(560);
-                    bool flag = false;
+                    bool constructed = false;
                     hkgVdbLocalStatLineGraphWidget* x;
 
                     try
@@ -365,17 +365,17 @@ namespace Havok.Vdb
                         if (localStatLineGraphWidget != null)
                         {
                             x = Module1.ConstructLocalStatLineGraphWidget(localStatLineGraphWidget);
-                            flag = true;
+                            constructed = true;
                         }
                         else
                         {
                             x = null;
-                            flag = true;
+                            constructed = true;
                         }
                     }
                     finally
                     {
-                        if (!flag)
+                        if (!constructed)
                         {
                             Module1.FreeLocalStatLineGraphWidget(localStatLineGraphWidget, 560);
                         }
@@ -420,7 +420,7 @@ namespace Havok.Vdb
                 if (m_widget == null && value)
                 {
                     hkgVdbLocalLiveStatLineGraphWidget* localLiveStatLineGraphWidget = (hkgVdbLocalLiveStatLineGraphWidget*)Module1.AllocateLocalLiveStatLineGraphWidget(560);
-                    bool flag = false;
+                    bool constructed = false;
                     hkgVdbLocalLiveStatLineGraphWidget* x;
 
                     try
@@ -428,17 +428,17 @@ namespace Havok.Vdb
                         if (localLiveStatLineGraphWidget != null)
                         {
                             x = Module1.ConstructLocalLiveStatLineGraphWidget(localLiveStatLineGraphWidget);
-                            flag = true;
+                            constructed = true;
                         }
                         else
                         {
                             x = null;
-                            flag = true;
+                            constructed = true;
                         }
                     }
                     finally
                     {
-                        if (!flag)
+                        if (!constructed)
                         {
                             Module1.FreeLocalLiveStatLineGraphWidget(localLiveStatLineGraphWidget, 560);
                         }

@@ -33,7 +33,7 @@ namespace Havok.Vdb.Convert.Object
             m_nativeTweaker = null;
             m_cacheFrame = uint.MaxValue - 1;
             hkStringPtr* ptr = (hkStringPtr*)Module1.AllocateContainerHeap(8ul);
-            bool calledDispose = false;
+            bool constructed = false;
             hkStringPtr* ptr2;
             try
             {
@@ -46,11 +46,11 @@ namespace Havok.Vdb.Convert.Object
                     ptr2 = null;
                 }
 
-                calledDispose = true;
+                constructed = true;
             }
             finally
             {
-                if (!calledDispose)
+                if (!constructed)
                 {
                     Module1.DeallocateContainerHeap((void*)ptr, 8ul);
                 }
@@ -67,7 +67,7 @@ namespace Havok.Vdb.Convert.Object
             m_nativeTweaker = nativeTweaker;
             m_cacheFrame = uint.MaxValue;
             hkStringPtr* ptr = (hkStringPtr*)Module1.AllocateContainerHeap(8ul);
-            bool calledDispose = false;
+            bool constructed = false;
             hkStringPtr* ptr2;
             try
             {
@@ -80,11 +80,11 @@ namespace Havok.Vdb.Convert.Object
                     ptr2 = null;
                 }
 
-                calledDispose = true;
+                constructed = true;
             }
             finally
             {
-                if (!calledDispose)
+                if (!constructed)
                 {
                     Module1.DeallocateContainerHeap((void*)ptr, 8ul);
                 }

@@ -238,7 +238,7 @@ namespace Havok.Vdb
             _Path = "";
             _Name = "";
 
-            bool calledDispose = false;
+            bool success = false;
             try
             {
                 if (fullPathAndName != null)
@@ -259,11 +259,11 @@ namespace Havok.Vdb
 
                 m_state = stateStorage.GetOrCreateTimerState(this);
 
-                calledDispose = true;
+                success = true;
             }
             finally
             {
-                if (!calledDispose)
+                if (!success)
                 {
                     Dispose(true);
                 }
