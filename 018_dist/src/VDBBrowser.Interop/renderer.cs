@@ -228,20 +228,20 @@ namespace Havok.Vdb
         {
             get 
             {
-                hkTransformf* mix;
-                hkTransformf* mix1 = (hkTransformf*)Module1.AllocateTransform(64);
+                hkTransformf* transform;
+                hkTransformf* storage = (hkTransformf*)Module1.AllocateTransform(64);
                 bool constructed = false;
 
                 try
                 {
-                    if (mix1 == null)
+                    if (storage == null)
                     {
-                        mix = null;
+                        transform = null;
                         constructed = true;
                     }
                     else
                     {
-                        mix = Module1.ConstructTransform(mix1);
+                        transform = Module1.ConstructTransform(storage);
                         constructed = true;
                     }
                 }
@@ -249,24 +249,23 @@ namespace Havok.Vdb
                 {
                     if (!constructed)
                     {
-                        Module1.FreeTransform(mix1, 64);
+                        Module1.FreeTransform(storage, 64);
                     }
                 }
-                hkTransformf* mix2 = mix;
                 hkgDisplayObject* displayObject = Module1.GetDisplayObject(this.m_control, this.m_geometryOrPrimitiveId, false);
 
                 if (displayObject != null)
                 {
-                    Module1.AssignTransform(mix2, Module1.GetDisplayObjectTransform(displayObject));
+                    Module1.AssignTransform(transform, Module1.GetDisplayObjectTransform(displayObject));
                 }
                 else
                 {
-                    Module1.SetTransformIdentity(mix2);
+                    Module1.SetTransformIdentity(transform);
                 }
-                Transform transform = Module1.ReadTransform(mix2);
-                Module1.FreeTransform(mix2, 64);
+                Transform result = Module1.ReadTransform(transform);
+                Module1.FreeTransform(transform, 64);
 
-                return transform; 
+                return result; 
             }
         }
 
@@ -295,18 +294,18 @@ namespace Havok.Vdb
                 {
                     hkgVdbStatLineGraphWidget* widget = (hkgVdbStatLineGraphWidget*)Module1.AllocateStatLineGraphWidget(560);
                     bool constructed = false;
-                    hkgVdbStatLineGraphWidget* x;
+                    hkgVdbStatLineGraphWidget* createdWidget;
 
                     try
                     {
                         if (widget != null)
                         {
-                            x = Module1.ConstructStatLineGraphWidget(widget);
+                            createdWidget = Module1.ConstructStatLineGraphWidget(widget);
                             constructed = true;
                         }
                         else
                         {
-                            x = null;
+                            createdWidget = null;
                             constructed = true;
                         }
                     }
@@ -317,7 +316,7 @@ namespace Havok.Vdb
                             Module1.FreeStatLineGraphWidget(widget, 560);
                         }
                     }
-                    this.m_widget = (hkgVdbWidget*)x;
+                    this.m_widget = (hkgVdbWidget*)createdWidget;
                     this.InitCustomWidget();
                 }
                 this._Installed = value;
@@ -358,18 +357,18 @@ namespace Havok.Vdb
                 {
                     hkgVdbLocalStatLineGraphWidget* localStatLineGraphWidget = (hkgVdbLocalStatLineGraphWidget*)Module1.AllocateLocalStatLineGraphWidget(560);
                     bool constructed = false;
-                    hkgVdbLocalStatLineGraphWidget* x;
+                    hkgVdbLocalStatLineGraphWidget* createdWidget;
 
                     try
                     {
                         if (localStatLineGraphWidget != null)
                         {
-                            x = Module1.ConstructLocalStatLineGraphWidget(localStatLineGraphWidget);
+                            createdWidget = Module1.ConstructLocalStatLineGraphWidget(localStatLineGraphWidget);
                             constructed = true;
                         }
                         else
                         {
-                            x = null;
+                            createdWidget = null;
                             constructed = true;
                         }
                     }
@@ -380,7 +379,7 @@ namespace Havok.Vdb
                             Module1.FreeLocalStatLineGraphWidget(localStatLineGraphWidget, 560);
                         }
                     }
-                    this.m_widget = (hkgVdbWidget*)x;
+                    this.m_widget = (hkgVdbWidget*)createdWidget;
                     this.InitCustomWidget();
                 }
                 this._Installed = value;
@@ -421,18 +420,18 @@ namespace Havok.Vdb
                 {
                     hkgVdbLocalLiveStatLineGraphWidget* localLiveStatLineGraphWidget = (hkgVdbLocalLiveStatLineGraphWidget*)Module1.AllocateLocalLiveStatLineGraphWidget(560);
                     bool constructed = false;
-                    hkgVdbLocalLiveStatLineGraphWidget* x;
+                    hkgVdbLocalLiveStatLineGraphWidget* createdWidget;
 
                     try
                     {
                         if (localLiveStatLineGraphWidget != null)
                         {
-                            x = Module1.ConstructLocalLiveStatLineGraphWidget(localLiveStatLineGraphWidget);
+                            createdWidget = Module1.ConstructLocalLiveStatLineGraphWidget(localLiveStatLineGraphWidget);
                             constructed = true;
                         }
                         else
                         {
-                            x = null;
+                            createdWidget = null;
                             constructed = true;
                         }
                     }
@@ -443,7 +442,7 @@ namespace Havok.Vdb
                             Module1.FreeLocalLiveStatLineGraphWidget(localLiveStatLineGraphWidget, 560);
                         }
                     }
-                    this.m_widget = (hkgVdbWidget*)x;
+                    this.m_widget = (hkgVdbWidget*)createdWidget;
                     this.InitCustomWidget();
                 }
                 this._Installed = value;

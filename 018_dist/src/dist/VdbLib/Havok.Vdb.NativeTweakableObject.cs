@@ -32,18 +32,18 @@ namespace Havok.Vdb.Convert.Object
             m_root = owner.m_root;
             m_nativeTweaker = null;
             m_cacheFrame = uint.MaxValue - 1;
-            hkStringPtr* ptr = (hkStringPtr*)Module1.AllocateContainerHeap(8ul);
+            hkStringPtr* path = (hkStringPtr*)Module1.AllocateContainerHeap(8ul);
             bool constructed = false;
-            hkStringPtr* ptr2;
+            hkStringPtr* createdPath;
             try
             {
-                if (ptr != null)
+                if (path != null)
                 {
-                    ptr2 = hkStringPtr.__ctor(ptr, pathFromRoot, -1);
+                    createdPath = hkStringPtr.__ctor(path, pathFromRoot, -1);
                 }
                 else
                 {
-                    ptr2 = null;
+                    createdPath = null;
                 }
 
                 constructed = true;
@@ -52,11 +52,11 @@ namespace Havok.Vdb.Convert.Object
             {
                 if (!constructed)
                 {
-                    Module1.DeallocateContainerHeap((void*)ptr, 8ul);
+                    Module1.DeallocateContainerHeap((void*)path, 8ul);
                 }
             }
 
-            m_pathFromRoot = ptr2;
+            m_pathFromRoot = createdPath;
             MakeLive();
         }
 
@@ -66,18 +66,18 @@ namespace Havok.Vdb.Convert.Object
             m_root = this;
             m_nativeTweaker = nativeTweaker;
             m_cacheFrame = uint.MaxValue;
-            hkStringPtr* ptr = (hkStringPtr*)Module1.AllocateContainerHeap(8ul);
+            hkStringPtr* path = (hkStringPtr*)Module1.AllocateContainerHeap(8ul);
             bool constructed = false;
-            hkStringPtr* ptr2;
+            hkStringPtr* createdPath;
             try
             {
-                if (ptr != null)
+                if (path != null)
                 {
-                    ptr2 = hkStringPtr.__ctor(ptr, null);
+                    createdPath = hkStringPtr.__ctor(path, null);
                 }
                 else
                 {
-                    ptr2 = null;
+                    createdPath = null;
                 }
 
                 constructed = true;
@@ -86,11 +86,11 @@ namespace Havok.Vdb.Convert.Object
             {
                 if (!constructed)
                 {
-                    Module1.DeallocateContainerHeap((void*)ptr, 8ul);
+                    Module1.DeallocateContainerHeap((void*)path, 8ul);
                 }
             }
 
-            m_pathFromRoot = ptr2;
+            m_pathFromRoot = createdPath;
         }
 
         public override string ToString()
