@@ -93,19 +93,18 @@ internal partial class Module1
     }
 
     // --- renamed glue: colours (hkColor is ARGB) ---
-    private static byte cjn(uint c) { return (byte)(c >> 24); }
-    private static byte cjm(uint c) { return (byte)(c >> 16); }
-    private static byte cjl(uint c) { return (byte)(c >> 8); }
-    private static byte cjk(uint c) { return (byte)c; }
-    private static uint cjj(byte a, byte r, byte g, byte b) { return ((uint)a << 24) | ((uint)r << 16) | ((uint)g << 8) | b; }
+    private static byte AlphaOf(uint c) { return (byte)(c >> 24); }
+    private static byte RedOf(uint c) { return (byte)(c >> 16); }
+    private static byte GreenOf(uint c) { return (byte)(c >> 8); }
+    private static byte BlueOf(uint c) { return (byte)c; }
+    private static uint ToArgb(byte a, byte r, byte g, byte b) { return ((uint)a << 24) | ((uint)r << 16) | ((uint)g << 8) | b; }
 
     // --- renamed glue: vectors and transforms ---
-    private static unsafe float* ecm(hkVector4f* v, int i) { return v->m_quad + i; }
-    private static unsafe float* cjq(hkVector4f* v, int i) { return v->m_quad + i; }
-    private static unsafe hkVector4f* cjp(hkTransformf* t) { return &t->m_col0; }
-    private static unsafe hkVector4f* cjo(hkTransformf* t) { return &t->m_translation; }
+    private static unsafe float* VectorComponent(hkVector4f* v, int i) { return v->m_quad + i; }
+    private static unsafe hkVector4f* RotationColumns(hkTransformf* t) { return &t->m_col0; }
+    private static unsafe hkVector4f* TranslationOf(hkTransformf* t) { return &t->m_translation; }
 
-    private static unsafe Rotation bgv(hkVector4f* columns)
+    private static unsafe Rotation ReadRotation(hkVector4f* columns)
     {
         var rotation = new Rotation();
         rotation.Column0 = ReadVector(columns);
@@ -125,18 +124,18 @@ internal partial class Module1
         a->m_size = a->m_capacityAndFlags = size;
     }
 
-    private static unsafe void cfs(NativeRecord48* a, int size) { ResizeArray(a, size, sizeof(ulong)); }
-    private static unsafe int cfq(NativeRecord62* a) { return a->m_size; }
-    private static unsafe void* cfu(NativeRecord62* a, int i) { return (ulong*)a->m_data + i; }
-    private static unsafe void cft(NativeRecord46* a, int size) { ResizeArray(a, size, sizeof(int)); }
-    private static unsafe int cey(NativeRecord60* a) { return a->m_size; }
-    private static unsafe int* cfv(NativeRecord60* a, int i) { return (int*)a->m_data + i; }
-    private static unsafe int cmo(NativeRecord66* a) { return a->m_size; }
-    private static unsafe ulong* cmn(NativeRecord66* a, int i) { return (ulong*)a->m_data + i; }
-    private static unsafe int csa(NativeRecord51* a) { return a->m_size; }
-    private static unsafe hkMemorySystem.MemoryStatistics.Entry* crz(NativeRecord51* a, int i) { return (hkMemorySystem.MemoryStatistics.Entry*)a->m_data + i; }
+    private static unsafe void ResizeUlongArray(NativeRecord48* a, int size) { ResizeArray(a, size, sizeof(ulong)); }
+    private static unsafe int SizeOf(NativeRecord62* a) { return a->m_size; }
+    private static unsafe void* UlongAt(NativeRecord62* a, int i) { return (ulong*)a->m_data + i; }
+    private static unsafe void ResizeIntArray(NativeRecord46* a, int size) { ResizeArray(a, size, sizeof(int)); }
+    private static unsafe int SizeOf(NativeRecord60* a) { return a->m_size; }
+    private static unsafe int* IntAt(NativeRecord60* a, int i) { return (int*)a->m_data + i; }
+    private static unsafe int SizeOf(NativeRecord66* a) { return a->m_size; }
+    private static unsafe ulong* UlongAt(NativeRecord66* a, int i) { return (ulong*)a->m_data + i; }
+    private static unsafe int SizeOf(NativeRecord51* a) { return a->m_size; }
+    private static unsafe hkMemorySystem.MemoryStatistics.Entry* MemoryEntryAt(NativeRecord51* a, int i) { return (hkMemorySystem.MemoryStatistics.Entry*)a->m_data + i; }
 
-    private static unsafe IList<string> bkc(NativeRecord63* a, StringArrayConverter convert)
+    private static unsafe IList<string> ReadStrings(NativeRecord63* a, StringArrayConverter convert)
     {
         IList<string> list = new List<string>(a->m_size);
         for (int i = 0; i < a->m_size; ++i)
@@ -145,7 +144,7 @@ internal partial class Module1
     }
 
     // --- renamed glue: connection, plugin parts ---
-    private static unsafe ConnectionInfo bta(hkVdbConnection* connection)
+    private static unsafe ConnectionInfo ReadConnectionInfo(hkVdbConnection* connection)
     {
         var info = new ConnectionInfo();
         info._Type = connection != null ? (ConnectionType)connection->m_type : ConnectionType.None;
@@ -153,13 +152,12 @@ internal partial class Module1
         return info;
     }
 
-    private static unsafe hkgVdbPlugin* cam(long core) { return (hkgVdbPlugin*)core; }
-    private static unsafe hkgVdbGeometryControl* ccn(hkgVdbPlugin* plugin) { return NativeMethods.hkgVdbPlugin__getGeometryControl(plugin); }
-    private static unsafe hkgVdbPlugin* bxw(long core) { return (hkgVdbPlugin*)core; }
-    private static unsafe hkgVdbSelectionWidget* chy(hkgVdbPlugin* plugin) { return NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(plugin)); }
+    private static unsafe hkgVdbPlugin* PluginOf(long core) { return (hkgVdbPlugin*)core; }
+    private static unsafe hkgVdbGeometryControl* GetGeometryControl(hkgVdbPlugin* plugin) { return NativeMethods.hkgVdbPlugin__getGeometryControl(plugin); }
+    private static unsafe hkgVdbSelectionWidget* GetSelectionWidget(hkgVdbPlugin* plugin) { return NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(plugin)); }
 
     // --- renamed glue: the object handler's signaler tells its handler whether objects can be tweaked ---
-    private static unsafe void bkv(ObjectHandlerSignaler* p, long canTweakObjects)
+    private static unsafe void RaiseCanTweakObjectsChanged(ObjectHandlerSignaler* p, long canTweakObjects)
     {
         (GetWeakTarget((NativeRecord34*)p).Target as ObjectHandler)?.RaiseCanTweakObjectsChanged(canTweakObjects != 0L);
     }

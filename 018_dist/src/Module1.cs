@@ -20,7 +20,7 @@ internal partial class Module1
     {
         if (use == hkVdbConnectionUse.Enum.APPLICATION)
         {
-            ConnectionInfo info = bta(connection);
+            ConnectionInfo info = ReadConnectionInfo(connection);
             Client target = GetWeakTarget((NativeRecord34*)signaler).Target as Client;
             target.Connecting.raise_Event(target, info);
         }
@@ -30,7 +30,7 @@ internal partial class Module1
     {
         if (use == hkVdbConnectionUse.Enum.APPLICATION)
         {
-            ConnectionInfo info = bta(connection);
+            ConnectionInfo info = ReadConnectionInfo(connection);
             Client target = GetWeakTarget((NativeRecord34*)signaler).Target as Client;
             target.Connected.raise_Event(target, info);
         }
@@ -40,7 +40,7 @@ internal partial class Module1
     {
         if (use == hkVdbConnectionUse.Enum.APPLICATION)
         {
-            ConnectionInfo info = bta(connection);
+            ConnectionInfo info = ReadConnectionInfo(connection);
             Client target = GetWeakTarget((NativeRecord34*)signaler).Target as Client;
             target.Disconnecting.raise_Event(target, info);
         }
@@ -50,7 +50,7 @@ internal partial class Module1
     {
         if (use == hkVdbConnectionUse.Enum.APPLICATION)
         {
-            ConnectionInfo info = bta(connection);
+            ConnectionInfo info = ReadConnectionInfo(connection);
             Client target = GetWeakTarget((NativeRecord34*)signaler).Target as Client;
             target.Disconnected.raise_Event(target, info);
         }
@@ -389,18 +389,18 @@ internal partial class Module1
     internal static unsafe Vector ReadVector(hkVector4f* hkvec)
     {
         var vector = new Vector();
-        vector.X = *ecm(hkvec, 0);
-        vector.Y = *ecm(hkvec, 1);
-        vector.Z = *ecm(hkvec, 2);
-        vector.W = *ecm(hkvec, 3);
+        vector.X = *VectorComponent(hkvec, 0);
+        vector.Y = *VectorComponent(hkvec, 1);
+        vector.Z = *VectorComponent(hkvec, 2);
+        vector.W = *VectorComponent(hkvec, 3);
         return vector;
     }
 
     internal static unsafe hkVector4f* WriteVector(Vector clivec, hkVector4f* hkstorage)
     {
-        *cjq(hkstorage, 0) = clivec.X;
-        *cjq(hkstorage, 1) = clivec.Y;
-        *cjq(hkstorage, 2) = clivec.Z;
+        *VectorComponent(hkstorage, 0) = clivec.X;
+        *VectorComponent(hkstorage, 1) = clivec.Y;
+        *VectorComponent(hkstorage, 2) = clivec.Z;
         return hkstorage;
     }
 
@@ -423,8 +423,8 @@ internal partial class Module1
 
     internal static unsafe Transform ReadTransform(hkTransformf* hktransform)
     {
-        Rotation rotation = bgv(cjp(hktransform));
-        Vector translation = ReadVector(cjo(hktransform));
+        Rotation rotation = ReadRotation(RotationColumns(hktransform));
+        Vector translation = ReadVector(TranslationOf(hktransform));
 
         var transform = new Transform();
         transform.Translation = translation;
@@ -435,22 +435,22 @@ internal partial class Module1
     internal static System.Windows.Media.Color ToWpfColor(uint hkcolor)
     {
         var color = default(System.Windows.Media.Color);
-        color.A = cjn(hkcolor);
-        color.R = cjm(hkcolor);
-        color.G = cjl(hkcolor);
-        color.B = cjk(hkcolor);
+        color.A = AlphaOf(hkcolor);
+        color.R = RedOf(hkcolor);
+        color.G = GreenOf(hkcolor);
+        color.B = BlueOf(hkcolor);
         return color;
     }
 
     internal static uint FromWpfColor(System.Windows.Media.Color clicolor)
     {
-        return cjj(clicolor.A, clicolor.R, clicolor.G, clicolor.B);
+        return ToArgb(clicolor.A, clicolor.R, clicolor.G, clicolor.B);
     }
 
     internal static unsafe Tuple<ulong, RenderObject> CreateRenderObjectEntry(CoreRecord* core, ulong* key, gd* val)
     {
-        hkgVdbGeometryControl* geometryControl = ccn(cam(*(long*)core));
-        hkgVdbSelectionWidget* selectionWidget = chy(bxw(*(long*)core));
+        hkgVdbGeometryControl* geometryControl = GetGeometryControl(PluginOf(*(long*)core));
+        hkgVdbSelectionWidget* selectionWidget = GetSelectionWidget(PluginOf(*(long*)core));
 
         RenderObject renderObject = new RenderObjectImpl(geometryControl, selectionWidget, *key, -1);
         return Tuple.Create(*key, renderObject);
@@ -476,18 +476,18 @@ internal partial class Module1
 
     internal static unsafe void WriteUlongArray(IList<ulong> cliarray, NativeRecord48* hkarray, UlongArrayConverter convert)
     {
-        cfs(hkarray, cliarray != null ? cliarray.Count : 0);
+        ResizeUlongArray(hkarray, cliarray != null ? cliarray.Count : 0);
 
-        for (int i = 0; i < cfq((NativeRecord62*)hkarray); ++i)
-            *(long*)cfu((NativeRecord62*)hkarray, i) = (long)cliarray[i];
+        for (int i = 0; i < SizeOf((NativeRecord62*)hkarray); ++i)
+            *(long*)UlongAt((NativeRecord62*)hkarray, i) = (long)cliarray[i];
     }
 
     internal static unsafe void WriteIntArray(IList<int> cliarray, NativeRecord46* hkarray, IntArrayConverter convert)
     {
-        cft(hkarray, cliarray != null ? cliarray.Count : 0);
+        ResizeIntArray(hkarray, cliarray != null ? cliarray.Count : 0);
 
-        for (int i = 0; i < cey((NativeRecord60*)hkarray); ++i)
-            *cfv((NativeRecord60*)hkarray, i) = cliarray[i];
+        for (int i = 0; i < SizeOf((NativeRecord60*)hkarray); ++i)
+            *IntAt((NativeRecord60*)hkarray, i) = cliarray[i];
     }
 
     internal static unsafe void DestroySlotSetFzEntry(SlotSetFz.SlotSetFzEntry* entry)
@@ -531,10 +531,10 @@ internal partial class Module1
     internal static unsafe Vector ReadVector4(hkVector4f* hkvec)
     {
         var vector = new Vector();
-        vector.X = *ecm(hkvec, 0);
-        vector.Y = *ecm(hkvec, 1);
-        vector.Z = *ecm(hkvec, 2);
-        vector.W = *ecm(hkvec, 3);
+        vector.X = *VectorComponent(hkvec, 0);
+        vector.Y = *VectorComponent(hkvec, 1);
+        vector.Z = *VectorComponent(hkvec, 2);
+        vector.W = *VectorComponent(hkvec, 3);
         return vector;
     }
 
@@ -565,7 +565,7 @@ internal partial class Module1
 
     internal static unsafe IList<string> ReadStringArray(NativeRecord63* hkarray)
     {
-        return bkc(hkarray, new StringArrayConverter());
+        return ReadStrings(hkarray, new StringArrayConverter());
     }
 
     internal static unsafe void ReleaseIrRef(NativeRecord15* record)
@@ -581,17 +581,17 @@ internal partial class Module1
     internal static System.Windows.Media.Color ToWpfColorFromUint(uint hkcolor)
     {
         var color = default(System.Windows.Media.Color);
-        color.A = cjn(hkcolor);
-        color.R = cjm(hkcolor);
-        color.G = cjl(hkcolor);
-        color.B = cjk(hkcolor);
+        color.A = AlphaOf(hkcolor);
+        color.R = RedOf(hkcolor);
+        color.G = GreenOf(hkcolor);
+        color.B = BlueOf(hkcolor);
         return color;
     }
 
     internal static unsafe void OnObjectHandlerConnection(ObjectHandlerSignaler* signaler, hkVdbClient* client, hkVdbConnectionUse.Enum use, hkVdbConnection* connection)
     {
         if (use == hkVdbConnectionUse.Enum.APPLICATION)
-            bkv(signaler, 0L);
+            RaiseCanTweakObjectsChanged(signaler, 0L);
     }
 
     internal static unsafe void ReleaseJmRef(NativeRecord16* record)
@@ -676,10 +676,10 @@ internal partial class Module1
 
     internal static unsafe IList<ulong> ReadUlongListWith(NativeRecord66* hkarray, UlongListConverter convert)
     {
-        IList<ulong> list = new List<ulong>(cmo(hkarray));
+        IList<ulong> list = new List<ulong>(SizeOf(hkarray));
 
-        for (int i = 0; i < cmo(hkarray); ++i)
-            list.Add(*cmn(hkarray, i));
+        for (int i = 0; i < SizeOf(hkarray); ++i)
+            list.Add(*UlongAt(hkarray, i));
 
         return list;
     }
@@ -763,10 +763,10 @@ internal partial class Module1
     internal static System.Windows.Media.Color ToWpfColorFromHk(uint hkcolor)
     {
         var color = default(System.Windows.Media.Color);
-        color.A = cjn(hkcolor);
-        color.R = cjm(hkcolor);
-        color.G = cjl(hkcolor);
-        color.B = cjk(hkcolor);
+        color.A = AlphaOf(hkcolor);
+        color.R = RedOf(hkcolor);
+        color.G = GreenOf(hkcolor);
+        color.B = BlueOf(hkcolor);
         return color;
     }
 
@@ -785,11 +785,11 @@ internal partial class Module1
 
     internal static unsafe void FillMemoryChildren(StatsHandler target, MemStatsUpdatedEventArgs dst, hkVdbMemStats* stats)
     {
-        if (csa((NativeRecord51*)stats) > 0)
+        if (SizeOf((NativeRecord51*)stats) > 0)
             dst._Children = new List<IMemoryNode>();
 
-        for (int i = 0; i < csa((NativeRecord51*)stats); ++i)
-            dst._Children.Add(new MemoryNode(target, crz((NativeRecord51*)stats, i)));
+        for (int i = 0; i < SizeOf((NativeRecord51*)stats); ++i)
+            dst._Children.Add(new MemoryNode(target, MemoryEntryAt((NativeRecord51*)stats, i)));
     }
 
     internal static unsafe void ReleaseLhRef(NativeRecord22* record)
