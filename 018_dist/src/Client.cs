@@ -28,11 +28,11 @@ namespace Havok.Vdb
         }
 
         [SpecialName]
-        public void raise_Event(Client a1, ConnectionInfo a0)
+        public void raise_Event(Client client, ConnectionInfo connectionInfo)
         {
             if (m_delegate != null)
             {
-                m_delegate.Invoke(a1, a0);
+                m_delegate.Invoke(client, connectionInfo);
             }
         }
     }
@@ -181,11 +181,11 @@ namespace Havok.Vdb
         }
 
         [SpecialName]
-        public void raise_Event(DisplayHandler a1, DisplayOptionsSetEventArgs a0)
+        public void raise_Event(DisplayHandler handler, DisplayOptionsSetEventArgs args)
         {
             if (m_delegate != null)
             {
-                m_delegate.Invoke(a1, a0);
+                m_delegate.Invoke(handler, args);
             }
         }
     }
@@ -201,11 +201,11 @@ namespace Havok.Vdb
         }
 
         [SpecialName]
-        public void raise_Event(DisplayHandler a1, CameraEventArgs a0)
+        public void raise_Event(DisplayHandler handler, CameraEventArgs args)
         {
             if (m_delegate != null)
             {
-                m_delegate.Invoke(a1, a0);
+                m_delegate.Invoke(handler, args);
             }
         }
     }
@@ -266,11 +266,11 @@ namespace Havok.Vdb
         }
 
         [SpecialName]
-        public void raise_Event(StatsHandler a1, PerfStatsUpdatedEventArgs a0)
+        public void raise_Event(StatsHandler handler, PerfStatsUpdatedEventArgs args)
         {
             if (m_delegate != null)
             {
-                m_delegate.Invoke(a1, a0);
+                m_delegate.Invoke(handler, args);
             }
         }
     }
@@ -286,11 +286,11 @@ namespace Havok.Vdb
         }
 
         [SpecialName]
-        public void raise_Event(StatsHandler a1, MemStatsUpdatedEventArgs a0)
+        public void raise_Event(StatsHandler handler, MemStatsUpdatedEventArgs args)
         {
             if (m_delegate != null)
             {
-                m_delegate.Invoke(a1, a0);
+                m_delegate.Invoke(handler, args);
             }
         }
     }

@@ -197,11 +197,11 @@ namespace Havok.Vdb
         }
 
         [SpecialName]
-        public void raise_Event(RenderSurface a1, [MarshalAs(UnmanagedType.U1)] bool a0)
+        public void raise_Event(RenderSurface renderSurface, [MarshalAs(UnmanagedType.U1)] bool hasRenderObjects)
         {
             if (m_delegate != null)
             {
-                m_delegate.Invoke(a1, a0);
+                m_delegate.Invoke(renderSurface, hasRenderObjects);
             }
         }
     }
@@ -217,11 +217,11 @@ namespace Havok.Vdb
         }
 
         [SpecialName]
-        public void raise_Event(RenderSurface a1, SelectionChangedEventArgs a0)
+        public void raise_Event(RenderSurface renderSurface, SelectionChangedEventArgs args)
         {
             if (m_delegate != null)
             {
-                m_delegate.Invoke(a1, a0);
+                m_delegate.Invoke(renderSurface, args);
             }
         }
     }
@@ -237,11 +237,11 @@ namespace Havok.Vdb
         }
 
         [SpecialName]
-        public void raise_Event(RenderSurface a1)
+        public void raise_Event(RenderSurface renderSurface)
         {
             if (m_delegate != null)
             {
-                m_delegate.Invoke(a1);
+                m_delegate.Invoke(renderSurface);
             }
         }
     }

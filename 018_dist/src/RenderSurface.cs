@@ -1257,11 +1257,11 @@ namespace Havok.Vdb
         }
 
         [SpecialName]
-        public void raise_Event(CustomHandler a1, CustomCmdReceivedArgs a0)
+        public void raise_Event(CustomHandler handler, CustomCmdReceivedArgs args)
         {
             if (m_delegate != null)
             {
-                m_delegate.Invoke(a1, a0);
+                m_delegate.Invoke(handler, args);
             }
         }
 
@@ -1289,11 +1289,11 @@ namespace Havok.Vdb
         }
 
         [SpecialName]
-        public void raise_Event(ProgressReporter a1, WorkEstimateUpdatedEventArgs a0)
+        public void raise_Event(ProgressReporter reporter, WorkEstimateUpdatedEventArgs args)
         {
             if (m_delegate != null)
             {
-                m_delegate.Invoke(a1, a0);
+                m_delegate.Invoke(reporter, args);
             }
         }
 

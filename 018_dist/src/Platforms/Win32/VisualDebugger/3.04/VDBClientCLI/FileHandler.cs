@@ -48,12 +48,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(FileHandler a1, FileCmdReceivedArgs a0)
+		public void raise_Event(FileHandler handler, FileCmdReceivedArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 

@@ -219,12 +219,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(PlaybackHandler a1, PlaybackInfoUpdatedArgs a0)
+		public void raise_Event(PlaybackHandler handler, PlaybackInfoUpdatedArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 
@@ -257,12 +257,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(PlaybackHandler a1, PlaybackSaveArgs a0)
+		public void raise_Event(PlaybackHandler handler, PlaybackSaveArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 

@@ -87,12 +87,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(ProcessHandler a1, ProcessRegisteredEventArgs a0)
+		public void raise_Event(ProcessHandler handler, ProcessRegisteredEventArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 		
@@ -126,12 +126,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(ProcessHandler a1, ProcessUpdatedEventArgs a0)
+		public void raise_Event(ProcessHandler handler, ProcessUpdatedEventArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 
@@ -165,12 +165,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(ProcessHandler a1, ProcessSelectionChangedEventArgs a0)
+		public void raise_Event(ProcessHandler handler, ProcessSelectionChangedEventArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 
@@ -204,12 +204,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(ProcessHandler a1, CategoryRegisteredEventArgs a0)
+		public void raise_Event(ProcessHandler handler, CategoryRegisteredEventArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 

@@ -69,12 +69,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(SetupHandler a1, SetupInfoUpdatedEventArgs a0)
+		public void raise_Event(SetupHandler handler, SetupInfoUpdatedEventArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 
@@ -108,12 +108,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(SetupHandler a1, ServerSettingsUpdatedEventArgs a0)
+		public void raise_Event(SetupHandler handler, ServerSettingsUpdatedEventArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 
