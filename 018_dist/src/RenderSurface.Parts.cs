@@ -252,7 +252,7 @@ namespace Havok.Vdb
         {
             if (m_signaler != null)
             {
-                NativeMethods.RenderSurface__Memory__Free((void*)m_signaler, 72);
+                NativeMethods.RenderSurface__Memory__Free(m_signaler, 72);
                 m_signaler = null;
                 hkReferencedObject.removeReferenceNoCheck((hkReferencedObject*)m_customHandler);
             }

@@ -210,8 +210,8 @@ namespace Havok.Vdb
         {
             get {
                 hkgVdbSelectionWidget* selectionWidget;
-                hkgVdbPlugin* m_plugin = this.m_plugin;
-                return ((m_plugin != null && (selectionWidget = NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(m_plugin))) != null) ? NativeMethods.hkgVdbIdSet__count((hkgVdbIdSet*)NativeMethods.hkgVdbSelectionWidget__getHighlightedIds(selectionWidget)) : 0);
+                hkgVdbPlugin* plugin = this.m_plugin;
+                return ((plugin != null && (selectionWidget = NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(plugin))) != null) ? NativeMethods.hkgVdbIdSet__count(NativeMethods.hkgVdbSelectionWidget__getHighlightedIds(selectionWidget)) : 0);
             }
         }
 
@@ -268,8 +268,8 @@ namespace Havok.Vdb
         {
             get {
                 hkgVdbSelectionWidget* selectionWidget;
-                hkgVdbPlugin* m_plugin = this.m_plugin;
-                return ((m_plugin != null && (selectionWidget = NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(m_plugin))) != null) ? NativeMethods.hkgVdbIdSet__count((hkgVdbIdSet*)NativeMethods.hkgVdbSelectionWidget__getSelectedIds(selectionWidget)) : 0);
+                hkgVdbPlugin* plugin = this.m_plugin;
+                return ((plugin != null && (selectionWidget = NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(plugin))) != null) ? NativeMethods.hkgVdbIdSet__count(NativeMethods.hkgVdbSelectionWidget__getSelectedIds(selectionWidget)) : 0);
             }
         }
 
@@ -326,8 +326,8 @@ namespace Havok.Vdb
         {
             get {
                 hkgVdbSelectionWidget* selectionWidget;
-                hkgVdbPlugin* m_plugin = this.m_plugin;
-                return ((m_plugin != null && (selectionWidget = NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(m_plugin))) != null) ? NativeMethods.hkgVdbIdSet__count((hkgVdbIdSet*)NativeMethods.hkgVdbSelectionWidget__getEmphasizedIds(selectionWidget)) : 0);
+                hkgVdbPlugin* plugin = this.m_plugin;
+                return ((plugin != null && (selectionWidget = NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(plugin))) != null) ? NativeMethods.hkgVdbIdSet__count(NativeMethods.hkgVdbSelectionWidget__getEmphasizedIds(selectionWidget)) : 0);
             }
         }
 
@@ -402,11 +402,11 @@ namespace Havok.Vdb
         //     The unique ID of the render object in the plugin.
         public unsafe RenderObject GetRenderObject(ulong id)
         {
-            hkgVdbPlugin* m_plugin = this.m_plugin;
-            if ((m_plugin != null && NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(m_plugin)) != null))
+            hkgVdbPlugin* plugin = this.m_plugin;
+            if ((plugin != null && NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(plugin)) != null))
             {
-                hkgVdbGeometryControl* geometryControl = NativeMethods.hkgVdbPlugin__getGeometryControl(NativeMethods.hkgVdbClient__getInternalPluginValue(m_plugin));
-                hkgVdbSelectionWidget* selectionWidget = NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(m_plugin));
+                hkgVdbGeometryControl* geometryControl = NativeMethods.hkgVdbPlugin__getGeometryControl(NativeMethods.hkgVdbClient__getInternalPluginValue(plugin));
+                hkgVdbSelectionWidget* selectionWidget = NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(plugin));
                 return new RenderObjectImpl(geometryControl, selectionWidget, id, -1);
             }
             return null;
@@ -438,14 +438,14 @@ namespace Havok.Vdb
         public unsafe int RenderObjectCount
         {
             get {
-                hkgVdbPlugin* m_plugin = this.m_plugin;
-                return ((m_plugin != null) ? NativeMethods.hkgVdbRenderObjectContainer__count(NativeMethods.hkgVdbGeometryControl__getRenderObjectContainer(NativeMethods.hkgVdbPlugin__getGeometryControl(NativeMethods.hkgVdbClient__getInternalPluginValue(m_plugin)))) : 0);
+                hkgVdbPlugin* plugin = this.m_plugin;
+                return ((plugin != null) ? NativeMethods.hkgVdbRenderObjectContainer__count(NativeMethods.hkgVdbGeometryControl__getRenderObjectContainer(NativeMethods.hkgVdbPlugin__getGeometryControl(NativeMethods.hkgVdbClient__getInternalPluginValue(plugin)))) : 0);
             }
         }
 
         // Summary:
         //     Returns true if the render surface is rendering any objects.
-        public bool HasRenderObjects { [return: MarshalAs(UnmanagedType.U1)] get { return (RenderObjectCount > 0)  ==  true; } }
+        public bool HasRenderObjects { [return: MarshalAs(UnmanagedType.U1)] get { return RenderObjectCount > 0; } }
 
         // Summary:
         //     Starts the rendering process.
@@ -476,12 +476,12 @@ namespace Havok.Vdb
         //     when the render loop is resumed; to avoid this issue, call StopRenderLoop instead.
         public unsafe void SuspendRenderLoop()
         {
-            hkgVdbPlugin* m_plugin = this.m_plugin;
-            if (m_plugin == null)
+            hkgVdbPlugin* plugin = this.m_plugin;
+            if (plugin == null)
             {
                 throw new InvalidOperationException("Cannot suspend render loop without initializing");
             }
-            NativeMethods.hkgWindowWpf__timerStop((hkgWindowWpf*)NativeMethods.hkgVdbPlugin__getWindow(m_plugin));
+            NativeMethods.hkgWindowWpf__timerStop((hkgWindowWpf*)NativeMethods.hkgVdbPlugin__getWindow(plugin));
         }
 
         // Summary:
@@ -489,12 +489,12 @@ namespace Havok.Vdb
         //     to the latest incoming data and it will be rendered in next update.
         public unsafe void ResumeRenderLoop()
         {
-            hkgVdbPlugin* m_plugin = this.m_plugin;
-            if (m_plugin == null)
+            hkgVdbPlugin* plugin = this.m_plugin;
+            if (plugin == null)
             {
                 throw new InvalidOperationException("Cannot resume render loop without initializing");
             }
-            NativeMethods.hkgWindowWpf__timerStart((hkgWindowWpf*)NativeMethods.hkgVdbPlugin__getWindow(m_plugin));
+            NativeMethods.hkgWindowWpf__timerStart((hkgWindowWpf*)NativeMethods.hkgVdbPlugin__getWindow(plugin));
         }
 
         // Summary:
@@ -520,10 +520,10 @@ namespace Havok.Vdb
         //     The key that would navigates the camera.
         public unsafe void SetMovementKey(KeyNavigationDirection direction, Key key)
         {
-            hkgVdbPlugin* m_plugin = this.m_plugin;
-            if ((m_plugin != null && NativeMethods.hkgVdbPlugin__getWindow(m_plugin) != null))
+            hkgVdbPlugin* plugin = this.m_plugin;
+            if ((plugin != null && NativeMethods.hkgVdbPlugin__getWindow(plugin) != null))
             {
-                hkgViewport* viewport = NativeMethods.RenderWindowWindowsWpf__getViewport(NativeMethods.hkgVdbPlugin__getWindow(m_plugin), 0);
+                hkgViewport* viewport = NativeMethods.RenderWindowWindowsWpf__getViewport(NativeMethods.hkgVdbPlugin__getWindow(plugin), 0);
                 HKG_KEYBOARD_VKEY nativeKey;
                 switch (key)
                 {
@@ -1054,8 +1054,7 @@ namespace Havok.Vdb
             m_rendering = false;
             m_hadRenderObjects = false;
             m_drawFrameTicks = 0;
-            Color color = Color.FromRgb(31, 41, 53);
-            m_clearColor = color;
+            m_clearColor = Color.FromRgb(31, 41, 53);
             m_cameraControllers = new List<CameraController>();
             m_cameraNameToCameraProperties = new Dictionary<string, CameraProperties>();
             m_widgets = new List<RenderWidget>();
@@ -1185,7 +1184,7 @@ namespace Havok.Vdb
             {
                 if (!constructed)
                 {
-                    NativeMethods.RenderSurface__Memory__Free((void*)signaler, 72);
+                    NativeMethods.RenderSurface__Memory__Free(signaler, 72);
                 }
             }
             m_signaler = createdSignaler;

@@ -51,8 +51,7 @@ namespace Havok.Vdb.Convert.Object
         {
             get
             {
-                int num = hkVdbReflect.Var.countMemberVars(this.m_hkobject);
-                return num;
+                return hkVdbReflect.Var.countMemberVars(this.m_hkobject);
             }
         }
 
@@ -60,8 +59,7 @@ namespace Havok.Vdb.Convert.Object
         {
             get
             {
-                IProperty property = NativeReadOnlyObjectPropertySet.FindPropertyByName(this.m_hkobject, key, this.m_raw);
-                return property;
+                return NativeReadOnlyObjectPropertySet.FindPropertyByName(this.m_hkobject, key, this.m_raw);
             }
         }
 
@@ -70,31 +68,25 @@ namespace Havok.Vdb.Convert.Object
         {
             IProperty property = NativeReadOnlyObjectPropertySet.FindPropertyByName(this.m_hkobject, key, this.m_raw);
             value = property;
-            int num = ((property == null) ? 0 : 1);
-            return (byte)num != 0;
+            return property != null;
         }
 
         private unsafe static IReadOnlyProperty CreateProperty(char* name, object obj)
         {
-            ReadOnlyProperty readOnlyProperty = new ReadOnlyProperty(new string(name), obj);
-            return readOnlyProperty;
+            return new ReadOnlyProperty(new string(name), obj);
         }
 
         private unsafe static KeyValuePair<string, IProperty> CreateKeyValuePair(char* name, object obj)
         {
-            KeyValuePair<string, IProperty> keyValuePair2;
             string text = new string(name);
             ReadOnlyProperty readOnlyProperty = new ReadOnlyProperty(text, obj);
-            KeyValuePair<string, IProperty> keyValuePair = new KeyValuePair<string, IProperty>(text, (IProperty)readOnlyProperty);
-            keyValuePair2 = keyValuePair;
-            return keyValuePair2;
+            return new KeyValuePair<string, IProperty>(text, readOnlyProperty);
         }
 
         private unsafe static KeyValuePair<string, IProperty> CreateKeyValuePairFromNative(sbyte* name, hkReflect.Var* var, [MarshalAs(UnmanagedType.U1)] bool raw)
         {
             IReadOnlyProperty readOnlyProperty = CreatePropertyFromNative(name, var, raw);
-            KeyValuePair<string, IProperty> keyValuePair = new KeyValuePair<string, IProperty>(readOnlyProperty.Name, (IProperty)readOnlyProperty);
-            return keyValuePair;
+            return new KeyValuePair<string, IProperty>(readOnlyProperty.Name, readOnlyProperty);
         }
 
         private partial class NativePropertyEnumerator : IEnumerator<KeyValuePair<string, IProperty>>
@@ -158,7 +150,7 @@ namespace Havok.Vdb.Convert.Object
                 if (iterator != null)
                 {
                     hkVdbReflect.Var._Iterator.__dtor(iterator);
-                    Module1.delete((void*)iterator, 56uL);
+                    Module1.delete(iterator, 56uL);
                 }
 
                 this.m_iterator = null;
@@ -171,7 +163,7 @@ namespace Havok.Vdb.Convert.Object
                 if (iterator != null)
                 {
                     hkVdbReflect.Var._Iterator.__dtor(iterator);
-                    Module1.delete((void*)iterator, 56uL);
+                    Module1.delete(iterator, 56uL);
                 }
             }
         }

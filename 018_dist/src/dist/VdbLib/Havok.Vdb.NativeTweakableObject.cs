@@ -52,7 +52,7 @@ namespace Havok.Vdb.Convert.Object
             {
                 if (!constructed)
                 {
-                    Module1.DeallocateContainerHeap((void*)path, 8ul);
+                    Module1.DeallocateContainerHeap(path, 8ul);
                 }
             }
 
@@ -86,7 +86,7 @@ namespace Havok.Vdb.Convert.Object
             {
                 if (!constructed)
                 {
-                    Module1.DeallocateContainerHeap((void*)path, 8ul);
+                    Module1.DeallocateContainerHeap(path, 8ul);
                 }
             }
 
@@ -105,10 +105,9 @@ namespace Havok.Vdb.Convert.Object
                 liveObject = null;
             }
 
-            Havok.Vdb.Object value = liveObject;
-            if (value != null)
+            if (liveObject != null)
             {
-                return value.ToString();
+                return liveObject.ToString();
             }
 
             return "";
@@ -161,12 +160,10 @@ namespace Havok.Vdb.Convert.Object
             {
                 if (IsAlive)
                 {
-                    NativeTweakablePropertySet nativeTweakablePropertySet = new NativeTweakablePropertySet(this, false);
-                    return nativeTweakablePropertySet;
+                    return new NativeTweakablePropertySet(this, false);
                 }
 
-                Dictionary<string, IProperty> dictionary = new Dictionary<string, IProperty>();
-                return dictionary;
+                return new Dictionary<string, IProperty>();
             }
         }
 
@@ -176,12 +173,10 @@ namespace Havok.Vdb.Convert.Object
             {
                 if (IsAlive)
                 {
-                    NativeTweakablePropertySet nativeTweakablePropertySet = new NativeTweakablePropertySet(this, true);
-                    return nativeTweakablePropertySet;
+                    return new NativeTweakablePropertySet(this, true);
                 }
 
-                Dictionary<string, IProperty> dictionary = new Dictionary<string, IProperty>();
-                return dictionary;
+                return new Dictionary<string, IProperty>();
             }
         }
 

@@ -53,23 +53,18 @@ namespace Havok.Vdb.Convert.Object
         {
             get
             {
-                IDictionary<string, IProperty> properties = this.m_properties;
-                IProperty property = ((IDictionary<string, IProperty>)properties)[key];
-                return property;
+                return this.m_properties[key];
             }
         }
 
         public virtual bool ContainsKey(string key)
         {
-            bool flag = this.m_properties.ContainsKey(key);
-            return flag;
+            return this.m_properties.ContainsKey(key);
         }
 
         public virtual bool TryGetValue(string key, out IProperty value)
         {
-            IDictionary<string, IProperty> properties = this.m_properties;
-            bool flag = ((IDictionary<string, IProperty>)properties).TryGetValue(key, out value);
-            return flag;
+            return this.m_properties.TryGetValue(key, out value);
         }
     }
 }
