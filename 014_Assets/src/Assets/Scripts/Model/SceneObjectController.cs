@@ -13,7 +13,7 @@ public class SceneObjectController : MonoBehaviour
     [SerializeField] Transform _parent;       // parent for fallback layout
     [SerializeField] Material _primitiveMaterial;
 
-    // #104 — helper glyphs per light kind (same as the popover).
+    // Helper glyphs per light kind (same as the popover).
     [Header("Light helper icons — same glyphs as the add-light popover")]
     [SerializeField] Sprite _directionalIcon, _pointIcon, _spotIcon;
 
@@ -24,7 +24,7 @@ public class SceneObjectController : MonoBehaviour
         return _pointIcon;
     }
 
-    // #7-2 — (re)build a light's viewport helper visuals (bulb icon + direction
+    // (Re)build a light's viewport helper visuals (bulb icon + direction
     // connector) from its current type. Also refreshes the auto-name so the
     // outliner label tracks a Directional→Point change (only while still
     // auto-named; never renames a user rename).
@@ -77,13 +77,13 @@ public class SceneObjectController : MonoBehaviour
         lc.range = 10f;
         lc.spotAngle = 45f;
         lc.shadows = LightShadows.None;
-        // #85 — identify editor lights by component, not name.
+        // Identify editor lights by component, not name.
         go.AddComponent<SceneLight>();
-        // #92 — clickable in the viewport + a selection outline (the gizmo
+        // Clickable in the viewport + a selection outline (the gizmo
         // icon alone can't be hit). Small box so it doesn't eat clicks.
         var col = go.AddComponent<BoxCollider>();
         col.size = Vector3.one * 0.6f;
-        // #7-2 — bulb icon + direction connector (viewport-only helpers).
+        // Bulb icon + direction connector (viewport-only helpers).
         HelperIcon.Attach(go.transform, new Color(1f, 0.9f, 0.4f, 1f), IconFor(type));
         go.transform.SetPositionAndRotation(pos, rot);
         LightDirectionGizmo.Attach(go);
@@ -101,7 +101,7 @@ public class SceneObjectController : MonoBehaviour
         AddLightAt(type, DefaultSpawnPos());
     }
 
-    // #56 — one spawn path: a light at an explicit world position (the menu's
+    // One spawn path: a light at an explicit world position (the menu's
     // "Add light at cursor" resolves the pointer ray first); undoable and
     // selected after the add.
     public void AddLightAt(LightType type, Vector3 pos)
@@ -123,7 +123,7 @@ public class SceneObjectController : MonoBehaviour
     public void AddCylinder() { AddPrimitive(PrimitiveType.Cylinder); }
     public void AddQuad() { AddPrimitive(PrimitiveType.Quad); }
 
-    // #11-1 — the shared primitive spawn: material applied, collider stripped.
+    // The shared primitive spawn: material applied, collider stripped.
     GameObject CreatePrimitiveGO(PrimitiveType type)
     {
         var go = GameObject.CreatePrimitive(type);
@@ -138,13 +138,13 @@ public class SceneObjectController : MonoBehaviour
 
     void AddPrimitive(PrimitiveType type)
     {
-        // #56 — a fresh primitive no longer snaps to the world origin: it is
+        // A fresh primitive no longer snaps to the world origin: it is
         // placed in front of the viewer camera, parented under the model root
         // instead of the controller's fallback parent.
         AddPrimitiveAt(type, DefaultSpawnPos());
     }
 
-    // #56 — explicit-position variant (menu's "Add at cursor" / tests).
+    // Explicit-position variant (menu's "Add at cursor" / tests).
     public void AddPrimitiveAt(PrimitiveType type, Vector3 pos)
     {
         var ms = EditorServices.Get<ModelSceneController>();
@@ -162,7 +162,7 @@ public class SceneObjectController : MonoBehaviour
         if (entry != null)
         {
             entry.PrimitiveType = type;
-            // #124 — a primitive has no source file; tag so load/filter can
+            // A primitive has no source file; tag so load/filter can
             // identify it; type is restored from the tag.
             entry.SourceFileName = "primitive:" + type;
         }
@@ -175,7 +175,7 @@ public class SceneObjectController : MonoBehaviour
         }
     }
 
-    // #11-1 — restore one primitive from saved data (position/rotation/scale/
+    // Restore one primitive from saved data (position/rotation/scale/
     // materials), without the camera-framed placement of a fresh add.
     public GameObject SpawnPrimitiveFromData(PrimitiveType type, Vector3 pos,
         Quaternion rot, Vector3 scale, List<MaterialOverride> overrides, string name = null)
@@ -190,14 +190,14 @@ public class SceneObjectController : MonoBehaviour
         bool valid = rend != null;
         var bounds = rend != null ? rend.bounds : new Bounds(pos, Vector3.one);
         if (ms != null) ms.AddRuntimeModelPlaced(go, valid, bounds);
-        // #120 — keep the original file name on a reload/restore.
+        // Keep the original file name on a reload/restore.
         var displayName = string.IsNullOrEmpty(name) ? type.ToString() : name;
         var entry = Doc != null ? Doc.Add(displayName, go, valid, bounds) : null;
         if (entry != null)
         {
             if (!string.IsNullOrEmpty(name)) go.name = name;
             entry.PrimitiveType = type;
-            // #124 — tag so a later Save & Close filters it back out.
+            // Tag so a later Save & Close filters it back out.
             entry.SourceFileName = "primitive:" + type;
             if (overrides != null && overrides.Count > 0)
             {
@@ -208,7 +208,7 @@ public class SceneObjectController : MonoBehaviour
         return go;
     }
 
-    // #84 — rebuild one authored light from its save dto. Returns the created
+    // Rebuild one authored light from its save dto. Returns the created
     // GameObject or null.
     public GameObject SpawnLightFromDto(SceneSerializer.LightDto d, Dictionary<string, GroupObject> groupMap = null)
     {
@@ -236,8 +236,8 @@ public class SceneObjectController : MonoBehaviour
         return go;
     }
 
-    // #17-1 — dirty new scene. No confirm here: the #83 gate's New callback owns
-    // that (decision is made before the wipe).
+    // Dirty new scene. No confirm here: RuntimeModelIo's Clear Scene confirmation
+    // owns that (decision is made before the wipe).
     public void ClearAll()
     {
         var doc = Doc;
@@ -251,7 +251,7 @@ public class SceneObjectController : MonoBehaviour
         }
     }
 
-    // #94 Stufe 1 undo support: re-activate and re-register an outliner object.
+    // Undo support: re-activate and re-register an outliner object.
     public void ReAttach(SceneObject obj)
     {
         if (obj == null || obj.Root == null) return;

@@ -56,8 +56,8 @@ public class SceneSettings : MonoBehaviour
     public float VignetteSmoothness = 0.4f;
     public bool VignetteRounded;
 
-    // #84 — post-processing pack 2: the remaining URP effects.
-    [Header("Post-processing pack 2 (#84 — all remaining URP effects)")]
+    // Post-processing: the remaining URP effects.
+    [Header("Post-processing (all remaining URP effects)")]
     public bool DofEnabled;
     public int DofMode;
     public float DofGaussStart = 10f, DofGaussEnd = 30f, DofGaussMaxRadius = 1f;
@@ -89,9 +89,9 @@ public class SceneSettings : MonoBehaviour
     public float MixGreenR, MixGreenG = 100f, MixGreenB;
     public float MixBlueR, MixBlueG, MixBlueB = 100f;
 
-    // #84 — fog is NOT a Volume effect: it lives in RenderSettings and is
+    // Fog is NOT a Volume effect: it lives in RenderSettings and is
     // applied explicitly (ApplyFog).
-    [Header("Fog (#84 — RenderSettings, not a Volume effect)")]
+    [Header("Fog (RenderSettings, not a Volume effect)")]
     public bool FogEnabled;
     public int FogMode = 1;             // FogMode.Linear
     public Color FogColor = new Color(0.6f, 0.65f, 0.7f, 1f);

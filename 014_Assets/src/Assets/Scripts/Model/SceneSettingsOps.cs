@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// #48/#23 — facade for the SceneSettings subsystem: reset to defaults, the
+// Facade for the SceneSettings subsystem: reset to defaults, the
 // Volume + fog apply path, the grid rebuild and the skybox overrides,
 // including the sky tint policy.
 public static class SceneSettingsOps
@@ -40,14 +40,14 @@ public static class SceneSettingsOps
             }
             if (sky.HasProperty("_Exposure")) sky.SetFloat("_Exposure", s.Exposure);
             if (sky.HasProperty("_Rotation")) sky.SetFloat("_Rotation", s.Rotation);
-            // #23 — tint goes through the explicit multiplier policy.
+            // Tint goes through the explicit multiplier policy.
             ApplySkyTint(sky, s.Tint);
         }
         RenderSettings.ambientIntensity = s.Ambient;
         DynamicGI.UpdateEnvironment();
     }
 
-    // #23 — the tint multiplier policy: non-procedural "Skybox/" shaders show
+    // The tint multiplier policy: non-procedural "Skybox/" shaders show
     // the tint doubled, so it is halved there; other shaders get it as-is.
     public static void ApplySkyTint(Material sky, Color tint)
     {

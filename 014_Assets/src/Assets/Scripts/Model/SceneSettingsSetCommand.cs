@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// v1.4.3 #86 — undoable capture of the viewport camera pose (the scene's default
+// Undoable capture of the viewport camera pose (the scene's default
 // camera). CameraState is the snapshot; SetCameraCommand is the IEditorCommand.
 public struct CameraState
 {

@@ -27,7 +27,7 @@ public class SceneHierarchyPanel : MonoBehaviour
     // Unselected/selected row background colors.
     [SerializeField] private Color _normalColor = new Color(0.18f, 0.18f, 0.18f, 1f);
     [SerializeField] private Color _selectedColor = new Color(0.95f, 0.85f, 0.2f, 1f);
-    [Tooltip("P3 redesign: tint the row LABEL (mock: yellow name, transparent row) in addition to the bg tint.")]
+    [Tooltip("Tint the row LABEL (mock: yellow name, transparent row) in addition to the bg tint.")]
     [SerializeField] private bool _tintLabels;
     // Label colors: light gray names; a yellow name when selected.
     [SerializeField] private Color _labelNormal = new Color(0.9608f, 0.9608f, 0.9608f, 1f);

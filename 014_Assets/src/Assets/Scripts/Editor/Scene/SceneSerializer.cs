@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// Plain-text scene format v2 (see planning/Doc/FINAL.md): a scene references the
+/// Plain-text scene format v2: a scene references the
 /// server-synced model library by id (no embedded geometry), rigs roundtrip, and
 /// library/prefab/group/light/camera/environment membership is stored explicitly.
 /// Missing v1 fields default.
@@ -187,7 +187,7 @@ public static class SceneSerializer
         public string groupId;       // owning group/parent
         public float pvX, pvY, pvZ;  // pivot offset relative to the object root
         public int prim = -1;        // primitive type builtin library id, or -1 (showcase geometry)
-        public List<OverrideDto> overrides = new List<OverrideDto>(); // PBR overrides (FINAL.md P11)
+        public List<OverrideDto> overrides = new List<OverrideDto>(); // PBR overrides
     }
 
     [Serializable]
@@ -397,7 +397,7 @@ public static class SceneSerializer
         ul.FontName = u.font ?? "";
         ul.TextColor = new Color(u.tr, u.tg, u.tb, u.ta);
         ul.EnsureLabel();
-        ul.SetVisible(false); // gaze-driven at runtime (FINAL.md P13)
+        ul.SetVisible(false); // gaze-driven at runtime
     }
 
     /// Rebuild an editor-authored collider from DTO data on an object; the
@@ -737,7 +737,7 @@ public static class SceneSerializer
         env.SetDirectionalLightIntensity(dto.sunInt);
     }
 
-    /// Recreate extras shared by the open paths (FINAL.md P13): lights via
+    /// Recreate extras shared by the open paths: lights via
     /// SceneObjectController, camera fallback (the OpenAsset-style per-imported-camera
     /// rebind still wins), environment by direct authored-field application.
     public static void RecreateExtras(List<LightDto> lights, CameraDto camera, EnvironmentDto env,
@@ -775,7 +775,7 @@ public static class SceneSerializer
                 if (mat.HasProperty("_Rotation")) mat.SetFloat("_Rotation", env.rotation);
                 SceneSettingsOps.ApplySkyTint(mat, new Color(env.tr, env.tg, env.tb));
                 // Reopen preset: the "_Tex" cubemap is generated content (not an asset);
-                // rebuild it so the skybox shows the saved preset (FINAL.md phase 1d).
+                // rebuild it so the skybox shows the saved preset.
                 if (env.preset >= 0 && mat.HasProperty("_Tex"))
                 {
                     var cube = CubemapBuilder.BuildPreset(env.preset);

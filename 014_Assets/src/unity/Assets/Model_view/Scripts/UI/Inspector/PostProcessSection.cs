@@ -102,7 +102,7 @@ public class PostProcessSection : InspectorSection {
     [Header("Channel Mixer")]
     [SerializeField] private Toggle _mixerToggle;
     [SerializeField] private Slider _mixRR, _mixRG, _mixRB, _mixGR, _mixGG, _mixGB, _mixBR, _mixBG, _mixBB;
-    [Header("Fog (#84 — RenderSettings; data rides EnvironmentDto)")]
+    [Header("Fog (RenderSettings; data rides EnvironmentDto)")]
     [SerializeField] private Toggle _fogToggle;
     [SerializeField] private Button _fogModeButton;
     [SerializeField] private TMP_Text _fogModeLabel;
