@@ -46,7 +46,7 @@ namespace TweenGenDots.Clocks
                 BlobBuilderArray<float> values = builder.Allocate(ref rootBlobAsset.Values, inputValues.Length);
                 for (int i = 0; i < inputValues.Length; i++)
                 {
-                    values[(int)i] = inputValues[i];
+                    values[i] = inputValues[i];
                 }
 
                 return builder.CreateBlobAssetReference<BlobAssetWithFloatArray>(Unity.Collections.Allocator.Persistent);
@@ -61,7 +61,7 @@ namespace TweenGenDots.Clocks
                 BlobBuilderArray<float> values = builder.Allocate(ref rootBlobAsset.Values, inputValues.Length);
                 for (int i = 0; i < inputValues.Length; i++)
                 {
-                    values[(int)i] = inputValues[i];
+                    values[i] = inputValues[i];
                 }
 
                 return builder.CreateBlobAssetReference<BlobAssetWithFloatArray>(Unity.Collections.Allocator.Persistent);

@@ -203,10 +203,10 @@ public partial class ThirdPersonPlayerInputsSystem : SystemBase
                 // Only claim this touch for camera rotation if it's not over UI
                 if (_rotateTouchId == -1)
                 {
-                    var isOverUI = EventSystem.current != null && EventSystem.current.IsPointerOverGameObject((int)touchId);
+                    var isOverUI = EventSystem.current != null && EventSystem.current.IsPointerOverGameObject(touchId);
                     if (!isOverUI)
                     {
-                        _rotateTouchId = (int)touchId;
+                        _rotateTouchId = touchId;
                         _prevRotatePos = position;
                     }
                 }

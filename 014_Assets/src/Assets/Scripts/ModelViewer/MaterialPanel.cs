@@ -72,105 +72,105 @@ public class MaterialPanel : MonoBehaviour
         if (_inspector == null)
             _inspector = EditorServices.Get<ModelInspector>();
 
-        if ((UnityEngine.Object)_inspectorPanel == (UnityEngine.Object)null)
+        if (_inspectorPanel == null)
             _inspectorPanel = EditorServices.Get<InspectorPanel>();
 
-        if ((UnityEngine.Object)_inspector == (UnityEngine.Object)null)
+        if (_inspector == null)
             return;
 
         _inspector.Rebound += Repopulate;
 
-        if ((UnityEngine.Object)_slotList != (UnityEngine.Object)null)
+        if (_slotList != null)
             _slotList.SelectionChanged += OnSlot;
 
-        if ((UnityEngine.Object)_slotList != (UnityEngine.Object)null)
+        if (_slotList != null)
             _slotList.ClickedModified += OnSlotModified;
 
-        if ((UnityEngine.Object)_baseColorPicker != (UnityEngine.Object)null)
+        if (_baseColorPicker != null)
             _baseColorPicker.ColorChanged += OnBaseColor;
 
-        if ((UnityEngine.Object)_metallicSlider != (UnityEngine.Object)null)
+        if (_metallicSlider != null)
             _metallicSlider.onValueChanged.AddListener(OnMetallic);
 
-        if ((UnityEngine.Object)_smoothnessSlider != (UnityEngine.Object)null)
+        if (_smoothnessSlider != null)
             _smoothnessSlider.onValueChanged.AddListener(OnSmoothness);
 
-        if ((UnityEngine.Object)_cutoffSlider != (UnityEngine.Object)null)
+        if (_cutoffSlider != null)
             _cutoffSlider.onValueChanged.AddListener(OnCutoff);
 
-        if ((UnityEngine.Object)_opacitySlider != (UnityEngine.Object)null)
+        if (_opacitySlider != null)
             _opacitySlider.onValueChanged.AddListener(OnOpacity);
 
-        if ((UnityEngine.Object)_emissionColorPicker != (UnityEngine.Object)null)
+        if (_emissionColorPicker != null)
             _emissionColorPicker.ColorChanged += OnEmissionColor;
 
-        if ((UnityEngine.Object)_emissionIntensitySlider != (UnityEngine.Object)null)
+        if (_emissionIntensitySlider != null)
             _emissionIntensitySlider.onValueChanged.AddListener(OnEmissionIntensity);
 
-        if ((UnityEngine.Object)_normalScaleSlider != (UnityEngine.Object)null)
+        if (_normalScaleSlider != null)
             _normalScaleSlider.onValueChanged.AddListener(OnNormalScale);
 
-        if ((UnityEngine.Object)_occlusionSlider != (UnityEngine.Object)null)
+        if (_occlusionSlider != null)
             _occlusionSlider.onValueChanged.AddListener(OnOcclusion);
 
-        if ((UnityEngine.Object)_tilingXSlider != (UnityEngine.Object)null)
+        if (_tilingXSlider != null)
             _tilingXSlider.onValueChanged.AddListener(OnTilingX);
 
-        if ((UnityEngine.Object)_tilingYSlider != (UnityEngine.Object)null)
+        if (_tilingYSlider != null)
             _tilingYSlider.onValueChanged.AddListener(OnTilingY);
 
-        if ((UnityEngine.Object)_doubleSidedToggle != (UnityEngine.Object)null)
+        if (_doubleSidedToggle != null)
             _doubleSidedToggle.onValueChanged.AddListener(OnDoubleSided);
 
-        if ((UnityEngine.Object)_surfaceModeButton != (UnityEngine.Object)null)
+        if (_surfaceModeButton != null)
             _surfaceModeButton.onClick.AddListener(OnSurfaceCycle);
 
-        if ((UnityEngine.Object)_surfaceDropdown != (UnityEngine.Object)null)
+        if (_surfaceDropdown != null)
         {
             _surfaceDropdown.ClearOptions();
             _surfaceDropdown.AddOptions(new List<string>(SurfaceNames));
             _surfaceDropdown.onValueChanged.AddListener(OnSurfaceSelected);
         }
 
-        if ((UnityEngine.Object)_shaderDropdown != (UnityEngine.Object)null)
+        if (_shaderDropdown != null)
         {
             _shaderDropdown.ClearOptions();
             _shaderDropdown.AddOptions(new List<string>(ShaderNames));
             _shaderDropdown.onValueChanged.AddListener(OnShaderSelected);
         }
 
-        if ((UnityEngine.Object)_shaderModeButton != (UnityEngine.Object)null)
+        if (_shaderModeButton != null)
             _shaderModeButton.onClick.AddListener(OnShaderCycle);
 
         WebFilePicker.Mark(_baseMapUpload, WebFilePicker.Kind.Texture);
         WebFilePicker.Mark(_normalMapUpload, WebFilePicker.Kind.Texture);
         WebFilePicker.Mark(_emissionMapUpload, WebFilePicker.Kind.Texture);
 
-        if ((UnityEngine.Object)_baseMapUpload != (UnityEngine.Object)null)
+        if (_baseMapUpload != null)
             _baseMapUpload.onClick.AddListener(OnUploadBase);
 
-        if ((UnityEngine.Object)_baseMapClear != (UnityEngine.Object)null)
+        if (_baseMapClear != null)
             _baseMapClear.onClick.AddListener(OnClearBase);
 
-        if ((UnityEngine.Object)_normalMapUpload != (UnityEngine.Object)null)
+        if (_normalMapUpload != null)
             _normalMapUpload.onClick.AddListener(OnUploadNormal);
 
-        if ((UnityEngine.Object)_normalMapClear != (UnityEngine.Object)null)
+        if (_normalMapClear != null)
             _normalMapClear.onClick.AddListener(OnClearNormal);
 
-        if ((UnityEngine.Object)_emissionMapUpload != (UnityEngine.Object)null)
+        if (_emissionMapUpload != null)
             _emissionMapUpload.onClick.AddListener(OnUploadEmission);
 
-        if ((UnityEngine.Object)_emissionMapClear != (UnityEngine.Object)null)
+        if (_emissionMapClear != null)
             _emissionMapClear.onClick.AddListener(OnClearEmission);
 
-        if ((UnityEngine.Object)_baseMapThumbButton != (UnityEngine.Object)null)
+        if (_baseMapThumbButton != null)
             _baseMapThumbButton.onClick.AddListener(OnTargetBase);
 
-        if ((UnityEngine.Object)_normalMapThumbButton != (UnityEngine.Object)null)
+        if (_normalMapThumbButton != null)
             _normalMapThumbButton.onClick.AddListener(OnTargetNormal);
 
-        if ((UnityEngine.Object)_emissionMapThumbButton != (UnityEngine.Object)null)
+        if (_emissionMapThumbButton != null)
             _emissionMapThumbButton.onClick.AddListener(OnTargetEmission);
 
         TexturePickBridge.Assign = OnAssignPickedTexture;
@@ -200,82 +200,82 @@ public class MaterialPanel : MonoBehaviour
 
     private void OnDisable()
     {
-        if ((UnityEngine.Object)_inspector != (UnityEngine.Object)null)
+        if (_inspector != null)
             _inspector.Rebound -= Repopulate;
 
-        if ((UnityEngine.Object)_slotList != (UnityEngine.Object)null)
+        if (_slotList != null)
             _slotList.SelectionChanged -= OnSlot;
 
-        if ((UnityEngine.Object)_slotList != (UnityEngine.Object)null)
+        if (_slotList != null)
             _slotList.ClickedModified -= OnSlotModified;
 
-        if ((UnityEngine.Object)_baseColorPicker != (UnityEngine.Object)null)
+        if (_baseColorPicker != null)
             _baseColorPicker.ColorChanged -= OnBaseColor;
 
-        if ((UnityEngine.Object)_metallicSlider != (UnityEngine.Object)null)
+        if (_metallicSlider != null)
             _metallicSlider.onValueChanged.RemoveListener(OnMetallic);
 
-        if ((UnityEngine.Object)_smoothnessSlider != (UnityEngine.Object)null)
+        if (_smoothnessSlider != null)
             _smoothnessSlider.onValueChanged.RemoveListener(OnSmoothness);
 
-        if ((UnityEngine.Object)_cutoffSlider != (UnityEngine.Object)null)
+        if (_cutoffSlider != null)
             _cutoffSlider.onValueChanged.RemoveListener(OnCutoff);
 
-        if ((UnityEngine.Object)_opacitySlider != (UnityEngine.Object)null)
+        if (_opacitySlider != null)
             _opacitySlider.onValueChanged.RemoveListener(OnOpacity);
 
-        if ((UnityEngine.Object)_emissionColorPicker != (UnityEngine.Object)null)
+        if (_emissionColorPicker != null)
             _emissionColorPicker.ColorChanged -= OnEmissionColor;
 
-        if ((UnityEngine.Object)_emissionIntensitySlider != (UnityEngine.Object)null)
+        if (_emissionIntensitySlider != null)
             _emissionIntensitySlider.onValueChanged.RemoveListener(OnEmissionIntensity);
 
-        if ((UnityEngine.Object)_normalScaleSlider != (UnityEngine.Object)null)
+        if (_normalScaleSlider != null)
             _normalScaleSlider.onValueChanged.RemoveListener(OnNormalScale);
 
-        if ((UnityEngine.Object)_occlusionSlider != (UnityEngine.Object)null)
+        if (_occlusionSlider != null)
             _occlusionSlider.onValueChanged.RemoveListener(OnOcclusion);
 
-        if ((UnityEngine.Object)_tilingXSlider != (UnityEngine.Object)null)
+        if (_tilingXSlider != null)
             _tilingXSlider.onValueChanged.RemoveListener(OnTilingX);
 
-        if ((UnityEngine.Object)_tilingYSlider != (UnityEngine.Object)null)
+        if (_tilingYSlider != null)
             _tilingYSlider.onValueChanged.RemoveListener(OnTilingY);
 
-        if ((UnityEngine.Object)_doubleSidedToggle != (UnityEngine.Object)null)
+        if (_doubleSidedToggle != null)
             _doubleSidedToggle.onValueChanged.RemoveListener(OnDoubleSided);
 
-        if ((UnityEngine.Object)_surfaceModeButton != (UnityEngine.Object)null)
+        if (_surfaceModeButton != null)
             _surfaceModeButton.onClick.RemoveListener(OnSurfaceCycle);
 
-        if ((UnityEngine.Object)_shaderModeButton != (UnityEngine.Object)null)
+        if (_shaderModeButton != null)
             _shaderModeButton.onClick.RemoveListener(OnShaderCycle);
 
-        if ((UnityEngine.Object)_baseMapUpload != (UnityEngine.Object)null)
+        if (_baseMapUpload != null)
             _baseMapUpload.onClick.RemoveListener(OnUploadBase);
 
-        if ((UnityEngine.Object)_baseMapClear != (UnityEngine.Object)null)
+        if (_baseMapClear != null)
             _baseMapClear.onClick.RemoveListener(OnClearBase);
 
-        if ((UnityEngine.Object)_normalMapUpload != (UnityEngine.Object)null)
+        if (_normalMapUpload != null)
             _normalMapUpload.onClick.RemoveListener(OnUploadNormal);
 
-        if ((UnityEngine.Object)_normalMapClear != (UnityEngine.Object)null)
+        if (_normalMapClear != null)
             _normalMapClear.onClick.RemoveListener(OnClearNormal);
 
-        if ((UnityEngine.Object)_emissionMapUpload != (UnityEngine.Object)null)
+        if (_emissionMapUpload != null)
             _emissionMapUpload.onClick.RemoveListener(OnUploadEmission);
 
-        if ((UnityEngine.Object)_emissionMapClear != (UnityEngine.Object)null)
+        if (_emissionMapClear != null)
             _emissionMapClear.onClick.RemoveListener(OnClearEmission);
 
-        if ((UnityEngine.Object)_baseMapThumbButton != (UnityEngine.Object)null)
+        if (_baseMapThumbButton != null)
             _baseMapThumbButton.onClick.RemoveListener(OnTargetBase);
 
-        if ((UnityEngine.Object)_normalMapThumbButton != (UnityEngine.Object)null)
+        if (_normalMapThumbButton != null)
             _normalMapThumbButton.onClick.RemoveListener(OnTargetNormal);
 
-        if ((UnityEngine.Object)_emissionMapThumbButton != (UnityEngine.Object)null)
+        if (_emissionMapThumbButton != null)
             _emissionMapThumbButton.onClick.RemoveListener(OnTargetEmission);
 
         if (TexturePickBridge.Assign == new System.Action<string>(OnAssignPickedTexture))
@@ -290,7 +290,7 @@ public class MaterialPanel : MonoBehaviour
     {
         _pickSlot = _pickSlot == slot ? -1 : slot;
         var io = EditorServices.Get<RuntimeModelIo>();
-        if ((UnityEngine.Object)io == null) return;
+        if (io == null) return;
         io.SetStatusMessage(_pickSlot < 0 ? ModelViewLocalization.Get("model_editor.material.status_targeting_off", "Texture targeting cancelled.") : ModelViewLocalization.Format("model_editor.material.status_targeting_map", "Targeting {0} map — click a texture's 'Use' in Assets.", SlotName(_pickSlot)));
         RefreshPickHighlight();
     }
@@ -304,19 +304,19 @@ public class MaterialPanel : MonoBehaviour
 
     private static void SetThumbArmed(Button b, bool armed)
     {
-        if ((UnityEngine.Object)b == null) return;
+        if (b == null) return;
         var img = b.targetGraphic as Image ?? b.GetComponent<Image>();
-        if ((UnityEngine.Object)img != null) img.color = armed ? EditorUiPalette.Accent : Color.white;
+        if (img != null) img.color = armed ? EditorUiPalette.Accent : Color.white;
     }
 
     private void OnAssignPickedTexture(string textureId)
     {
-        if ((UnityEngine.Object)_inspector == (UnityEngine.Object)null || !_inspector.HasSelection || string.IsNullOrEmpty(textureId)) return;
+        if (_inspector == null || !_inspector.HasSelection || string.IsNullOrEmpty(textureId)) return;
 
         if (_pickSlot < 0)
         {
             var io2 = EditorServices.Get<RuntimeModelIo>();
-            if ((UnityEngine.Object)io2 != (UnityEngine.Object)null) io2.SetStatusMessage(ModelViewLocalization.Get("model_editor.material.status_no_target", "Pick a map first — click the base, normal or emission thumbnail."));
+            if (io2 != null) io2.SetStatusMessage(ModelViewLocalization.Get("model_editor.material.status_no_target", "Pick a map first — click the base, normal or emission thumbnail."));
             return;
         }
 
@@ -326,7 +326,7 @@ public class MaterialPanel : MonoBehaviour
         RefreshPickHighlight();
         Repopulate();
         var io = EditorServices.Get<RuntimeModelIo>();
-        if ((UnityEngine.Object)io != (UnityEngine.Object)null) io.SetStatusMessage(ModelViewLocalization.Format("model_editor.material.status_texture_assigned", "Assigned texture to the {0} map.", SlotName(slot)));
+        if (io != null) io.SetStatusMessage(ModelViewLocalization.Format("model_editor.material.status_texture_assigned", "Assigned texture to the {0} map.", SlotName(slot)));
     }
 
     private static string SlotName(int slot) => slot == 1 ? ModelViewLocalization.Get("model_editor.material.map_normal", "normal") : slot == 0 ? ModelViewLocalization.Get("model_editor.material.map_base", "base") : ModelViewLocalization.Get("model_editor.material.map_emission", "emission");
@@ -341,13 +341,13 @@ public class MaterialPanel : MonoBehaviour
 
     private void OnSlot(int i)
     {
-        if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return;
+        if (_uiLock || _inspector == null) return;
         _inspector.SetSlot(i);
     }
 
     private void OnSlotModified(int i, bool ctrl, bool shift)
     {
-        if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return;
+        if (_uiLock || _inspector == null) return;
 
         var selected = new List<int>(_inspector.SelectedSlots);
         int primary = _inspector.SlotIndex;
@@ -378,36 +378,36 @@ public class MaterialPanel : MonoBehaviour
         _inspector.SetSlotSelection(selected, primary);
     }
 
-    private void OnBaseColor(Color c) { if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return; _inspector.SetBaseColor(c); }
+    private void OnBaseColor(Color c) { if (_uiLock || _inspector == null) return; _inspector.SetBaseColor(c); }
 
-    private void OnMetallic(float v) { if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return; _inspector.SetMetallic(v); UpdateValue(_metallicSlider); }
-    private void OnSmoothness(float v) { if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return; _inspector.SetSmoothness(v); UpdateValue(_smoothnessSlider); }
-    private void OnCutoff(float v) { if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return; _inspector.SetCutoff(v); UpdateValue(_cutoffSlider); }
-    private void OnOpacity(float v) { if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return; _inspector.SetOpacity(v); UpdateValue(_opacitySlider); }
+    private void OnMetallic(float v) { if (_uiLock || _inspector == null) return; _inspector.SetMetallic(v); UpdateValue(_metallicSlider); }
+    private void OnSmoothness(float v) { if (_uiLock || _inspector == null) return; _inspector.SetSmoothness(v); UpdateValue(_smoothnessSlider); }
+    private void OnCutoff(float v) { if (_uiLock || _inspector == null) return; _inspector.SetCutoff(v); UpdateValue(_cutoffSlider); }
+    private void OnOpacity(float v) { if (_uiLock || _inspector == null) return; _inspector.SetOpacity(v); UpdateValue(_opacitySlider); }
 
-    private void OnEmissionColor(Color c) { if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return; _inspector.SetEmission(c); }
-    private void OnEmissionIntensity(float v) { if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return; _inspector.SetEmissionIntensity(v); UpdateValue(_emissionIntensitySlider); }
+    private void OnEmissionColor(Color c) { if (_uiLock || _inspector == null) return; _inspector.SetEmission(c); }
+    private void OnEmissionIntensity(float v) { if (_uiLock || _inspector == null) return; _inspector.SetEmissionIntensity(v); UpdateValue(_emissionIntensitySlider); }
 
-    private void OnNormalScale(float v) { if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return; _inspector.SetNormalScale(v); UpdateValue(_normalScaleSlider); }
-    private void OnOcclusion(float v) { if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return; _inspector.SetOcclusion(v); UpdateValue(_occlusionSlider); }
-    private void OnTilingX(float v) { if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return; _inspector.SetTiling(new Vector2(v, _tilingYSlider != null ? _tilingYSlider.value : 1f)); UpdateValue(_tilingXSlider); }
-    private void OnTilingY(float v) { if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return; _inspector.SetTiling(new Vector2(_tilingXSlider != null ? _tilingXSlider.value : 1f, v)); UpdateValue(_tilingYSlider); }
-    private void OnDoubleSided(bool on) { if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return; _inspector.SetDoubleSided(on); }
+    private void OnNormalScale(float v) { if (_uiLock || _inspector == null) return; _inspector.SetNormalScale(v); UpdateValue(_normalScaleSlider); }
+    private void OnOcclusion(float v) { if (_uiLock || _inspector == null) return; _inspector.SetOcclusion(v); UpdateValue(_occlusionSlider); }
+    private void OnTilingX(float v) { if (_uiLock || _inspector == null) return; _inspector.SetTiling(new Vector2(v, _tilingYSlider != null ? _tilingYSlider.value : 1f)); UpdateValue(_tilingXSlider); }
+    private void OnTilingY(float v) { if (_uiLock || _inspector == null) return; _inspector.SetTiling(new Vector2(_tilingXSlider != null ? _tilingXSlider.value : 1f, v)); UpdateValue(_tilingYSlider); }
+    private void OnDoubleSided(bool on) { if (_uiLock || _inspector == null) return; _inspector.SetDoubleSided(on); }
 
     private void OnSurfaceCycle()
     {
-        if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return;
+        if (_uiLock || _inspector == null) return;
         OnSurfaceSelected((_inspector.GetSurfaceMode() + 1) % 3);
     }
 
     private void OnSurfaceSelected(int m)
     {
-        if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return;
+        if (_uiLock || _inspector == null) return;
         m = Mathf.Clamp(m, 0, 2);
         _inspector.SetSurfaceMode(m);
         SetSurfaceLabel(m);
         UpdateSurfaceRows(m);
-        if ((UnityEngine.Object)_inspectorPanel != (UnityEngine.Object)null)
+        if (_inspectorPanel != null)
             _inspectorPanel.RequestRefresh();
     }
 
@@ -419,13 +419,13 @@ public class MaterialPanel : MonoBehaviour
 
     private void OnShaderCycle()
     {
-        if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return;
+        if (_uiLock || _inspector == null) return;
         OnShaderSelected((_inspector.GetShaderMode() + 1) % 2);
     }
 
     private void OnShaderSelected(int m)
     {
-        if (_uiLock || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return;
+        if (_uiLock || _inspector == null) return;
         _inspector.SetShaderMode(Mathf.Clamp(m, 0, 1));
         Repopulate();
     }
@@ -456,7 +456,7 @@ public class MaterialPanel : MonoBehaviour
 
     private void OnPicked(int slot, IList<ItemWithStream> items)
     {
-        if (items == null || items.Count == 0 || items[0] == null || (UnityEngine.Object)_inspector == (UnityEngine.Object)null) return;
+        if (items == null || items.Count == 0 || items[0] == null || _inspector == null) return;
         if (!items[0].HasData) return;
         byte[] bytes = ReadAllBytes(items[0].OpenStream());
         if (bytes == null || bytes.Length == 0) return;
@@ -467,14 +467,14 @@ public class MaterialPanel : MonoBehaviour
 
     private void OnClearSlot(int slot)
     {
-        if ((UnityEngine.Object)_inspector == (UnityEngine.Object)null) return;
+        if (_inspector == null) return;
         SetSlotId(slot, null);
         Repopulate();
     }
 
     private void SetSlotId(int slot, string id)
     {
-        if ((UnityEngine.Object)_inspector == (UnityEngine.Object)null) return;
+        if (_inspector == null) return;
         if (slot == 0) _inspector.SetBaseMapId(id);
         else if (slot == 1) _inspector.SetNormalMapId(id);
         else _inspector.SetEmissionMapId(id);
@@ -482,7 +482,7 @@ public class MaterialPanel : MonoBehaviour
 
     private string GetSlotId(int slot)
     {
-        if ((UnityEngine.Object)_inspector == (UnityEngine.Object)null) return null;
+        if (_inspector == null) return null;
         if (slot == 0) return _inspector.GetBaseMapId();
         if (slot == 1) return _inspector.GetNormalMapId();
         return _inspector.GetEmissionMapId();
@@ -491,7 +491,7 @@ public class MaterialPanel : MonoBehaviour
     private void UpdateTexThumb(RawImage thumb, string id)
     {
         if (thumb == null) return;
-        var tex = (UnityEngine.Object)_inspector != (UnityEngine.Object)null ? _inspector.GetTexturePreview(id) : null;
+        var tex = _inspector != null ? _inspector.GetTexturePreview(id) : null;
         thumb.texture = tex;
         thumb.color = tex != null ? Color.white : new Color(1f, 1f, 1f, 0.12f);
     }
@@ -523,18 +523,18 @@ public class MaterialPanel : MonoBehaviour
     // _uiLock suppresses the change handlers while the controls are refreshed.
     private void Repopulate()
     {
-        bool has = (UnityEngine.Object)_inspector != (UnityEngine.Object)null && _inspector.HasSelection;
-        if ((UnityEngine.Object)_panelRoot != (UnityEngine.Object)null && _panelRoot.activeSelf != has)
+        bool has = _inspector != null && _inspector.HasSelection;
+        if (_panelRoot != null && _panelRoot.activeSelf != has)
             _panelRoot.SetActive(has);
 
-        if ((UnityEngine.Object)_inspectorPanel != (UnityEngine.Object)null && has != _lastHadSelection)
+        if (_inspectorPanel != null && has != _lastHadSelection)
             _inspectorPanel.RequestRefresh();
 
         _lastHadSelection = has;
         if (!has) return;
 
         _uiLock = true;
-        if ((UnityEngine.Object)_slotList != (UnityEngine.Object)null)
+        if (_slotList != null)
         {
             _slotList.SetOptions(_inspector.SlotNames(), _inspector.SlotIndex,
                 i => MaterialSlots.MainTextureOf(_inspector.SlotMaterial(i)),
@@ -542,21 +542,21 @@ public class MaterialPanel : MonoBehaviour
             _slotList.SetMultiSelected(_inspector.SelectedSlots, _inspector.SlotIndex);
         }
 
-        if ((UnityEngine.Object)_baseColorPicker != (UnityEngine.Object)null) _baseColorPicker.Init(_inspector.GetBaseColor());
-        if ((UnityEngine.Object)_metallicSlider != (UnityEngine.Object)null) _metallicSlider.SetValueWithoutNotify(_inspector.GetMetallic());
-        if ((UnityEngine.Object)_smoothnessSlider != (UnityEngine.Object)null) _smoothnessSlider.SetValueWithoutNotify(_inspector.GetSmoothness());
-        if ((UnityEngine.Object)_cutoffSlider != (UnityEngine.Object)null) _cutoffSlider.SetValueWithoutNotify(_inspector.GetCutoff());
-        if ((UnityEngine.Object)_opacitySlider != (UnityEngine.Object)null) _opacitySlider.SetValueWithoutNotify(_inspector.GetOpacity());
+        if (_baseColorPicker != null) _baseColorPicker.Init(_inspector.GetBaseColor());
+        if (_metallicSlider != null) _metallicSlider.SetValueWithoutNotify(_inspector.GetMetallic());
+        if (_smoothnessSlider != null) _smoothnessSlider.SetValueWithoutNotify(_inspector.GetSmoothness());
+        if (_cutoffSlider != null) _cutoffSlider.SetValueWithoutNotify(_inspector.GetCutoff());
+        if (_opacitySlider != null) _opacitySlider.SetValueWithoutNotify(_inspector.GetOpacity());
 
-        if ((UnityEngine.Object)_emissionColorPicker != (UnityEngine.Object)null) _emissionColorPicker.Init(_inspector.GetEmission());
-        if ((UnityEngine.Object)_emissionIntensitySlider != (UnityEngine.Object)null) _emissionIntensitySlider.SetValueWithoutNotify(_inspector.GetEmissionIntensity());
+        if (_emissionColorPicker != null) _emissionColorPicker.Init(_inspector.GetEmission());
+        if (_emissionIntensitySlider != null) _emissionIntensitySlider.SetValueWithoutNotify(_inspector.GetEmissionIntensity());
 
-        if ((UnityEngine.Object)_normalScaleSlider != (UnityEngine.Object)null) _normalScaleSlider.SetValueWithoutNotify(_inspector.GetNormalScale());
-        if ((UnityEngine.Object)_occlusionSlider != (UnityEngine.Object)null) _occlusionSlider.SetValueWithoutNotify(_inspector.GetOcclusion());
+        if (_normalScaleSlider != null) _normalScaleSlider.SetValueWithoutNotify(_inspector.GetNormalScale());
+        if (_occlusionSlider != null) _occlusionSlider.SetValueWithoutNotify(_inspector.GetOcclusion());
         Vector2 tiling = _inspector.GetTiling();
-        if ((UnityEngine.Object)_tilingXSlider != (UnityEngine.Object)null) _tilingXSlider.SetValueWithoutNotify(tiling.x);
-        if ((UnityEngine.Object)_tilingYSlider != (UnityEngine.Object)null) _tilingYSlider.SetValueWithoutNotify(tiling.y);
-        if ((UnityEngine.Object)_doubleSidedToggle != (UnityEngine.Object)null) _doubleSidedToggle.SetIsOnWithoutNotify(_inspector.GetDoubleSided());
+        if (_tilingXSlider != null) _tilingXSlider.SetValueWithoutNotify(tiling.x);
+        if (_tilingYSlider != null) _tilingYSlider.SetValueWithoutNotify(tiling.y);
+        if (_doubleSidedToggle != null) _doubleSidedToggle.SetIsOnWithoutNotify(_inspector.GetDoubleSided());
 
         SetSurfaceLabel(_inspector.GetSurfaceMode());
         UpdateSurfaceRows(_inspector.GetSurfaceMode());
@@ -607,7 +607,7 @@ public class MaterialPanel : MonoBehaviour
     // them. Driven from Repopulate.
     private void MarkMixedValues()
     {
-        if ((UnityEngine.Object)_inspector == (UnityEngine.Object)null || _inspector.SelectedSlots.Count <= 1) return;
+        if (_inspector == null || _inspector.SelectedSlots.Count <= 1) return;
 
         MarkMixed(_metallicSlider, () => _inspector.GetMetallic());
         MarkMixed(_smoothnessSlider, () => _inspector.GetSmoothness());
@@ -646,22 +646,22 @@ public class MaterialPanel : MonoBehaviour
         if (colorMixed || emissionMixed || doubleSidedMixed)
         {
             var io = EditorServices.Get<RuntimeModelIo>();
-            if ((UnityEngine.Object)io != (UnityEngine.Object)null)
+            if (io != null)
                 io.SetStatusMessage(ModelViewLocalization.Get("model_editor.material.status_mixed_flatten", "Selected slots differ — editing a colour or the double-sided switch applies it to all of them."));
         }
     }
 
     private static void MarkPickerMixed(ColorPickerHSV picker, bool mixed)
     {
-        if ((UnityEngine.Object)picker == null) return;
+        if (picker == null) return;
         var img = picker.GetComponent<Image>();
-        if ((UnityEngine.Object)img != null)
+        if (img != null)
             img.color = mixed ? EditorUiPalette.Accent : Color.white;
     }
 
     private void MarkMixed(Slider s, System.Func<float> getter)
     {
-        if ((UnityEngine.Object)s == null || !_values.TryGetValue(s, out var t) || (UnityEngine.Object)t == null) return;
+        if (s == null || !_values.TryGetValue(s, out var t) || t == null) return;
         bool mixed;
         _inspector.SharedValue(getter, out mixed);
         if (mixed) t.text = ModelViewLocalization.Get("model_editor.material.mixed_value", "—");

@@ -197,7 +197,7 @@ namespace DORVILIN.Serialization.Wire.Entities
             : action == ActionType.Initialization ? DORVILINComponentWorld.Both : DORVILINComponentWorld.Server;
 
         static unsafe uint Read(ref BlobArray<byte> bytes, int offset)
-            => (uint)WirePrimitives.Read((byte*)bytes.GetUnsafePtr() + offset, sizeof(uint));
+            => WirePrimitives.Read((byte*)bytes.GetUnsafePtr() + offset, sizeof(uint));
     }
 
     /// <summary>Bridges the compiled command payload to the generic wire format.</summary>
