@@ -26,13 +26,13 @@ namespace TweenGenDots.Clocks
             ComponentType.ReadOnly<TweenClockLoopMode>(),
         };
 
-        public static Entity TweenGenBaseClock(this EntityManager ecb)
+        public static Entity TweenGenBaseClock(this EntityManager entityManager)
         {
-            return ecb.CreateEntity(BaseClockComponentTypes);
+            return entityManager.CreateEntity(BaseClockComponentTypes);
         }
-        public static Entity TweenGenGroupClock(this EntityManager ecb)
+        public static Entity TweenGenGroupClock(this EntityManager entityManager)
         {
-            return ecb.CreateEntity(GroupClockComponentTypes);
+            return entityManager.CreateEntity(GroupClockComponentTypes);
         }
 
 

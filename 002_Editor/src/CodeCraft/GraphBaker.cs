@@ -168,7 +168,7 @@ namespace DORVILIN.CodeCraft
         private readonly List<byte> _allDatas;
         public readonly Dictionary<int, Entity> Entities;
 
-        public GraphBaker(CodeCraftScenario ghostCraftObj, IBaker baker)
+        public GraphBaker(CodeCraftScenario scenario, IBaker baker)
         {
             Baker = baker;
             Entities = new Dictionary<int, Entity>();

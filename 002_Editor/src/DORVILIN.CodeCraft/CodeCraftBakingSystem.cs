@@ -71,7 +71,7 @@ namespace DORVILIN.CodeCraft
 
             using var overrideStates = new NativeList<OverrideStateElement>(Allocator.Temp);
             using var overrides = new NativeList<OverrideKeyElement>(Allocator.Temp);
-            using var initialObjectIds = new NativeHashSet<int>(16, Allocator.Temp);
+            using var eventedObjectIds = new NativeHashSet<int>(16, Allocator.Temp);
 
             if (!entityManager.HasBuffer<ActionOverrideEvent>(entity))
                 entityManager.AddBuffer<ActionOverrideEvent>(entity);
@@ -101,7 +101,7 @@ namespace DORVILIN.CodeCraft
                     overrideStates.Add(overrideState);
 
                     if (!IsInitial(overrideState.Event))
-                        initialObjectIds.Add(overrideState.Event.InstanceID);
+                        eventedObjectIds.Add(overrideState.Event.InstanceID);
                 }
                 while (graph.OverrideStatesComponents.TryGetNextValue(out overrideState, ref stateIterator));
             }
@@ -126,7 +126,7 @@ namespace DORVILIN.CodeCraft
                     overrides.Add(overrideKey);
 
                     if (!IsInitial(overrideKey.Event))
-                        initialObjectIds.Add(overrideKey.Event.InstanceID);
+                        eventedObjectIds.Add(overrideKey.Event.InstanceID);
                 }
                 while (graph.OverridesComponents.TryGetNextValue(out overrideKey, ref keyIterator));
             }
@@ -187,7 +187,7 @@ namespace DORVILIN.CodeCraft
                 program.Add(command.Event, command.Instruction);
 
                 if (!IsInitial(command.Event))
-                    initialObjectIds.Add(command.Event.InstanceID);
+                    eventedObjectIds.Add(command.Event.InstanceID);
             }
 
             var programReference = program.Build(ref data);
@@ -198,7 +198,7 @@ namespace DORVILIN.CodeCraft
                 ? entityManager.GetBuffer<EventedObjectElement>(entity)
                 : entityManager.AddBuffer<EventedObjectElement>(entity);
             pending.Clear();
-            foreach (var objectId in initialObjectIds)
+            foreach (var objectId in eventedObjectIds)
                 pending.Add(new EventedObjectElement(objectId));
         }
 

@@ -116,9 +116,9 @@ namespace DORVILIN.Relay.Bootstrap
 
             if (remoteUrl == null) remoteUrl = string.Empty;
 
-            bool external2https = remoteUrl.StartsWith("http", StringComparison.OrdinalIgnoreCase);
+            bool isRemoteUrl = remoteUrl.StartsWith("http", StringComparison.OrdinalIgnoreCase);
 
-            ServerRequestEnum soloType = external2https? ServerRequestEnum.SoloFromFile : ServerRequestEnum.EmbeddedContent;
+            ServerRequestEnum soloType = isRemoteUrl? ServerRequestEnum.SoloFromFile : ServerRequestEnum.EmbeddedContent;
             var request = new RoomServerRequestDTO
             {
                 downloadUrl = remoteUrl,
@@ -135,7 +135,7 @@ namespace DORVILIN.Relay.Bootstrap
                 IsJoinByButton = false,
                 IsJoinByCode = false,
                 RemoteUrlRoot = remoteUrl,
-                IsRemoteContent = external2https,
+                IsRemoteContent = isRemoteUrl,
                 IsContentInArchive = remoteUrl.EndsWith(".zip", StringComparison.OrdinalIgnoreCase),
                 ContentName = string.IsNullOrEmpty(remoteUrl) ? string.Empty : Path.GetFileNameWithoutExtension(remoteUrl)
             };

@@ -27,8 +27,8 @@ public static class ColorUtils
         float hue = t;
         float sat = 0.70f;
         float val = 0.92f;
-        float3 hsv = HsvToRgb(hue, sat, val);
-        return new float4(hsv, 1f);
+        float3 rgb = HsvToRgb(hue, sat, val);
+        return new float4(rgb, 1f);
     }
 
     [BurstCompile]

@@ -28,18 +28,18 @@ namespace TweenGenDots.Clocks
         public void OnDestroy(ref SystemState state) { }
         
         
-        public static Entity CreateSingleton(EntityManager ecb)
+        public static Entity CreateSingleton(EntityManager entityManager)
         {
-            Entity singleton = ecb.CreateEntity();
-            ecb.AddComponent<TweenSingletonTag>(singleton);
-            ecb.AddComponent<BaseClockDataTree>(singleton);
-            ecb.SetComponentData(entity: singleton, new BaseClockDataTree
+            Entity singleton = entityManager.CreateEntity();
+            entityManager.AddComponent<TweenSingletonTag>(singleton);
+            entityManager.AddComponent<BaseClockDataTree>(singleton);
+            entityManager.SetComponentData(entity: singleton, new BaseClockDataTree
             {
 	            Value = new NativeRangeBinaryTreeContainer<PreparedBaseClockDataStruct>(Allocator.Persistent)
             });
 
-            ecb.AddComponent<GroupClockDataTree>(singleton);
-            ecb.SetComponentData(entity: singleton, new GroupClockDataTree
+            entityManager.AddComponent<GroupClockDataTree>(singleton);
+            entityManager.SetComponentData(entity: singleton, new GroupClockDataTree
             {
 	            Value = new NativeRangeBinaryTreeContainer<PreparedTweenBaseGroupEasingDataStruct>(Allocator.Persistent)
             });

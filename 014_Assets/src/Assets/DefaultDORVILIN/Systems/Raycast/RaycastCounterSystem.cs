@@ -14,18 +14,17 @@ namespace DORVILIN.Systems
     {
         public void OnCreate(ref SystemState state)
         {
-            var query2 = SystemAPI.QueryBuilder()
+            var query = SystemAPI.QueryBuilder()
                 .WithAll<RaycastData, MaterialSwitcherCounter>()
                 .Build();
-            state.RequireForUpdate(query2);
+            state.RequireForUpdate(query);
         }
 
         [BurstCompile]
         public void OnUpdate(ref SystemState state)
         {
-            foreach(var (jumper, entity) in SystemAPI.Query <RefRW<MaterialSwitcherCounter>>().WithAll<RaycastData>().WithEntityAccess())
+            foreach(var (counter, entity) in SystemAPI.Query <RefRW<MaterialSwitcherCounter>>().WithAll<RaycastData>().WithEntityAccess())
             {
-                var counter = jumper;
                 if (counter.ValueRO.count >= counter.ValueRO.maxCount)
                 {
                     counter.ValueRW.count = 0;

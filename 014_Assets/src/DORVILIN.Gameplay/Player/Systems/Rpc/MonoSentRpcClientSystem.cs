@@ -19,12 +19,12 @@ namespace DORVILIN.Core.Systems
 
             var gameObjectSystem = World.GetExistingSystemManaged<GhostPresentationGameObjectSystem>();
 
-            foreach (var (chatRpc, rpcEntity) in
+            foreach (var (commandRpc, rpcEntity) in
                      SystemAPI.Query<RefRO<PlayerCommandRpc>>()
                          .WithAll<ReceiveRpcCommandRequest>()
                          .WithEntityAccess())
             {
-                var payload = chatRpc.ValueRO;
+                var payload = commandRpc.ValueRO;
 
                 if (_debugLogging)
                     Debug.Log(

@@ -40,9 +40,9 @@ public class ViewerShellMode : MonoBehaviour, IUiModeSwitch
     void Update()
     {
         // V+B toggles compact.
-        bool vv = Input.GetKey(KeyCode.V) && Input.GetKey(KeyCode.B);
-        if (vv && !_comboWasDown && !PointerRouter.TypingInField()) ToggleCompact();
-        _comboWasDown = vv;
+        bool comboDown = Input.GetKey(KeyCode.V) && Input.GetKey(KeyCode.B);
+        if (comboDown && !_comboWasDown && !PointerRouter.TypingInField()) ToggleCompact();
+        _comboWasDown = comboDown;
     }
 
     void Apply(State s)
