@@ -394,17 +394,16 @@ namespace DORVILIN.CodeCraft
                     Write(bytes, actionOffset + 16, (uint)instructions.Count);
                     foreach (var instruction in instructions)
                     {
-                        var command = instruction;
                         var offset = 16 + actions.Count * 20 + writtenCommands++ * 32;
-                        Write(bytes, offset, (uint)command.Opcode |
-                            ((uint)command.Version << 16));
-                        Write(bytes, offset + 4, command.Payload.TypeId);
-                        Write(bytes, offset + 8, command.Payload.Version);
-                        Write(bytes, offset + 12, (uint)command.Payload.DataOffset);
-                        Write(bytes, offset + 16, (uint)command.Payload.DataSize);
-                        Write(bytes, offset + 20, (uint)command.Payload.ElementCount);
-                        Write(bytes, offset + 24, command.Enabled ? 1u : 0u);
-                        Write(bytes, offset + 28, (uint)command.World);
+                        Write(bytes, offset, (uint)instruction.Opcode |
+                            ((uint)instruction.Version << 16));
+                        Write(bytes, offset + 4, instruction.Payload.TypeId);
+                        Write(bytes, offset + 8, instruction.Payload.Version);
+                        Write(bytes, offset + 12, (uint)instruction.Payload.DataOffset);
+                        Write(bytes, offset + 16, (uint)instruction.Payload.DataSize);
+                        Write(bytes, offset + 20, (uint)instruction.Payload.ElementCount);
+                        Write(bytes, offset + 24, instruction.Enabled ? 1u : 0u);
+                        Write(bytes, offset + 28, (uint)instruction.World);
                     }
                 }
 

@@ -42,8 +42,7 @@ public class SubModelSection : InspectorSection
     SubModel Comp()
     {
         if (_current == null) return null;
-        var sm = _current.GetComponent<SubModel>();
-        return sm;
+        return _current.GetComponent<SubModel>();
     }
 
     void RefreshUi()

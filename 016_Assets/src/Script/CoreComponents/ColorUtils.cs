@@ -23,8 +23,7 @@ public static class ColorUtils
     public static float4 ColorFromName(FixedString64Bytes name)
     {
         // Map uint -> [0,1)
-        float t = (HashFixedString(name) & 0xFFFFu) / 65536f;
-        float hue = t;
+        float hue = (HashFixedString(name) & 0xFFFFu) / 65536f;
         float sat = 0.70f;
         float val = 0.92f;
         float3 rgb = HsvToRgb(hue, sat, val);

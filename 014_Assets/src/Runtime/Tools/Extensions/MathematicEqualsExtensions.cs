@@ -15,8 +15,6 @@ public static class MathematicEqualsExtensions
     // target Quaternion was calculated with quaternion.LookRotation(targetDir)
     public static bool IsRotationDotProductEqual(this quaternion origin, quaternion target, float threshold = 0.999f)
     {
-        quaternion q1 = origin;
-        quaternion q2 = target;
-        return math.abs(math.dot(q1, q2)) >= threshold;
+        return math.abs(math.dot(origin, target)) >= threshold;
     }
 }

@@ -55,8 +55,7 @@ namespace DORVILIN.Core.Components
 
         public override string ToString()
         {
-            string result = "Type:" +ActionType.ToString()+ " :imdex "+ ActionIndex.ToString()+ " :ID "+ InstanceID.ToString();
-            return result;
+            return "Type:" +ActionType.ToString()+ " :imdex "+ ActionIndex.ToString()+ " :ID "+ InstanceID.ToString();
         }
     }
 
@@ -92,8 +91,7 @@ namespace DORVILIN.Core.Components
 
         public override string ToString()
         {
-            string result = "Type:" +ActionType.ToString()+ " :imdex "+ ActionIndex.ToString()+ " :ID "+ InstanceID.ToString();
-            return result;
+            return "Type:" +ActionType.ToString()+ " :imdex "+ ActionIndex.ToString()+ " :ID "+ InstanceID.ToString();
         }
         
         public ActionOverrideEvent GetOriginalEvent()

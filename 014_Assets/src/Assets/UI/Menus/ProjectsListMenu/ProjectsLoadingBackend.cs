@@ -225,10 +225,7 @@ public class ProjectsLoadingBackend : IProjectsBackend
             case ProjectKind.Models:
                 return _cachedModelsCount;
             default:
-            {
-                int t = _cachedTotalCount + _cachedModelsCount;
-                return t;
-            }
+                return _cachedTotalCount + _cachedModelsCount;
         }
     }
 
