@@ -375,9 +375,9 @@ namespace DORVILIN.CodeCraft
             {
                 ref var root = ref builder.ConstructRoot<GraphProgramStorage>();
                 var bytes = builder.Allocate(ref root.Bytes,
-                    checked(16 + actions.Count * 20 + commandCount * 32));
-                Write(bytes, 0, 1346847560u);
-                Write(bytes, 4, 2u);
+                    checked(GraphProgramReader.HeaderSize + actions.Count * GraphProgramReader.EntrySize + commandCount * GraphProgramReader.InstructionSize));
+                Write(bytes, 0, GraphProgramReader.Magic);
+                Write(bytes, 4, GraphProgramReader.FormatVersion);
                 Write(bytes, 8, (uint)actions.Count);
                 Write(bytes, 12, (uint)commandCount);
 
@@ -386,7 +386,7 @@ namespace DORVILIN.CodeCraft
                 {
                     var action = actions[actionIndex];
                     var instructions = _entries[action];
-                    var actionOffset = 16 + actionIndex * 20;
+                    var actionOffset = GraphProgramReader.HeaderSize + actionIndex * GraphProgramReader.EntrySize;
                     Write(bytes, actionOffset, (uint)action.ActionType);
                     Write(bytes, actionOffset + 4, action.ActionIndex);
                     Write(bytes, actionOffset + 8, (uint)action.InstanceID);
@@ -394,7 +394,7 @@ namespace DORVILIN.CodeCraft
                     Write(bytes, actionOffset + 16, (uint)instructions.Count);
                     foreach (var instruction in instructions)
                     {
-                        var offset = 16 + actions.Count * 20 + writtenCommands++ * 32;
+                        var offset = GraphProgramReader.HeaderSize + actions.Count * GraphProgramReader.EntrySize + writtenCommands++ * GraphProgramReader.InstructionSize;
                         Write(bytes, offset, (uint)instruction.Opcode |
                             ((uint)instruction.Version << 16));
                         Write(bytes, offset + 4, instruction.Payload.TypeId);

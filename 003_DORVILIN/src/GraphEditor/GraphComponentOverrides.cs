@@ -37,7 +37,7 @@ public struct GraphInstruction
     public bool Enabled;
     public DORVILINComponentWorld World;
 
-    public static GraphInstruction ForType(GraphOpcode opcode, uint typeId, bool enabled = false, DORVILINComponentWorld world = 0)
+    public static GraphInstruction ForType(GraphOpcode opcode, uint typeId, bool enabled = false, DORVILINComponentWorld world = DORVILINComponentWorld.None)
     {
         return new GraphInstruction
         {
@@ -49,7 +49,7 @@ public struct GraphInstruction
         };
     }
 
-    public static GraphInstruction WithPayload(GraphOpcode opcode, in OverrideKey payload, DORVILINComponentWorld world = 0)
+    public static GraphInstruction WithPayload(GraphOpcode opcode, in OverrideKey payload, DORVILINComponentWorld world = DORVILINComponentWorld.None)
     {
         return new GraphInstruction
         {

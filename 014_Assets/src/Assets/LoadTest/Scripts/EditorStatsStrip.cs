@@ -79,9 +79,9 @@ public class EditorStatsStrip : MonoBehaviour
     {
         var s = SceneStats.Compute(_sceneController != null ? _sceneController.RuntimeModels : null);
         long mb = s.TextureBytes / (1024L * 1024L);
-        return "VERTS: " + Group(s.Vertices) + "/" + Group(500000L) + "; " +
+        return "VERTS: " + Group(s.Vertices) + "/" + Group(SceneStats.VertexBudget) + "; " +
                "TEXTURES: " + mb + "/" + 200L + " MB; " +
-               "MATERIALS: " + s.Materials + "/" + 75 + "; " +
+               "MATERIALS: " + s.Materials + "/" + SceneStats.MaterialBudget + "; " +
                "MODELS: " + s.Models + ";";
     }
 

@@ -152,7 +152,7 @@ public class UseLabel : MonoBehaviour
     Sprite ResolveBgSprite()
     {
         if (string.IsNullOrEmpty(BgSpriteId)) return null;
-        if (BgSpriteId.StartsWith("builtin:")) return UseLabelStyleCatalog.FindSprite(BgSpriteId);
+        if (BgSpriteId.StartsWith(UseLabelStyleCatalog.BuiltinPrefix)) return UseLabelStyleCatalog.FindSprite(BgSpriteId);
         if (_userSprite != null && _userSpriteId == BgSpriteId) return _userSprite;
 
         var lib = ProjectLibrary.Active;

@@ -31,8 +31,7 @@ public class UseLabelStyleCatalog : ScriptableObject
         var cat = Load();
         if (cat == null || cat.Sprites == null || string.IsNullOrEmpty(builtinId))
             return null;
-        const string prefix = "builtin:";
-        string name = builtinId.StartsWith(prefix) ? builtinId.Substring(prefix.Length) : builtinId;
+        string name = builtinId.StartsWith(BuiltinPrefix) ? builtinId.Substring(BuiltinPrefix.Length) : builtinId;
         for (int i = 0; i < cat.Sprites.Length; i++)
             if (cat.Sprites[i] != null && cat.Sprites[i].name == name)
                 return cat.Sprites[i];

@@ -117,9 +117,9 @@ namespace DORVILIN.CodeCraft
                 ok &= Fail(node, "Network component writes require Server.");
             if (CursorTriggerCompiler.IsCursorEvent(action.ActionType))
             {
-                if (action.ActionIndex == 1 && node.World == DORVILINComponentWorld.Server)
+                if (action.ActionIndex == (uint)CursorTriggerMode.Client && node.World == DORVILINComponentWorld.Server)
                     ok &= Fail(node, "A Client cursor event runs only on the hovering client: set World to Client.");
-                if (action.ActionIndex == 0 && node.World == DORVILINComponentWorld.Client)
+                if (action.ActionIndex == (uint)CursorTriggerMode.Server && node.World == DORVILINComponentWorld.Client)
                     ok &= Fail(node, "A Server cursor event runs on the server: set World to Server or Both.");
             }
             if (networkComponent && (node.Opcode == GraphOpcode.SetEnabled || (action.ActionType != ActionType.Initialization &&
