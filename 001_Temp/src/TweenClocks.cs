@@ -26,13 +26,13 @@ namespace TweenGenDots.Clocks
             ComponentType.ReadOnly<TweenClockLoopMode>(),
         };
 
-        public static Entity TweenGenBaseClock(this EntityManager ecb)
+        public static Entity TweenGenBaseClock(this EntityManager entityManager)
         {
-            return ecb.CreateEntity(BaseClockComponentTypes);
+            return entityManager.CreateEntity(BaseClockComponentTypes);
         }
-        public static Entity TweenGenGroupClock(this EntityManager ecb)
+        public static Entity TweenGenGroupClock(this EntityManager entityManager)
         {
-            return ecb.CreateEntity(GroupClockComponentTypes);
+            return entityManager.CreateEntity(GroupClockComponentTypes);
         }
 
 
@@ -46,7 +46,7 @@ namespace TweenGenDots.Clocks
                 BlobBuilderArray<float> values = builder.Allocate(ref rootBlobAsset.Values, inputValues.Length);
                 for (int i = 0; i < inputValues.Length; i++)
                 {
-                    values[(int)i] = inputValues[i];
+                    values[i] = inputValues[i];
                 }
 
                 return builder.CreateBlobAssetReference<BlobAssetWithFloatArray>(Unity.Collections.Allocator.Persistent);
@@ -61,7 +61,7 @@ namespace TweenGenDots.Clocks
                 BlobBuilderArray<float> values = builder.Allocate(ref rootBlobAsset.Values, inputValues.Length);
                 for (int i = 0; i < inputValues.Length; i++)
                 {
-                    values[(int)i] = inputValues[i];
+                    values[i] = inputValues[i];
                 }
 
                 return builder.CreateBlobAssetReference<BlobAssetWithFloatArray>(Unity.Collections.Allocator.Persistent);

@@ -8,7 +8,7 @@ using static DORVILIN.Tests.App.AppFixture;
 
 namespace DORVILIN.Tests.App
 {
-    // Issue 27: the hub's tabs switch as one group, Escape leaves the graph's 2D card mode, and a launch of an unknown project reaches its presenter.
+    // The hub's tabs switch as one group, Escape leaves the graph's 2D card mode, and a launch of an unknown project reaches its presenter.
     [Collection("App")]
     public class HubTabsLaunchTests
     {
@@ -29,6 +29,12 @@ namespace DORVILIN.Tests.App
 
             DORVILIN.Host.Program.Run("click " + Tabs + "_graphTabToggle"); // the tab on stays on
             Assert.True(Find(Tabs + "_graphTabToggle").GetComponent<Toggle>().isOn);
+
+            // The profile tab hides the graph; back on the graph tab it shows again.
+            DORVILIN.Host.Program.Run("click " + Tabs + "_profileTabToggle");
+            Assert.Null(Find(Tabs + "_profileTabController/_graphRoot"));
+            DORVILIN.Host.Program.Run("click " + Tabs + "_graphTabToggle");
+            Assert.True(RunUntil(() => Find(Tabs + "_profileTabController/_graphRoot") != null), "the graph stayed hidden");
         }
 
         [Fact]

@@ -168,7 +168,7 @@ namespace DORVILIN.CodeCraft
         private readonly List<byte> _allDatas;
         public readonly Dictionary<int, Entity> Entities;
 
-        public GraphBaker(CodeCraftScenario ghostCraftObj, IBaker baker)
+        public GraphBaker(CodeCraftScenario scenario, IBaker baker)
         {
             Baker = baker;
             Entities = new Dictionary<int, Entity>();
@@ -375,9 +375,9 @@ namespace DORVILIN.CodeCraft
             {
                 ref var root = ref builder.ConstructRoot<GraphProgramStorage>();
                 var bytes = builder.Allocate(ref root.Bytes,
-                    checked(16 + actions.Count * 20 + commandCount * 32));
-                Write(bytes, 0, 1346847560u);
-                Write(bytes, 4, 2u);
+                    checked(GraphProgramReader.HeaderSize + actions.Count * GraphProgramReader.EntrySize + commandCount * GraphProgramReader.InstructionSize));
+                Write(bytes, 0, GraphProgramReader.Magic);
+                Write(bytes, 4, GraphProgramReader.FormatVersion);
                 Write(bytes, 8, (uint)actions.Count);
                 Write(bytes, 12, (uint)commandCount);
 
@@ -386,7 +386,7 @@ namespace DORVILIN.CodeCraft
                 {
                     var action = actions[actionIndex];
                     var instructions = _entries[action];
-                    var actionOffset = 16 + actionIndex * 20;
+                    var actionOffset = GraphProgramReader.HeaderSize + actionIndex * GraphProgramReader.EntrySize;
                     Write(bytes, actionOffset, (uint)action.ActionType);
                     Write(bytes, actionOffset + 4, action.ActionIndex);
                     Write(bytes, actionOffset + 8, (uint)action.InstanceID);
@@ -394,17 +394,16 @@ namespace DORVILIN.CodeCraft
                     Write(bytes, actionOffset + 16, (uint)instructions.Count);
                     foreach (var instruction in instructions)
                     {
-                        var command = instruction;
-                        var offset = 16 + actions.Count * 20 + writtenCommands++ * 32;
-                        Write(bytes, offset, (uint)command.Opcode |
-                            ((uint)command.Version << 16));
-                        Write(bytes, offset + 4, command.Payload.TypeId);
-                        Write(bytes, offset + 8, command.Payload.Version);
-                        Write(bytes, offset + 12, (uint)command.Payload.DataOffset);
-                        Write(bytes, offset + 16, (uint)command.Payload.DataSize);
-                        Write(bytes, offset + 20, (uint)command.Payload.ElementCount);
-                        Write(bytes, offset + 24, command.Enabled ? 1u : 0u);
-                        Write(bytes, offset + 28, (uint)command.World);
+                        var offset = GraphProgramReader.HeaderSize + actions.Count * GraphProgramReader.EntrySize + writtenCommands++ * GraphProgramReader.InstructionSize;
+                        Write(bytes, offset, (uint)instruction.Opcode |
+                            ((uint)instruction.Version << 16));
+                        Write(bytes, offset + 4, instruction.Payload.TypeId);
+                        Write(bytes, offset + 8, instruction.Payload.Version);
+                        Write(bytes, offset + 12, (uint)instruction.Payload.DataOffset);
+                        Write(bytes, offset + 16, (uint)instruction.Payload.DataSize);
+                        Write(bytes, offset + 20, (uint)instruction.Payload.ElementCount);
+                        Write(bytes, offset + 24, instruction.Enabled ? 1u : 0u);
+                        Write(bytes, offset + 28, (uint)instruction.World);
                     }
                 }
 

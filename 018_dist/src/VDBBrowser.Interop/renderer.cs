@@ -228,45 +228,44 @@ namespace Havok.Vdb
         {
             get 
             {
-                hkTransformf* mix;
-                hkTransformf* mix1 = (hkTransformf*)Module1.AllocateTransform(64);
-                bool flag = false;
+                hkTransformf* transform;
+                hkTransformf* storage = (hkTransformf*)Module1.AllocateTransform(64);
+                bool constructed = false;
 
                 try
                 {
-                    if (mix1 == null)
+                    if (storage == null)
                     {
-                        mix = null;
-                        flag = true;
+                        transform = null;
+                        constructed = true;
                     }
                     else
                     {
-                        mix = Module1.ConstructTransform(mix1);
-                        flag = true;
+                        transform = Module1.ConstructTransform(storage);
+                        constructed = true;
                     }
                 }
                 finally
                 {
-                    if (!flag)
+                    if (!constructed)
                     {
-                        Module1.FreeTransform(mix1, 64);
+                        Module1.FreeTransform(storage, 64);
                     }
                 }
-                hkTransformf* mix2 = mix;
                 hkgDisplayObject* displayObject = Module1.GetDisplayObject(this.m_control, this.m_geometryOrPrimitiveId, false);
 
                 if (displayObject != null)
                 {
-                    Module1.AssignTransform(mix2, Module1.GetDisplayObjectTransform(displayObject));
+                    Module1.AssignTransform(transform, Module1.GetDisplayObjectTransform(displayObject));
                 }
                 else
                 {
-                    Module1.SetTransformIdentity(mix2);
+                    Module1.SetTransformIdentity(transform);
                 }
-                Transform transform = Module1.ReadTransform(mix2);
-                Module1.FreeTransform(mix2, 64);
+                Transform result = Module1.ReadTransform(transform);
+                Module1.FreeTransform(transform, 64);
 
-                return transform; 
+                return result; 
             }
         }
 
@@ -294,30 +293,30 @@ namespace Havok.Vdb
                 if (m_widget == null && value)
                 {
                     hkgVdbStatLineGraphWidget* widget = (hkgVdbStatLineGraphWidget*)Module1.AllocateStatLineGraphWidget(560);
-                    bool flag = false;
-                    hkgVdbStatLineGraphWidget* x;
+                    bool constructed = false;
+                    hkgVdbStatLineGraphWidget* createdWidget;
 
                     try
                     {
                         if (widget != null)
                         {
-                            x = Module1.ConstructStatLineGraphWidget(widget);
-                            flag = true;
+                            createdWidget = Module1.ConstructStatLineGraphWidget(widget);
+                            constructed = true;
                         }
                         else
                         {
-                            x = null;
-                            flag = true;
+                            createdWidget = null;
+                            constructed = true;
                         }
                     }
                     finally
                     {
-                        if (!flag)
+                        if (!constructed)
                         {
                             Module1.FreeStatLineGraphWidget(widget, 560);
                         }
                     }
-                    this.m_widget = (hkgVdbWidget*)x;
+                    this.m_widget = (hkgVdbWidget*)createdWidget;
                     this.InitCustomWidget();
                 }
                 this._Installed = value;
@@ -357,30 +356,30 @@ namespace Havok.Vdb
                 if (m_widget == null && value)
                 {
                     hkgVdbLocalStatLineGraphWidget* localStatLineGraphWidget = (hkgVdbLocalStatLineGraphWidget*)Module1.AllocateLocalStatLineGraphWidget(560);
-                    bool flag = false;
-                    hkgVdbLocalStatLineGraphWidget* x;
+                    bool constructed = false;
+                    hkgVdbLocalStatLineGraphWidget* createdWidget;
 
                     try
                     {
                         if (localStatLineGraphWidget != null)
                         {
-                            x = Module1.ConstructLocalStatLineGraphWidget(localStatLineGraphWidget);
-                            flag = true;
+                            createdWidget = Module1.ConstructLocalStatLineGraphWidget(localStatLineGraphWidget);
+                            constructed = true;
                         }
                         else
                         {
-                            x = null;
-                            flag = true;
+                            createdWidget = null;
+                            constructed = true;
                         }
                     }
                     finally
                     {
-                        if (!flag)
+                        if (!constructed)
                         {
                             Module1.FreeLocalStatLineGraphWidget(localStatLineGraphWidget, 560);
                         }
                     }
-                    this.m_widget = (hkgVdbWidget*)x;
+                    this.m_widget = (hkgVdbWidget*)createdWidget;
                     this.InitCustomWidget();
                 }
                 this._Installed = value;
@@ -420,30 +419,30 @@ namespace Havok.Vdb
                 if (m_widget == null && value)
                 {
                     hkgVdbLocalLiveStatLineGraphWidget* localLiveStatLineGraphWidget = (hkgVdbLocalLiveStatLineGraphWidget*)Module1.AllocateLocalLiveStatLineGraphWidget(560);
-                    bool flag = false;
-                    hkgVdbLocalLiveStatLineGraphWidget* x;
+                    bool constructed = false;
+                    hkgVdbLocalLiveStatLineGraphWidget* createdWidget;
 
                     try
                     {
                         if (localLiveStatLineGraphWidget != null)
                         {
-                            x = Module1.ConstructLocalLiveStatLineGraphWidget(localLiveStatLineGraphWidget);
-                            flag = true;
+                            createdWidget = Module1.ConstructLocalLiveStatLineGraphWidget(localLiveStatLineGraphWidget);
+                            constructed = true;
                         }
                         else
                         {
-                            x = null;
-                            flag = true;
+                            createdWidget = null;
+                            constructed = true;
                         }
                     }
                     finally
                     {
-                        if (!flag)
+                        if (!constructed)
                         {
                             Module1.FreeLocalLiveStatLineGraphWidget(localLiveStatLineGraphWidget, 560);
                         }
                     }
-                    this.m_widget = (hkgVdbWidget*)x;
+                    this.m_widget = (hkgVdbWidget*)createdWidget;
                     this.InitCustomWidget();
                 }
                 this._Installed = value;

@@ -32,31 +32,31 @@ namespace Havok.Vdb.Convert.Object
             m_root = owner.m_root;
             m_nativeTweaker = null;
             m_cacheFrame = uint.MaxValue - 1;
-            hkStringPtr* ptr = (hkStringPtr*)Module1.AllocateContainerHeap(8ul);
-            bool calledDispose = false;
-            hkStringPtr* ptr2;
+            hkStringPtr* path = (hkStringPtr*)Module1.AllocateContainerHeap(8ul);
+            bool constructed = false;
+            hkStringPtr* createdPath;
             try
             {
-                if (ptr != null)
+                if (path != null)
                 {
-                    ptr2 = hkStringPtr.__ctor(ptr, pathFromRoot, -1);
+                    createdPath = hkStringPtr.__ctor(path, pathFromRoot, -1);
                 }
                 else
                 {
-                    ptr2 = null;
+                    createdPath = null;
                 }
 
-                calledDispose = true;
+                constructed = true;
             }
             finally
             {
-                if (!calledDispose)
+                if (!constructed)
                 {
-                    Module1.DeallocateContainerHeap((void*)ptr, 8ul);
+                    Module1.DeallocateContainerHeap(path, 8ul);
                 }
             }
 
-            m_pathFromRoot = ptr2;
+            m_pathFromRoot = createdPath;
             MakeLive();
         }
 
@@ -66,31 +66,31 @@ namespace Havok.Vdb.Convert.Object
             m_root = this;
             m_nativeTweaker = nativeTweaker;
             m_cacheFrame = uint.MaxValue;
-            hkStringPtr* ptr = (hkStringPtr*)Module1.AllocateContainerHeap(8ul);
-            bool calledDispose = false;
-            hkStringPtr* ptr2;
+            hkStringPtr* path = (hkStringPtr*)Module1.AllocateContainerHeap(8ul);
+            bool constructed = false;
+            hkStringPtr* createdPath;
             try
             {
-                if (ptr != null)
+                if (path != null)
                 {
-                    ptr2 = hkStringPtr.__ctor(ptr, null);
+                    createdPath = hkStringPtr.__ctor(path, null);
                 }
                 else
                 {
-                    ptr2 = null;
+                    createdPath = null;
                 }
 
-                calledDispose = true;
+                constructed = true;
             }
             finally
             {
-                if (!calledDispose)
+                if (!constructed)
                 {
-                    Module1.DeallocateContainerHeap((void*)ptr, 8ul);
+                    Module1.DeallocateContainerHeap(path, 8ul);
                 }
             }
 
-            m_pathFromRoot = ptr2;
+            m_pathFromRoot = createdPath;
         }
 
         public override string ToString()
@@ -105,10 +105,9 @@ namespace Havok.Vdb.Convert.Object
                 liveObject = null;
             }
 
-            Havok.Vdb.Object value = liveObject;
-            if (value != null)
+            if (liveObject != null)
             {
-                return value.ToString();
+                return liveObject.ToString();
             }
 
             return "";
@@ -161,12 +160,10 @@ namespace Havok.Vdb.Convert.Object
             {
                 if (IsAlive)
                 {
-                    NativeTweakablePropertySet nativeTweakablePropertySet = new NativeTweakablePropertySet(this, false);
-                    return nativeTweakablePropertySet;
+                    return new NativeTweakablePropertySet(this, false);
                 }
 
-                Dictionary<string, IProperty> dictionary = new Dictionary<string, IProperty>();
-                return dictionary;
+                return new Dictionary<string, IProperty>();
             }
         }
 
@@ -176,12 +173,10 @@ namespace Havok.Vdb.Convert.Object
             {
                 if (IsAlive)
                 {
-                    NativeTweakablePropertySet nativeTweakablePropertySet = new NativeTweakablePropertySet(this, true);
-                    return nativeTweakablePropertySet;
+                    return new NativeTweakablePropertySet(this, true);
                 }
 
-                Dictionary<string, IProperty> dictionary = new Dictionary<string, IProperty>();
-                return dictionary;
+                return new Dictionary<string, IProperty>();
             }
         }
 

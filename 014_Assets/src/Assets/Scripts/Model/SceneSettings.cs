@@ -8,7 +8,7 @@ using UnityEngine.Scripting;
 [Preserve]
 public class SceneSettings : MonoBehaviour
 {
-    // Default scene camera: last viewport view, restored on reopen (#15, #33).
+    // Default scene camera: last viewport view, restored on reopen.
     [Header("Default camera")]
     public bool HasCamera;
     public Vector3 CamPos;
@@ -56,8 +56,8 @@ public class SceneSettings : MonoBehaviour
     public float VignetteSmoothness = 0.4f;
     public bool VignetteRounded;
 
-    // #84 — post-processing pack 2: the remaining URP effects.
-    [Header("Post-processing pack 2 (#84 — all remaining URP effects)")]
+    // Post-processing: the remaining URP effects.
+    [Header("Post-processing (all remaining URP effects)")]
     public bool DofEnabled;
     public int DofMode;
     public float DofGaussStart = 10f, DofGaussEnd = 30f, DofGaussMaxRadius = 1f;
@@ -89,9 +89,9 @@ public class SceneSettings : MonoBehaviour
     public float MixGreenR, MixGreenG = 100f, MixGreenB;
     public float MixBlueR, MixBlueG, MixBlueB = 100f;
 
-    // #84 — fog is NOT a Volume effect: it lives in RenderSettings and is
+    // Fog is NOT a Volume effect: it lives in RenderSettings and is
     // applied explicitly (ApplyFog).
-    [Header("Fog (#84 — RenderSettings, not a Volume effect)")]
+    [Header("Fog (RenderSettings, not a Volume effect)")]
     public bool FogEnabled;
     public int FogMode = 1;             // FogMode.Linear
     public Color FogColor = new Color(0.6f, 0.65f, 0.7f, 1f);
@@ -104,7 +104,7 @@ public class SceneSettings : MonoBehaviour
     public float GridCellSize = 1f;
     public Color GridColor = new Color(1f, 1f, 1f, 0.25f);
 
-    // Generic reset to each field's declared default (#51, closes #34). No
+    // Generic reset to each field's declared default. No
     // hand-written per-field list: a temporary instance on an inactive
     // GameObject holds the field-initializer defaults, and reflection copies
     // every public instance field, so new fields are covered automatically.

@@ -85,12 +85,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(CustomPatchReportHandler a1, CustomPatchReportCmdReceivedArgs a0)
+		public void raise_Event(CustomPatchReportHandler handler, CustomPatchReportCmdReceivedArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 
@@ -160,6 +160,10 @@ namespace Havok.Vdb
 		[HandleProcessCorruptedStateExceptions]
 		protected unsafe void Dispose(Boolean disposing)
 		{
+			if (m_customPatchReportHandler == null)
+			{
+				return;
+			}
 			if (disposing)
 			{
 				m_customPatchReportHandler->removeReference();
@@ -170,6 +174,8 @@ namespace Havok.Vdb
 				m_customPatchReportHandler->removeReference();
 				NativeCalls.hkMemSmallBlockFree(m_signaler, sizeof(CustomPatchReportHandlerSignaler));
 			}
+			m_customPatchReportHandler = null;
+			m_signaler = null;
 		}
 
 		/// <summary>

@@ -48,12 +48,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(FileHandler a1, FileCmdReceivedArgs a0)
+		public void raise_Event(FileHandler handler, FileCmdReceivedArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 
@@ -120,6 +120,10 @@ namespace Havok.Vdb
 		[HandleProcessCorruptedStateExceptions]
 		protected unsafe void Dispose(Boolean disposing)
 		{
+			if (m_fileHandler == null)
+			{
+				return;
+			}
 			if (disposing)
 			{
 				m_fileHandler->removeReference();
@@ -130,6 +134,8 @@ namespace Havok.Vdb
 				m_fileHandler->removeReference();
 				NativeCalls.hkMemSmallBlockFree(m_signaler, sizeof(FileHandlerSignaler));
 			}
+			m_fileHandler = null;
+			m_signaler = null;
 		}
 
 		/// <summary>

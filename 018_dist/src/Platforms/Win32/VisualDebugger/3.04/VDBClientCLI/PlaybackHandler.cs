@@ -49,9 +49,9 @@ namespace Havok.Vdb
 		/// </summary>
 		public const Double ThirtyMpf			= 30;
 		/// <summary>
-		/// Sets the Client to try to play back at a rate of 1499.8650121489068.
+		/// Sets the Client to try to play back 15 mpf (15 modules per frame).
 		/// </summary>
-		public const Double FifteenMpf			= 1499.8650121489068;
+		public const Double FifteenMpf			= 15;
 	}
 
 	/// <summary>
@@ -219,12 +219,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(PlaybackHandler a1, PlaybackInfoUpdatedArgs a0)
+		public void raise_Event(PlaybackHandler handler, PlaybackInfoUpdatedArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 
@@ -257,12 +257,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(PlaybackHandler a1, PlaybackSaveArgs a0)
+		public void raise_Event(PlaybackHandler handler, PlaybackSaveArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 
@@ -395,6 +395,10 @@ namespace Havok.Vdb
 		[HandleProcessCorruptedStateExceptions]
 		protected unsafe void Dispose(Boolean disposing)
 		{
+			if (m_playbackHandler == null)
+			{
+				return;
+			}
 			if (disposing)
 			{
 				m_client->removeReference();
@@ -407,6 +411,8 @@ namespace Havok.Vdb
 				m_playbackHandler->removeReference();
 				NativeCalls.hkMemSmallBlockFree(m_signaler, sizeof(PlaybackHandlerSignaler));
 			}
+			m_playbackHandler = null;
+			m_signaler = null;
 		}
 
 		/// <summary>

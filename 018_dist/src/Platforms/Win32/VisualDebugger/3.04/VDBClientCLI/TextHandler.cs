@@ -63,12 +63,12 @@ namespace Havok.Vdb
 
 #pragma warning disable 108,114
 		[SpecialName]
-		public void raise_Event(TextHandler a1, TextCmdReceivedArgs a0)
+		public void raise_Event(TextHandler handler, TextCmdReceivedArgs args)
 #pragma warning restore 108,114
 		{
 			if (m_delegate != null)
 			{
-				m_delegate(a1, a0);
+				m_delegate(handler, args);
 			}
 		}
 
@@ -147,6 +147,10 @@ namespace Havok.Vdb
 		[HandleProcessCorruptedStateExceptions]
 		protected unsafe void Dispose(Boolean disposing)
 		{
+			if (m_textHandler == null)
+			{
+				return;
+			}
 			if (disposing)
 			{
 				m_textHandler->removeReference();
@@ -157,6 +161,8 @@ namespace Havok.Vdb
 				m_textHandler->removeReference();
 				NativeCalls.hkMemSmallBlockFree(m_signaler, sizeof(TextHandlerSignaler));
 			}
+			m_textHandler = null;
+			m_signaler = null;
 		}
 
 		/// <summary>
