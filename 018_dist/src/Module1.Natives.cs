@@ -1,5 +1,5 @@
-// Module1's members that the rest of the assembly calls, and the renamed C++ glue functions
-// (two- and three-letter names) that Module1.cs calls. They work over the native stand-in in stubs/Havok.
+// Module1's members that the rest of the assembly calls, and the C++ glue functions that Module1.cs calls
+// (the destructors and sized frees keep their decompiled two- and three-letter names). They work over the native stand-in in stubs/Havok.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -92,14 +92,14 @@ internal partial class Module1
         return dictionary;
     }
 
-    // --- renamed glue: colours (hkColor is ARGB) ---
+    // --- glue: colours (hkColor is ARGB) ---
     private static byte AlphaOf(uint c) { return (byte)(c >> 24); }
     private static byte RedOf(uint c) { return (byte)(c >> 16); }
     private static byte GreenOf(uint c) { return (byte)(c >> 8); }
     private static byte BlueOf(uint c) { return (byte)c; }
     private static uint ToArgb(byte a, byte r, byte g, byte b) { return ((uint)a << 24) | ((uint)r << 16) | ((uint)g << 8) | b; }
 
-    // --- renamed glue: vectors and transforms ---
+    // --- glue: vectors and transforms ---
     private static unsafe float* VectorComponent(hkVector4f* v, int i) { return v->m_quad + i; }
     private static unsafe hkVector4f* RotationColumns(hkTransformf* t) { return &t->m_col0; }
     private static unsafe hkVector4f* TranslationOf(hkTransformf* t) { return &t->m_translation; }
@@ -113,7 +113,7 @@ internal partial class Module1
         return rotation;
     }
 
-    // --- renamed glue: hkArray views ---
+    // --- glue: hkArray views ---
     private static unsafe void ResizeArray(void* array, int size, int elementSize)
     {
         NativeRecord48* a = (NativeRecord48*)array;
@@ -143,7 +143,7 @@ internal partial class Module1
         return list;
     }
 
-    // --- renamed glue: connection, plugin parts ---
+    // --- glue: connection, plugin parts ---
     private static unsafe ConnectionInfo ReadConnectionInfo(hkVdbConnection* connection)
     {
         var info = new ConnectionInfo();
@@ -156,13 +156,13 @@ internal partial class Module1
     private static unsafe hkgVdbGeometryControl* GetGeometryControl(hkgVdbPlugin* plugin) { return NativeMethods.hkgVdbPlugin__getGeometryControl(plugin); }
     private static unsafe hkgVdbSelectionWidget* GetSelectionWidget(hkgVdbPlugin* plugin) { return NativeMethods.hkgVdbWidgetManager__getSelectionWidget(NativeMethods.hkgVdbPlugin__getWidgetManager(plugin)); }
 
-    // --- renamed glue: the object handler's signaler tells its handler whether objects can be tweaked ---
+    // --- glue: the object handler's signaler tells its handler whether objects can be tweaked ---
     private static unsafe void RaiseCanTweakObjectsChanged(ObjectHandlerSignaler* p, long canTweakObjects)
     {
         (GetWeakTarget((NativeRecord34*)p).Target as ObjectHandler)?.RaiseCanTweakObjectsChanged(canTweakObjects != 0L);
     }
 
-    // --- renamed glue: destructors (the stand-in's native objects own nothing more) and sized frees ---
+    // --- glue: destructors (the stand-in's native objects own nothing more) and sized frees ---
     private static unsafe void bwi(NativeRecord73* p) { }
     private static unsafe void bah(hkVdbCmdBlock* p) { }
     private static unsafe void bhl(hkVdbCmdSignals* p) { }

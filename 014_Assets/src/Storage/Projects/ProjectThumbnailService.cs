@@ -269,23 +269,12 @@ public class ProjectThumbnailService : IServiceEntry
             if (!fileName.Contains("."))
                 fileName += ".jpg";
 
-            return StableUrlHash(url) + "_" + fileName;
+            return ProjectLibrary.Hash(System.Text.Encoding.UTF8.GetBytes(url)) + "_" + fileName;
         }
         catch
         {
             return Guid.NewGuid().ToString("N") + ".jpg";
         }
-    }
-
-    private static string StableUrlHash(string url)
-    {
-        ulong hash = 14695981039346656037UL;
-        foreach (var ch in url)
-        {
-            hash ^= ch;
-            hash *= 1099511628211UL;
-        }
-        return hash.ToString("x16");
     }
 
     private void TryDeleteFile(string path)

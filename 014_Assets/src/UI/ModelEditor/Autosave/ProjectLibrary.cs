@@ -177,7 +177,7 @@ public class ProjectLibrary
         Changed?.Invoke();
     }
 
-    private static string Hash(byte[] b)
+    internal static string Hash(byte[] b)
     {
         // FNV-1a 64
         ulong h = 14695981039346656037UL;
