@@ -97,6 +97,18 @@ namespace DORVILIN.Tests.Viewer
         }
 
         [Fact]
+        public void AModelLoadedInWireframeModeCountsItsOwnVertices()
+        {
+            Launch(Gallery(Item("first", "localFallbackPath", TwoMeshGlb("First")), Item("second", "localFallbackPath", TwoMeshGlb("Second"))));
+            string vertices = Info("VertexCount");
+            Program.Run("click " + Scene + "Menu/_renderModeOptions/_root/_buttonPrefab(Clone)#5/_button");
+            Assert.Equal(ModelViewerRenderMode.Wireframe, Object.FindFirstObjectByType<ModelRenderModeController>().CurrentMode);
+            Program.Run("click " + Buttons + "/_galleryButtonPrefab(Clone)#2/_button");
+            Assert.True(RunUntil(() => Info("DisplayName") == "Second"));
+            Assert.Equal(vertices, Info("VertexCount"));
+        }
+
+        [Fact]
         public void ThePadTurnsTheViewersLight()
         {
             Launch("{\"modelPath\":\"" + TwoMeshGlb("Lit") + "\"}");

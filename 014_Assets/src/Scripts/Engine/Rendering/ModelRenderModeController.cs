@@ -109,7 +109,6 @@ public class ModelRenderModeController : MonoBehaviour
                 Renderer = renderer,
                 OriginalMaterials = renderer.sharedMaterials
             };
-            RegisterBase(state);
             if (renderer is SkinnedMeshRenderer skinned)
             {
                 state.OriginalMesh = skinned.sharedMesh;
@@ -119,6 +118,7 @@ public class ModelRenderModeController : MonoBehaviour
                 var filter = renderer.GetComponent<MeshFilter>();
                 if (filter != null) state.OriginalMesh = filter.sharedMesh;
             }
+            RegisterBase(state);
             _states.Add(state);
         }
 
