@@ -33,11 +33,11 @@ public partial class ServerInfoUpdateSystem : SystemBase
                 {
                     SetCurrentPlayersCount();
 
-                    await RoomServiceWrapper.UpdateOpenRoomInfo(new WebModels.RoomModel()
+                    RoomServiceWrapper.UpdateOpenRoomInfo(new WebModels.RoomModel()
                     {
                         privateKey = _appState.HostPrivateKey,
                         playersCount = currentUserCount,
-                    }, new());
+                    }, new()).Forget();
                     currentTick = 0;
                 }
 
@@ -45,11 +45,11 @@ public partial class ServerInfoUpdateSystem : SystemBase
                 {
                     SetCurrentPlayersCount();
                    
-                    await RoomServiceWrapper.UpdateOpenRoomInfo(new WebModels.RoomModel()
+                    RoomServiceWrapper.UpdateOpenRoomInfo(new WebModels.RoomModel()
                     {
                         privateKey = _appState.HostPrivateKey,
                         playersCount = currentUserCount,
-                    }, new());
+                    }, new()).Forget();
 
                     currentTick = 0;
                 }
