@@ -11,7 +11,7 @@ public static class WebFilePicker
     public enum Kind { Model, Texture, Skybox }
 
     public static readonly string[] ModelExtensions = { "fbx", "glb", "gltf", "zip" };
-    public static readonly string[] TextureExtensions = { "png", "jpg", "jpeg", "tga", "bmp" };
+    public static readonly string[] TextureExtensions = { "png", "jpg", "jpeg" };
     public static readonly string[] ModelTextureExtensions = { "png", "jpg", "jpeg", "tga", "bmp", "tif", "tiff" };
 
     // Outside a browser the native dialog opens from the button's own click handler: marks need no hook.

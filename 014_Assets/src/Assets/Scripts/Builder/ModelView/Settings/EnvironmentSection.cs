@@ -177,8 +177,8 @@ public class EnvironmentSection : InspectorSection
     /// a skybox cubemap (handled in <see cref="OnPicked"/>).</summary>
     private void Upload()
     {
-        // Allow every common image type.
-        var filters = new[] { new ExtensionFilter(ModelViewLocalization.Get("model_editor.environment.skybox_filter_name", "Skybox image (equirectangular)"), new[] { "png", "jpg", "jpeg", "hdr", "exr", "tga" }) };
+        // Only the image types that Texture2D.LoadImage decodes.
+        var filters = new[] { new ExtensionFilter(ModelViewLocalization.Get("model_editor.environment.skybox_filter_name", "Skybox image (equirectangular)"), new[] { "png", "jpg", "jpeg" }) };
         CustomCursorHandler.BeginSystemCursor();
         WebFilePicker.OpenFiles(WebFilePicker.Kind.Skybox, ModelViewLocalization.Get("model_editor.environment.upload_skybox_title", "Upload skybox (equirectangular)"), filters, false, items =>
         {
