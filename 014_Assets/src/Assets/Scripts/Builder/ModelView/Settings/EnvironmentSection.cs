@@ -178,7 +178,7 @@ public class EnvironmentSection : InspectorSection
     private void Upload()
     {
         // Only the image types that Texture2D.LoadImage decodes.
-        var filters = new[] { new ExtensionFilter(ModelViewLocalization.Get("model_editor.environment.skybox_filter_name", "Skybox image (equirectangular)"), new[] { "png", "jpg", "jpeg" }) };
+        var filters = new[] { new ExtensionFilter(ModelViewLocalization.Get("model_editor.environment.skybox_filter_name", "Skybox image (equirectangular)"), WebFilePicker.TextureExtensions) };
         CustomCursorHandler.BeginSystemCursor();
         WebFilePicker.OpenFiles(WebFilePicker.Kind.Skybox, ModelViewLocalization.Get("model_editor.environment.upload_skybox_title", "Upload skybox (equirectangular)"), filters, false, items =>
         {
