@@ -245,11 +245,13 @@ public class EnvironmentSection : InspectorSection
         mutate: () => { settings.PresetIndex = (settings.PresetIndex + 1 + CubemapBuilder.PresetCount) % CubemapBuilder.PresetCount; settings.SkyboxSource = null; ApplyPreset(); DynamicGI.UpdateEnvironment(); });
     }
 
-    /// <summary>Builds the current <see cref="SceneSettings.PresetIndex"/> cubemap and applies it to the skybox.</summary>
+    /// <summary>Builds the current <see cref="SceneSettings.PresetIndex"/> cubemap (or, with no preset, the uploaded
+    /// <see cref="SceneSettings.SkyboxSource"/> strip's) and applies it to the skybox.</summary>
     private void ApplyPreset()
     {
-        if (_settings == null || _settings.PresetIndex < 0 || _skybox == null || !_skybox.HasProperty("_Tex")) return;
-        var cube = CubemapBuilder.BuildPreset(_settings.PresetIndex);
+        if (_settings == null || _skybox == null || !_skybox.HasProperty("_Tex")) return;
+        var cube = _settings.PresetIndex >= 0 ? CubemapBuilder.BuildPreset(_settings.PresetIndex)
+            : _settings.SkyboxSource != null ? CubemapBuilder.FromHorizontalStrip(_settings.SkyboxSource) : null;
         if (cube != null) _skybox.SetTexture("_Tex", cube);
     }
 
