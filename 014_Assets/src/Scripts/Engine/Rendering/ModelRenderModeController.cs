@@ -232,8 +232,8 @@ public class ModelRenderModeController : MonoBehaviour
 
     public void ResetMaterialParametersToSource()
     {
-        CaptureMaterialParametersFromSource();
         ClearDefaultMaterials();
+        CaptureMaterialParametersFromSource();
         if (_currentMode == ModelViewerRenderMode.Default)
             ApplyMode(_currentMode);
     }
