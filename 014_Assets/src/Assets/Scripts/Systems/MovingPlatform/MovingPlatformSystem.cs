@@ -24,7 +24,7 @@ namespace DORVILIN.Systems
                 var platformVelocity = math.mul(quaternion.RotateY(mover.ValueRO.moveSpeedRotation * SystemAPI.Time.DeltaTime), LocalTransform.Identity.Position);
 
                 velocity.ValueRW.Linear = math.rotate(platformRotInv, platformVelocity);
-                velocity.ValueRW.Angular = math.rotate(platformRotInv, math.forward(mover.ValueRO.CurrentRotation));
+                velocity.ValueRW.Angular = math.rotate(platformRotInv, math.forward(mover.ValueRO.CurrentRotation)) * mover.ValueRO.moveSpeedRotation;
             }
         }
     }
